@@ -1,0 +1,10 @@
+using ZenneNor.Public.Common;
+
+namespace ZenneNor.Public.Ajax.Drive
+{
+	public class DriveSubfoldersResponse : BaseResponse
+	{
+		[JsonFx.Json.JsonName("data")]
+		public DriveMeta[] Subfolders { get; set; }
+	}
+}

@@ -1,0 +1,14 @@
+using JsonFx.Json;
+
+namespace ZenneNor.Public.Ajax.Login
+{
+    public class HasAutoLoginResponse : BaseResponse
+    {
+        [JsonName("autologin")]
+        public bool HasAutologin
+        {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace ZenneNor.Public.Ajax.MailFilter
+{
+    public class MailFilterScriptGetRequest : BaseRequest<MailFilterConfigGetResponse>
+    {
+        public override RequestMethod Method
+        {
+            get
+            {
+                return RequestMethod.Put;
+            }
+        }
+
+        public override string RelativeURL
+        {
+            get
+            {
+                return "/ajax/mailfilter?action=getscript";
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenneNor.Public.Ajax.MailFilter
+{
+    public class MailFilterScriptGetResponse : BaseResponse
+    {
+
+    }
+}

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+
+namespace ZenneNor.Public.Ajax.MailFilter
+{
+    public class MailFilterUpdateRequest : BaseRequest<MailFilterUpdateResponse>
+    {
+        public MailFilterRule Rule { get; set; }
+
+        public MailFilterUpdateRequest(MailFilterRule rule)
+        {
+            Rule = rule;
+        }
+
+        public override RequestMethod Method
+        {
+            get
+            {
+                return RequestMethod.Put;
+            }
+        }
+
+        public override string RelativeURL
+        {
+            get
+            {
+                return "/ajax/mailfilter?action=update";
+            }
+        }
+
+        public override List<Parameter> URLParameters
+        {
+            get
+            {
+                List<Parameter> _ret = new List<Parameter>();
+                return _ret;
+            }
+        }
+
+        public override string PutData
+        {
+            get
+            {
+                return JsonFx.Json.JsonWriter.Serialize(Rule);
+            }
+        }
+    }
+}

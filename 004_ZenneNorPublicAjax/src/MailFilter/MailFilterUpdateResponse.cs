@@ -1,0 +1,6 @@
+namespace ZenneNor.Public.Ajax.MailFilter
+{
+    public class MailFilterUpdateResponse : BaseResponse
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZenneNor.CyleVel.Configuration
+{
+    using System;
+
+    public static class CmdLine
+	{
+		public static String[] Arguments;
+    }
+}

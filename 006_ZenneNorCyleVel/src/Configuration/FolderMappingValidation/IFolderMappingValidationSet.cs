@@ -1,0 +1,9 @@
+namespace ZenneNor.CyleVel.Configuration.FolderMappingValidation
+{
+	using ZenneNor.CyleVel.IoC;
+
+	public interface IFolderMappingValidationSet
+	{
+		IFolderMappingValidation[] Validations { get; }
+	}
+}

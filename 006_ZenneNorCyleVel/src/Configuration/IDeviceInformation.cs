@@ -1,0 +1,9 @@
+namespace ZenneNor.CyleVel.Configuration
+{
+	using System.Management;
+
+	interface IDeviceInformation
+	{
+		string GetClientDeviceString();
+	}
+}

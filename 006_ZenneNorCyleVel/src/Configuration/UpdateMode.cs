@@ -1,0 +1,8 @@
+namespace ZenneNor.CyleVel.Configuration
+{
+	public enum UpdateMode
+	{
+		Automatic = 0,
+		Manual = 1
+	}
+}

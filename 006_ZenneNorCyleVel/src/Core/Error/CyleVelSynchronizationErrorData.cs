@@ -1,0 +1,136 @@
+/*
+ * Stores one synchronization error as bindable properties and raises PropertyChanged when the
+ * error is marked read, or when the translation manager reports a language change so that
+ * CreatedOnString is read again. The constructor subscribes to that language event and the
+ * finalizer unsubscribes. Times are kept in UTC.
+ */
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using Alphaleonis.Win32.Filesystem;
+using ZenneNor.CyleVel.Annotations;
+using ZenneNor.CyleVel.i18n;
+using ZenneNor.CyleVel.IoC;
+
+namespace ZenneNor.CyleVel.Core.Error
+{
+	public class CyleVelSynchronizationErrorData : INotifyPropertyChanged
+	{
+		public CyleVelSynchronizationErrorData()
+		{
+			Severity = DefaultSeverity;
+			IsRead = false;
+			AffectSyncState = true;
+
+			IocContainer.Get<ITranslationManager>().CurrentLanguageChanged += CurrentLanguageChanged;
+		}
+
+		private void CurrentLanguageChanged(object sender, EventArgs e)
+		{
+			OnPropertyChanged("CreatedOnString");
+		}
+
+		~CyleVelSynchronizationErrorData()
+		{
+			IocContainer.Get<ITranslationManager>().CurrentLanguageChanged -= CurrentLanguageChanged;
+		}
+
+		public string CreatedBy { get; set; }
+
+		private DateTime CreatedOnInternal { get; set; }
+
+		public DateTime CreatedOn
+		{
+			get { return CreatedOnInternal.ToUniversalTime(); }
+			// ToUniversalTime converts values of Local or Unspecified kind to UTC and leaves Utc
+			// values as they are, so the stored time is always UTC.
+			set { CreatedOnInternal = value.ToUniversalTime(); }
+		}
+
+		public string CreatedOnString
+		{
+			// Formats the stored UTC time with the current language's format, and is re-read after
+			// each language change.
+			get { return CreatedOnInternal.ToString(IocContainer.Get<ITranslationManager>().CurrentLanguage); }
+		}
+
+		public string ShortCreatedOnString
+		{
+			get { return CreatedOn.ToShortDateString(); }
+		}
+
+		public long Id{ get; set; }
+
+		public string Directory { get; set; }
+
+		public string FileName { get; set; }
+
+		public string Message { get; set; }
+		
+		public string AccountId { get; set; }
+		public string FolderMappingId { get; set; }
+
+		public static readonly int DefaultSeverity = 9999;
+		public int Severity { get; set; }
+
+		public bool IsRead { get; set; }
+		public bool AffectSyncState { get; set; }
+
+		public string ErrorClass { get; set; }
+		public string ErrorValue { get; set; }
+
+		public string FullPath
+		{
+			get
+			{
+				string folderPath = Directory;
+				// A separator is added only when one is missing, so "C:\docs" with "a.txt" gives
+				// "C:\docs\a.txt", and "C:\docs\" gives the same result.
+				if (!folderPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
+				{
+					folderPath += Path.DirectorySeparatorChar;
+				}
+				return folderPath + FileName;
+			}
+		}
+
+		public string FullPathTemplate
+		{
+			get
+			{
+				// When the directory is a bare root or empty and there is no file name, the
+				// error's local time is shown in place of a path.
+				if ((Directory == "\\" || Directory == "/" || string.IsNullOrEmpty(Directory)) &&
+				    string.IsNullOrEmpty(FileName))
+					return CreatedOn.ToLocalTime().ToLongTimeString();
+
+				var folderPath = Directory;
+				if (!folderPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
+				{
+					folderPath += Path.DirectorySeparatorChar;
+				}
+				return folderPath + FileName;
+			}
+		}
+
+		public void MarkAsRead()
+		{
+			IsRead = true;
+			// Auto-properties raise no notification of their own, so the change is announced here
+			// by name.
+			OnPropertyChanged("IsRead");
+		}
+
+		#region INotifyPropertyChanged Members
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		[NotifyPropertyChangedInvocator]
+		protected virtual void OnPropertyChanged([CallerMemberName]string propertyName = null)
+		{
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,6 @@
+using ZenneNor.CyleVel.Core.FileSystem;
+
+namespace ZenneNor.CyleVel.Core.Error.ErrorHandling
+{
+    public delegate void ExecuteOnMatchDelegate(Account account, FolderMapping rootFolderMapping);
+}

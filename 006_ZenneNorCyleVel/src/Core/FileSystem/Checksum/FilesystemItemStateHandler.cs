@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using ZenneNor.CyleVel.IoC;
+
+namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
+{
+	internal class FilesystemItemStateHandler : IFilesystemItemStateHandler
+	{
+		#region Private Fields
+
+		private readonly List<string> directoryStates = new List<string>();
+		private readonly List<string> fileStates = new List<string>();
+		private readonly object locker = new object();
+
+		#endregion Private Fields
+
+		#region Public Methods
+
+		public bool HasFileStateChanged(string fullFileName)
+		{
+			if (fileStates.Contains(fullFileName))
+			{
+				var file = IocContainer.Get<DAL.ICyleVelFileRepository>().FindByFullName(fullFileName);
+				if (file != null && IocContainer.Get<IChecksumCreator>().IsUpdateNecessary(file))
+				{
+					fileStates.Remove(fullFileName);
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public bool HasDirectoryStateChanged(string fullPath)
+		{
+			if (directoryStates.Contains(fullPath))
+			{
+				var file = IocContainer.Get<DAL.ICyleVelDirectoryRepository>().FindByName(fullPath);
+				if (file != null)
+				{
+					var dir = DirectoryManager.Instance.GetRootFolderForItem(fullPath);
+					using (var unitOfWork = IocContainer.Get<DAL.IUnitOfWork>())
+					{
+						if (IocContainer.Get<IChecksumCreator>().IsUpdateNecessary(dir, file, new List<Public.Ajax.Drive.FilePattern>(), out Public.Ajax.Drive.DirectoryPattern _ , unitOfWork))
+						{
+							directoryStates.Remove(fullPath);
+							return true;
+						}
+					}
+				}
+			}
+			return false;
+		}
+
+		public void AddFileState(string fullFileName)
+		{
+			lock (locker)
+			{
+				if (!fileStates.Contains(fullFileName))
+				{
+					fileStates.Add(fullFileName);
+				}
+			}
+		}
+
+		public void AddDirectoryState(string fullPath)
+		{
+			lock (locker)
+			{
+				if (!directoryStates.Contains(fullPath))
+				{
+					directoryStates.Add(fullPath);
+				}
+			}
+		}
+
+		public IEnumerable<string> GetWatchedFiles()
+		{
+			lock (locker)
+			{
+				return fileStates;
+			}
+		}
+
+		public IEnumerable<string> GetWatchedDirectories()
+		{
+			lock (locker)
+			{
+				return directoryStates;
+			}
+		}
+
+		#endregion Public Methods
+	}
+}

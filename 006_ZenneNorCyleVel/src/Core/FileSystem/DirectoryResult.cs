@@ -1,0 +1,13 @@
+namespace ZenneNor.CyleVel.Core.FileSystem
+{
+    public enum DirectoryResult
+    {
+        DrNotCreateable,
+
+        DrCreateable,
+
+        DrExists,
+
+        DrNoValidDirectory
+    }
+}

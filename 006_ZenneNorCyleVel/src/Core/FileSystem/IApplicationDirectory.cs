@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.FileSystem
+{
+    internal interface IApplicationDirectory
+    {
+        string ApplicationDirectory { get; }
+    }
+}

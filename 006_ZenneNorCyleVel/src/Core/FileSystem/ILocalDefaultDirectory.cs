@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.FileSystem
+{
+    public interface ILocalDefaultDirectory
+    {
+        string GetLocalDefaultDirectory();
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.FileSystem
+{
+    internal interface IVirtualFileProtection
+    {
+        bool IsVirtualFileProtected(CyleVelFile virtualFile);
+    }
+}

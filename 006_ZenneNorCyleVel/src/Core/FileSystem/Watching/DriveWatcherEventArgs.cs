@@ -1,0 +1,8 @@
+using System;
+using System.Collections.Generic;
+
+namespace ZenneNor.CyleVel.Core.FileSystem.Watching {
+    public class DriveWatcherEventArgs : EventArgs {
+        public List<Account> AccountsAgainAvailable { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace ZenneNor.CyleVel.Core.FileSystem.Watching
+{
+    public delegate void FilesystemWatcherEventHandler(object sender, FilesystemWatcherEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.FileTransfer
+{
+    public interface IDownloadStrategy
+    {
+        CyleVelDownloadItem GetNextDownload(CyleVelDownloadItem[] items);
+    }
+}

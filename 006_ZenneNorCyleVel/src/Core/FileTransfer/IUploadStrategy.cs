@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.FileTransfer
+{
+    public interface IUploadStrategy
+    {
+        CyleVelUploadItem GetNextUpload(CyleVelUploadItem[] items);
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ZenneNor.CyleVel.Core.FileTransfer.Measurement
+{
+    public interface IRemainingTimeMeasurement
+    {
+        TimeSpan TimeRemaining { get; set; }
+
+        string AppropriatedString { get; }
+    }
+}

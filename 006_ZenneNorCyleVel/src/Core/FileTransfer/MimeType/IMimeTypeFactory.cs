@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.FileTransfer.MimeType
+{
+    public interface IMimeTypeFactory
+    {
+        string GetMimeTypeForFile(string fullFileName);
+    }
+}

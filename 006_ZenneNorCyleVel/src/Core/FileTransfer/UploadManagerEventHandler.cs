@@ -1,0 +1,4 @@
+namespace ZenneNor.CyleVel.Core.FileTransfer
+{
+    public delegate void UploadManagerEventHandler(object sender, UploadManagerEventArgs e);
+}

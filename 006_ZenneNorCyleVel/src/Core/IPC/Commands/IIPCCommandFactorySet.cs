@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.IPC.Commands
+{
+    public interface IIPCCommandFactorySet
+    {
+        IIPCCommandFactory[] IPCCommandFactories { get; }
+    }
+}

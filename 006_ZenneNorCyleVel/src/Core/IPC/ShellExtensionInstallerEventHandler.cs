@@ -1,0 +1,4 @@
+namespace ZenneNor.CyleVel.Core.IPC
+{
+    public delegate void ShellExtensionInstallerEventHandler(object sender, ShellExtensionEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.IdleTasks
+{
+    public interface ICyleVelIdleTask
+    {
+        void Execute();
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.IgnoreDefinitions
+{
+    public interface IIgnoreDefinitionSet
+    {
+        IIgnoreDefinition[] IgnoreDefinitions { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZenneNor.CyleVel.Core.IgnoreDefinitions
+{
+    public enum IgnoreState
+    {
+        NotIgnored,
+
+        Ignored
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.RemoteSettings
+{
+    internal interface IAdditionalCapabilities
+    {
+        string[] Capabilities { get; }
+    }
+}

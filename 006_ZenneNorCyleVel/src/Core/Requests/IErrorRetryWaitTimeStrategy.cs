@@ -1,0 +1,12 @@
+/*
+ * Maps a retry attempt number to the interval to wait before retrying.
+ */
+using ZenneNor.CyleVel.Utilities;
+
+namespace ZenneNor.CyleVel.Core.Requests
+{
+    internal interface IErrorRetryWaitTimeStrategy
+    {
+        double GetInterval(int attempt);
+    }
+}

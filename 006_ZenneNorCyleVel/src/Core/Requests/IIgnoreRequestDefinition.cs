@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.Requests
+{
+    public interface IIgnoreRequestDefinition
+    {
+        bool Ignored(IRequest request);
+    }
+}

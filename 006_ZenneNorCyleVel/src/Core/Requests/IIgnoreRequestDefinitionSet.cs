@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.Requests
+{
+    public interface IIgnoreRequestDefinitionSet
+    {
+        IIgnoreRequestDefinition[] RequestDefinitions { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+/*
+ * Contract for building the request that starts an initial synchronization.
+ */
+namespace ZenneNor.CyleVel.Core.Requests
+{
+    public interface IInitialSyncRequest
+    {
+        IRequest CreateInitialSynchronizationRequest();
+    }
+}

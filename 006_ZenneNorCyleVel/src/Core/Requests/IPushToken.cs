@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.Requests
+{
+    public interface IPushToken
+    {
+        string PushToken { get; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace ZenneNor.CyleVel.Core.Requests
+{
+    public delegate void NetworkStatusChangedHandler(object sender, NetworkStatusChangedArgs e);
+}

@@ -1,0 +1,7 @@
+namespace ZenneNor.CyleVel.Core.SimulateDefinitions
+{
+    public interface ISimulateDefinitionSet
+    {
+        ISimulateDefinition[] SimulateDefinitions { get; set; }
+    }
+}

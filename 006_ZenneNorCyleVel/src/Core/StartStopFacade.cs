@@ -1,0 +1,231 @@
+using ZenneNor.CyleVel.Configuration;
+using ZenneNor.CyleVel.Core.FileSystem;
+using ZenneNor.CyleVel.Core.Requests;
+using ZenneNor.CyleVel.IoC;
+using System;
+using System.Net.NetworkInformation;
+using System.Threading.Tasks;
+
+namespace ZenneNor.CyleVel.Core
+{
+    internal static class StartStopFacade
+	{
+		#region Public Methods and Operators
+
+		public static bool Continue()
+		{
+			LoginIfRequired();
+			DirectoryManager.Instance.ConsolidateFolders();
+			var queue = IocContainer.Get<ISynchronizationManager>();
+
+			// Resume sync and polling operations.
+			if (queue.IsRunning && !queue.IsStopping)
+			{
+				queue.ContinueWork();
+				return true;
+			}
+
+			return false;
+		}
+
+        public class StartResult
+        {
+            public bool SynchronizationStarted { get; set; }
+            public bool PollingStarted { get; set; }
+            public bool LongPollingStarted { get; set; }
+        }
+
+        public static StartResult Start()
+		{
+			var configuration = IocContainer.Get<IConfiguration>();
+			var queue = IocContainer.Get<ISynchronizationManager>();
+            var startResult = new StartResult();
+
+            if (!LoginIfRequired())
+			{
+                Logger.Error("At least one login failed during startup.");
+                startResult.SynchronizationStarted = false;
+                startResult.LongPollingStarted = false;
+                startResult.PollingStarted = false;
+            }
+			else
+			{
+				if (DirectoryManager.Instance.ActiveFolders.Count > 0)
+				{
+                    queue.Lock();
+
+                    // Start sync operation.
+                    if (!queue.IsRunning)
+					{
+						queue.StartWork();
+                        startResult.SynchronizationStarted = true;
+                    }
+
+                    // Start polling operation
+                    if (!queue.IsPolling)
+					{
+						var pollingInterval = configuration.PollingInterval;
+						if (pollingInterval > 0)
+						{
+							queue.StartPolling(pollingInterval);
+							startResult.PollingStarted = true;
+						}
+					}
+
+                    // Start long polling operation
+                    if (!queue.IsLongPolling)
+					{
+						queue.StartLongPolling();
+                        startResult.LongPollingStarted = true;
+                    }
+                }
+			}
+
+            return startResult;
+        }
+
+        public static async Task<StartResult> StartAsync()
+        {
+            var configuration = IocContainer.Get<IConfiguration>();
+            var synchronizationManager = IocContainer.Get<ISynchronizationManager>();
+            var startResult = new StartResult();
+
+            if (!await LoginIfRequiredAsync())
+            {
+                Logger.Error("At least one login failed during startup.");
+                startResult.SynchronizationStarted = false;
+                startResult.LongPollingStarted = false;
+                startResult.PollingStarted = false;
+            }
+            else
+            {
+                if (DirectoryManager.Instance.ActiveFolders.Count > 0)
+                {
+                    synchronizationManager.Lock();
+
+                    // Start sync operation.
+                    if (!synchronizationManager.IsRunning)
+                    {
+                        synchronizationManager.StartWork();
+                        startResult.SynchronizationStarted = true;
+                    }
+
+                    // Start polling operation
+                    if (!synchronizationManager.IsPolling)
+                    {
+                        var pollingInterval = configuration.PollingInterval;
+                        if (pollingInterval > 0)
+                        {
+                            synchronizationManager.StartPolling(pollingInterval);
+                            startResult.PollingStarted = true;
+                        }
+                    }
+
+                    // Start long polling operation
+                    if (!synchronizationManager.IsLongPolling)
+                    {
+                        synchronizationManager.StartLongPolling();
+                        startResult.LongPollingStarted = true;
+                    }
+                }
+            }
+
+            return startResult;
+        }
+
+        public static void Stop()
+		{
+			var queue = IocContainer.Get<ISynchronizationManager>();
+
+			// Stop work, polling and long polling
+			queue.StopWork();
+			queue.StopPolling();
+			queue.StopLongPolling();
+		}
+
+		public static async Task StopAsync()
+        {
+			await Task.Run(() =>
+			{
+				// Stop work, polling and long polling
+				var queue = IocContainer.Get<ISynchronizationManager>();
+				queue.StopWork();
+				queue.StopPolling();
+				queue.StopLongPolling();
+			});
+		}
+
+		public static void Toggle()
+		{
+			var queue = IocContainer.Get<ISynchronizationManager>();
+			var configuration = IocContainer.Get<IConfiguration>();
+
+			if (queue.IsRunning)
+			{
+				// Stop work, polling and long polling
+				queue.StopWork();
+				queue.StopPolling();
+				queue.StopLongPolling();
+				return;
+			}
+
+			if (LoginIfRequired())
+			{
+                queue.StartWork();
+                if (!queue.IsPolling)
+                    queue.StartPolling(configuration.PollingInterval);
+                else
+	                queue.StopPolling();
+                if (!queue.IsLongPolling)
+	                queue.StartLongPolling();
+                else
+	                queue.StopLongPolling();
+            }
+			else
+			{
+				Logger.Error("At least one login failed while resuming synchronization.");
+                Logger.Error("Synchronization was not started.");
+            }
+		}
+
+		#endregion
+		#region Methods
+
+		private static bool LoginIfRequired()
+		{
+			var configuration = IocContainer.Get<IConfiguration>();
+			var loginManager = IocContainer.Get<Authentication.ILoginManager>();
+
+			foreach (var account in configuration.GetAllAccounts(true))
+			{
+				if (!loginManager.IsLoggedIn(account) && 
+				    account.StandardAccount &&
+				    !loginManager.Login(account, null))
+				{
+					return false;
+				}
+			}
+
+			return true;
+		}
+
+        private static async Task<bool> LoginIfRequiredAsync()
+        {
+            var configuration = IocContainer.Get<IConfiguration>();
+            var loginManager = IocContainer.Get<Authentication.ILoginManager>();
+
+            foreach (var account in configuration.GetAllAccounts(true))
+            {
+                if (!loginManager.IsLoggedIn(account) && 
+				    account.StandardAccount &&
+				    !await loginManager.LoginAsync(account, null))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+        #endregion
+    }
+}

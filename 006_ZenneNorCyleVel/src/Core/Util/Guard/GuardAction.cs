@@ -1,0 +1,9 @@
+namespace ZenneNor.CyleVel.Core.Util.Guard
+{
+    public enum GuardAction
+    {
+        Encrypt,
+
+        Decrypt
+    }
+}

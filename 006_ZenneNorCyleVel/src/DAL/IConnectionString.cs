@@ -1,0 +1,11 @@
+using ZenneNor.CyleVel.Core;
+
+namespace ZenneNor.CyleVel.DAL
+{
+    public interface IConnectionString
+    {
+        string DatabaseName { get; set; }
+
+        string ConnectionString { get; set; }
+    }
+}

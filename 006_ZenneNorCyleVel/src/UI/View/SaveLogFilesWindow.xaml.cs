@@ -1,0 +1,27 @@
+/*
+ * Log-saving window with its view model declared in XAML; the window closes when the view model
+ * raises RequestClosing.
+ */
+using ZenneNor.CyleVel.UI.ViewModel;
+
+namespace ZenneNor.CyleVel.UI.View
+{
+    /// <summary>
+    /// Interaction logic for SaveLogFilesWindow.xaml
+    /// </summary>
+    public partial class SaveLogFilesWindow
+    {
+        public SaveLogFilesWindow()
+        {
+            InitializeComponent();
+
+            ((SaveLogFilesViewModel)DataContext).RequestClosing += SharingInviteFileWindow_RequestClosing;
+        }
+
+        private void SharingInviteFileWindow_RequestClosing(object sender, System.EventArgs e)
+        {
+            // No DialogResult is set, so ShowDialog returns false here whatever happened.
+            Close();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using ZenneNor.PublicUI.WPF.MVVM;
+
+
+namespace ZenneNor.CyleVel.UI.ViewModel
+{
+    public class DummyWindowViewModel : PublicUI.WPF.MVVM.ViewModel
+    {
+        public DummyWindowViewModel()
+        {            
+        }
+    }
+}
