@@ -29,6 +29,7 @@ namespace RegOxShellEx
                 var mode = Mode.Unknown;
                 string path = null;
                 bool restartExplorer = false;
+                bool verbose = false;
 
                 // The value after --mode or --path is not skipped, so it is also tested as a flag
                 // on the next pass; a repeated flag overrides earlier ones, and an unrecognised
@@ -57,6 +58,7 @@ namespace RegOxShellEx
                     }
                     else if (args[i] == "--verbose")
                     {
+                        verbose = true;
                     }
                 }
 
@@ -74,7 +76,7 @@ namespace RegOxShellEx
                     return -3;
                 }
 
-                var comDll = new ComDllInstaller(path, false);
+                var comDll = new ComDllInstaller(path, verbose);
 
                 if (mode == Mode.Register)
                 {
