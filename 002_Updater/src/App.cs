@@ -38,7 +38,7 @@ namespace Updater
                         cyleVelExecutable = args[i + 1];
                     }
                 }
-                var updater = new ProcessStartUpdater();
+                var updater = new MsiWindowsInstallerUpdater();
                 int exitCode = updater.Update(timeTowaitInSeconds, cyleVelExecutable, installer, installParams);
                 Current.Shutdown(exitCode);
             }
@@ -54,7 +54,6 @@ namespace Updater
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         public void InitializeComponent() {
-            this.StartupUri = new System.Uri("MainWindow.xaml", System.UriKind.Relative);
         }
         
         /// <summary>

@@ -133,7 +133,7 @@ namespace ZenneNor.Public.Ajax
         public ConnectionSettings(string serverURL, string username, string password, string clientName, string clientVersion, int timeout, int readWriteTimeout)
         {
             var uri = new Uri(serverURL);
-            ServerURL = uri.Scheme + "://" + Nunycode.Punycode.ToAscii(uri.Host) + (uri.AbsolutePath == "/" ? String.Empty : uri.AbsolutePath.TrimEnd('/'));
+            ServerURL = uri.Scheme + "://" + Nunycode.Punycode.ToAscii(uri.Host) + (uri.IsDefaultPort ? String.Empty : ":" + uri.Port) + (uri.AbsolutePath == "/" ? String.Empty : uri.AbsolutePath.TrimEnd('/'));
             Username = username;
             Password = password;
             ClientName = clientName;

@@ -467,6 +467,8 @@ namespace ZenneNor.Public.Ajax
         {
             if (!String.IsNullOrEmpty(ZenneNor.Public.Ajax.Settings.Language))
             {
+                if (parameters == null)
+                    parameters = new List<Parameter>();
                 parameters.Add(new Parameter("language", ZenneNor.Public.Ajax.Settings.Language));
             }
         }

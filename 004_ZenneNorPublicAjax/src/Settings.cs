@@ -65,7 +65,7 @@ namespace ZenneNor.Public.Ajax
 
             Uri _uri = new Uri(serverURL);
 
-            ServerURL = _uri.Scheme + "://" + Nunycode.Punycode.ToAscii(_uri.Host) + ((_uri.AbsolutePath == "/") ? string.Empty : _uri.AbsolutePath.TrimEnd(new char[] { '/' }));
+            ServerURL = _uri.Scheme + "://" + Nunycode.Punycode.ToAscii(_uri.Host) + (_uri.IsDefaultPort ? string.Empty : ":" + _uri.Port) + ((_uri.AbsolutePath == "/") ? string.Empty : _uri.AbsolutePath.TrimEnd(new char[] { '/' }));
             Username = username;
             Password = password;
             ClientName = clientName;

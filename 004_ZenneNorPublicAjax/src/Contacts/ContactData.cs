@@ -826,7 +826,7 @@ namespace ZenneNor.Public.Ajax.Contacts
     /// <summary>
     /// Number of distribution lists
     /// </summary>
-    [JsonName("number_of_distribution_list ")][DefaultValue(int.MinValue)][OXColumnID(594)] public int NumberOfDistributionList
+    [JsonName("number_of_distribution_list")][DefaultValue(int.MinValue)][OXColumnID(594)] public int NumberOfDistributionList
     {
       get { return numberOfDistributionList; }
       set { Set(ref numberOfDistributionList, value, nameof(NumberOfDistributionList)); }

@@ -1,6 +1,5 @@
 using System;
 using ZenneNor.Public.Ajax.Contacts;
-using ZenneNor.Public.Common;
 using System.ComponentModel;
 
 

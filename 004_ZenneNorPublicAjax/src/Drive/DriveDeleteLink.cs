@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZenneNor.Public.Common;
-using ZenneNor.Public.Common.Requests;
 
 namespace ZenneNor.Public.Ajax.Drive
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using ZenneNor.Public.Common;
-using ZenneNor.Public.Common.Requests;
 
 namespace ZenneNor.Public.Ajax.Drive
 {

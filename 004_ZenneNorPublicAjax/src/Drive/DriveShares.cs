@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using ZenneNor.Public.Common;
-using ZenneNor.Public.Common.Requests;
 
 namespace ZenneNor.Public.Ajax.Drive
 {

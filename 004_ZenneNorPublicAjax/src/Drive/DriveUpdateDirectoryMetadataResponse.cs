@@ -1,4 +1,3 @@
-using ZenneNor.Public.Common;
 
 namespace ZenneNor.Public.Ajax.Drive
 {

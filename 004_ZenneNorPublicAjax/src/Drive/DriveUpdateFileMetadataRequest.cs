@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZenneNor.Public.Common;
-using ZenneNor.Public.Common.Requests;
 
 namespace ZenneNor.Public.Ajax.Drive
 {

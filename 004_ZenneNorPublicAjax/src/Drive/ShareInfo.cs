@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using ZenneNor.Public.Common;
 
 namespace ZenneNor.Public.Ajax.Drive
 {

@@ -1,5 +1,4 @@
 using System;
-using ZenneNor.Public.Common;
 using System.ComponentModel;
 
 namespace ZenneNor.Public.Ajax.Drive

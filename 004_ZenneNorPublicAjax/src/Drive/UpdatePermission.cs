@@ -1,5 +1,4 @@
 using ZenneNor.Public.Ajax.Contacts;
-using ZenneNor.Public.Common;
 using System.ComponentModel;
 
 

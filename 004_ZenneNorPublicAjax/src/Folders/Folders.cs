@@ -7,13 +7,13 @@ using System.ComponentModel;
 
 namespace ZenneNor.Public.Ajax.Folders 
 {
-public class ExtendedPermission
+public class ExtendedPermission : PermissionBase
 {
 	[JsonName("entity")]
 	public int Entity{ get; set; }
 
 	[JsonName("bits")]
-	public long Bits{ get; set; }
+	public override long Bits{ get; set; }
 
 	[JsonName("type")]
 	public RecipientType Type { get; set; }
@@ -60,6 +60,15 @@ public class ExtendedPermission
 			}
 		}
 	}
+}
+
+/// <summary>
+/// The permission bits of a folder or an object with one flag property per right, shared by
+/// <see cref="ExtendedPermission"/> and <see cref="Permission"/>.
+/// </summary>
+public abstract class PermissionBase
+{
+	public abstract long Bits{ get; set; }
 	
 	[JsonIgnore]
 	public PermissionFlags PermissionFlags 
@@ -81,116 +90,116 @@ public class ExtendedPermission
 		
 	[JsonIgnore]
 	public bool Folder_NoPermissions { 
-		get { return (PermissionFlags.folder_NoPermissions & this.PermissionFlags) == PermissionFlags.folder_NoPermissions; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.folder_NoPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.folder_NoPermissions); }
+		get { return (PermissionFlags.Folder_NoPermissions & this.PermissionFlags) == PermissionFlags.Folder_NoPermissions; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Folder_NoPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.Folder_NoPermissions); }
 	}
 	
 	[JsonIgnore]
 	public bool Folder_SeeFolder { 
-		get { return (PermissionFlags.folder_SeeFolder & this.PermissionFlags) == PermissionFlags.folder_SeeFolder; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.folder_SeeFolder: (long)this.PermissionFlags & ~(long)PermissionFlags.folder_SeeFolder); }
+		get { return (PermissionFlags.Folder_SeeFolder & this.PermissionFlags) == PermissionFlags.Folder_SeeFolder; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Folder_SeeFolder: (long)this.PermissionFlags & ~(long)PermissionFlags.Folder_SeeFolder); }
 	}
 	
 	[JsonIgnore]
 	public bool Folder_CreateObjects { 
-		get { return (PermissionFlags.folder_CreateObjects & this.PermissionFlags) == PermissionFlags.folder_CreateObjects; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.folder_CreateObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.folder_CreateObjects); }
+		get { return (PermissionFlags.Folder_CreateObjects & this.PermissionFlags) == PermissionFlags.Folder_CreateObjects; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Folder_CreateObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.Folder_CreateObjects); }
 	}
 	
 	[JsonIgnore]
 	public bool Folder_CreateSubfolders { 
-		get { return (PermissionFlags.folder_CreateSubfolders & this.PermissionFlags) == PermissionFlags.folder_CreateSubfolders; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.folder_CreateSubfolders: (long)this.PermissionFlags & ~(long)PermissionFlags.folder_CreateSubfolders); }
+		get { return (PermissionFlags.Folder_CreateSubfolders & this.PermissionFlags) == PermissionFlags.Folder_CreateSubfolders; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Folder_CreateSubfolders: (long)this.PermissionFlags & ~(long)PermissionFlags.Folder_CreateSubfolders); }
 	}
 	
 	[JsonIgnore]
 	public bool Folder_Admin { 
-		get { return (PermissionFlags.folder_Admin & this.PermissionFlags) == PermissionFlags.folder_Admin; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.folder_Admin: (long)this.PermissionFlags & ~(long)PermissionFlags.folder_Admin); }
+		get { return (PermissionFlags.Folder_Admin & this.PermissionFlags) == PermissionFlags.Folder_Admin; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Folder_Admin: (long)this.PermissionFlags & ~(long)PermissionFlags.Folder_Admin); }
 	}
 	
 	[JsonIgnore]
 	public bool Read_NoPermissions { 
-		get { return (PermissionFlags.read_NoPermissions & this.PermissionFlags) == PermissionFlags.read_NoPermissions; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.read_NoPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.read_NoPermissions); }
+		get { return (PermissionFlags.Read_NoPermissions & this.PermissionFlags) == PermissionFlags.Read_NoPermissions; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Read_NoPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.Read_NoPermissions); }
 	}
 	
 	[JsonIgnore]
 	public bool Read_OwnObjects { 
-		get { return (PermissionFlags.read_OwnObjects & this.PermissionFlags) == PermissionFlags.read_OwnObjects; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.read_OwnObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.read_OwnObjects); }
+		get { return (PermissionFlags.Read_OwnObjects & this.PermissionFlags) == PermissionFlags.Read_OwnObjects; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Read_OwnObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.Read_OwnObjects); }
 	}
 	
 	[JsonIgnore]
 	public bool Read_AllObjects { 
-		get { return (PermissionFlags.read_AllObjects & this.PermissionFlags) == PermissionFlags.read_AllObjects; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.read_AllObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.read_AllObjects); }
+		get { return (PermissionFlags.Read_AllObjects & this.PermissionFlags) == PermissionFlags.Read_AllObjects; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Read_AllObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.Read_AllObjects); }
 	}	
 
 	[JsonIgnore]
 	public bool Read_Admin { 
-		get { return (PermissionFlags.read_Admin & this.PermissionFlags) == PermissionFlags.read_Admin; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.read_Admin: (long)this.PermissionFlags & ~(long)PermissionFlags.read_Admin); }
+		get { return (PermissionFlags.Read_Admin & this.PermissionFlags) == PermissionFlags.Read_Admin; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Read_Admin: (long)this.PermissionFlags & ~(long)PermissionFlags.Read_Admin); }
 	}
 	
 	[JsonIgnore]
 	public bool Modify_NoPermissions { 
-		get { return (PermissionFlags.modify_NoPermissions & this.PermissionFlags) == PermissionFlags.modify_NoPermissions; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.modify_NoPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.modify_NoPermissions); }
+		get { return (PermissionFlags.Modify_NoPermissions & this.PermissionFlags) == PermissionFlags.Modify_NoPermissions; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Modify_NoPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.Modify_NoPermissions); }
 	}
 	
 	[JsonIgnore]
 	public bool Modify_OwnObjects { 
-		get { return (PermissionFlags.modify_OwnObjects & this.PermissionFlags) == PermissionFlags.modify_OwnObjects; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.modify_OwnObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.modify_OwnObjects); }
+		get { return (PermissionFlags.Modify_OwnObjects & this.PermissionFlags) == PermissionFlags.Modify_OwnObjects; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Modify_OwnObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.Modify_OwnObjects); }
 	}
 	
 	[JsonIgnore]
 	public bool Modify_AllObjects { 
-		get { return (PermissionFlags.modify_AllObjects & this.PermissionFlags) == PermissionFlags.modify_AllObjects; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.modify_AllObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.modify_AllObjects); }
+		get { return (PermissionFlags.Modify_AllObjects & this.PermissionFlags) == PermissionFlags.Modify_AllObjects; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Modify_AllObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.Modify_AllObjects); }
 	}	
 
 	[JsonIgnore]
 	public bool Modify_Admin { 
-		get { return (PermissionFlags.modify_Admin & this.PermissionFlags) == PermissionFlags.modify_Admin; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.modify_Admin: (long)this.PermissionFlags & ~(long)PermissionFlags.modify_Admin); }
+		get { return (PermissionFlags.Modify_Admin & this.PermissionFlags) == PermissionFlags.Modify_Admin; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Modify_Admin: (long)this.PermissionFlags & ~(long)PermissionFlags.Modify_Admin); }
 	}
 	
 	[JsonIgnore]
 	public bool Delete_NoPermissions { 
-		get { return (PermissionFlags.delete_NoPermissions & this.PermissionFlags) == PermissionFlags.delete_NoPermissions; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.delete_NoPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.delete_NoPermissions); }
+		get { return (PermissionFlags.Delete_NoPermissions & this.PermissionFlags) == PermissionFlags.Delete_NoPermissions; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Delete_NoPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.Delete_NoPermissions); }
 	}
 	
 	[JsonIgnore]
 	public bool Delete_OwnObjects { 
-		get { return (PermissionFlags.delete_OwnObjects & this.PermissionFlags) == PermissionFlags.delete_OwnObjects; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.delete_OwnObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.delete_OwnObjects); }
+		get { return (PermissionFlags.Delete_OwnObjects & this.PermissionFlags) == PermissionFlags.Delete_OwnObjects; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Delete_OwnObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.Delete_OwnObjects); }
 	}
 	
 	[JsonIgnore]
 	public bool Delete_AllObjects { 
-		get { return (PermissionFlags.delete_AllObjects & this.PermissionFlags) == PermissionFlags.delete_AllObjects; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.delete_AllObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.delete_AllObjects); }
+		get { return (PermissionFlags.Delete_AllObjects & this.PermissionFlags) == PermissionFlags.Delete_AllObjects; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Delete_AllObjects: (long)this.PermissionFlags & ~(long)PermissionFlags.Delete_AllObjects); }
 	}	
 
 	[JsonIgnore]
 	public bool Delete_Admin { 
-		get { return (PermissionFlags.delete_Admin & this.PermissionFlags) == PermissionFlags.delete_Admin; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.delete_Admin: (long)this.PermissionFlags & ~(long)PermissionFlags.delete_Admin); }
+		get { return (PermissionFlags.Delete_Admin & this.PermissionFlags) == PermissionFlags.Delete_Admin; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Delete_Admin: (long)this.PermissionFlags & ~(long)PermissionFlags.Delete_Admin); }
 	}
 
 	[JsonIgnore]
 	public bool Admin_NoPermissions { 
-		get { return (PermissionFlags.admin_NoPermissions & this.PermissionFlags) == PermissionFlags.admin_NoPermissions; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.admin_NoPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.admin_NoPermissions); }
+		get { return (PermissionFlags.Admin_NoPermissions & this.PermissionFlags) == PermissionFlags.Admin_NoPermissions; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Admin_NoPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.Admin_NoPermissions); }
 	}
 	
 	[JsonIgnore]
 	public bool Admin_ModifyPermissions { 
-		get { return (PermissionFlags.admin_ModifyPermissions & this.PermissionFlags) == PermissionFlags.admin_ModifyPermissions; }
-		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.admin_ModifyPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.admin_ModifyPermissions); }
+		get { return (PermissionFlags.Admin_ModifyPermissions & this.PermissionFlags) == PermissionFlags.Admin_ModifyPermissions; }
+		set { this.PermissionFlags = (PermissionFlags)(value ? (long)this.PermissionFlags | (long)PermissionFlags.Admin_ModifyPermissions: (long)this.PermissionFlags & ~(long)PermissionFlags.Admin_ModifyPermissions); }
 	}
 
 	public override string ToString()

@@ -172,7 +172,7 @@ namespace ZenneNor.Public.Ajax.Mail
         /// <summary>
         /// Recipients with copies
         /// </summary>
-        [JsonName("cc"), DefaultValue(null), OXColumnID(603)]
+        [JsonName("cc"), DefaultValue(null), OXColumnID(605)]
         public string[][] Cc
         {
             get

@@ -1,6 +1,6 @@
 namespace ZenneNor.Public.Ajax.MailFilter
 {
-    public class MailFilterScriptGetRequest : BaseRequest<MailFilterConfigGetResponse>
+    public class MailFilterScriptGetRequest : BaseRequest<MailFilterScriptGetResponse>
     {
         public override RequestMethod Method
         {

@@ -80,13 +80,13 @@ namespace ZenneNor.Public.Ajax.Mail_Account
             get;
             set;
         }
-        [JsonName("confirmed_spam "), OXColumnID(1013), DefaultValue(null)]
+        [JsonName("confirmed_spam"), OXColumnID(1013), DefaultValue(null)]
         public string Confirmed_spam
         {
             get;
             set;
         }
-        [JsonName("confirmed_ham "), OXColumnID(1014), DefaultValue(null)]
+        [JsonName("confirmed_ham"), OXColumnID(1014), DefaultValue(null)]
         public string Confirmed_ham
         {
             get;

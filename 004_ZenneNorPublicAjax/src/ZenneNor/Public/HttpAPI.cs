@@ -63,13 +63,13 @@ namespace ZenneNor.Public
 			return response.Contact;
 		}
 
-		public static Contact GetUser(string id)
+		public static User GetUser(string id)
 		{
-			var request = new UserGetRequest(id);
+			var request = new UserGETRequest(int.Parse(id));
 			var response = request.GetResponse();
-			// Users are fetched with a user request but come back as a Contact, the same type as
-			// address book entries.
-			return response.Contact;
+			// Users are fetched with a user request and come back as a User, which carries the
+			// same contact fields as address book entries.
+			return response.Data;
 		}
 
 		public static void UpdateContact(Contact contact, string imageFileName)
@@ -232,7 +232,7 @@ namespace ZenneNor.Public
 		/// <returns></returns>
 		public static string GetDefaultFolderInfostore()
 		{
-			return GetDefaultFolder("folder/infostore ");
+			return GetDefaultFolder("folder/infostore");
 		}
 
 		/// <summary>
