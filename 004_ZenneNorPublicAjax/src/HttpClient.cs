@@ -105,7 +105,7 @@ namespace ZenneNor.Public.Ajax
         public string Post(string uri, PostData data, List<Parameter> url)
         {
             string boundary;
-            byte[] body = MultipartBody(data, out boundary);
+            Stream body = Body(MultipartBody(data, out boundary));
             return ReadString(Send(NewCall(), CreateRequest("POST", uri, url), body, "multipart/form-data; boundary=" + boundary));
         }
 
@@ -114,7 +114,7 @@ namespace ZenneNor.Public.Ajax
         /// </summary>
         public string Post(string uri, List<Parameter> post, List<Parameter> url)
         {
-            return ReadString(Send(NewCall(), CreateRequest("POST", uri, url), FormBody(post), "application/x-www-form-urlencoded"));
+            return ReadString(Send(NewCall(), CreateRequest("POST", uri, url), Body(FormBody(post)), "application/x-www-form-urlencoded"));
         }
 
         public string Get(string uri, List<Parameter> url)
@@ -127,7 +127,7 @@ namespace ZenneNor.Public.Ajax
         /// </summary>
         public string Put(string uri, List<Parameter> url, string body)
         {
-            return ReadString(Send(NewCall(), CreateRequest("PUT", uri, url), Encoding.UTF8.GetBytes(body), JsonContentType));
+            return ReadString(Send(NewCall(), CreateRequest("PUT", uri, url), Body(Encoding.UTF8.GetBytes(body)), JsonContentType));
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace ZenneNor.Public.Ajax
         /// </summary>
         public string Put(string uri, List<Parameter> url, Stream body)
         {
-            return ReadString(Send(NewCall(), CreateRequest("PUT", uri, url), StreamBody(body), BinaryContentType));
+            return ReadString(Send(NewCall(), CreateRequest("PUT", uri, url), body ?? Body(new byte[0]), BinaryContentType));
         }
 
         public byte[] GetData(string uri, List<Parameter> url)
@@ -156,7 +156,7 @@ namespace ZenneNor.Public.Ajax
         /// </summary>
         public long PutStream(string uri, List<Parameter> url, string jsonBody, Stream output)
         {
-            byte[] body = jsonBody != null ? Encoding.UTF8.GetBytes(jsonBody) : new byte[0];
+            Stream body = Body(jsonBody != null ? Encoding.UTF8.GetBytes(jsonBody) : new byte[0]);
             return ReadInto(Send(NewCall(), CreateRequest("PUT", uri, url), body, JsonContentType), output);
         }
 
@@ -170,35 +170,33 @@ namespace ZenneNor.Public.Ajax
         public Task<string> PostAsync(string uri, PostData data, List<Parameter> url, CancellationToken ct)
         {
             string boundary;
-            byte[] body = MultipartBody(data, out boundary);
-            return ReadStringAsync(SendAsync(NewCall(), CreateRequest("POST", uri, url), body, "multipart/form-data; boundary=" + boundary, ct));
+            Stream body = Body(MultipartBody(data, out boundary));
+            return ReadStringAsync(SendAsync(NewCall(), CreateRequest("POST", uri, url), body, "multipart/form-data; boundary=" + boundary, ct), ct);
         }
 
         public Task<string> PostAsync(string uri, List<Parameter> post, List<Parameter> url, CancellationToken ct)
         {
-            return ReadStringAsync(SendAsync(NewCall(), CreateRequest("POST", uri, url), FormBody(post), "application/x-www-form-urlencoded", ct));
+            return ReadStringAsync(SendAsync(NewCall(), CreateRequest("POST", uri, url), Body(FormBody(post)), "application/x-www-form-urlencoded", ct), ct);
         }
 
         public Task<string> GetAsync(string uri, List<Parameter> url, CancellationToken ct)
         {
-            return ReadStringAsync(SendAsync(NewCall(), CreateRequest("GET", uri, url), null, null, ct));
+            return ReadStringAsync(SendAsync(NewCall(), CreateRequest("GET", uri, url), null, null, ct), ct);
         }
 
         public Task<string> PutAsync(string uri, List<Parameter> url, string body, CancellationToken ct)
         {
-            return ReadStringAsync(SendAsync(NewCall(), CreateRequest("PUT", uri, url), Encoding.UTF8.GetBytes(body), JsonContentType, ct));
+            return ReadStringAsync(SendAsync(NewCall(), CreateRequest("PUT", uri, url), Body(Encoding.UTF8.GetBytes(body)), JsonContentType, ct), ct);
         }
 
         public Task<string> PutAsync(string uri, List<Parameter> url, Stream body, CancellationToken ct)
         {
-            return ReadStringAsync(SendAsync(NewCall(), CreateRequest("PUT", uri, url), StreamBody(body), BinaryContentType, ct));
+            return ReadStringAsync(SendAsync(NewCall(), CreateRequest("PUT", uri, url), body ?? Body(new byte[0]), BinaryContentType, ct), ct);
         }
 
-        public async Task<byte[]> GetDataAsync(string uri, List<Parameter> url, CancellationToken ct)
+        public Task<byte[]> GetDataAsync(string uri, List<Parameter> url, CancellationToken ct)
         {
-            var output = new MemoryStream();
-            await GetStreamAsync(uri, url, output, ct);
-            return output.ToArray();
+            return ReadBytesAsync(SendAsync(NewCall(), CreateRequest("GET", uri, url), null, null, ct), ct);
         }
 
         public Task<long> GetStreamAsync(string uri, List<Parameter> url, Stream output, CancellationToken ct)
@@ -208,7 +206,7 @@ namespace ZenneNor.Public.Ajax
 
         public Task<long> PutStreamAsync(string uri, List<Parameter> url, string jsonBody, Stream output, CancellationToken ct)
         {
-            byte[] body = jsonBody != null ? Encoding.UTF8.GetBytes(jsonBody) : new byte[0];
+            Stream body = Body(jsonBody != null ? Encoding.UTF8.GetBytes(jsonBody) : new byte[0]);
             return ReadIntoAsync(SendAsync(NewCall(), CreateRequest("PUT", uri, url), body, JsonContentType, ct), output, ct);
         }
 
@@ -303,13 +301,35 @@ namespace ZenneNor.Public.Ajax
             return body.ToArray();
         }
 
-        private static byte[] StreamBody(Stream body)
+        /// <summary>
+        /// A body given as bytes, written to the log when the settings ask for it.
+        /// </summary>
+        private Stream Body(byte[] body)
         {
-            if (body == null)
-                return new byte[0];
-            var buffer = new MemoryStream();
-            body.CopyTo(buffer);
-            return buffer.ToArray();
+            if (settings.LogPostData)
+                Logger.Verbose("Request body: {0}", Encoding.UTF8.GetString(body));
+            return new MemoryStream(body, false);
+        }
+
+        /// <summary>
+        /// Sets the length of a body (the rest of a seekable stream) or, for a stream of unknown
+        /// length, sends it chunked; HTTP/1.0 knows no chunks, so there it is read into memory first.
+        /// </summary>
+        private Stream PrepareBody(HttpWebRequest request, Stream body, string contentType)
+        {
+            request.ContentType = contentType;
+            if (!body.CanSeek && settings.ForceHTTP10)
+            {
+                var buffer = new MemoryStream();
+                body.CopyTo(buffer);
+                buffer.Position = 0;
+                body = buffer;
+            }
+            if (body.CanSeek)
+                request.ContentLength = body.Length - body.Position;
+            else
+                request.SendChunked = true;
+            return body;
         }
 
         private HttpWebRequest CreateRequest(string method, string uri, List<Parameter> url)
@@ -318,7 +338,6 @@ namespace ZenneNor.Public.Ajax
             request.Method = method;
             request.AllowAutoRedirect = false;
             request.CookieContainer = cookies;
-            request.ServicePoint.Expect100Continue = false;
             if (!String.IsNullOrEmpty(settings.ClientName))
                 request.UserAgent = settings.ClientName + (String.IsNullOrEmpty(settings.ClientVersion) ? String.Empty : "/" + settings.ClientVersion);
             if (settings.Timeout > 0)
@@ -329,16 +348,11 @@ namespace ZenneNor.Public.Ajax
                 request.ProtocolVersion = HttpVersion.Version10;
             if (settings.Proxy != null)
                 request.Proxy = settings.Proxy;
+            request.ServicePoint.Expect100Continue = false;
             if (settings.BypassInvalidCertificates)
                 request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
             Logger.Verbose("{0} {1}", method, uri);
             return request;
-        }
-
-        private void LogBody(byte[] body)
-        {
-            if (settings.LogPostData && body != null)
-                Logger.Verbose("Request body: {0}", Encoding.UTF8.GetString(body));
         }
 
         private void Register(HttpWebRequest request, bool add)
@@ -352,18 +366,16 @@ namespace ZenneNor.Public.Ajax
             }
         }
 
-        private Answer Send(CallState state, HttpWebRequest request, byte[] body, string contentType)
+        private Answer Send(CallState state, HttpWebRequest request, Stream body, string contentType)
         {
             Register(request, true);
             try
             {
                 if (body != null)
                 {
-                    LogBody(body);
-                    request.ContentType = contentType;
-                    request.ContentLength = body.Length;
+                    body = PrepareBody(request, body, contentType);
                     using (Stream stream = request.GetRequestStream())
-                        stream.Write(body, 0, body.Length);
+                        body.CopyTo(stream);
                 }
                 else if (request.Method != "GET")
                 {
@@ -388,7 +400,7 @@ namespace ZenneNor.Public.Ajax
             }
         }
 
-        private async Task<Answer> SendAsync(CallState state, HttpWebRequest request, byte[] body, string contentType, CancellationToken ct)
+        private async Task<Answer> SendAsync(CallState state, HttpWebRequest request, Stream body, string contentType, CancellationToken ct)
         {
             Register(request, true);
             using (var timeout = CancellationTokenSource.CreateLinkedTokenSource(ct))
@@ -401,11 +413,9 @@ namespace ZenneNor.Public.Ajax
                     {
                         if (body != null)
                         {
-                            LogBody(body);
-                            request.ContentType = contentType;
-                            request.ContentLength = body.Length;
+                            body = PrepareBody(request, body, contentType);
                             using (Stream stream = await request.GetRequestStreamAsync().ConfigureAwait(false))
-                                await stream.WriteAsync(body, 0, body.Length, timeout.Token).ConfigureAwait(false);
+                                await body.CopyToAsync(stream, 81920, timeout.Token).ConfigureAwait(false);
                         }
                         else if (request.Method != "GET")
                         {
@@ -474,11 +484,12 @@ namespace ZenneNor.Public.Ajax
             }
         }
 
-        private async Task<string> ReadStringAsync(Task<Answer> sent)
+        private async Task<string> ReadStringAsync(Task<Answer> sent, CancellationToken ct)
         {
             Answer answer = await sent.ConfigureAwait(false);
             try
             {
+                using (ct.Register(answer.Request.Abort))
                 using (answer.Response)
                 using (var reader = new StreamReader(answer.Response.GetResponseStream(), AnswerEncoding(answer.Response)))
                 {
@@ -521,6 +532,13 @@ namespace ZenneNor.Public.Ajax
             {
                 Register(answer.Request, false);
             }
+        }
+
+        private async Task<byte[]> ReadBytesAsync(Task<Answer> sent, CancellationToken ct)
+        {
+            var output = new MemoryStream();
+            await ReadIntoAsync(sent, output, ct).ConfigureAwait(false);
+            return output.ToArray();
         }
 
         private async Task<long> ReadIntoAsync(Task<Answer> sent, Stream output, CancellationToken ct)

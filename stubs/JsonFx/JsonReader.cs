@@ -175,7 +175,7 @@ namespace JsonFx.Json
                         return (decimal)(BigInteger)raw;
                     long number = Convert.ToInt64(raw, CultureInfo.InvariantCulture);
                     if (number >= Int32.MinValue && number <= Int32.MaxValue)
-                        return number;
+                        return (int)number;
                     return number;
                 case JTokenType.Null:
                 case JTokenType.Undefined:

@@ -193,7 +193,7 @@ namespace ZenneNor.Public.Ajax.Mail
         /// <summary>
         /// Recipients with hidden copies
         /// </summary>
-        [JsonName("bcc"), DefaultValue(null), OXColumnID(603)]
+        [JsonName("bcc"), DefaultValue(null), OXColumnID(606)]
         public string[][] Bcc
         {
             get
