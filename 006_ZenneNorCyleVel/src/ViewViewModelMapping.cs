@@ -19,18 +19,19 @@ namespace ZenneNor.CyleVel
         /// <summary>
         /// Keys are exact view model types, so a subclass of a listed model does not match its
         /// parent's entry. Each new screen needs its own pair here, and a duplicate key makes the
-        /// initializer throw when the class is constructed.
+        /// initializer throw when the class is constructed. Only windows with a parameterless
+        /// constructor are listed (CreateViewService builds them); the others are built with new.
         /// </summary>
         private readonly Dictionary<Type, Type> mapping = new Dictionary<Type, Type>()
         {
-            {typeof(TrayViewModel)                    , typeof(TrayWindow)},
-            {typeof(PreferencesViewModel)             , typeof(PreferencesWindow)},
+            {typeof(TrayWindowViewModel)              , typeof(TrayWindow)},
+            {typeof(PreferencesWindowViewModel)       , typeof(PreferencesWindow)},
             {typeof(OverviewViewModel)                , typeof(OverviewControl)},
             {typeof(UpdatePasswordDialogViewModel)    , typeof(UpdatePasswordDialogWindow)},
-            {typeof(SharingSettingsViewModel)         , typeof(SharingSettingsWindow)},
-            {typeof(SelectFolderToSynchronizeViewModel), typeof(SelectFolderToSynchronizeWindow)},
-            {typeof(SelectAccountViewModel)           , typeof(SelectAccountWindow)},
-            {typeof(DummyViewModel)                   , typeof(DummyWindow)},
+            {typeof(RequestHistoryViewModel)          , typeof(RequestHistoryWindow)},
+            {typeof(UI.ViewModel.ErrorViewModel)      , typeof(ErrorWindow)},
+            {typeof(FileFiltersViewModel)             , typeof(FileFiltersView)},
+            {typeof(CreateFileFilterViewModel)        , typeof(CreateFileFilterWindow)},
 
             {typeof(WizardViewModel)                  , typeof(Wizard)},
             {typeof(FinishedViewModel)                , typeof(FinishedPage)},
@@ -39,7 +40,7 @@ namespace ZenneNor.CyleVel
             {typeof(CompleteLoginDataViewModel)       , typeof(CompleteLoginDataPage)},
             {typeof(CredentialCheckViewModel)         , typeof(CredentialCheckPage)},
             {typeof(ProxyViewModel)                   , typeof(ProxyWindow)},
-            {typeof(ErrorViewModel)                   , typeof(ErrorPage)},
+            {typeof(UI.ViewModel.Wizard.ErrorViewModel), typeof(ErrorPage)},
         };
 
         public Type GetViewTypeFromViewModel(Type viewModelType)

@@ -1,7 +1,6 @@
 using System.Windows.Markup;
 using ZenneNor.CyleVel.IoC;
 using ZenneNor.Public;
-using ZenneNor.Public.Parsers;
 
 namespace ZenneNor.CyleVel.Configuration
 {

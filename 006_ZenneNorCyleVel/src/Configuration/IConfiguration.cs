@@ -51,6 +51,11 @@ namespace ZenneNor.CyleVel.Configuration
         #region Location Settings
 
         /// <summary>
+        /// Gets the server address of the standard account (the hardcoded server url if there is none)
+        /// </summary>
+        string Server { get; }
+
+        /// <summary>
         /// Gets the base install dir for CyleVel
         /// </summary>
         string InstallDir { get; }
@@ -121,6 +126,17 @@ namespace ZenneNor.CyleVel.Configuration
         /// <param name="account">Account to be associated with the new selection</param>
         /// <param name="newFolderMappings">The new selection to replace the old ones</param>
         List<FolderMapping> ConsolidateFolderMappingsAfterNewSelection(Account account, List<FolderMapping> newFolderMappings);
+
+        /// <summary>
+        /// Adds folder mappings to the account their LinkID names (to the flat list if there is no such account)
+        /// </summary>
+        /// <param name="mappings">FolderMappings to be added</param>
+        void AddFolderMappings(params FolderMapping[] mappings);
+
+        /// <summary>
+        /// Retrieve the main folder mapping (the first one) of every account
+        /// </summary>
+        List<FolderMapping> GetMainFolderMappings();
 
         #endregion
 

@@ -37,7 +37,7 @@ namespace ZenneNor.CyleVel.Configuration
                 {
                     List<string> uniqueFolderIds = registryConfiguration.GetFolderMappings(false).Select(x => x.LinkID).Distinct().ToList();
 
-                    Logger.Verbose("Found {0} unique foldermapping id(s)");
+                    Logger.Verbose("Found {0} unique foldermapping id(s)", uniqueFolderIds.Count);
 
                     if (uniqueFolderIds.Count == 0)
                     {

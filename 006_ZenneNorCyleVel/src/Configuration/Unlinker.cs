@@ -163,7 +163,7 @@ namespace ZenneNor.CyleVel.Configuration
                         unitOfWork.CyleVelDirectoryMetaDataJumpActionRepository.DeleteAll();
                         unitOfWork.CyleVelFileRepository.DeleteAll();
                         unitOfWork.CyleVelFileMetadataRepository.DeleteAll();
-                        unitOfWork.CyleVelDirectoryMetaDataJumpActionRepository.DeleteAll();
+                        unitOfWork.CyleVelFileMetaDataJumpRepository.DeleteAll();
 
                         unitOfWork.SaveChanges("Unlink");
                     }

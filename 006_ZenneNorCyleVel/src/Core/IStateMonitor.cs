@@ -55,7 +55,12 @@ namespace ZenneNor.CyleVel.Core
 		/// <summary>
 		/// Indicates that CyleVel is an error where synchronizing is not possible anymore
 		/// </summary>
-		Error
+		Error,
+
+		/// <summary>
+		/// Indicates that a local synchronized folder cannot be accessed, so the settings cannot be edited
+		/// </summary>
+		FolderNotAccessible
 
 	}
 	#endregion

@@ -102,9 +102,9 @@ namespace ZenneNor.CyleVel.IoC
         public bool SingletonLifeCycle { get; set; }
         public object[] Arguments { get; set; }
 
-        public static IoCContract Create<TContract, TImplementation>(bool singletonLifeCycle = false, params object[] arguments) where TImplementation : TContract
+        public static IoCContract Create<TContract, TImplementation>(bool isSingleton = false, params object[] arguments) where TImplementation : TContract
         {
-            return new IoCContract(typeof (TContract), typeof (TImplementation), singletonLifeCycle)
+            return new IoCContract(typeof (TContract), typeof (TImplementation), isSingleton)
                        {Arguments = arguments};
         }
     }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Alphaleonis.Win32.Filesystem;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Win32;
+using ZenneNor.CyleVel.Configuration;
+using ZenneNor.CyleVel.Core.FileSystem;
 
 namespace ZenneNor.CyleVel.Logging
 {
@@ -92,7 +94,7 @@ namespace ZenneNor.CyleVel.Logging
         }
 
         /// <summary>
-        /// Deletes old log files in the installation directory
+        /// Deletes old log files in the application directory
         /// </summary>
         /// <param name="days">
         /// Log files that are older than the number of days should be deleted
@@ -105,11 +107,12 @@ namespace ZenneNor.CyleVel.Logging
 
                 if (key != null)
                 {
-                    var installdir = key.GetValue("InstallDir", null).ToString();
-                    if (!string.IsNullOrEmpty(installdir))
+                    // the log files are written to the application directory (LoggingInitialiser)
+                    var logDir = new LocalApplicationDirectory(new RegistryConfiguration(new DPCrypt())).ApplicationDirectory;
+                    if (!string.IsNullOrEmpty(logDir))
                     {
-                        var di = new DirectoryInfo(installdir);
-                        if (Directory.Exists(installdir))
+                        var di = new DirectoryInfo(logDir);
+                        if (Directory.Exists(logDir))
                         {
                             foreach (var file in di.GetFiles("*.log"))
                             {

@@ -200,7 +200,7 @@ namespace ZenneNor.CyleVel.Update
             try
             {
                 if (IsAutoUpdateEnabled 
-                    && (!checkForAutoUpdate || IocContainer.Get<Configuration.IConfiguration>().UpdateMode == UpdateModeOption.Install))
+                    && (!checkForAutoUpdate || IocContainer.Get<Configuration.IConfiguration>().UpdateMode == Configuration.UpdateMode.Automatic))
                 {
                     if (updateStrategy == null || updateStrategy.ShouldUpdate(folderMapping))
                     {

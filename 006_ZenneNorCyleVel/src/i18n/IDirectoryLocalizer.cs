@@ -2,7 +2,6 @@
  * Localizes directories, either one local path or the folders of whole accounts.
  */
 using ZenneNor.CyleVel.Core.FileSystem;
-using ZenneNor.CyleVel.Core.Logging;
 
 namespace ZenneNor.CyleVel.i18n
 {

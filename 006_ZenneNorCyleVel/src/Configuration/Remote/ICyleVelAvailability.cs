@@ -1,7 +1,6 @@
 namespace ZenneNor.CyleVel.Configuration.Remote
 {
 	using ZenneNor.Public.Ajax;
-	using ZenneNor.Public.Client.UPS;
 	using ZenneNor.CyleVel.Core.FileSystem;
 
 	public interface ICyleVelAvailability

@@ -4,19 +4,10 @@ using System;
 using System.Collections.Generic;
 using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Configuration.Remote;
-using ZenneNor.CyleVel.Core.Crypto;
-using ZenneNor.CyleVel.Core.Database;
-using ZenneNor.CyleVel.Core.Database.Model;
 using ZenneNor.CyleVel.Core.Error.ErrorHandling;
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.FileTransfer;
 using ZenneNor.CyleVel.Core.Requests;
-using ZenneNor.CyleVel.Core.Requests.RequestModel;
-using ZenneNor.CyleVel.DataAccess;
-using ZenneNor.CyleVel.DataAccess.Rest;
-using ZenneNor.CyleVel.DataAccess.Rest.Data.Response;
-using ZenneNor.CyleVel.DataAccess.Web;
-using ZenneNor.CyleVel.DataAccess.Web.DataAccess;
 using ZenneNor.CyleVel.Update;
 
 #endregion

@@ -118,7 +118,7 @@ namespace ZenneNor.CyleVel.Core.Error
 
                 using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
                 {
-                    var httpErrors = unitOfWork.CyleVelSynchronizationErrorRepository.GetAllHttpProtocolErrorsForAccount(DirectoryManager.Instance.StandardAccount.Id);
+                    var httpErrors = unitOfWork.CyleVelSynchronizationErrorRepository.GetAllHttpProtocolErrorsForAccount(e.Account.Id);
                     CyleVelSynchronizationErrorResolver.Resolve(httpErrors.ToArray());
                 }
 

@@ -46,6 +46,10 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 
 		public List<FolderMapping> Folders { get; private set; }
 		public List<FolderMapping> ActiveFolders { get; private set; }
+		/// <summary>
+		/// The main folder mapping (root folder) of each profile.
+		/// </summary>
+		public List<FolderMapping> MainFolders => Folders.Where(x => x.IsMainFolderMappingOfProfile).ToList();
 		public List<Account> Accounts { get; private set; }
 		public Account StandardAccount { get; private set; }
 
@@ -592,7 +596,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 									CaseSensitive = true,
 									Name = file.Name,
 									Path = LocalPathToRemotePath(rootFolderMapping, directory.DirectoryName),
-									Type = PatternType.User
+									Type = PatternType.Exact
 								});
 								
 								if (String.IsNullOrEmpty(newFile.Checksum)) continue;

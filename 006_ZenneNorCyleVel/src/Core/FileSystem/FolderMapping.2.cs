@@ -10,7 +10,7 @@ using ZenneNor.CyleVel.Core.Authentication;
 
 namespace ZenneNor.CyleVel.Core.FileSystem
 {
-    public class FolderMapping
+    public partial class FolderMapping
     {
         public delegate void EventDelegate();
 
@@ -154,8 +154,6 @@ namespace ZenneNor.CyleVel.Core.FileSystem
         public string RemoteServer { get; set; }
 
         public string RemoteFolderId { get; set; }
-
-        public string RemoteFolderName { get; set; }
 
         [System.Obsolete("Please use Account instead")]
         public bool IsPaused

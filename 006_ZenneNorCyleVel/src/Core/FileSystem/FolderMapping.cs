@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using ZenneNor.CyleVel.Annotations;
 
 namespace ZenneNor.CyleVel.Core.FileSystem
 {
-    public class FolderMapping : INotifyPropertyChanged
+    public partial class FolderMapping : INotifyPropertyChanged
     {
         #region Members
 
@@ -16,8 +17,8 @@ namespace ZenneNor.CyleVel.Core.FileSystem
         public FolderMapping(string id, Account account, string linkID, string remoteFolderId, string remoteFolderName, string localName, string localFolderPath)
         {
             Id = id;
-            Account = account;
-            LinkID = linkID;
+            // Account is found through LinkID (FolderMapping.2.cs).
+            LinkID = linkID ?? account?.Id;
             RemoteFolderId = remoteFolderId;
             RemoteFolderName = remoteFolderName;
             LocalName = localName;
@@ -27,21 +28,6 @@ namespace ZenneNor.CyleVel.Core.FileSystem
         }
 
         public FolderMapping() {}
-
-        /// <summary>
-        /// The uniquer identifier for the FolderMapping
-        /// </summary>
-        public string Id { get; set; }
-
-        /// <summary>
-        /// The local parent folder path
-        /// </summary>
-        public string LocalFolderPath { get; set; }
-
-        /// <summary>
-        /// The corresponding id of the remote folder
-        /// </summary>
-        public string RemoteFolderId { get; set; }
 
         /// <summary>
         /// The corresponding name of the remote folder
@@ -65,11 +51,6 @@ namespace ZenneNor.CyleVel.Core.FileSystem
         public string LocalName { get; set; }
 
         /// <summary>
-        /// The id of other folder mapping (of normal customer) for root folder case (as on premise customer don't have My files folder)
-        /// </summary>
-        public string LinkID { get; set; }
-
-        /// <summary>
         /// List of selected selective sync folder, if empty sync all
         /// </summary>
         public List<SelectiveSyncFolder> SelectiveSync { get; set; }
@@ -88,8 +69,6 @@ namespace ZenneNor.CyleVel.Core.FileSystem
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
-
-        public Account Account { get; set; }
 
         [NotifyPropertyChangedInvocator]
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)

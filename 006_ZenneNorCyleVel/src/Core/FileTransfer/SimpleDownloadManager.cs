@@ -21,7 +21,7 @@ using ZetaLongPaths.Native;
 
 namespace ZenneNor.CyleVel.Core.FileTransfer
 {
-    public class SimpleDownloadManager : IDownloadManager, ITransferSpeedMeasure
+    public class SimpleDownloadManager : IDownloadManager, ITransferSpeedMeasure, IFileTransferCompletedHandler
     {
         private const uint DOWNLOAD_CHUNK_SIZE = 716800;
         private const uint DOWNLOAD_CHUNK_MAXSIZE = 52428800;
@@ -99,7 +99,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer
                 using (SafeFileHandle handle = ZlpIOHelper.CreateFileHandle(download.TemporaryDownloadDestination, CreationDisposition.OpenAlways, (ZetaLongPaths.Native.FileAccess)4, (ZetaLongPaths.Native.FileShare)2))
                 using (System.IO.FileStream stream = new System.IO.FileStream(handle, System.IO.FileAccess.ReadWrite))
                 {
-                    DriveDownloadRequest request = new DriveDownloadRequest(stream, download.RootFolder.RemoteFolderId, download.RemoteDirectoryPath, new FileVersion(download.RemoteFileName, download.Checksum), download.Offset, length, FilesColumns.All);
+                    DriveDownloadRequest request = new DriveDownloadRequest(stream, download.RootFolder.RemoteFolderId, download.RemoteDirectoryPath, new FileVersion(download.RemoteFileName, download.Checksum), download.Offset, length);
                     stream.Seek(download.Offset, System.IO.SeekOrigin.Current);
 
                     if (RemoteSettingsCache.GetSettings(download.RootFolder.Account).SupportedApiVersion > new Version("1.0.0.0"))
@@ -317,6 +317,20 @@ namespace ZenneNor.CyleVel.Core.FileTransfer
 
             if (!Alphaleonis.Win32.Filesystem.File.Exists(fullDestination))
                 throw new System.IO.FileNotFoundException(string.Format("File {0} could not be created", fullDestination));
+        }
+
+        /// <summary>
+        /// Moves a completed regular download into place; virtual files have no data to move.
+        /// </summary>
+        bool IFileTransferCompletedHandler.FileTransferCompleted(CyleVelDownloadItem download, string fullDestination)
+        {
+            if (download.Virtual)
+            {
+                return false;
+            }
+
+            FileTransferCompletedHandler(download, fullDestination);
+            return true;
         }
 
         private DownloadFinished FinishDownload(CyleVelDownloadItem download, string fullDestination)

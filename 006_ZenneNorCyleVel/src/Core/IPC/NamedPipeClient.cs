@@ -16,7 +16,7 @@ namespace ZenneNor.CyleVel.Core.IPC
       try
       {
         await Task.Run((Action) (() => pipeClient.Connect(5000)));
-        new StreamString((PipeStream) pipeClient).WriteString(command, (PipeStream) pipeClient);
+        new StreamString((PipeStream) pipeClient).WriteString(command, pipeClient);
         pipeClient.Close();
       }
       catch (Exception ex)

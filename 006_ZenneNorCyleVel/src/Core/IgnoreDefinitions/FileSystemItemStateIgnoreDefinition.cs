@@ -29,7 +29,7 @@ namespace ZenneNor.CyleVel.Core.IgnoreDefinitions {
                     CaseSensitive = true,
                     Name = fileInfo.Name,
                     Path = DirectoryManager.Instance.LocalPathToRemotePath(rootFolder, fileInfo.DirectoryName),
-                    Type = PatternType.Pattern
+                    Type = PatternType.Exact
                 };
 
                 return pattern;
@@ -49,7 +49,7 @@ namespace ZenneNor.CyleVel.Core.IgnoreDefinitions {
                 var pattern = new DirectoryPattern {
                     CaseSensitive = true,
                     Path = DirectoryManager.Instance.LocalPathToRemotePath(rootFolder, path),
-                    Type = PatternType.Pattern
+                    Type = PatternType.Exact
                 };
 
                 return pattern;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ZenneNor.CyleVel.Core.Authentication;
 using ZenneNor.CyleVel.Core.FileSystem;
-using ZenneNor.CyleVel.Core.Logging;
 using ZenneNor.CyleVel.Core.RemoteSettings;
 using ZenneNor.CyleVel.IoC;
 using ZenneNor.Public;

@@ -93,7 +93,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                 if (resultingRequests.Any()) 
                 {
                     requestAdded = true;
-                    Execute(resultingRequests.OptimizeGroup().ToArray());
+                    Execute(resultingRequests.Optimize().ToArray());
                 }
 
                 return requestAdded;

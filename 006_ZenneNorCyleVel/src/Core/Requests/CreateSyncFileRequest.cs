@@ -1,5 +1,4 @@
 using ZenneNor.CyleVel.Core.FileSystem;
-using ZenneNor.CyleVel.Core.FileSystem.FolderFilter;
 using ZenneNor.Public.Ajax.Drive;
 
 namespace ZenneNor.CyleVel.Core.Requests

@@ -1,5 +1,4 @@
 using ZenneNor.Public.Ajax.Drive;
-using ZenneNor.Public.Ajax.Drive.Response;
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.Util.DateTime;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Alphaleonis.Win32.Filesystem;
-using ZenneNor.Public.Ajax.Drive.Response;
 using ZenneNor.CyleVel.Core.ActivityLog;
 using ZenneNor.CyleVel.Core.Error;
 using ZenneNor.CyleVel.Core.Error.Exceptions;

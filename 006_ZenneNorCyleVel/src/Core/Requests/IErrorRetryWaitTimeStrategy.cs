@@ -1,7 +1,6 @@
 /*
  * Maps a retry attempt number to the interval to wait before retrying.
  */
-using ZenneNor.CyleVel.Utilities;
 
 namespace ZenneNor.CyleVel.Core.Requests
 {

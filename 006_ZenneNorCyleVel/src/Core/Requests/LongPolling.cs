@@ -233,7 +233,7 @@ namespace ZenneNor.CyleVel.Core.Requests
 
                         if (error != null && matchingRule != null)
                         {
-                            IocContainer.Get<DefaultErrorManager>()
+                            IocContainer.Get<IErrorManager>()
                                 .AddError(
                                     error,
                                     matchingRule?.MatchValue.ToString() != "408",
@@ -241,7 +241,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                         }
                         else
                         {
-                            IocContainer.Get<DefaultErrorManager>()
+                            IocContainer.Get<IErrorManager>()
                                 .AddError(error, true, true);
                         }
 

@@ -4,8 +4,6 @@ using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.FileSystem.Checksum;
 using ZenneNor.CyleVel.Core.FileSystem.Watching;
-using ZenneNor.CyleVel.Core.SynchronizationManager;
-using ZenneNor.CyleVel.Core.SynchronizationManager.Requests;
 using ZenneNor.CyleVel.Core.Util.Folders;
 using ZenneNor.CyleVel.DAL;
 using ZenneNor.CyleVel.i18n;

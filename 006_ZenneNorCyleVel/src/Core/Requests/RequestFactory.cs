@@ -5,7 +5,6 @@ using System.Reflection;
 using Alphaleonis.Win32.Filesystem;
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.IgnoreDefinitions;
-using ZenneNor.CyleVel.Core.RemoteMonitor;
 using ZenneNor.CyleVel.Core.Util.Folders;
 using ZenneNor.CyleVel.IoC;
 using ZenneNor.CyleVel.Logging.DotDriveLogging;
@@ -117,11 +116,11 @@ namespace ZenneNor.CyleVel.Core.Requests
                             List<IRequest> directoryRequest = new List<IRequest>();
 
                             directoryRequest.Add(new AcknowledgeDirectoryCreatedRequest(rootFolder,
-                                new AcknowledgeDirectoryCreatedRequest.AcknowledgeDirectoryCreatedData
+                                new[] { new AcknowledgeDirectoryCreatedRequest.AcknowledgeDirectoryCreatedData
                                 {
                                     RemoteDirectoryPath = acknowledgedDirectory.Path,
                                     AcknowledgedChecksum = acknowledgedDirectory.Checksum
-                                }));
+                                } }));
 
                             return FilterIgnored(directoryRequest);
                         }
@@ -133,12 +132,12 @@ namespace ZenneNor.CyleVel.Core.Requests
                         List<IRequest> request = new List<IRequest>();
 
                         request.Add(new AcknowledgeFileCreatedRequest(rootFolder,
-                            new AcknowledgeFileCreatedRequest.AcknowledgeFileCreatedData
+                            new[] { new AcknowledgeFileCreatedRequest.AcknowledgeFileCreatedData
                             {
                                 RemoteDirectoryPath = action.Path,
                                 RemoteFileName = acknowledgedFile.Name,
                                 AcknowledgedChecksum = acknowledgedFile.Checksum
-                            }));
+                            } }));
 
                         return FilterIgnored(request);
                     }
@@ -197,11 +196,11 @@ namespace ZenneNor.CyleVel.Core.Requests
                         List<IRequest> request = new List<IRequest>();
 
                         request.Add(new AcknowledgeFileDeletedRequest(rootFolder,
-                            new AcknowledgeFileDeletedRequest.AcknowledgeFileDeltedData
+                            new[] { new AcknowledgeFileDeletedRequest.AcknowledgeFileDeltedData
                             {
                                 RemoteDirectoryPath = action.Path,
                                 RemoteFilename = removedFile.Name,
-                            }));
+                            } }));
 
                         return FilterIgnored(request);
                     }
@@ -323,12 +322,12 @@ namespace ZenneNor.CyleVel.Core.Requests
                     List<IRequest> removeFileRequest = new List<IRequest>();
 
                     removeFileRequest.Add(new RemoveFileRequest(rootFolder,
-                        new RemoveFileRequest.RemoveFileRequestData
+                        new[] { new RemoveFileRequest.RemoveFileRequestData
                         {
                             RemotePath = action.Path,
                             AcknowledgedChecksum = removedFileVersion.Checksum,
                             FileName = removedFileVersion.Name
-                        }));
+                        } }));
 
                     return FilterIgnored(removeFileRequest);
 

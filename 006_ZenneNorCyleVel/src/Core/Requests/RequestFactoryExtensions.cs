@@ -74,7 +74,12 @@ namespace ZenneNor.CyleVel.Core.Requests
             return Optimize(resultingRequests);
         }
 
-        private static IEnumerable<IRequest> Optimize(IEnumerable<IRequest> resultingRequests)
+        /// <summary>
+        ///     Optimizes the requests: each run of requests of one type is summarized as one group.
+        /// </summary>
+        /// <param name="resultingRequests">The requests.</param>
+        /// <returns></returns>
+        public static IEnumerable<IRequest> Optimize(this IEnumerable<IRequest> resultingRequests)
         {
             var allRequests = new List<IRequest>(resultingRequests);
             var optimizedRequests = new List<IRequest>();

@@ -2,8 +2,6 @@ using Alphaleonis.Win32.Filesystem;
 using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.FileSystem.Watching;
-using ZenneNor.CyleVel.Core.SynchronizationManager;
-using ZenneNor.CyleVel.Core.SynchronizationManager.Configuration;
 using ZenneNor.CyleVel.Core.Util.Folders;
 using ZenneNor.CyleVel.DAL;
 using ZenneNor.CyleVel.i18n;

@@ -10,5 +10,10 @@ namespace ZenneNor.CyleVel.Core.Requests {
             get;
             set;
         }
+
+        public FolderMapping RootFolderMapping {
+            get;
+            set;
+        }
     }
 }

@@ -4,14 +4,11 @@ using System.Linq;
 using Alphaleonis.Win32;
 using Alphaleonis.Win32.Filesystem;
 using ZenneNor.CyleVel.Configuration;
-using ZenneNor.CyleVel.Context;
 using ZenneNor.CyleVel.Core.Authentication;
 using ZenneNor.CyleVel.Core.Error;
 using ZenneNor.CyleVel.Core.Error.Exceptions;
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.FileSystem.Checksum;
-using ZenneNor.CyleVel.Core.FileSystem.Notifications;
-using ZenneNor.CyleVel.Core.FileSystem.Query;
 using ZenneNor.CyleVel.Core.FileSystem.Util;
 using ZenneNor.CyleVel.Core.IgnoreDefinitions;
 using ZenneNor.CyleVel.Core.RemoteSettings;
@@ -19,8 +16,6 @@ using ZenneNor.CyleVel.Core.SimulateDefinitions;
 using ZenneNor.CyleVel.DAL;
 using ZenneNor.CyleVel.IoC;
 using ZenneNor.CyleVel.Logging;
-using ZenneNor.CyleVel.OX;
-using ZenneNor.CyleVel.Ui.TaskbarIconUpdater;
 using ZenneNor.Public.Ajax.Drive;
 
 namespace ZenneNor.CyleVel.Core.Requests

@@ -96,11 +96,11 @@ namespace ZenneNor.CyleVel.Core.Requests
                 };
 
                 var fullPathPattern = new DriveApi.FilePattern { Path = "/.drive" };
-                ((DriveApi.PatternBase)fullPathPattern).Type = DriveApi.PatternType.FullPath;
+                ((DriveApi.PatternBase)fullPathPattern).Type = DriveApi.PatternType.Exact;
                 driveRequest.FileExclusions.Add(fullPathPattern);
 
                 var startsWithPattern = new DriveApi.FilePattern { Path = "/.drive*" };
-                ((DriveApi.PatternBase)startsWithPattern).Type = DriveApi.PatternType.StartsWith;
+                ((DriveApi.PatternBase)startsWithPattern).Type = DriveApi.PatternType.Glob;
                 driveRequest.FileExclusions.Add(startsWithPattern);
 
                 var executor = IocContainer.Get<IConnectionManager>().GetExecutor(RootFolder.Account, true);

@@ -68,7 +68,7 @@ namespace ZenneNor.CyleVel.Core.Requests
             }
 
             request.DirectoryExclusions?.Add(new DirectoryPattern { Path = @"/.drive", Type = PatternType.Exact });
-            request.DirectoryExclusions?.Add(new DirectoryPattern { Path = @"/.drive*", Type = PatternType.Start });
+            request.DirectoryExclusions?.Add(new DirectoryPattern { Path = @"/.drive*", Type = PatternType.Glob });
 
             var executor = IocContainer.Get<ZenneNor.CyleVel.Core.Authentication.IConnectionManager>().GetExecutor(RootFolder.Account, true);
             var requestResponse = request.GetResponse(executor);

@@ -55,5 +55,10 @@ namespace ZenneNor.CyleVel.Core.Requests
         }
 
         public bool Optimized { get; set; }
+
+        /// <summary>
+        /// The root folder of the first upload, else of the first download.
+        /// </summary>
+        public FolderMapping RootFolder => uploads.Count > 0 ? uploads[0].RootFolder : downloads.Count > 0 ? downloads[0].RootFolder : null;
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using ZenneNor.Logging;
-
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.FileTransfer;
 using ZenneNor.CyleVel.IoC;

@@ -13,9 +13,9 @@ namespace ZenneNor.CyleVel.Core.Requests
         public UploadMultipleFilesRequest(FolderMapping rootFolder, IEnumerable<UploadFileRequest.UploadFileData> uploadFileData)
         {
             this.RootFolder = rootFolder;
-            foreach (var uploadFileData in uploadFileData)
+            foreach (var uploadData in uploadFileData)
             {
-                this.uploadRequests.Add(new UploadFileRequest(this.RootFolder, uploadFileData));
+                this.uploadRequests.Add(new UploadFileRequest(this.RootFolder, uploadData));
             }
         }
 

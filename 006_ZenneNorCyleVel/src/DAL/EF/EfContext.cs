@@ -7,6 +7,7 @@ using CyleVelSynchronizationErrorData = ZenneNor.CyleVel.Core.Error.CyleVelSynch
 
 namespace ZenneNor.CyleVel.DAL.EF
 {
+    [DbConfigurationType(typeof(SqLiteDbConfiguration))]
     public class EfContext : DbContext
     {
         public EfContext()

@@ -63,5 +63,18 @@ namespace ZenneNor.CyleVel.UI.Theming
         string AppImageString { get; }
         ImageSource PreferencesActivityLogFolderIcon { get; }
         ImageSource PreferencesActivityLogFileIcon { get; }
+        ImageSource PreferencesSyncAdd { get; }
+        ImageSource PreferencesSyncDialogFolderCyleVel { get; }
+        ImageSource PreferencesSyncDialogFolderLocal { get; }
+        ImageSource PreferencesSyncDialogStatusOn { get; }
+        ImageSource PreferencesSyncDialogStatusOff { get; }
+        ImageSource PreferencesSyncDialogueStartAnimated { get; }
+        ImageSource PreferencesSyncDialogueStopAnimated { get; }
+        ImageSource PreferencesSyncTabProxy { get; }
+        ImageSource PreferencesSyncTabProxySelect { get; }
+        ImageSource PreferencesSyncTabSyncOption { get; }
+        ImageSource PreferencesSyncTabSyncOptionSelect { get; }
+        ImageSource WizardIconFolder { get; }
+        ImageSource WizardLogo { get; }
     }
 }

@@ -23,13 +23,14 @@ namespace ZenneNor.CyleVel.UI.View
 
             DataContext = new CreateKeysViewModel(executor, account);
             ((CreateKeysViewModel) DataContext).RequestClosing += OnRequestClosing;
+            // Closing the window any way stops a key creation that is still running.
+            Closing += (sender, e) => ((CreateKeysViewModel) DataContext).ClosingCommand.Execute(null);
         }
 
         private void OnRequestClosing(object sender, System.EventArgs e)
         {
-            // The cast needs RequestClosing to carry DialogResultEventArgs; plain EventArgs would
-            // throw InvalidCastException.
-            DialogResult = ((DialogResultEventArgs) e).DialogResult;
+            // The inherited close command carries plain EventArgs, which give no result.
+            DialogResult = (e as DialogResultEventArgs)?.DialogResult;
             Close();
         }
 

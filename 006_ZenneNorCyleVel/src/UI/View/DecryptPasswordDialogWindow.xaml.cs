@@ -2,10 +2,8 @@
  * Password prompt for a single file path: the path goes to the view model, and the window closes
  * whenever that view model raises RequestClosing.
  */
-using System.Runtime.Remoting.Messaging;
 using System.Windows;
 using ZenneNor.CyleVel.Core.FileSystem;
-using ZenneNor.CyleVel.Core.Settings;
 using ZenneNor.CyleVel.UI.ViewModel;
 
 namespace ZenneNor.CyleVel.UI.View

@@ -28,7 +28,7 @@ namespace ZenneNor.CyleVel.UI.View
 
         private void OnRequestClosing(object sender, EventArgs e)
         {
-            DialogResult = ((DialogResultEventArgs) e).DialogResult;
+            DialogResult = (e as DialogResultEventArgs)?.DialogResult;
             Close();
         }
 

@@ -34,9 +34,8 @@ namespace ZenneNor.CyleVel.UI.View
 
         private void MultiFactorWindow_Request_Closing(object sender, System.EventArgs e)
         {
-            // Throws InvalidCastException if the event carries plain EventArgs instead of
-            // DialogResultEventArgs.
-            DialogResult = ((DialogResultEventArgs) e).DialogResult;
+            // The inherited close command carries plain EventArgs, which give no result.
+            DialogResult = (e as DialogResultEventArgs)?.DialogResult;
             Close();
         }
     }

@@ -24,7 +24,7 @@ namespace ZenneNor.CyleVel.UI.View
 
         private void OnRequestClosing(object sender, System.EventArgs e)
         {
-            DialogResult = ((DialogResultEventArgs) e).DialogResult;
+            DialogResult = (e as DialogResultEventArgs)?.DialogResult;
             Close();
         }
 

@@ -25,7 +25,7 @@ namespace ZenneNor.CyleVel.UI.View
 
         private void QuotaExceededWindow_RequestClosing(object sender, System.EventArgs e)
         {
-            DialogResult = ((DialogResultEventArgs) e).DialogResult;
+            DialogResult = (e as DialogResultEventArgs)?.DialogResult;
             Close();
         }
 

@@ -21,11 +21,13 @@ namespace ZenneNor.CyleVel.UI.View
             InitializeComponent();
 
             ((ReEnterPasswordDialogViewModel) DataContext).RequestClosing += ReEnterPasswordDialog_RequestClosing;
+            // The view model reads the account's server and user name once the window is loaded.
+            Loaded += (sender, e) => ((ReEnterPasswordDialogViewModel) DataContext).WindowLoaded.Execute(null);
         }
 
         private void ReEnterPasswordDialog_RequestClosing(object sender, EventArgs e)
         {
-            DialogResult = ((DialogResultEventArgs) e).DialogResult;
+            DialogResult = (e as DialogResultEventArgs)?.DialogResult;
             Close();
         }
 

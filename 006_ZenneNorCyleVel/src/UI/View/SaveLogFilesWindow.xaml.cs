@@ -15,7 +15,7 @@ namespace ZenneNor.CyleVel.UI.View
         {
             InitializeComponent();
 
-            ((SaveLogFilesViewModel)DataContext).RequestClosing += SharingInviteFileWindow_RequestClosing;
+            ((SaveLogFilesWindowViewModel)DataContext).RequestClosing += SharingInviteFileWindow_RequestClosing;
         }
 
         private void SharingInviteFileWindow_RequestClosing(object sender, System.EventArgs e)

@@ -1,5 +1,5 @@
 /*
- * Shows a list of folder mappings through SelectAccountViewModel and, when the view model asks to
+ * Shows a list of folder mappings through SelectAccountWindowViewModel and, when the view model asks to
  * close, copies its dialog result and the chosen mapping onto the window, then closes it.
  */
 using System;
@@ -16,17 +16,19 @@ namespace ZenneNor.CyleVel.UI.View
         {
             InitializeComponent();
 
-            DataContext = new SelectAccountViewModel(accounts);
-            ((SelectAccountViewModel)DataContext).RequestClosing += SelectAccountWindow_RequestClosing;
+            DataContext = new SelectAccountWindowViewModel(accounts);
+            ((SelectAccountWindowViewModel)DataContext).RequestClosing += SelectAccountWindow_RequestClosing;
         }
 
         public FolderMapping SelectedAccount { get; set; }
 
         private void SelectAccountWindow_RequestClosing(object sender, EventArgs e)
         {
-            this.DialogResult = ((DialogResultEventArgs)e).DialogResult;
-            // Only the first mapping carried by the event args is kept as the selected account.
-            SelectedAccount = ((DialogResultEventArgs)e).FolderMappings[0];
+            var args = e as DialogResultEventArgs;
+            this.DialogResult = args?.DialogResult;
+            // Only the first mapping carried by the event args is kept as the selected account;
+            // a close without a choice keeps none.
+            SelectedAccount = args?.FolderMappings?.Count > 0 ? args.FolderMappings[0] : null;
             Close();
         }
     }

@@ -39,9 +39,31 @@ namespace ZenneNor.CyleVel.UI.View
 
         private void SelectFolderToSynchronizeWindow_RequestClosing(object sender, EventArgs e)
         {
-            this.DialogResult = ((DialogResultEventArgs)e).DialogResult;
-            FolderMappings = ((DialogResultEventArgs)e).FolderMappings;
+            this.DialogResult = (e as DialogResultEventArgs)?.DialogResult;
+            FolderMappings = (e as DialogResultEventArgs)?.FolderMappings;
             Close();
+        }
+
+        // The tree's expand, collapse, check and uncheck events go to the view model's commands,
+        // which read the tree item or check box from the event.
+        private void Tv_OnExpanded(object sender, RoutedEventArgs e)
+        {
+            ((SelectFolderToSynchronizeViewModel)DataContext).ExpandCommandWithEventArgs.Execute(e);
+        }
+
+        private void Tv_OnCollapsed(object sender, RoutedEventArgs e)
+        {
+            ((SelectFolderToSynchronizeViewModel)DataContext).CollapseCommandWithEventArgs.Execute(e);
+        }
+
+        private void Tv_OnChecked(object sender, RoutedEventArgs e)
+        {
+            ((SelectFolderToSynchronizeViewModel)DataContext).CheckCommandWithEventArgs.Execute(e);
+        }
+
+        private void Tv_OnUnchecked(object sender, RoutedEventArgs e)
+        {
+            ((SelectFolderToSynchronizeViewModel)DataContext).UncheckCommandWithEventArgs.Execute(e);
         }
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)

@@ -1,5 +1,5 @@
 /*
- * Hosts the tray icon. The window's DataContext is cast to TrayViewModel, and tray mouse and menu
+ * Hosts the tray icon. The window's DataContext is cast to TrayWindowViewModel, and tray mouse and menu
  * events are forwarded to its commands. Empty tooltips are suppressed.
  */
 using System;
@@ -15,6 +15,9 @@ namespace ZenneNor.CyleVel.UI.View
         {
             InitializeComponent();
             TaskbarIcon.PreviewTrayToolTipOpen += TaskbarIcon_PreviewTrayToolTipOpen;
+            // These commands place their menu or popup at the tray icon.
+            MenuItemOpenFolder.CommandParameter = TaskbarIcon;
+            MenuItemOverview.CommandParameter = TaskbarIcon;
         }
 
 
@@ -45,7 +48,7 @@ namespace ZenneNor.CyleVel.UI.View
         /// </summary>
         private void TaskbarIcon_OnTrayRightMouseDown(object sender, RoutedEventArgs e)
         {
-            ((TrayViewModel)DataContext).UpdateRecentlyChangedFilesCommand.Execute(null);
+            ((TrayWindowViewModel)DataContext).UpdateRecentlyChangedFilesCommand.Execute(null);
         }
 
         /// <summary>
@@ -53,7 +56,7 @@ namespace ZenneNor.CyleVel.UI.View
         /// </summary>
         private void TaskbarIcon_OnTrayContextMenuOpen(object sender, RoutedEventArgs e)
         {
-            ((TrayViewModel)DataContext).ContextMenuOpened.Execute(null);
+            ((TrayWindowViewModel)DataContext).ContextMenuOpened.Execute(null);
         }
     }
 }

@@ -17,6 +17,9 @@ namespace ZenneNor.CyleVel.UI.View
             InitializeComponent();
 
             ((UpdatePasswordDialogViewModel)DataContext).RequestClosing += UpdatePasswordDialog_RequestClosing;
+            // The view model reads the account's server and user name once the window is loaded,
+            // after the caller has set the account.
+            Loaded += (sender, e) => ((UpdatePasswordDialogViewModel)DataContext).WindowLoaded.Execute(null);
         }
 
         private void UpdatePasswordDialog_RequestClosing(object sender, EventArgs e)

@@ -156,7 +156,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 {
                     Logger.Verbose("Current profile is {0}", FolderMapping.ShortDescription);
 
-                    Window diag = new SelectFolderToSynchronizeWindow(FolderMapping);
+                    Window diag = new SelectFolderToSynchronizeWindow(FolderMapping.Account);
                     bool? b = diag.ShowDialog();
 
                     if (b.GetValueOrDefault() && b.HasValue)

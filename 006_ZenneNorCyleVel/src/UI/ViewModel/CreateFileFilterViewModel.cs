@@ -9,7 +9,7 @@ using ZenneNor.PublicUI.WPF.MVVM;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    public class CreateFileFilterViewModel : ViewModel
+    public class CreateFileFilterViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         private readonly IConfiguration configuration;
 

@@ -12,7 +12,6 @@ using ZenneNor.CyleVel.Core.Requests;
 using ZenneNor.CyleVel.DAL;
 using ZenneNor.CyleVel.i18n;
 using ZenneNor.CyleVel.IoC;
-using ZenneNor.CyleVel.UI.MVVM;
 using ZenneNor.PublicUI.WPF.MVVM;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
@@ -229,7 +228,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         private void LoadItemsInternal()
         {
             var itemList = new List<CheckBoxItem<CyleVelSynchronizationErrorData>>();
-            foreach (var error in IocContainer.Get<ICyleVelSynchronizationErrorRepostiory>().GetAll())
+            foreach (var error in IocContainer.Get<ICyleVelSynchronizationErrorRepository>().GetAll())
             {
                 var item = new CheckBoxItem<CyleVelSynchronizationErrorData>(error);
                 itemList.Add(item);

@@ -9,12 +9,11 @@ using System.Windows.Input;
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.DAL;
 using ZenneNor.CyleVel.IoC;
-using ZenneNor.CyleVel.UI.MVVM;
 using ZenneNor.PublicUI.WPF.MVVM;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    class FileFiltersViewModel : ViewModel
+    class FileFiltersViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         public FileFiltersViewModel()
             : base("File filters")

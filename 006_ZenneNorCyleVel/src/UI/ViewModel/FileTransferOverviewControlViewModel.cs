@@ -7,7 +7,7 @@ using ZenneNor.PublicUI.WPF.MVVM;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    class FileTransferOverviewControlViewModel : ViewModel
+    class FileTransferOverviewControlViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         private readonly IItemCache cache;
         private readonly ISynchronizationManager queue;

@@ -15,7 +15,7 @@ using ZenneNor.CyleVel.UI.ViewModel.Wizard;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    public class LinkFoldersControlViewModel : ViewModel
+    public class LinkFoldersControlViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         private readonly object remoteFolderLoadingLock = new object();
 
@@ -189,7 +189,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             {
                 Logger.Verbose("About to show select sync folder dialog (Wizard)...");
                 Logger.Verbose("Current profile is {0}", this.FolderMapping.ShortDescription);
-                var selectFolder = new SelectFolderToSynchronizeWindow(this.FolderMapping);
+                var selectFolder = new SelectFolderToSynchronizeWindow(this.FolderMapping.Account);
                 var result = selectFolder.ShowDialog();
                 if (result != null && (bool)result)
                 {

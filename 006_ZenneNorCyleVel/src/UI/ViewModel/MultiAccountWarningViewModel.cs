@@ -1,7 +1,6 @@
 using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Configuration.Favorites;
 using ZenneNor.CyleVel.Core.FileSystem;
-using ZenneNor.CyleVel.Core.IO;
 using ZenneNor.CyleVel.IoC;
 using ZenneNor.CyleVel.UI.Theming;
 using ZenneNor.CyleVel.i18n;

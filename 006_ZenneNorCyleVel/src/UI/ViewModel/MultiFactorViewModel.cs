@@ -19,7 +19,7 @@ using System.Windows.Input;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    public class MultiFactorViewModel : ViewModel
+    public class MultiFactorViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         #region Fields
 

@@ -37,11 +37,9 @@ namespace ZenneNor.CyleVel.UI.ViewModel
     using ZenneNor.CyleVel.Update;
     using ZenneNor.CyleVel.UI.Theming;
     using ZenneNor.CyleVel.UI.View;
-    using ZenneNor.CyleVel.Watcher;
     using ZenneNor.PublicUI.WPF.MVVM;
     using ZenneNor.PublicUI.WPF.MVVM.Wizard;
 
-    using DataBindingHelper = ZenneNor.PublicUI.WPF.MVVM.DataBindingHelper;
 
     internal class PreferencesWindowViewModel : ViewModel, IWeakEventListener
     {
@@ -163,7 +161,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                     shellExtensionInstaller = new ShellExtensionInstaller();
                     shellExtensionInstaller.Finished += ShellExtensionInstallerFinished;
                     UpdateShellExtensionStatus();
-                    var folderMappings = this.config.GetFolderMappings();
+                    var folderMappings = this.config.GetFolderMappings(false);
                     IocContainer.Get<IUnlinker>().MappingUnlinked += MappingUnlinked;
 
                     // Set the General properties in 'General' section
@@ -219,7 +217,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                     {
                         if (folderMappings.Count > 0)
                         {
-                            this.HelpUrl = RemoteSettingsCache.GetSettings(folderMappings.First()).HelpLink;
+                            this.HelpUrl = RemoteSettingsCache.GetSettings(folderMappings.First().Account).HelpLink;
                         }
                     }
                     catch (Exception exc)
@@ -233,6 +231,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                     LoadNotificationsAsync();
                     IocContainer.Get<ISynchronizationManager>().FinishedCycle += this.FinishedCycle;
+                    CommunicationAggregator.OnMessageTransmitted += this.OnMessageTransmitted;
 
                     this.AutomaticUpdates = this.config.UpdateMode == UpdateMode.Automatic;
                     if (AutomaticUpdates)
@@ -344,6 +343,37 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             ReloadProfiles();
         }
 
+        /// <summary>
+        /// Follows the broadcasts of the other screens: new sync errors, changed accounts and a
+        /// proxy mode changed in the wizard.
+        /// </summary>
+        private void OnMessageTransmitted(string message)
+        {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action<string>(OnMessageTransmitted), message);
+                return;
+            }
+            switch (message)
+            {
+                case "updateNotifications":
+                    LoadNotificationsAsync();
+                    break;
+                case "updateui":
+                    ReloadProfiles();
+                    break;
+                case "updatePreferencesProxyMode":
+                    ProxyMode = this.config.ProxyMode;
+                    break;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            CommunicationAggregator.OnMessageTransmitted -= this.OnMessageTransmitted;
+            base.Dispose(disposing);
+        }
+
         private async void ReloadProfiles()
         {
             this.profiles.Clear();
@@ -374,7 +404,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                         this.UpdateProfileSource();
 
-                        var remoteSettings = await RemoteSettingsCache.GetUpdatedRemoteSettingsAsync(mappedFolder);
+                        var remoteSettings = await RemoteSettingsCache.GetUpdatedRemoteSettingsAsync(mappedFolder.Account);
 
                         if (remoteSettings.SupportedApiVersion == null || remoteSettings.SupportedApiVersion.Major < 4)
                         {
@@ -527,6 +557,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                 IocContainer.Get<ITranslationManager>().CurrentLanguage = this.CurrentLanguageInfo.Info;
                 this.config.Language = this.CurrentLanguageInfo.Info.Name;
+                // The what's-new page exists per language.
+                CommunicationAggregator.BroadCast("UpdateWhatsNew");
 
                 foreach (var mapItem in this.profiles)
                 {
@@ -586,7 +618,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         {
             get
             {
-                var folderMappings = this.config.GetFolderMappings();
+                var folderMappings = this.config.GetFolderMappings(false);
 
                 if (folderMappings.Count > 0)
                 {
@@ -601,7 +633,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         {
             get
             {
-                var mappings = this.config.GetFolderMappings();
+                var mappings = this.config.GetFolderMappings(false);
                 if (mappings.Count > 0)
                 {
                     return mappings[0].RemoteServer;
@@ -975,7 +1007,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         /// </summary>
         public string UpdateLabel => string.Format(this.translationManager.Translate("Preferences_Update_Check", new object[0]).ToString(), ClientProductName);
 
-        private FolderMapping folderMappingUpdate;
+        private Account folderMappingUpdate;
 
         private bool warnIfShellExtensionIsNotInstalled;
 
@@ -1729,7 +1761,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         {
             try
             {
-                var saveLogFilesWindow = new SaveLogFilesWindowView();
+                var saveLogFilesWindow = new SaveLogFilesWindow();
                 saveLogFilesWindow.ShowDialog();
             }
             catch (Exception e)
@@ -1840,7 +1872,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         {
             try
             {
-                await UpdateAccess.UpdateAsync(this.folderMappingUpdate, false, true);
+                await UpdateAccess.UpdateAsync(this.folderMappingUpdate, null, false, true);
             }
             catch (Exception exc)
             {
@@ -2034,7 +2066,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         private void LoadNotificationsInternal()
         {
             List<CyleVelSynchronizationErrorData> list = new List<CyleVelSynchronizationErrorData>();
-            var repo = IocContainer.Get<ICyleVelSynchronizationErrorRepostiory>();
+            var repo = IocContainer.Get<ICyleVelSynchronizationErrorRepository>();
             foreach (CyleVelSynchronizationErrorData error in repo.GetAll())
             {
                 list.Add(error);
@@ -2114,7 +2146,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 try
                 {
                     List<CyleVelSynchronizationErrorData> list = new List<CyleVelSynchronizationErrorData>();
-                    ICyleVelSynchronizationErrorRepostiory notificationRepository = IocContainer.Get<ICyleVelSynchronizationErrorRepostiory>();
+                    ICyleVelSynchronizationErrorRepository notificationRepository = IocContainer.Get<ICyleVelSynchronizationErrorRepository>();
                     foreach (CyleVelSynchronizationErrorData error in notificationRepository.GetAll())
                     {
                         list.Add(error);
@@ -2287,7 +2319,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                     Logger.Verbose("About to unlink account {0}", profileItem.FolderMapping.ShortDescription);
 
-                    List<FolderMapping> allConnectedMappings = IocContainer.Get<IConfiguration>().GetAllFolderMappingsWithID(profileItem.FolderMapping.LinkID);
+                    List<FolderMapping> allConnectedMappings = IocContainer.Get<IConfiguration>().GetAllFolderMappingsWithID(profileItem.FolderMapping.LinkID, false);
                     Logger.Verbose("Found {0} folder mappings of account.", allConnectedMappings.Count);
 
                     if (Globals.NavigationPaneEntryPossible)
@@ -2785,7 +2817,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 throw new ArgumentException("commandParamerter is not an instance of FolderMapping", "commandParamerter");
             }
 
-            List<FolderMapping> folderMappings = IocContainer.Get<IConfiguration>().GetAllFolderMappingsWithID(profileItem.FolderMapping.LinkID);
+            List<FolderMapping> folderMappings = IocContainer.Get<IConfiguration>().GetAllFolderMappingsWithID(profileItem.FolderMapping.LinkID, false);
 
             foreach (var folderMapping in folderMappings)
             {
@@ -2834,7 +2866,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                     if (newLocalFolder != oldLocalFolder)
                     {
-                        var folderMappings = config.GetFolderMappings();
+                        var folderMappings = config.GetFolderMappings(false);
                         if (folderMappings.All(x => x.MainFolderPath != newLocalFolder && !newLocalFolder.StartsWith(x.MainFolderPath)))
                         {
                             // local folder should still be for different folder mappings, otherwise do not allow
@@ -2851,7 +2883,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                             // Get the mappings
                             config = IocContainer.Get<IConfiguration>();
-                            var folderMappingsToChange = config.GetAllFolderMappingsWithID(profileItem.FolderMapping.LinkID);
+                            var folderMappingsToChange = config.GetAllFolderMappingsWithID(profileItem.FolderMapping.LinkID, false);
 
                             // move the folders
                             Logger.Verbose("Moving directory...");
@@ -3082,7 +3114,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 if (mapping != null)
                 {
                     Logger.Verbose("Current profile is {0}", mapping.ShortDescription);
-                    Window folderWindow = new SelectFolderToSynchronizeWindow(mapping);
+                    Window folderWindow = new SelectFolderToSynchronizeWindow(mapping.Account);
                     var result = folderWindow.ShowDialog();
                     if (result.GetValueOrDefault() && result.HasValue)
                     {
@@ -3140,7 +3172,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
             CreateViewService.ShowDialog<UpdatePasswordDialogViewModel>(false, w =>
             {
-                ((UpdatePasswordDialogViewModel)w.DataContext).FolderMapping = profileItem.FolderMapping;
+                ((UpdatePasswordDialogViewModel)w.DataContext).Account = profileItem.FolderMapping.Account;
             });
         }
 
@@ -3179,7 +3211,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
             CreateViewService.ShowDialog<UpdatePasswordDialogViewModel>(false, w =>
             {
-                ((UpdatePasswordDialogViewModel)w.DataContext).FolderMapping = profileItem.FolderMapping;
+                ((UpdatePasswordDialogViewModel)w.DataContext).Account = profileItem.FolderMapping.Account;
             });
 
             this.ReloadProfiles();

@@ -4,17 +4,15 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.i18n;
-using ZenneNor.CyleVel.UI.Properties;
 using ZenneNor.CyleVel.UI.Theming;
 using ZenneNor.PublicUI.WPF.MVVM;
 using System;
 using System.Threading.Tasks;
 using ZenneNor.CyleVel.IoC;
-using ZenneNor.CyleVel.Storage.SQLite;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    public class ProxySettingsViewModel : ViewModel
+    public class ProxySettingsViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         #region Fields
 

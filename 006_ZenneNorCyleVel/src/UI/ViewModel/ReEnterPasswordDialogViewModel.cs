@@ -11,7 +11,7 @@ using System.Windows.Media;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    public class ReEnterPasswordDialogViewModel : ViewModel
+    public class ReEnterPasswordDialogViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         private readonly IConfiguration configuration;
         private readonly CredentialLoginTester credentialLoginTester = new CredentialLoginTester();

@@ -15,7 +15,7 @@ using ZenneNor.PublicUI.WPF.MVVM;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    public class SaveLogFilesWindowViewModel : ViewModel
+    public class SaveLogFilesWindowViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         private readonly BackgroundWorker worker;
         private ICommand cancelCommand;

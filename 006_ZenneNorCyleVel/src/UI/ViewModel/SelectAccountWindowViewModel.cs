@@ -13,7 +13,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
     /// <summary>
     /// View model for the select account dialog.
     /// </summary>
-    public class SelectAccountWindowViewModel : ViewModel
+    public class SelectAccountWindowViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         public SelectAccountWindowViewModel(List<FolderMapping> accounts)
         {

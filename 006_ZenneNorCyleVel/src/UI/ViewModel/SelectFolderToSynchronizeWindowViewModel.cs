@@ -20,7 +20,7 @@ using System.Windows.Media;
 using System.Windows.Controls;
 
 namespace ZenneNor.CyleVel.UI.ViewModel {
-    public class SelectFolderToSynchronizeWindowViewModel : ViewModel {
+    public class SelectFolderToSynchronizeWindowViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel {
         #region Private instance variables
         private readonly IConfiguration _configuration;
         private readonly Executor _executor;
@@ -59,7 +59,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
                 Logger.Verbose("Found overall {0} foldermappings: {1}", folderMappings.Count.ToString(), string.Join(", ", folderMappings.Select(x => x.ShortDescription).ToArray()));
 
                 _folderMapping = folderMapping;
-                _executor = IocContainer.Get<IConnectionManager>().GetExecutor(_folderMapping, true);
+                _executor = IocContainer.Get<IConnectionManager>().GetExecutor(_folderMapping.Account, true);
                 _translationManager = IocContainer.Get<ITranslationManager>();
                 _configuration = IocContainer.Get<IConfiguration>();
 

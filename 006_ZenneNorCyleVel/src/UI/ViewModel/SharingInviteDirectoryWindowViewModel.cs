@@ -31,7 +31,7 @@ using ZenneNor.CyleVel.Core.FileSystem;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    public class SharingInviteDirectoryWindowViewModel : ViewModel
+    public class SharingInviteDirectoryWindowViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         private readonly bool canInviteGuests;
         private readonly bool canInviteUsersAndGroups;
@@ -148,7 +148,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                         Logger.Error("\"{0}\" seems not to be a directory. {1} not directory attribute.", itemToShare, attributes.ToString());
                     }
                     Logger.Verbose("Getting executor...");
-                    executor = IocContainer.Get<IConnectionManager>().GetExecutor(rootFolder, true);
+                    executor = IocContainer.Get<IConnectionManager>().GetExecutor(rootFolder.Account, true);
                     if (executor == null)
                     {
                         Logger.Error("Executor not found...");
@@ -738,7 +738,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                     // Checking which recipient we have and add that specific values to the "empty" values
                     switch (p.Type)
                     {
-                        case RecipientType.PublicLink:
+                        case RecipientType.Anonymous:
                             {
                                 item.Headline = translationManager.Translate("Permission_Public_Link").ToString();
                                 item.Subheader = p.ShareURL;
@@ -754,7 +754,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                 item.BarsContextMenuResendVisibility = Visibility.Collapsed;
                                 item.RoleContextMenuCaretVisibility = Visibility.Collapsed;
 
-                                item.Type = RecipientType.PublicLink;
+                                item.Type = RecipientType.Anonymous;
                                 item.Group = false;
                                 item.Entity = p.Entity;
                                 item.Email = p.Contact.Email1;
@@ -790,7 +790,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                 item.Email = p.Contact.Email1;
                             }
                             break;
-                        case RecipientType.InternalUser:
+                        case RecipientType.User:
                             {
                                 item.Headline = string.Format("{0}, {1}", p.Contact.LastName, p.Contact.FirstName);
                                 item.Subheader = translationManager.Translate("Permission_Internal_User").ToString();
@@ -828,7 +828,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                 }
 
                                 // Post values
-                                item.Type = RecipientType.InternalUser;
+                                item.Type = RecipientType.User;
                                 item.Group = false;
                                 item.Entity = p.Entity;
                                 item.Email = p.Contact.Email1;
@@ -1508,7 +1508,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 synchronizationManager.SynchronizeAllAsync();
 
                 // At least close this window
-                OnRequestClosing();
+                OnRequestClosing(EventArgs.Empty);
             }
             catch (Exception ex)
             {
@@ -1523,7 +1523,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         {
             try
             {
-                OnRequestClosing();
+                OnRequestClosing(EventArgs.Empty);
             }
             catch (Exception ex)
             {
@@ -1607,7 +1607,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                     item.PermissionContactImage = ImageAwesome.CreateImageSource(FontAwesomeIcon.User, new SolidColorBrush(Colors.LightGray));
                                 }
                                 item.Entity = recipient.UserID;
-                                item.Type = RecipientType.InternalUser;
+                                item.Type = RecipientType.User;
                                 item.Group = false;
                             }
                             else

@@ -4,7 +4,6 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
     using ZenneNor.CyleVel.Core.RemoteSettings;
     using ZenneNor.CyleVel.i18n;
     using ZenneNor.CyleVel.Resources.Intellibox;
-    using ZenneNor.CyleVel.UI.Properties;
     using ZenneNor.CyleVel.UI.Theming;
     using ZenneNor.CyleVel.UI.View;
     using ZenneNor.Public.Ajax;
@@ -26,13 +25,11 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
     using ZenneNor.CyleVel.DAL;
     using ZenneNor.CyleVel.Core.Authentication;
     using ZenneNor.CyleVel.Core.FileSystem.Util;
-    using ZenneNor.CyleVel.Logging.vNext;
     using ZenneNor.CyleVel.Core.Requests;
     using System.Windows.Controls;
     using FontAwesome.WPF;
     using System.IO;
     using System.Threading.Tasks;
-    using ZenneNor.Public.Ajax.Drive.Util;
 
     /// <summary>
     /// View model for <see cref="SharingInviteFileWindow"/> (MVVM).
@@ -225,7 +222,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
                     }
 
                     Logger.Verbose("Getting executor...");
-                    this.executor = IocContainer.Get<IConnectionManager>().GetExecutor(rootFolder, true);
+                    this.executor = IocContainer.Get<IConnectionManager>().GetExecutor(rootFolder.Account, true);
                     if (executor == null) {
                         Logger.Error("Executor not found...");
                     }

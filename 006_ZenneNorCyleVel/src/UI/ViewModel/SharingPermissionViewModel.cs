@@ -5,7 +5,6 @@ using ZenneNor.CyleVel.Core.Authentication;
 using ZenneNor.CyleVel.DAL;
 using ZenneNor.CyleVel.i18n;
 using ZenneNor.CyleVel.IoC;
-using ZenneNor.CyleVel.Tools;
 using ZenneNor.CyleVel.UI.Theming;
 using ZenneNor.CyleVel.UI.View;
 using ZenneNor.CyleVel.UI.View.Helper;
@@ -15,8 +14,6 @@ using ZenneNor.Public.Ajax.Contacts;
 using ZenneNor.Public.Ajax.Drive;
 using ZenneNor.Public.Ajax.Folders;
 using ZenneNor.Public.Ajax.Image;
-using ZenneNor.Public.Ajax.Session;
-using ZenneNor.PublicUI.WPF.Helper;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -206,7 +203,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                         switch (item.Type)
                         {
-                            case RecipientType.EXTERNALUSER:
+                            case RecipientType.Anonymous:
                                 if (item.Contact?.Image1URL != null)
                                 {
                                     try
@@ -223,7 +220,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                     }
                                 }
 
-                                invitelist.Type = RecipientType.EXTERNALUSER;
+                                invitelist.Type = RecipientType.Anonymous;
                                 invitelist.Group = false;
 
                                 if (item.Contact != null && !string.IsNullOrEmpty(item.Contact.Email1))
@@ -247,13 +244,13 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                     invitelist.IsSharingLink = true;
                                 }
                                 break;
-                            case RecipientType.GROUP:
+                            case RecipientType.Group:
                                 invitelist.Group = true;
                                 invitelist.DisplayName = item.DisplayName;
                                 invitelist.ContactImage = ImageAwesome.CreateImageSource(FontAwesomeIcon.Group, new SolidColorBrush(Colors.LightGray));
                                 invitelist.TypeString = _translationManager.Translate("Permission_Group").ToString();
                                 break;
-                            case RecipientType.GUEST:
+                            case RecipientType.Guest:
                                 if (item.Contact?.Image1URL != null)
                                 {
                                     try
@@ -274,7 +271,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                 invitelist.DisplayName = item.Contact.Email1;
                                 invitelist.TypeString = _translationManager.Translate("Permission_Guest").ToString();
                                 break;
-                            case RecipientType.USER:
+                            case RecipientType.User:
                                 if (item.Contact?.Image1URL != null)
                                 {
                                     try
@@ -355,7 +352,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                         switch (permission.Type)
                         {
-                            case RecipientType.EXTERNALUSER:
+                            case RecipientType.Anonymous:
                                 if (permission.Contact?.Image1URL != null)
                                 {
                                     try
@@ -372,7 +369,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                     }
                                 }
 
-                                item.Type = RecipientType.EXTERNALUSER;
+                                item.Type = RecipientType.Anonymous;
                                 item.Group = false;
                                 if (permission.Contact != null && !string.IsNullOrEmpty(permission.Contact.Email1))
                                 {
@@ -395,14 +392,14 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                     item.IsSharingLink = true;
                                 }
                                 break;
-                            case RecipientType.GROUP:
-                                item.Type = RecipientType.GROUP;
+                            case RecipientType.Group:
+                                item.Type = RecipientType.Group;
                                 item.Group = true;
                                 item.DisplayName = permission.DisplayName;
                                 item.ContactImage = ImageAwesome.CreateImageSource(FontAwesomeIcon.Group, new SolidColorBrush(Colors.LightGray));
                                 item.TypeString = _translationManager.Translate("Permission_Group").ToString();
                                 break;
-                            case RecipientType.GUEST:
+                            case RecipientType.Guest:
                                 if (permission.Contact?.Image1URL != null)
                                 {
                                     try
@@ -419,13 +416,13 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                     }
                                 }
 
-                                item.Type = RecipientType.GUEST;
+                                item.Type = RecipientType.Guest;
                                 item.Group = false;
                                 item.Email = permission.Contact.Email1;
                                 item.DisplayName = permission.Contact.Email1;
                                 item.TypeString = _translationManager.Translate("Permission_Guest").ToString();
                                 break;
-                            case RecipientType.USER:
+                            case RecipientType.User:
                                 if (permission.Contact?.Image1URL != null)
                                 {
                                     try
@@ -442,7 +439,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                     }
                                 }
 
-                                item.Type = RecipientType.USER;
+                                item.Type = RecipientType.User;
                                 item.Group = false;
                                 item.Email = permission.Contact.Email1;
                                 item.DisplayName = string.IsNullOrEmpty(permission.Contact.DisplayName) ? permission.DisplayName : permission.Contact.DisplayName;

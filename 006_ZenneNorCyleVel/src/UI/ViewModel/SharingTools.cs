@@ -11,7 +11,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 {
     public static class SharingTools
     {
-        public static BitmapImage LoadImage(byte[] imageData)
+        public static BitmapImage LoadImage(this byte[] imageData)
         {
             try
             {

@@ -473,7 +473,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
       {
         CreateViewService.ShowDialog<UpdatePasswordDialogViewModel>(true, (w) =>
         {
-          ((UpdatePasswordDialogViewModel)w.DataContext).FolderMapping = rootFolderMapping;
+          ((UpdatePasswordDialogViewModel)w.DataContext).Account = rootFolderMapping.Account;
         });
       }
       );
@@ -632,7 +632,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
     private bool CanShowQuarantineWindowCommandInternal()
     {
-      var errorRepo = IocContainer.Get<ICyleVelSynchronizationErrorRepostiory>();
+      var errorRepo = IocContainer.Get<ICyleVelSynchronizationErrorRepository>();
       return errorRepo.GetAll().Any();
     }
 
@@ -858,7 +858,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
     private bool IsWizardOpen()
     {
-      return IsWindowOpen<Wizard>(IocContainer.Get<ITranslationManager>().Translate("Wizard_Title").ToString());
+      return IsWindowOpen<View.Wizard.Wizard>(IocContainer.Get<ITranslationManager>().Translate("Wizard_Title").ToString());
     }
 
     /// <summary>

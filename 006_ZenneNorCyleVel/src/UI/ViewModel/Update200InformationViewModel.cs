@@ -15,7 +15,7 @@ using System.Windows.Media;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    public class Update200InformationViewModel : ViewModel
+    public class Update200InformationViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         private readonly IConfiguration configuration;
         private readonly ITranslationManager translationManager;

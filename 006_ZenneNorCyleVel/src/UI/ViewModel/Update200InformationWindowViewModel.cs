@@ -7,7 +7,7 @@ using ZenneNor.PublicUI.WPF.MVVM;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    public class Update200InformationWindowViewModel : ViewModel
+    public class Update200InformationWindowViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         private readonly IConfiguration configuration;
         private readonly ITranslationManager translationManager;

@@ -30,7 +30,7 @@ using System.Windows.Media;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    public class UpdatePasswordDialogViewModel : ViewModel
+    public class UpdatePasswordDialogViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         #region Fields
 
@@ -64,9 +64,9 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 translationManager = IocContainer.Get<ITranslationManager>();
                 configuration = IocContainer.Get<IConfiguration>();
 
-                // At construction, any open window whose view model is a PreferencesViewModel is
+                // At construction, any open window whose view model is a PreferencesWindowViewModel is
                 // closed; the null-conditional covers the case where none is open.
-                var preferencesWindow = CreateViewService.FindWindow<PreferencesViewModel>();
+                var preferencesWindow = CreateViewService.FindWindow<PreferencesWindowViewModel>();
                 preferencesWindow?.Close();
             }
         }

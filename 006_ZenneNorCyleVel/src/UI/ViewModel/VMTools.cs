@@ -10,7 +10,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 {
     public static class VMTools
     {
-        public static Size MeasureString(string candidate)
+        public static Size MeasureString(this string candidate)
         {
             var formattedText = new FormattedText(
                 candidate,
@@ -25,7 +25,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             return new Size(formattedText.Width, formattedText.Height);
         }
 
-        public static string ShortenString(string input, int maxWidth)
+        public static string ShortenString(this string input, int maxWidth)
         {
             var delimiterWidth = MeasureString("...").Width;
             // The midpoint rounds down. For "abcde" the halves are "ab" and "cde", so

@@ -11,7 +11,7 @@ using System.Windows.Media;
 
 namespace ZenneNor.CyleVel.UI.ViewModel
 {
-    public class WhatsNewViewModel : ViewModel
+    public class WhatsNewViewModel : ZenneNor.PublicUI.WPF.MVVM.ViewModel
     {
         private string _html;
 

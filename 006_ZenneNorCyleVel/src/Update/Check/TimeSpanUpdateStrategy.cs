@@ -17,6 +17,10 @@ namespace ZenneNor.CyleVel.Update.Check
         private DateTime GetLastCheck()
         {
             var regKey = Registry.CurrentUser.OpenSubKey(LastCheckKeyName, false);
+            if (regKey == null)
+            {
+                return DateTime.MinValue;
+            }
             var lastUpdateCheck = regKey.GetValue(LastCheckValueName);
             regKey.Close();
             if(lastUpdateCheck != null)
@@ -28,7 +32,7 @@ namespace ZenneNor.CyleVel.Update.Check
 
         private void SetLastCheck(DateTime lastCheck)
         {
-            var regKey = Registry.CurrentUser.OpenSubKey(LastCheckKeyName, true);
+            var regKey = Registry.CurrentUser.CreateSubKey(LastCheckKeyName);
             regKey.SetValue(LastCheckValueName, lastCheck.ToString());
             regKey.Close();
         }

@@ -39,7 +39,7 @@ namespace ZenneNor.CyleVel.Core.Error.ErrorHandling
                     DelayTime = 4 * 3600 * 1000,
                     MatchingExecuteFunction = delegate (Account account, FolderMapping rootFolderMapping)
                     {
-                        UpdateAccess.UpdateAsync(IocContainer.Get<IUpdateStrategy>(), rootFolderMapping, account, forceUpdate: true);
+                        UpdateAccess.UpdateAsync(IocContainer.Get<IUpdateStrategy>(), rootFolderMapping, account, checkForAutoUpdate: false);
                     }
                 },
                 // file too big
@@ -55,7 +55,7 @@ namespace ZenneNor.CyleVel.Core.Error.ErrorHandling
                     DelayTime = 4 * 3600 * 1000,
                     MatchingExecuteFunction = delegate (Account account, FolderMapping rootFolderMapping)
                     {
-                        UpdateAccess.UpdateAsync(IocContainer.Get<IUpdateStrategy>(), rootFolderMapping, account, forceUpdate: true);
+                        UpdateAccess.UpdateAsync(IocContainer.Get<IUpdateStrategy>(), rootFolderMapping, account, checkForAutoUpdate: false);
                     }
                 },
 

@@ -172,7 +172,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 					foreach (var notAccesibleFile in notAccessible)
 					{
 						var remoteDir = notAccesibleFile.FullName.Substring(0, notAccesibleFile.FullName.LastIndexOf("\\"));
-						ignoredFilesOut.Add(new FilePattern() { CaseSensitive = true, Name = notAccesibleFile.Name, Path = DirectoryManager.Instance.LocalPathToRemotePath(rootFolderMapping, remoteDir), Type = PatternType.FULL });
+						ignoredFilesOut.Add(new FilePattern() { CaseSensitive = true, Name = notAccesibleFile.Name, Path = DirectoryManager.Instance.LocalPathToRemotePath(rootFolderMapping, remoteDir), Type = PatternType.Exact });
 					}
 					return false;
 				}
@@ -217,7 +217,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 					}
 					catch (Exception exception)
 					{
-						directoryIgnorePattern = new DirectoryPattern() { CaseSensitive = true, Path = DirectoryManager.Instance.LocalPathToRemotePath(rootFolderMapping, directory.DirectoryName), Type = PatternType.FULL };
+						directoryIgnorePattern = new DirectoryPattern() { CaseSensitive = true, Path = DirectoryManager.Instance.LocalPathToRemotePath(rootFolderMapping, directory.DirectoryName), Type = PatternType.Exact };
 						IocContainer.Get<Core.Error.IErrorManager>().AddError(new Core.Error.LocalExceptionSynchronizationError(rootFolderMapping, exception, directory.DirectoryName, null, "client"), true, false);
 						Logger.Error(exception.Message);
 						Logger.Verbose(exception.StackTrace);

@@ -4,7 +4,6 @@ using ZenneNor.CyleVel.DAL;
 
 namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 {
-	public delegate void ChecksumCreatorEventHandler(object sender, ChecksumCreatorEventArgs e);
 	public interface IChecksumCreator
 	{
 		event ChecksumCreatorEventHandler FilesNotAccessible;

@@ -226,7 +226,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Util {
             return (handle == null || handle.IsInvalid)? null : handle;
         }
 
-        public static List<string> GetDirectories(string root, int depth)
+        public static List<string> GetDirectories(this string root, int depth)
         {
           List<string> directoryList = new List<string>();
           foreach (string directory in Directory.EnumerateDirectories(root))

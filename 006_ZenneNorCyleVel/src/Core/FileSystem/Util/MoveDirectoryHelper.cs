@@ -32,8 +32,8 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Util
                     filesNotMoved.Add(new FileError 
                     {
                         Exception = ex,
-                        Source = new FileInfo(file),
-                        Destination = new FileInfo(dest)
+                        Source = new Alphaleonis.Win32.Filesystem.FileInfo(file),
+                        Destination = new Alphaleonis.Win32.Filesystem.FileInfo(dest)
                     });
                 }
             }

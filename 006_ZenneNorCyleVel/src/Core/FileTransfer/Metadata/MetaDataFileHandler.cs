@@ -87,7 +87,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
                     if (oldPermissions != null)
                     {
                         //Start check for revoked user  
-                        foreach (var oldPermission in oldPermissions.Where(x => x.Type != RecipientType.Link))
+                        foreach (var oldPermission in oldPermissions.Where(x => x.Type != RecipientType.Anonymous))
                         {
                             if (meta.ExtendedPermissions.FirstOrDefault(x => x.Entity == oldPermission.Entity) ==
                                 null)
@@ -96,7 +96,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
                             }
                         }
 
-                        foreach (var newPermission in meta.ExtendedPermissions.Where(x => x.Type != RecipientType.Link))
+                        foreach (var newPermission in meta.ExtendedPermissions.Where(x => x.Type != RecipientType.Anonymous))
                         {
                             if (oldPermissions.FirstOrDefault(x => x.Entity == newPermission.Entity) == null)
                             {
@@ -148,10 +148,10 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
 
                         //Start check for removed Link
                         foreach (var oldPermission in oldPermissions.Where(x =>
-                            x.Type == RecipientType.Link && !string.IsNullOrEmpty(x.ShareURL)))
+                            x.Type == RecipientType.Anonymous && !string.IsNullOrEmpty(x.ShareURL)))
                         {
                             if (meta.ExtendedPermissions.Where(x =>
-                                    x.Type == RecipientType.Link && !string.IsNullOrEmpty(x.ShareURL))
+                                    x.Type == RecipientType.Anonymous && !string.IsNullOrEmpty(x.ShareURL))
                                 .FirstOrDefault(x => x.Entity == oldPermission.Entity) ==
                                 null)
                             {
@@ -175,9 +175,9 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
 
                         //Start check for added link
                         foreach (var newPermission in meta.ExtendedPermissions.Where(x =>
-                            x.Type == RecipientType.Link && !string.IsNullOrEmpty(x.ShareURL)))
+                            x.Type == RecipientType.Anonymous && !string.IsNullOrEmpty(x.ShareURL)))
                         {
-                            if (oldPermissions.Where(x => x.Type == RecipientType.Link && !string.IsNullOrEmpty(x.ShareURL))
+                            if (oldPermissions.Where(x => x.Type == RecipientType.Anonymous && !string.IsNullOrEmpty(x.ShareURL))
                                 .FirstOrDefault(x => x.Entity == newPermission.Entity) == null)
                             {
                                 Globals.CollectedActivities.Add(new CyleVelActivityLogData
@@ -292,7 +292,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
                         if (oldPermissions != null)
                         {
                             //Start check for revoked user  
-                            foreach (var oldPermission in oldPermissions.Where(x => x.Type != RecipientType.Link))
+                            foreach (var oldPermission in oldPermissions.Where(x => x.Type != RecipientType.Anonymous))
                             {
                                 if (newPermissions?.FirstOrDefault(x => x.Entity == oldPermission.Entity) ==
                                     null)
@@ -303,7 +303,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
 
                             if (newPermissions != null)
                             {
-                                foreach (var newPermission in newPermissions.Where(x => x.Type != RecipientType.Link))
+                                foreach (var newPermission in newPermissions.Where(x => x.Type != RecipientType.Anonymous))
                                 {
                                     if (oldPermissions.FirstOrDefault(x => x.Entity == newPermission.Entity) == null)
                                     {
@@ -354,10 +354,10 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
 
                             //Start check for removed Link
                             foreach (var oldPermission in oldPermissions.Where(x =>
-                                x.Type == RecipientType.Link && !string.IsNullOrEmpty(x.ShareURL)))
+                                x.Type == RecipientType.Anonymous && !string.IsNullOrEmpty(x.ShareURL)))
                             {
                                 if (newPermissions?.Where(x =>
-                                        x.Type == RecipientType.Link && !string.IsNullOrEmpty(x.ShareURL))
+                                        x.Type == RecipientType.Anonymous && !string.IsNullOrEmpty(x.ShareURL))
                                     .FirstOrDefault(x => x.Entity == oldPermission.Entity) ==
                                     null)
                                 {
@@ -383,10 +383,10 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
                             if (newPermissions != null)
                             {
                                 foreach (var newPermission in newPermissions.Where(x =>
-                                    x.Type == RecipientType.Link && !string.IsNullOrEmpty(x.ShareURL)))
+                                    x.Type == RecipientType.Anonymous && !string.IsNullOrEmpty(x.ShareURL)))
                                 {
                                     if (oldPermissions.Where(x =>
-                                            x.Type == RecipientType.Link && !string.IsNullOrEmpty(x.ShareURL))
+                                            x.Type == RecipientType.Anonymous && !string.IsNullOrEmpty(x.ShareURL))
                                         .FirstOrDefault(x => x.Entity == newPermission.Entity) == null)
                                     {
                                         Globals.CollectedActivities.Add(new CyleVelActivityLogData
@@ -411,7 +411,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
                         else
                         {
                             if (fmd.ExtendedObjectPermissions?.Where(x =>
-                                    x.Type == RecipientType.Link && !string.IsNullOrEmpty(x.ShareURL))
+                                    x.Type == RecipientType.Anonymous && !string.IsNullOrEmpty(x.ShareURL))
                                 .FirstOrDefault() != null)
                             {
                                 Globals.CollectedActivities.Add(new CyleVelActivityLogData
@@ -431,7 +431,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
                                 });
                             }
 
-                            if (fmd.ExtendedObjectPermissions?.Where(x => x.Type != RecipientType.Link).ToList() is var 
+                            if (fmd.ExtendedObjectPermissions?.Where(x => x.Type != RecipientType.Anonymous).ToList() is var 
                                 shares && shares?.Count > 0)
                             {
                                 var dp = shares.Select(x => x.DisplayName).ToList();

@@ -11,8 +11,6 @@ using ZenneNor.CyleVel.IoC;
 using ZenneNor.Public.Ajax;
 using ZenneNor.Public.Ajax.Config;
 using ZenneNor.Public.Ajax.Guard;
-using ZenneNor.Public.Ajax.Guard.GetSettings;
-using ZenneNor.Public.Ajax.Request;
 
 namespace ZenneNor.CyleVel.Core.IPC.Commands
 {

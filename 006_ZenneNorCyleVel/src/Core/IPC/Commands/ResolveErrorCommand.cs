@@ -12,18 +12,33 @@ using System.Threading;
 using ZenneNor.CyleVel.DAL;
 using ZenneNor.CyleVel.IoC;
 using ZenneNor.CyleVel.Core.Requests;
-using ZenneNor.CyleVel.Core.FileSystem;
+using ZenneNor.CyleVel.Core.Error;
 
 namespace ZenneNor.CyleVel.Core.IPC.Commands
 {
 	internal class ResolveErrorCommand : AbstractIPCCommand
 	{
-		public override string Execute(string parameter)
+		public override string Execute(string[] parameters)
 		{
 			var resolveThread = new Thread(ExecuteInternal);
-			resolveThread.Start(parameter);
+			resolveThread.Start(parameters[0]);
 
 			return true.ToString();
+		}
+
+		public override string Caption
+		{
+			get { return string.Empty; }
+		}
+
+		public override bool IsEnabled(string[] parameters)
+		{
+			return false;
+		}
+
+		public override bool IsVisible(string[] parameters)
+		{
+			return false;
 		}
 
 		private void ExecuteInternal(object parameter)
@@ -32,7 +47,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
 
 			var directoriesList = SplitParameter(directories, '|');
 
-			var errorsToResolve = new List<CyleVelSynchronizationError>();
+			var errorsToResolve = new List<CyleVelSynchronizationErrorData>();
 			
 			foreach (var directory in directoriesList)
 			{
@@ -41,11 +56,11 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
 
 				// Tried first as a directory with a trailing separator; only if nothing matches is
 				// the path looked up as a single item.
-				var fileErrors = IocContainer.Get<ICyleVelSynchronizationErrorRepostiory>().FindByDirectory(directory + Path.DirectorySeparatorChar).ToList();
+				var fileErrors = IocContainer.Get<ICyleVelSynchronizationErrorRepository>().FindByDirectory(directory + Path.DirectorySeparatorChar).ToList();
 			
 				if (!fileErrors.Any())
 				{
-					var fileError = IocContainer.Get<ICyleVelSynchronizationErrorRepostiory>().FindByFullName(directory);
+					var fileError = IocContainer.Get<ICyleVelSynchronizationErrorRepository>().FindByFullName(directory);
 
 					if(fileError != null)
 						fileErrors.Add(fileError);

@@ -62,7 +62,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
         {
             get
             {
-                return this.translationManager.Translate("ShellExtension_Context_ResolveSyncError");
+                return this.translationManager.Translate("ShellExtension_Context_ResolveSyncError").ToString();
             }
         }
 

@@ -8,11 +8,26 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
 {
 	internal class ShareItemCommand : AbstractIPCCommand
 	{
-		public override string Execute(string parameter)
+		public override string Execute(string[] parameters)
 		{
-			MessageBox.Show(string.Format("This function is not implemented yet. Item {0} cannot be shared yet.", parameter), string.Empty, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+			MessageBox.Show(string.Format("This function is not implemented yet. Item {0} cannot be shared yet.", parameters[0]), string.Empty, MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
 			return string.Empty;
+		}
+
+		public override string Caption
+		{
+			get { return string.Empty; }
+		}
+
+		public override bool IsEnabled(string[] parameters)
+		{
+			return false;
+		}
+
+		public override bool IsVisible(string[] parameters)
+		{
+			return false;
 		}
 	}
 }

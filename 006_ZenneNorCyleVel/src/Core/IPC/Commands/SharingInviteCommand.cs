@@ -32,7 +32,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
         {
             get
             {
-                return this.translationManager.Translate("ShellExtension_Context_Share_Invite");
+                return this.translationManager.Translate("ShellExtension_Context_Share_Invite").ToString();
             }
         }
 

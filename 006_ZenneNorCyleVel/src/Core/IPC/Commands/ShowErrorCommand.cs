@@ -1,5 +1,5 @@
 using ZenneNor.CyleVel.IoC;
-using ZenneNor.CyleVel.UI.MVVM;
+using ZenneNor.PublicUI.WPF.MVVM;
 using ZenneNor.CyleVel.UI.View;
 using ZenneNor.CyleVel.UI.ViewModel;
 
@@ -7,12 +7,27 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
 {
 	internal class ShowErrorCommand : AbstractIPCCommand
 	{
-		public override string Execute(string parameter)
+		public override string Execute(string[] parameters)
 		{
 			var window = (PreferencesWindow)CreateViewService.ShowDialog<PreferencesWindowViewModel>(true);
-			window.FocusMessageTab();
+			window.FocusMessageTabByName("TabItemMessages");
 
 			return string.Empty;
+		}
+
+		public override string Caption
+		{
+			get { return string.Empty; }
+		}
+
+		public override bool IsEnabled(string[] parameters)
+		{
+			return false;
+		}
+
+		public override bool IsVisible(string[] parameters)
+		{
+			return false;
 		}
 	}
 }

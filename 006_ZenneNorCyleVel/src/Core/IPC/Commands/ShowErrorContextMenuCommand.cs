@@ -26,7 +26,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
         {
             get
             {
-                return this.translationManager.Translate("ShellExtension_Context_ShowSyncError");
+                return this.translationManager.Translate("ShellExtension_Context_ShowSyncError").ToString();
             }
         }
 
@@ -51,7 +51,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
 
         public override string Execute(string[] parameters)
         {
-            PreferencesWindow win = (PreferencesWindow)CreateViewService.ShowDialog<PreferencesViewModel>(true, null);
+            PreferencesWindow win = (PreferencesWindow)CreateViewService.ShowDialog<PreferencesWindowViewModel>(true, null);
             win.FocusMessageTabByName("TabItemMessages");
             return string.Empty;
         }

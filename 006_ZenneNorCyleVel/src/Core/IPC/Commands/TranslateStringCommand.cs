@@ -16,11 +16,11 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
 			translationManager = IocContainer.Get<ITranslationManager>();
 		}
 
-		public override string Execute(string parameter)
+		public override string Execute(string[] parameters)
 		{
 			var result = string.Empty;
 
-			var stringsToTranslate = SplitParameter(parameter, '|');
+			var stringsToTranslate = SplitParameter(parameters[0], '|');
 
 			foreach (var s in stringsToTranslate)
 			{
@@ -29,6 +29,21 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
 			}
 
 			return result;
+		}
+
+		public override string Caption
+		{
+			get { return string.Empty; }
+		}
+
+		public override bool IsEnabled(string[] parameters)
+		{
+			return false;
+		}
+
+		public override bool IsVisible(string[] parameters)
+		{
+			return false;
 		}
 	}
 }

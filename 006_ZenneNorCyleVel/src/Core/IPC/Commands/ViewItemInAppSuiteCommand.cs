@@ -17,7 +17,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows;
-using ZenneNor.CyleVel.Core.Login;
+using ZenneNor.CyleVel.Core.Authentication;
 
 namespace ZenneNor.CyleVel.Core.IPC.Commands
 {
@@ -30,36 +30,52 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
             loginManager = IocContainer.Get<ILoginManager>();
         }
 
-        public override string Execute(string parameter)
+        public override string Execute(string[] parameters)
         {
             // A background thread, so a pending open request does not keep the process alive at
             // shutdown.
             Thread applicationSuiteThread = new Thread(ShowFile) {IsBackground = true};
-            applicationSuiteThread.Start(parameter);
+            applicationSuiteThread.Start(parameters[0]);
 
             return true.ToString();
         }
 
+        public override string Caption
+        {
+            get { return string.Empty; }
+        }
+
+        public override bool IsEnabled(string[] parameters)
+        {
+            return false;
+        }
+
+        public override bool IsVisible(string[] parameters)
+        {
+            return false;
+        }
+
         /// <summary>
         /// Asks the server for metadata built from the directory's remote name and the local file
-        /// version. It returns the first entry's link fragment, or null when no entry comes back.
+        /// version. It returns the file's link fragment, or null when no metadata comes back.
         /// </summary>
         private string GetLinkFragmentForFile(CyleVelFile file)
         {
             string remoteFileName = file.Directory.RemoteDirectoryName;
 
-            var request = new DriveFileMetadataRequest(
-                "751",
-                InfostoreDefaultFolder.FolderId,
-                remoteFileName,
-                file.ToFileVersion(CyleVelFileExtension.FileVersionType.Client));
+            var account = DirectoryManager.Instance.GetRootFolderForItem(file).Account;
+            var fileVersion = file.ToFileVersion(CyleVelFileExtension.FileVersionType.Client);
+            var request = new DriveGetFileMetadataRequest(
+                5,
+                InfostoreDefaultFolder.GetDefaultRootFolderId(account),
+                new FileVersionWithPath(remoteFileName, fileVersion.Name, fileVersion.Checksum));
 
-            DriveFileMetadataResponse response = request.GetResponse();
-            FileMetadata[] fileMetaDataAr = response.GetFileMetadata("751");
+            DriveGetFileMetadataResponse response = request.GetResponse(IocContainer.Get<IConnectionManager>().GetExecutor(account, true));
+            FileMeta fileMeta = response.Result;
 
-            if (fileMetaDataAr != null && fileMetaDataAr.Length > 0)
+            if (fileMeta != null)
             {
-                return fileMetaDataAr[0].DirectLinkFragments;
+                return fileMeta.DirectLinkFragments;
             }
 
             return null;
@@ -71,15 +87,16 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
         /// </summary>
         private string GetLinkFragmentForDirectory(CyleVelDirectory directory)
         {
-            var request = new DriveDirectoryMetadataRequest(
-                "751",
-                InfostoreDefaultFolder.FolderId,
-                directory.RemoteDirectoryName);
+            var account = DirectoryManager.Instance.GetRootFolderForItem(directory).Account;
+            var request = new DriveGetDirectoryMetadataRequest(
+                5,
+                InfostoreDefaultFolder.GetDefaultRootFolderId(account),
+                directory.ToDirectoryVersion(CyleVelDirectoryExtension.DirectoryVersionType.Client));
 
-        	var response = request.GetResponse();
-            var metaData = response.MetaData;
+        	var response = request.GetResponse(IocContainer.Get<IConnectionManager>().GetExecutor(account, true));
+            var metaData = response.Result;
 
-            return metaData != null ? metaData.LinkFragments : null;
+            return metaData != null ? metaData.DirectLinkFragments : null;
         }
 
         private void ShowFile(object localItem)
@@ -114,7 +131,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
                 {
                     // Fetched after the unit of work is disposed; the fragment is joined to the
                     // login URL with '&' as an extra query part.
-                    var baseUrl = loginManager.TokenLogin();
+                    var baseUrl = loginManager.TokenLogin(DirectoryManager.Instance.GetRootFolderForItem((string) localItem).Account);
                     string url = baseUrl + "&" + getLinkFragments;
 
                     Logger.Info("Show file in Appsuite: {0}", getLinkFragments);

@@ -36,13 +36,14 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
                 throw new NullReferenceException(string.Format("Unable to determine root folder for file {0}", file.FullName));
             }
 
-            DriveFileMetadataRequest request = new DriveFileMetadataRequest("751", folderMapping.RemoteFolderId, remoteFileName, CyleVelFileExtension.ToFileVersion(file, CyleVelFileExtension.FileVersionType.Client));
+            var fileVersion = CyleVelFileExtension.ToFileVersion(file, CyleVelFileExtension.FileVersionType.Client);
+            DriveGetFileMetadataRequest request = new DriveGetFileMetadataRequest(5, folderMapping.RemoteFolderId, new FileVersionWithPath(remoteFileName, fileVersion.Name, fileVersion.Checksum));
             var executor = IocContainer.Get<Authentication.IConnectionManager>().GetExecutor(folderMapping.Account, true);
             var response = request.GetResponse(executor);
-            var metaData = response.GetFileMetadata("751");
-            if (metaData != null && metaData.Length > 0)
+            var metaData = response.Result;
+            if (metaData != null)
             {
-                return metaData[0].DirectLinkFragments;
+                return metaData.DirectLinkFragments;
             }
 
             return null;
@@ -56,13 +57,13 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
                 throw new Exception(string.Format("Unable to determine the root folder for directory {0}", directory.DirectoryName));
             }
 
-            DriveDirectoryMetadataRequest request = new DriveDirectoryMetadataRequest("751", folderMapping.RemoteFolderId, directory.RemoteDirectoryName);
+            DriveGetDirectoryMetadataRequest request = new DriveGetDirectoryMetadataRequest(5, folderMapping.RemoteFolderId, directory.ToDirectoryVersion(CyleVelDirectoryExtension.DirectoryVersionType.Client));
             var executor = IocContainer.Get<Authentication.IConnectionManager>().GetExecutor(folderMapping.Account, true);
             var response = request.GetResponse(executor);
-            var metaData = response.MetaData;
+            var metaData = response.Result;
             if (metaData != null)
             {
-                return metaData.LinkFragments;
+                return metaData.DirectLinkFragments;
             }
 
             return null;
@@ -119,7 +120,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
         {
             get
             {
-                return this.translationManager.Translate("ShellExtension_Context_ViewInAppSuite", this.remoteApplicationName);
+                return this.translationManager.Translate("ShellExtension_Context_ViewInAppSuite", this.remoteApplicationName).ToString();
             }
         }
 

@@ -2,7 +2,6 @@ using ZenneNor.CyleVel.Core.Authentication;
 using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.IoC;
-using ZenneNor.Public.Ajax.Executors;
 using ZenneNor.Public.Ajax.Folders;
 
 namespace ZenneNor.CyleVel.Core.Util.Folders

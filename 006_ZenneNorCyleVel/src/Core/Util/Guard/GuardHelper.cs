@@ -4,20 +4,15 @@ using System.Linq;
 using Alphaleonis.Win32.Filesystem;
 using ZenneNor.CyleVel.Core.Authentication;
 using ZenneNor.CyleVel.Core.FileSystem;
-using ZenneNor.CyleVel.Core.Util.TempFile;
 using ZenneNor.CyleVel.DAL;
 using ZenneNor.CyleVel.i18n;
 using ZenneNor.CyleVel.IoC;
-using ZenneNor.Public.Ajax.Attachment;
 using ZenneNor.Public.Ajax.Guard;
 using ZenneNor.Public.Ajax.InfoStore;
 using ZenneNor.Public.Ajax.Multiple;
-using ZenneNor.Public.Ajax.Util.CommandlineUtils;
-using ZenneNor.Public.OxGuard;
 using Task = System.Threading.Tasks.Task;
 using ZenneNor.CyleVel.Core.Requests;
 using ZenneNor.CyleVel.Configuration;
-using ZenneNor.CyleVel.Core.Services;
 using ZenneNor.Public.Ajax.Folders;
 using ZenneNor.CyleVel.Core.Util.Folders;
 
@@ -56,7 +51,7 @@ namespace ZenneNor.CyleVel.Core.Util.Guard
             }
 
             var batchRequest = new MultipleRequest(true);
-            InfoItemCopyRequest copyRequest = new InfoItemCopyRequest(tmpFileId, folderId, new InfoItem { FolderId = folderId }, fileName, action.ToString(), secret, false.ToString(), DateTime.Now.Ticks.ToString());
+            InfoItemCopyRequest copyRequest = new InfoItemCopyRequest(tmpFileId, folderId, new InfoItem { FolderId = folderId }, fileName, action.ToString(), secret, false.ToString(), System.DateTime.Now.Ticks.ToString());
             batchRequest.Add(copyRequest);
             MultipleResponse multipleResponse = batchRequest.GetResponse(executor);
 
@@ -79,7 +74,7 @@ namespace ZenneNor.CyleVel.Core.Util.Guard
                     InfoItemDeleteRequest infoItemDeleteRequest = new InfoItemDeleteRequest
                     (
                         new InfoItem { Id = tmpFileId, FolderId = folderId}, 
-                        DateTime.Now.Ticks.ToString(), 
+                        System.DateTime.Now.Ticks.ToString(), 
                         true
                     );
                     deleteRequest.Add(infoItemDeleteRequest);

@@ -1,4 +1,3 @@
-using ZenneNor.CyleVel.Core.Util.FileUtil;
 using System;
 using System.Drawing;
 using System.IO;

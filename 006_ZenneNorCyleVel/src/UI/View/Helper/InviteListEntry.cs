@@ -13,7 +13,7 @@ namespace ZenneNor.CyleVel.UI.View.Helper
     using System.Collections.ObjectModel;
     using System.Windows;
     using System.Windows.Media;
-    using i18n;
+    using ZenneNor.CyleVel.i18n;
     using IoC;
     using UI.ViewModel;
     using ZenneNor.Public.Ajax.Drive;

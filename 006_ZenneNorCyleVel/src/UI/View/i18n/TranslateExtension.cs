@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Markup;
 using ZenneNor.CyleVel.i18n;
-using ZenneNor.CyleVel.UI.MVVM;
 
 namespace ZenneNor.CyleVel.UI.View.i18n
 {

@@ -12,7 +12,7 @@ using ZenneNor.PublicUI.WPF.MVVM.Wizard;
 
 namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
 {
-    public class CompleteLoginDataViewModel : PageViewModel
+    public class CompleteLoginDataViewModel : CyleVelPageViewModel
     {
         #region "parameters"
 

@@ -191,7 +191,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
 
                 IFavorites favoriteSvc = IocContainer.Get<IFavorites>();
                 System.IO.DirectoryInfo info = new System.IO.DirectoryInfo(this.folderMapping.MainFolderPath); 
-                favoriteSvc.AddToWindowsExplorerFavorites(info.Name, info.FullName, this.folderMapping);
+                favoriteSvc.AddToWindowsExplorerFavorites(info.Name, info.FullName, this.folderMapping.Account);
 
                 return true;
             }
@@ -209,7 +209,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
             this.folderMapping = (FolderMapping)navigationParameter["DefaultFolderMapping"].Value;
             this.additionalFolderMappings = (List<FolderMapping>)navigationParameter["AdditionalFolderMappings"].Value;
 
-            if (direction == NavigationDirection.Previous)
+            if (direction == NavigationDirection.Backward)
             {
                 this.OnResetPage(new PageViewModelEventArgs
                 {

@@ -13,7 +13,7 @@ using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.Util.Login;
 using ZenneNor.CyleVel.IoC;
 using ZenneNor.CyleVel.i18n;
-using ZenneNor.CyleVel.UI.FlowDirection;
+using static ZenneNor.CyleVel.UI.ViewModel.Wizard.FlowDirection;
 using ZenneNor.Public.Ajax;
 using ZenneNor.Public.Ajax.Login;
 using ZenneNor.PublicUI.WPF.MVVM;
@@ -24,7 +24,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
     /// <summary>
     /// The page to check the credentials.
     /// </summary>
-    public class CredentialCheckViewModel : PageViewModel
+    public class CredentialCheckViewModel : CyleVelPageViewModel
     {
         #region Fields
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Core.FileSystem;
-using ZenneNor.CyleVel.UI.Properties;
 using ZenneNor.CyleVel.UI.View;
 using ZenneNor.PublicUI.WPF.MVVM;
 using ZenneNor.PublicUI.WPF.MVVM.Wizard;
@@ -74,8 +73,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
         /// </summary>
         public void Closed()
         {
-            var trayWindow = (TrayWindow)CreateViewService.FindWindow<TrayViewModel>();
-            var trayViewModel = (TrayViewModel)trayWindow.DataContext;
+            var trayWindow = (TrayWindow)CreateViewService.FindWindow<TrayWindowViewModel>();
+            var trayViewModel = (TrayWindowViewModel)trayWindow.DataContext;
             trayViewModel.ShowTrayIconOverviewCommand.Execute(trayWindow.TaskbarIcon);
         }
 

@@ -11,7 +11,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
     /// <summary>
     /// The Error view model.
     /// </summary>
-    public class ErrorViewModel : PageViewModel
+    public class ErrorViewModel : CyleVelPageViewModel
     {
         #region Fields
 

@@ -17,8 +17,6 @@ using ZenneNor.CyleVel.Core.RemoteSettings;
 using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Configuration.Favorites;
 using ZenneNor.CyleVel.Configuration.FolderMappingValidation;
-using ZenneNor.CyleVel.Core.UserInterface;
-using ZenneNor.CyleVel.Core.UserInterface.ViewModelInterfaces;
 using ZenneNor.CyleVel.i18n;
 using ZenneNor.CyleVel.IoC;
 using ZenneNor.CyleVel.Update;
@@ -27,7 +25,6 @@ using ZenneNor.CyleVel.UI.TrayIcon.Hardcodet.Wpf.TaskbarNotification;
 using ZenneNor.CyleVel.UI.View;
 using ZenneNor.PublicUI.WPF.MVVM;
 using ZenneNor.PublicUI.WPF.MVVM.Wizard;
-using ZenneNor.PublicUI.WPF.MVVM.Wizard.Page;
 
 #endregion
 
@@ -164,7 +161,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
                 {
                     Logger.Verbose("Current profile is {0}", folderMapping.ShortDescription);
 
-                    var window = new SelectFolderToSynchronizeWindow(folderMapping);
+                    var window = new SelectFolderToSynchronizeWindow(folderMapping.Account);
 
                     if (window.ShowDialog() == true)
                     {
@@ -400,12 +397,12 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
 
             Logger.Verbose("Trying login for {0}", mapping.ShortDescription);
 
-            if (loginManager.Login(mapping, null))
+            if (loginManager.Login(mapping.Account, null))
             {
                 Logger.Verbose("Login successful");
-                var settings = RemoteSettingsCache.GetSettings(mapping);
+                var settings = RemoteSettingsCache.GetSettings(mapping.Account);
                 Globals.RemoteCapabilities.Add(mapping.LinkID, settings);
-                loginManager.Logout(executorLogic.GetExecutor(mapping, true));
+                loginManager.Logout(executorLogic.GetExecutor(mapping.Account, true));
                 Logger.Verbose("Logout");
             }
             else
@@ -516,7 +513,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
                         Globals.MyFilesString));
 
                 favorites.AddToWindowsExplorerFavorites(configuration.ApplicationName, 
-                    favoriteDirectoryInformation.FullName, folderMapping);
+                    favoriteDirectoryInformation.FullName, folderMapping.Account);
 
                 configuration.SetRunUpdate("2.0.0", folderMapping.Id);
                 configuration.SetRunUpdate("2.2.0", folderMapping.LinkID);

@@ -9,8 +9,6 @@
  */
 namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
 {
-    using AsyncAwaitBestPractices;
-    using Microsoft.Practices.Prism.Mvvm;
     using ZenneNor.CyleVel.Configuration;
     using ZenneNor.CyleVel.Configuration.Favorites;
     using ZenneNor.CyleVel.Configuration.FolderMappingValidation;
@@ -44,7 +42,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
     /// Page view model bound to the finished page; SelectedIndex switches between its welcome view
     /// and its advanced settings view.
     /// </summary>
-    public class FinishedViewModel : PageViewModel
+    public class FinishedViewModel : CyleVelPageViewModel
     {
         private readonly IConfiguration configuration;
         private readonly Func<bool> openCyleVelFolderAction;
@@ -674,7 +672,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
 
                 // Setting Topmost to true and back to false brings the existing preferences window
                 // in front without keeping it on top.
-                var window = CreateViewService.FindWindow<PreferencesViewModel>();
+                var window = CreateViewService.FindWindow<PreferencesWindowViewModel>();
                 if (window != null)
                 {
                     window.Activate();
@@ -919,7 +917,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
                     var configuration = IocContainer.Get<IConfiguration>();
                     ToastNotification.Notify.ShowToastNotification(string.Format(translationManager.Translate("Preferences_Update_UpdateAvailable").ToString(), configuration.ApplicationNameInApp), IocContainer.Get<IConfiguration>().ApplicationNameInApp, IocContainer.Get<IIconTheme>().AppImageString, () =>
                     {
-                        ((PreferencesWindow)CreateViewService.ShowDialog<PreferencesViewModel>(true)).FocusMessageTabByName("TabItemAbout");
+                        ((PreferencesWindow)CreateViewService.ShowDialog<PreferencesWindowViewModel>(true)).FocusMessageTabByName("TabItemAbout");
                     });
                 }
             }

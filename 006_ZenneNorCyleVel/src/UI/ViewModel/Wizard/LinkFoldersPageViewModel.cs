@@ -236,7 +236,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
 				IFavorites favorites = IocContainer.Get<IFavorites>();
 				DirectoryInfo directoryInfo = new DirectoryInfo(this.folderMapping.MainFolderPath);
 
-				favorites.AddToWindowsExplorerFavorites(directoryInfo.Name, directoryInfo.FullName, this.folderMapping);
+				favorites.AddToWindowsExplorerFavorites(directoryInfo.Name, directoryInfo.FullName, this.folderMapping.Account);
 
 				return true;
 			}

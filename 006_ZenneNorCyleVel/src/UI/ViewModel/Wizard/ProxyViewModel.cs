@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Interop;
 
     using ZenneNor.CyleVel.IoC;
-    using ZenneNor.CyleVel.UI.Helper;
     using ZenneNor.PublicUI.WPF.MVVM;
 
 using System.Windows.Media;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using ZenneNor.CyleVel.Configuration;
-using ZenneNor.CyleVel.Contract.Login;
 using ZenneNor.CyleVel.IoC;
 using ZenneNor.CyleVel.UI.Theming;
 using ZenneNor.CyleVel.UI.View.Wizard;
@@ -13,13 +12,12 @@ using ZenneNor.CyleVel.i18n;
 using ZenneNor.PublicUI.WPF.MVVM;
 using ZenneNor.PublicUI.WPF.MVVM.Wizard;
 using ZenneNor.CyleVel.UI.View;
-using ZenneNor.CyleVel.Core.Network;
 using ZenneNor.CyleVel.Core;
 using ZenneNor.CyleVel.Core.FileSystem;
 
 namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
 {
-    public class ServerUrlViewModel : PageViewModel
+    public class ServerUrlViewModel : CyleVelPageViewModel
     {
         private readonly ITranslationManager _translationManager;
         private Account _account;

@@ -333,7 +333,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
 		/// </param>
 		protected override void ActivateInternal(Dictionary<string, NavigationParameter> navigationParameter, NavigationDirection direction)
 		{
-			if (direction != NavigationDirection.Backwards)
+			if (direction != NavigationDirection.Backward)
 			{
 				return;
 			}

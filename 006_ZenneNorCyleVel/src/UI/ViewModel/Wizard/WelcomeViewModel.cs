@@ -20,7 +20,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
     /// <summary>
     /// Der ViewModel für den ersten Schritt des Assistenten
     /// </summary>
-    public class WelcomeViewModel : PageViewModel
+    public class WelcomeViewModel : CyleVelPageViewModel
     {
         #region members
 
@@ -106,7 +106,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
             this.LoadingSpinnerVisibility = Visibility.Hidden;
             this.NextEnabled = true;
 
-            if (direction == NavigationDirection.Backwards)
+            if (direction == NavigationDirection.Backward)
             {
                 this.UserNameOrEmail = (string)navigationParameter["UsernameOrEmail"].Value;
                 this.Password = (string)navigationParameter["Password"].Value;
