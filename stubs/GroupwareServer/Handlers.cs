@@ -2,7 +2,7 @@
  * Stand-in for the groupware server: the modules other than Drive. Login and sessions,
  * configuration, users, folders, groups, contacts, tasks, mail (import, read, send), mail
  * accounts, mail filter rules, password change, iCal/vCard import, images, system and the UUID
- * resolver. Each handler works on the caller's Account (locked by the dispatcher).
+ * resolver. Each handler works on the caller's Account, one at a time (see Server.Dispatch).
  */
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the groupware server: the HTTP side. One HttpListener on 127.0.0.1, one dispatcher
- * keyed by path and "action" (handlers run one at a time on the store, long polls aside), the session check (unknown session -> SES-0203) and the answer
- * shapes the library reads: HTTP 200 with a JSON object, errors as error/code fields.
+ * keyed by path and "action" (handlers run one at a time on the store, long polls aside), the
+ * session check (unknown session -> SES-0203) and the answer shapes the library reads: HTTP 200
+ * with a JSON object, errors as error/code fields.
  */
 using System;
 using System.Collections.Generic;

@@ -60,7 +60,7 @@ namespace ZenneNorPublicAjax.Tests
 
             Assert.False(string.IsNullOrEmpty(redirect.Location));
             Assert.Null(ann.Settings.SessionId);
-            Assert.ThrowsAny<Exception>(() => new TokenLoginRequest(wrongPassword.Settings, true, "client-token").GetResponse(wrongPassword));
+            Assert.Throws<OXException>(() => new TokenLoginRequest(wrongPassword.Settings, true, "client-token").GetResponse(wrongPassword));
         }
 
         [Theory]

@@ -51,11 +51,6 @@ namespace ZenneNor.CyleVel.Configuration
         #region Location Settings
 
         /// <summary>
-        /// Gets the server address of the standard account (the hardcoded server url if there is none)
-        /// </summary>
-        string Server { get; }
-
-        /// <summary>
         /// Gets the base install dir for CyleVel
         /// </summary>
         string InstallDir { get; }

@@ -883,15 +883,6 @@ namespace ZenneNor.CyleVel.Configuration
             get { return "ZenneNor"; }
         }
 
-        public string Server
-        {
-            get
-            {
-                var account = GetStandardAccount();
-                return account != null ? account.RemoteServer : HardcodedServerUrl;
-            }
-        }
-
         /// <summary>
         /// Starts the client with Windows (Run key of the current user).
         /// </summary>

@@ -49,7 +49,10 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 		/// <summary>
 		/// The main folder mapping (root folder) of each profile.
 		/// </summary>
-		public List<FolderMapping> MainFolders => Folders.Where(x => x.IsMainFolderMappingOfProfile).ToList();
+		/// <summary>
+		/// The main folder of each profile: the accounts, which hold the main folder path.
+		/// </summary>
+		public List<Account> MainFolders => Accounts;
 		public List<Account> Accounts { get; private set; }
 		public Account StandardAccount { get; private set; }
 

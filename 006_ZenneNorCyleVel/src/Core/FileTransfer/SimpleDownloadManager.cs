@@ -99,7 +99,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer
                 using (SafeFileHandle handle = ZlpIOHelper.CreateFileHandle(download.TemporaryDownloadDestination, CreationDisposition.OpenAlways, (ZetaLongPaths.Native.FileAccess)4, (ZetaLongPaths.Native.FileShare)2))
                 using (System.IO.FileStream stream = new System.IO.FileStream(handle, System.IO.FileAccess.ReadWrite))
                 {
-                    DriveDownloadRequest request = new DriveDownloadRequest(stream, download.RootFolder.RemoteFolderId, download.RemoteDirectoryPath, new FileVersion(download.RemoteFileName, download.Checksum), download.Offset, length);
+                    DriveDownloadRequest request = new DriveDownloadRequest(stream, download.RootFolder.RemoteFolderId, download.RemoteDirectoryPath, new FileVersion(download.RemoteFileName, download.Checksum), download.Offset, length, 7);
                     stream.Seek(download.Offset, System.IO.SeekOrigin.Current);
 
                     if (RemoteSettingsCache.GetSettings(download.RootFolder.Account).SupportedApiVersion > new Version("1.0.0.0"))

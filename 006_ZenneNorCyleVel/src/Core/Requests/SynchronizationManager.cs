@@ -180,11 +180,6 @@ namespace ZenneNor.CyleVel.Core.Requests
                     return;
                 }
 
-                if (Globals.IgnoreSyncFiles == null)
-                {
-                    Globals.IgnoreSyncFiles = new List<string>();
-                }
-
                 folders = GetActiveFolders(true);
                 WatchFolders(folders);
 

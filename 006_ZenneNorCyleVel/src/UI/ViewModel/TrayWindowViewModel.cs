@@ -508,7 +508,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
           if (contextMenu.Items.Count > 0)
             tb.ShowCustomContextMenu(contextMenu);
         }
-        else if (DirectoryManager.Instance.Folders.Count == 1)
+        else if (DirectoryManager.Instance.MainFolders.Count == 1)
         {
           OpenRootFolderInExplorer(DirectoryManager.Instance.MainFolders.First());
         }
@@ -521,7 +521,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
       }
     }
 
-    private void OpenRootFolderInExplorer(FolderMapping rootFolder)
+    private void OpenRootFolderInExplorer(Account rootFolder)
     {
       var folderPath = configuration.ShortcutToRoot ? rootFolder.MainFolderPath : Path.Combine(rootFolder.MainFolderPath, Globals.MyFilesString);
 

@@ -1,0 +1,268 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using Xunit;
+using ZenneNor.CyleVel.Configuration;
+using ZenneNor.CyleVel.Core.Authentication;
+using ZenneNor.CyleVel.Core.FileSystem;
+using ZenneNor.CyleVel.DAL;
+using ZenneNor.CyleVel.i18n;
+using ZenneNor.CyleVel.IoC;
+using ZenneNor.CyleVel.Update;
+using ZenneNor.CyleVel.Update.Check;
+using ZenneNor.CyleVel.Update.Download;
+
+namespace ZenneNor.CyleVel.Tests
+{
+    /// <summary>
+    /// Tests that use the registry (HKCU\Software\ZenneNor\CyleVel) and the process-wide IoC container run
+    /// one after another. HOME points at a folder of the test output (CyleVel.Tests.runsettings), so Mono's
+    /// registry, key store and application data stay there.
+    /// </summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
+    public class ConfigurationCollection
+    {
+        public const string Name = "Configuration registry and IoC container";
+
+        internal const string RegistryPath = @"Software\ZenneNor\CyleVel";
+
+        /// <summary>
+        /// Empties the client's registry key and fills the container with the client's contracts; the
+        /// database gets a new file name, so each caller works on a database of its own.
+        /// </summary>
+        internal static void StartClean()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(RegistryPath, false);
+            new RegistryConfiguration(new DPCrypt()).DatabaseFileName = "test-" + Guid.NewGuid() + ".db";
+            IocContainer.Clear();
+            IocContainer.Register(new CyleVelDefaultIoCContracts());
+        }
+    }
+
+    /// <summary>
+    /// The client's contracts, the registry configuration and its encryption.
+    /// </summary>
+    [Collection(ConfigurationCollection.Name)]
+    public class ConfigurationTests : IDisposable
+    {
+        public ConfigurationTests()
+        {
+            ConfigurationCollection.StartClean();
+        }
+
+        public void Dispose()
+        {
+            IocContainer.Clear();
+        }
+
+        [Fact]
+        public void ContractsResolveConfigurationDatabaseAndUpdate()
+        {
+            Assert.IsType<RegistryConfiguration>(IocContainer.Get<IConfiguration>());
+            Assert.IsType<DPCrypt>(IocContainer.Get<ICrypt>());
+            Assert.EndsWith(IocContainer.Get<IConfiguration>().DatabaseFileName, IocContainer.Get<IConnectionString>().DatabaseName);
+            Assert.NotNull(IocContainer.Get<IDbCreator>());
+            IocContainer.Get<IUnitOfWork>().Dispose();
+            Assert.Same(IocContainer.Get<System.Data.Entity.Infrastructure.IDbConnectionFactory>(), IocContainer.Get<System.Data.Entity.Infrastructure.IDbConnectionFactory>());
+            Assert.IsType<TimeSpanUpdateStrategy>(IocContainer.Get<IUpdateStrategy>());
+            Assert.NotNull(IocContainer.Get<IUpdateChecker>());
+            Assert.NotNull(IocContainer.Get<IUpdateDownloader>());
+            Assert.True(IocContainer.Get<IAutoUpdateEnabled>().IsAutoUpdateEnabled);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AccountWithFolderMappingAndEncryptedPasswordIsReadBackByANewInstance(bool dpMode)
+        {
+            var configuration = new RegistryConfiguration(new DPCrypt()) { DPMode = dpMode };
+            var account = new Account("account-1", null, "nav-1", 42, true,
+                new CredentialAuthenticationHandler("https://server.example/ajax", "anna", "secret"),
+                @"C:\CyleVel\", false, "https://server.example", "remote-0", false);
+            account.AddFolderMappings(new FolderMapping("mapping-1", account, null, "remote-7", "My files", "My files", @"C:\CyleVel\My files"));
+            configuration.AddAccounts(account);
+            configuration.SetActiveAccount(account.Id);
+
+            var readBack = new RegistryConfiguration(new DPCrypt());
+            var stored = readBack.GetAccount("account-1");
+
+            Assert.Equal(42, stored.UserId);
+            Assert.True(stored.StandardAccount);
+            Assert.Equal("https://server.example", stored.RemoteServer);
+            var handler = Assert.IsType<CredentialAuthenticationHandler>(stored.AuthenticationHandler);
+            Assert.Equal("https://server.example/ajax", handler.AuthenticationServiceUrl);
+            Assert.Equal("anna", handler.Username);
+            Assert.Equal("secret", handler.Password);
+            var mapping = Assert.Single(stored.FolderMappings);
+            Assert.Equal("mapping-1", mapping.Id);
+            Assert.Equal("account-1", mapping.LinkID);
+            Assert.Equal("remote-7", mapping.RemoteFolderId);
+            Assert.Equal(@"C:\CyleVel\My files\", mapping.LocalFolderPath);
+            Assert.Equal("mapping-1", Assert.Single(readBack.GetAllFolderMappings(true)).Id);
+
+            // The password is stored encrypted only.
+            var encrypted = ((CredentialAuthenticationHandler)readBack.GetAuthenticationHandlerOfAccount("account-1", false)).Password;
+            Assert.False(string.IsNullOrEmpty(encrypted));
+            Assert.NotEqual("secret", encrypted);
+        }
+    }
+
+    /// <summary>
+    /// The database: the schema the client creates, its update and a repository of the unit of work.
+    /// </summary>
+    [Collection(ConfigurationCollection.Name)]
+    public class DatabaseTests : IDisposable
+    {
+        private readonly string databaseName;
+
+        public DatabaseTests()
+        {
+            ConfigurationCollection.StartClean();
+            databaseName = IocContainer.Get<IConnectionString>().DatabaseName;
+            Directory.CreateDirectory(Path.GetDirectoryName(databaseName));
+            Assert.True(IocContainer.Get<IDbCreator>().CreateDatabaseIfNotExists());
+        }
+
+        public void Dispose()
+        {
+            IocContainer.Clear();
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            File.Delete(databaseName);
+        }
+
+        [Fact]
+        public void CreatedSchemaIsUpToDateAndUpdatesApplyNothingTwice()
+        {
+            using (var connection = IocContainer.Get<System.Data.Entity.Infrastructure.IDbConnectionFactory>().CreateConnection(string.Empty))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = "SELECT name FROM sqlite_master WHERE type='table'";
+                var tables = new System.Collections.Generic.List<string>();
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        tables.Add(reader.GetString(0));
+                    }
+                }
+                Assert.Subset(new System.Collections.Generic.HashSet<string>(tables), new System.Collections.Generic.HashSet<string>
+                {
+                    "TABLEVERSION", "FILEINFOS", "SYNCDIRECTORIES", "DIRECTORY_METADATA", "DIRECTORY_METADATA_JUMPACTIONS", "FILE_METADATA",
+                    "FILE_METADATA_JUMPACTIONS", "DELETEDITEMS", "FILEFILTERS", "QUARANTINEITEMS", "SYNCERRORS", "ACTIVITYLOG"
+                });
+                command.CommandText = "SELECT COUNT(*) FROM FILEFILTERS";
+                Assert.Equal(8L, (long)command.ExecuteScalar());
+            }
+
+            var creator = IocContainer.Get<IDbCreator>();
+            Assert.Null(creator.UpdateDatabase());
+            Assert.Null(creator.UpdateDatabase());
+        }
+
+        [NotOnMonoFact]
+        public void FileFilterIsStoredAndReadBack()
+        {
+            using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
+            {
+                // The schema comes with the default filters.
+                Assert.Contains(unitOfWork.CyleVelFileFilterRepository.GetAll(), f => f.GlobPattern == @"\desktop.ini");
+                unitOfWork.CyleVelFileFilterRepository.Create(new CyleVelFileFilter
+                {
+                    Pattern = @"\.bak$",
+                    GlobPattern = "*.bak",
+                    CreatedOn = DateTime.Now,
+                    CreatedBy = "test",
+                    Description = "Backup files"
+                });
+                unitOfWork.SaveChanges();
+            }
+
+            using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
+            {
+                var filter = unitOfWork.CyleVelFileFilterRepository.GetAll().Single(f => f.Pattern == @"\.bak$");
+                Assert.Equal("*.bak", filter.GlobPattern);
+                Assert.Equal("Backup files", filter.Description);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A test that runs on the .NET Framework only: Entity Framework builds its model by scanning every type
+    /// of the CyleVel assembly, and under Mono the WPF types (PresentationFramework) do not load.
+    /// </summary>
+    public sealed class NotOnMonoFactAttribute : FactAttribute
+    {
+        public NotOnMonoFactAttribute()
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                Skip = "Entity Framework scans all types of the CyleVel assembly; its WPF types do not load under Mono.";
+            }
+        }
+    }
+
+    /// <summary>
+    /// The English texts of the client.
+    /// </summary>
+    [Collection(ConfigurationCollection.Name)]
+    public class TranslationTests : IDisposable
+    {
+        public TranslationTests()
+        {
+            ConfigurationCollection.StartClean();
+        }
+
+        public void Dispose()
+        {
+            IocContainer.Clear();
+        }
+
+        [Theory]
+        [InlineData("Wizard_Btn_Next", new object[0], "Next", true)]
+        [InlineData("Preferences_Update_StatusUpToDate", new object[] { "CyleVel" }, "CyleVel is up to date.", true)]
+        [InlineData("Virtual_PathTooLong", new object[] { "a.txt", 260, 5 }, "The path of a.txt is longer than 260 characters by 5.", true)]
+        [InlineData("No_Such_Key", new object[0], "!i81n!:No_Such_Key", false)]
+        public void TranslateGivesTheEnglishTextWithItsArguments(string key, object[] args, string expected, bool expectedSuccess)
+        {
+            var translationManager = IocContainer.Get<ITranslationManager>();
+            translationManager.CurrentLanguage = new CultureInfo("en");
+
+            bool success;
+            var text = translationManager.Translate(key, out success, args);
+
+            Assert.Equal(expected, text.ToString());
+            Assert.Equal(expectedSuccess, success);
+        }
+    }
+
+    /// <summary>
+    /// When the client checks for an update: every 15 minutes, remembered in the registry.
+    /// </summary>
+    [Collection(ConfigurationCollection.Name)]
+    public class TimeSpanUpdateStrategyTests
+    {
+        [Theory]
+        [InlineData(false, 0, true)]
+        [InlineData(true, 60, true)]
+        [InlineData(true, 1, false)]
+        public void ShouldUpdateOnceTheTimeSpanHasPassed(bool keyPresent, int minutesSinceLastCheck, bool expected)
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(ConfigurationCollection.RegistryPath, false);
+            if (keyPresent)
+            {
+                using (var key = Registry.CurrentUser.CreateSubKey(ConfigurationCollection.RegistryPath))
+                {
+                    key.SetValue("LastUpdateCheck", DateTime.Now.AddMinutes(-minutesSinceLastCheck).ToString());
+                }
+            }
+            var strategy = new TimeSpanUpdateStrategy(TimeSpan.FromMinutes(15));
+
+            Assert.Equal(expected, strategy.ShouldUpdate(null));
+            // A check just made (or not yet due) is not repeated.
+            Assert.False(strategy.ShouldUpdate(null));
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using Xunit;
+using ZenneNor.CyleVel.Core.SimulateDefinitions;
+
+namespace ZenneNor.CyleVel.Tests
+{
+    /// <summary>
+    /// Simulate definitions: which local items are kept but not transferred.
+    /// </summary>
+    [Collection(CoreRestIocCollection.Name)]
+    public class CoreSimulateDefinitionTests
+    {
+        public CoreSimulateDefinitionTests()
+        {
+            // The definitions translate their message through the IoC container's ITranslationManager.
+            CoreRestIocCollection.RegisterTranslation();
+        }
+
+        [Theory]
+        [InlineData(@"C:\Sync\report.tmp", true)]
+        [InlineData(@"C:\Sync\report.docx", false)]
+        [InlineData(@"C:\Sync\report.tmp.docx", false)]
+        public void RegexDefinitionSimulatesMatchingItems(string item, bool expectedSimulated)
+        {
+            var definition = new MatchRegexSimulateDefinition(@"\.tmp$");
+
+            var fileResult = definition.IsFileSimulated(item);
+            var directoryResult = definition.IsDirectorySimulated(item);
+
+            Assert.Equal(expectedSimulated, fileResult.IsSimulated);
+            Assert.Equal(expectedSimulated, directoryResult.IsSimulated);
+            Assert.True(fileResult.RaiseError);
+            Assert.Contains(item, fileResult.Message);
+        }
+
+        [Fact]
+        public void LongPathsAreNotSimulated()
+        {
+            var path = @"C:\" + new string('a', 300);
+            var definition = new MaxPathExceededSimulateDefinition();
+
+            var fileResult = definition.IsFileSimulated(path);
+            var directoryResult = definition.IsDirectorySimulated(path);
+
+            Assert.False(fileResult.IsSimulated);
+            Assert.False(fileResult.RaiseError);
+            Assert.False(directoryResult.IsSimulated);
+            Assert.False(directoryResult.RaiseError);
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using Xunit;
+using ZenneNor.CyleVel.Core.FileTransfer;
+using ZenneNor.CyleVel.Core.FileTransfer.MimeType;
+
+namespace ZenneNor.CyleVel.Tests
+{
+    /// <summary>
+    /// The transfer strategies (smallest remaining transfer first) and the MIME type of an upload.
+    /// </summary>
+    public class FileTransferTests
+    {
+        [Theory]
+        [InlineData(new long[] { 100, 0, 50, 0, 80, 75 }, 2)]
+        [InlineData(new long[] { 30, 0, 30, 0 }, 0)]
+        [InlineData(new long[0], -1)]
+        public void SmallestRemainingDownloadComesFirst(long[] lengthsAndOffsets, int expectedIndex)
+        {
+            var items = new CyleVelDownloadItem[lengthsAndOffsets.Length / 2];
+            for (var i = 0; i < items.Length; i++)
+            {
+                items[i] = new CyleVelDownloadItem { Length = lengthsAndOffsets[2 * i], Offset = lengthsAndOffsets[2 * i + 1] };
+            }
+
+            var next = new SmallFilesFirstDownloadStrategy().GetNextDownload(items);
+
+            Assert.Same(expectedIndex < 0 ? null : items[expectedIndex], next);
+        }
+
+        [Theory]
+        [InlineData(new long[] { 100, 0, 50, 0, 80, 75 }, 2)]
+        [InlineData(new long[] { 30, 0, 30, 0 }, 0)]
+        [InlineData(new long[0], -1)]
+        public void SmallestRemainingUploadComesFirst(long[] lengthsAndOffsets, int expectedIndex)
+        {
+            var items = new CyleVelUploadItem[lengthsAndOffsets.Length / 2];
+            for (var i = 0; i < items.Length; i++)
+            {
+                items[i] = new CyleVelUploadItem { Length = lengthsAndOffsets[2 * i], Offset = lengthsAndOffsets[2 * i + 1] };
+            }
+
+            var next = new SmallFilesFirstUploadStrategy().GetNextUpload(items);
+
+            Assert.Same(expectedIndex < 0 ? null : items[expectedIndex], next);
+        }
+
+        [Theory]
+        [InlineData(@"C:\Sync\Report.PDF", "application/pdf")]
+        [InlineData(@"C:\Sync\letter.docx", "application/vnd.openxmlformats-officedocument.wordprocessingml.document")]
+        [InlineData(@"C:\Sync\backup.tar.gz", "application/gzip")]
+        [InlineData(@"C:\Sync\photo.jpeg", "image/jpeg")]
+        [InlineData(@"C:\Sync\README", "application/octet-stream")]
+        [InlineData(@"C:\Sync\v1.2\README", "application/octet-stream")]
+        [InlineData(@"C:\Sync\data.unknownext", "application/octet-stream")]
+        public void MimeTypeComesFromTheExtension(string fileName, string expected)
+        {
+            Assert.Equal(expected, new StaticFileExtensionMimeTypeFactory().GetMimeTypeForFile(fileName));
+        }
+    }
+}
