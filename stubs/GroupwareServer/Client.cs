@@ -53,7 +53,8 @@ namespace ZenneNor.GroupwareServer
             return new HttpAnswer
             {
                 Status = 302, Body = new byte[0],
-                Location = BaseUrl + "/ui/#session=" + session + "&user=" + Uri.EscapeDataString(account.Login) + "&user_id=" + account.UserId + "&clientToken=" + Uri.EscapeDataString(form["clientToken"] ?? "")
+                // relative to the server, as the client puts its server address in front and adds its token
+                Location = "/ui/#session=" + session + "&user=" + Uri.EscapeDataString(account.Login) + "&user_id=" + account.UserId
             };
         }
 
