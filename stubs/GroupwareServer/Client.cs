@@ -23,7 +23,8 @@ namespace ZenneNor.GroupwareServer
         private void RegisterClientRoutes()
         {
             Route("/ajax/capabilities", "get", c => Data(c.Account.Capabilities.Contains(c.Need("id")) ? new JObject { ["id"] = c["id"], ["attributes"] = new JObject() } : null));
-            Route("/ajax/apps/manifests", "config", c => Data(new JObject { ["capabilities"] = new JArray(c.Account.Capabilities.Select(id => new JObject { ["id"] = id })) }));
+            // asked before the login too (by the client's setup wizard): without a user, no capabilities
+            Route("/ajax/apps/manifests", "config", c => Data(new JObject { ["capabilities"] = new JArray((c.Account?.Capabilities ?? new List<string>()).Select(id => new JObject { ["id"] = id })) }), sessionFree: true);
             Route("/ajax/jslob", "get", c => Data(new JObject { ["id"] = c.Need("id"), ["tree"] = c.Account.Jslob.ContainsKey(c["id"]) ? c.Account.Jslob[c["id"]] : new JObject(), ["meta"] = new JObject() }));
             Route("/ajax/jslob", "set", c => { c.Account.Jslob[c.Need("id")] = (JObject)c.Json; return Data(null); });
             Route("/ajax/login", "tokenLogin", TokenLogin, sessionFree: true);

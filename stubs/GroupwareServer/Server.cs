@@ -293,6 +293,11 @@ namespace ZenneNor.GroupwareServer
         private object Dispatch(HttpListenerRequest request)
         {
             string path = request.Url.AbsolutePath.TrimEnd('/');
+            // the web interface's API path, which the client's wizard asks for the manifests
+            if (path.StartsWith("/appsuite/api/", StringComparison.Ordinal))
+            {
+                path = "/ajax/" + path.Substring("/appsuite/api/".Length);
+            }
             string action = request.QueryString["action"] ?? "";
             var call = new Call { Request = request, Query = request.QueryString, Body = ReadBody(request) };
             string key = path + "?" + action;
@@ -317,6 +322,12 @@ namespace ZenneNor.GroupwareServer
                 }
                 if (!path.StartsWith("/ajax/multifactor", StringComparison.Ordinal) && AwaitsMultifactor(call.Session))
                     throw new ServerError("MFA-0001", "Multi-factor authentication is required for this session.");
+            }
+            else if ((call.Session = request.QueryString["session"]) != null)
+            {
+                // a request that needs no session still answers for the user of a given one
+                lock (sessions)
+                    sessions.TryGetValue(call.Session, out call.Account);
             }
             if (call.Account == null || unlocked.Contains(key))
                 return handler(call);
