@@ -67,6 +67,7 @@ namespace ZenneNor.CyleVel
             RunUpdateTasks(configuration);
 
             CreateViewService.Mapping = new ViewViewModelMapping();
+            // the first window is the main one: quitting closes it, which ends the application
             var trayWindow = (TrayWindow)CreateViewService.LoadInvisible<TrayWindowViewModel>(true);
             TrayIconService.TaskbarIcon = trayWindow.TaskbarIcon;
             IocContainer.Get<IDirectoryLocalizer>();
