@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Win32;
 using Xunit;
 using ZenneNor.CyleVel.Configuration;
@@ -162,9 +164,10 @@ namespace ZenneNor.CyleVel.Tests
             Assert.Null(creator.UpdateDatabase());
         }
 
-        [NotOnMonoFact]
+        [Fact]
         public void FileFilterIsStoredAndReadBack()
         {
+            MonoDefinedTypes.MakeEager();
             using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
             {
                 // The schema comes with the default filters.
@@ -190,16 +193,57 @@ namespace ZenneNor.CyleVel.Tests
     }
 
     /// <summary>
-    /// A test that runs on the .NET Framework only: Entity Framework builds its model by scanning every type
-    /// of the CyleVel assembly, and under Mono the WPF types (PresentationFramework) do not load.
+    /// Entity Framework builds its model from all types of the CyleVel assembly (Assembly.DefinedTypes) and,
+    /// when some do not load, goes on with those that do (ReflectionTypeLoadException.Types). Under Mono the
+    /// WPF types do not load (there is no PresentationFramework), and Mono's DefinedTypes is lazy: the
+    /// exception comes while Entity Framework enumerates, outside its catch. This makes DefinedTypes eager
+    /// as on the .NET Framework, leaving out the types Mono cannot lay out (fields of WPF types).
     /// </summary>
-    public sealed class NotOnMonoFactAttribute : FactAttribute
+    internal static class MonoDefinedTypes
     {
-        public NotOnMonoFactAttribute()
+        private static readonly object Lock = new object();
+
+        private static bool patched;
+
+        internal static void MakeEager()
         {
-            if (Type.GetType("Mono.Runtime") != null)
+            lock (Lock)
             {
-                Skip = "Entity Framework scans all types of the CyleVel assembly; its WPF types do not load under Mono.";
+                if (patched || Type.GetType("Mono.Runtime") == null)
+                {
+                    return;
+                }
+                new HarmonyLib.Harmony("CyleVel.Tests.MonoDefinedTypes").Patch(
+                    typeof(Assembly).GetProperty(nameof(Assembly.DefinedTypes)).GetGetMethod(),
+                    prefix: new HarmonyLib.HarmonyMethod(typeof(MonoDefinedTypes), nameof(DefinedTypes)));
+                patched = true;
+            }
+        }
+
+        private static bool DefinedTypes(Assembly __instance, ref IEnumerable<TypeInfo> __result)
+        {
+            try
+            {
+                __result = __instance.GetTypes().Select(t => t.GetTypeInfo()).ToArray();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                throw new ReflectionTypeLoadException(e.Types.Where(t => t != null && LaysOut(t)).ToArray(), e.LoaderExceptions);
+            }
+            return false;
+        }
+
+        private static bool LaysOut(Type type)
+        {
+            try
+            {
+                // Mono lays out a type's fields when it first checks a cast to it.
+                typeof(IDisposable).IsAssignableFrom(type);
+                return true;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
             }
         }
     }
