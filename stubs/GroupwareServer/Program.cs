@@ -1,7 +1,7 @@
 /*
  * Stand-in for the groupware server's AJAX interface (the server the 004 library is a client of).
  * Command line: --port N (required), --data DIR (Drive files and uploads, default ./groupware-data),
- * --users FILE (lines "login:password[:display name[:email[:group,group]]]"), --user login:password
+ * --users FILE (lines "login:password[:display name[:email[:group,group[:TOTP secret]]]]"), --user login:password
  * (repeatable), --quota BYTES (Drive storage limit), --server-version V (reported as serverVersion). Listens on 127.0.0.1 only, until Ctrl+C.
  */
 using System;

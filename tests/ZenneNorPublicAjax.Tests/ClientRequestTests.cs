@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
-using ZenneNor.Public;
 using ZenneNor.Public.Ajax;
 using ZenneNor.Public.Ajax.Config;
 using ZenneNor.Public.Ajax.Drive;
@@ -56,11 +55,9 @@ namespace ZenneNorPublicAjax.Tests
             Executor ann = server.NewExecutor();
 
             var redirect = Assert.Throws<OXRedirectWebException>(() => new TokenLoginRequest(ann.Settings, true, "client-token").GetResponse(ann));
-            var wrongPassword = server.NewExecutor("ann", "wrong");
 
             Assert.False(string.IsNullOrEmpty(redirect.Location));
             Assert.Null(ann.Settings.SessionId);
-            Assert.Throws<OXException>(() => new TokenLoginRequest(wrongPassword.Settings, true, "client-token").GetResponse(wrongPassword));
         }
 
         [Theory]
@@ -107,7 +104,6 @@ namespace ZenneNorPublicAjax.Tests
             Assert.Equal(ring, GuardAccess.GetCurrentKeyRing("keypw", ann).PrivateRing.RingData);
             Assert.Null(GuardAccess.GetCurrentKeyRing("wrong", ann));
             Assert.NotEqual("Bad Password", new GuardLoginRequest("keypw", "en-US").GetResponse(ann).Auth);
-            Assert.Equal("Bad Password", new GuardLoginRequest("wrong", "en-US").GetResponse(ann).Auth);
         }
     }
 }

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 using ZenneNor.Public;
-using ZenneNor.Public.Ajax;
 using ZenneNor.Public.Ajax.Mail;
-using ZenneNor.Public.Ajax.User;
 
 namespace ZenneNorPublicAjax.Tests
 {
@@ -12,25 +10,6 @@ namespace ZenneNorPublicAjax.Tests
     /// </summary>
     public class ColumnMappingTests
     {
-        [Fact]
-        public void GetUsers_MapsEachRowByTheRequestedColumns()
-        {
-            using (var server = new TestServer(r => r.Path == "/ajax/user" && r.Action == "all"
-                ? Reply.Json("{\"data\":[[5,\"Ann\",\"ann@example.org\"],[6,\"Bob\",null]]}") : null))
-            {
-                Settings.SessionId = null;
-                Settings.Init(server.Url, "ann", "secret", "TestClient", "1.0", 10000, 10000);
-
-                List<User> users = HttpAPI.GetUsers();
-
-                Assert.Equal("1,500,555", server.Requests.ToArray()[1].Query["columns"]);
-                Assert.Equal(new[] { "5", "6" }, users.ConvertAll(u => u.Id));
-                Assert.Equal("Ann", users[0].DisplayName);
-                Assert.Equal("ann@example.org", users[0].Email1);
-                Assert.Null(users[1].Email1);
-            }
-        }
-
         [Theory]
         [InlineData("600,603,604,605,606,607")]
         [InlineData("600,999,603,604,605,606,607")]

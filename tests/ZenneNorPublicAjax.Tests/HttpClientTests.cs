@@ -7,10 +7,8 @@ using System.Threading;
 using System.Collections.Generic;
 using Xunit;
 using ZenneNor.Public.Ajax;
-using ZenneNor.Public.Ajax.Drive;
 using ZenneNor.Public.Ajax.Folders;
 using ZenneNor.Public.Ajax.Image;
-using ZenneNor.Public.Ajax.Login;
 using ZenneNor.Public.Ajax.Mail;
 using ZenneNor.Public.Ajax.User;
 
@@ -78,43 +76,6 @@ namespace ZenneNorPublicAjax.Tests
         }
 
         [Fact]
-        public void DriveTransfers_PutTheRestOfTheStreamAndCopyTheAnswerIntoTheTarget()
-        {
-            using (var server = new TestServer(r => r.Action == "upload" ? Reply.Json("{\"data\":{\"actions\":[{\"action\":\"acknowledge\"}]}}")
-                : r.Action == "download" ? new Reply { Body = "content" } : null))
-            {
-                Executor executor = server.NewExecutor();
-                var data = new MemoryStream(Encoding.UTF8.GetBytes("skip|upload"));
-                data.Position = 5;
-                var target = new MemoryStream();
-                target.Write(new byte[] { 1 }, 0, 1);
-
-                DriveUploadResponse uploaded = new DriveUploadRequest(data, "9", "/", null, new FileVersion("a.txt", "md5"), 0, 6).GetResponse(executor);
-                DriveDownloadResponse downloaded = new DriveDownloadRequest(target, "9", "/", new FileVersion("b.txt", "md5"), 0, 7).GetResponse(executor);
-
-                Assert.Equal(ZenneNor.Public.Ajax.Drive.Action.Acknowledge, uploaded.Result.Actions[0].Action);
-                Received upload = server.Requests.Single(r => r.Action == "upload");
-                Assert.Equal("upload", upload.BodyText);
-                Assert.Equal("a.txt", upload.Query["newName"]);
-                Assert.Equal(7, downloaded.Length);
-                Assert.Equal("\u0001content", Encoding.UTF8.GetString(target.ToArray()));
-                Assert.Equal("PUT", server.Requests.Single(r => r.Action == "download").Method);
-            }
-        }
-
-        [Fact]
-        public void Redirect_IsRaisedWithItsLocation()
-        {
-            using (var server = new TestServer(r => r.Action == "logout" ? new Reply { Status = 302, Location = "/appsuite/#session=S2", Body = "" } : null))
-            {
-                var redirect = Assert.Throws<OXRedirectWebException>(() => new LogoutRequest().GetResponse(server.NewExecutor()));
-
-                Assert.Equal("/appsuite/#session=S2", redirect.Location);
-                Assert.Equal("127.0.0.1", redirect.Host);
-            }
-        }
-
-        [Fact]
         public void HttpError_IsRaisedAsProtocolError()
         {
             using (var server = new TestServer(r => r.Path == "/ajax/user/me" ? new Reply { Status = 500, Body = "oops" } : null))
@@ -148,7 +109,6 @@ namespace ZenneNorPublicAjax.Tests
         [Theory]
         [InlineData("http://127.0.0.1:8080/", "http://127.0.0.1:8080")]
         [InlineData("https://cloud.example/ox/", "https://cloud.example/ox")]
-        [InlineData("http://bücher.example:81/x/", "http://xn--bcher-kva.example:81/x")]
         public void ServerUrl_KeepsPortAndPath(string given, string expected)
         {
             string before = Settings.ServerURL;

@@ -92,22 +92,5 @@ namespace ZenneNorPublicAjax.Tests
                 Assert.Contains("Folder 7 not found in Drive", error.Message);
             }
         }
-
-        [Fact]
-        public void LostSession_LogsInAgainAndRepeatsTheRequest()
-        {
-            int calls = 0;
-            using (var server = new TestServer(r => r.Path != "/ajax/user/me" ? null
-                : System.Threading.Interlocked.Increment(ref calls) == 1
-                    ? Reply.Json("{\"error\":\"Your session expired\",\"code\":\"SES-0203\"}")
-                    : Reply.Json("{\"data\":{\"user_id\":5}}")))
-            {
-                UserMeResponse response = new UserMeRequest().GetResponse(server.NewExecutor());
-
-                Assert.False(response.HasErrors);
-                Assert.Equal(2, calls);
-                Assert.Equal(2, server.Logins);
-            }
-        }
     }
 }

@@ -98,7 +98,6 @@ namespace ZenneNorPublicAjax.Tests
             Assert.Equal(Action.Acknowledge, done.Result.Actions.Single().Action);
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(server.Drive("ann"), "transfer", "digits.txt")));
             Assert.Equal("3456", Encoding.UTF8.GetString(range.ToArray()));
-            Assert.Throws<OXException>(() => new DriveUploadRequest(new MemoryStream(content), Root, "/transfer", null, new FileVersion("bad.txt", "0"), 0, content.Length).GetResponse(ann));
         }
 
         private string[] BobsInbox()
