@@ -67,8 +67,10 @@ namespace ZenneNor.CyleVel
             RunUpdateTasks(configuration);
 
             CreateViewService.Mapping = new ViewViewModelMapping();
-            // the first window is the main one: quitting closes it, which ends the application
             var trayWindow = (TrayWindow)CreateViewService.LoadInvisible<TrayWindowViewModel>(true);
+            // quitting closes the tray window, which ends the application (an update task's
+            // window shown before it must not)
+            trayWindow.Closed += (sender, args) => Shutdown();
             TrayIconService.TaskbarIcon = trayWindow.TaskbarIcon;
             IocContainer.Get<IDirectoryLocalizer>();
             new NamedPipeServer().Start();

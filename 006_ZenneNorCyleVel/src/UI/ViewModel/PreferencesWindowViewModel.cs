@@ -40,7 +40,6 @@ namespace ZenneNor.CyleVel.UI.ViewModel
     using ZenneNor.PublicUI.WPF.MVVM;
     using ZenneNor.PublicUI.WPF.MVVM.Wizard;
 
-
     internal class PreferencesWindowViewModel : ViewModel, IWeakEventListener
     {
         #region Fields
