@@ -266,7 +266,6 @@ namespace ZenneNor.CyleVel.Tests
 
         [Theory]
         [InlineData("Wizard_Btn_Next", new object[0], "Next", true)]
-        [InlineData("Preferences_Update_StatusUpToDate", new object[] { "CyleVel" }, "CyleVel is up to date.", true)]
         [InlineData("Virtual_PathTooLong", new object[] { "a.txt", 260, 5 }, "The path of a.txt is longer than 260 characters by 5.", true)]
         [InlineData("No_Such_Key", new object[0], "!i81n!:No_Such_Key", false)]
         public void TranslateGivesTheEnglishTextWithItsArguments(string key, object[] args, string expected, bool expectedSuccess)

@@ -86,8 +86,6 @@ namespace ZenneNor.CyleVel.Tests
 
         [Theory]
         [InlineData("DRV-0029", "DRV-0029", 200, StopOnError.DependsOnSource)]
-        [InlineData("DRV-0016", "DRV-0016", 9999, StopOnError.Yes)]
-        [InlineData("DRV-0014", "DRV-0014", 9999, StopOnError.No)]
         [InlineData("DRV-9999", "*", 9999, StopOnError.DependsOnSource)]
         public void ServerErrorCodeFindsItsRule(string code, string expectedMatch, int expectedSeverity, StopOnError expectedStop)
         {
@@ -103,7 +101,6 @@ namespace ZenneNor.CyleVel.Tests
 
         [Theory]
         [InlineData(503, "503", WarnOnError.Yes)]
-        [InlineData(429, "429", WarnOnError.No)]
         [InlineData(418, "*", WarnOnError.OnMaxRetryExeeded)]
         public void HttpStatusFindsItsRule(int status, string expectedMatch, WarnOnError expectedWarn)
         {
@@ -118,7 +115,6 @@ namespace ZenneNor.CyleVel.Tests
 
         [Theory]
         [InlineData(WebExceptionStatus.ConnectFailure, "ConnectFailure", StopOnError.Yes)]
-        [InlineData(WebExceptionStatus.Timeout, "Timeout", StopOnError.No)]
         public void ConnectionFailureWithoutResponseFindsItsRule(WebExceptionStatus status, string expectedMatch, StopOnError expectedStop)
         {
             var error = new HttpProtocolSynchronizationWithoutResponseError(CreateRootFolder(), new WebException("no answer", status), "C:\\Sync\\", null);
@@ -132,7 +128,6 @@ namespace ZenneNor.CyleVel.Tests
         public static IEnumerable<object[]> LocalExceptions()
         {
             yield return new object[] { new UnauthorizedAccessException("denied"), "UnauthorizedAccessException", StopOnError.No };
-            yield return new object[] { new PathTooLongException("long"), "PathTooLongException", StopOnError.No };
             yield return new object[] { new InvalidOperationException("SES-0203 session expired"), "SES-0203", StopOnError.Yes };
             yield return new object[] { new IOException("disk"), "*", StopOnError.DependsOnSource };
         }

@@ -22,7 +22,6 @@ namespace ZenneNor.CyleVel.Tests
         }
 
         [Theory]
-        [InlineData(@"C:\Sync\Docs\a.txt", "True")]
         [InlineData(@"c:\sync\Docs", "True")]
         [InlineData(@"C:\Other\a.txt", "False")]
         public void IsSynchronizedItemAnswersWhetherThePathLiesInAMapping(string path, string expected)

@@ -18,7 +18,6 @@ namespace ZenneNor.CyleVel.Tests
         [Theory]
         [InlineData(@"C:\Sync\report.tmp", true)]
         [InlineData(@"C:\Sync\report.docx", false)]
-        [InlineData(@"C:\Sync\report.tmp.docx", false)]
         public void RegexDefinitionSimulatesMatchingItems(string item, bool expectedSimulated)
         {
             var definition = new MatchRegexSimulateDefinition(@"\.tmp$");

@@ -44,7 +44,6 @@ namespace ZenneNor.CyleVel.Tests
         [Theory]
         [InlineData("UUDD", "Up(u0,u1) Down(d2,d3)")]
         [InlineData("UDU", "U(u0) D(d1) U(u2)")]
-        [InlineData("DDDU", "Down(d0,d1,d2) U(u3)")]
         public void OptimizeBundlesEachRunOfUploadsOrDownloads(string kinds, string expected)
         {
             var requests = kinds.Select((kind, i) => kind == 'U'

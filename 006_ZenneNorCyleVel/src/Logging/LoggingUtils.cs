@@ -108,11 +108,11 @@ namespace ZenneNor.CyleVel.Logging
                 if (key != null)
                 {
                     // the log files are written to the application directory (LoggingInitialiser)
-                    var logDir = new LocalApplicationDirectory(new RegistryConfiguration(new DPCrypt())).ApplicationDirectory;
-                    if (!string.IsNullOrEmpty(logDir))
+                    var installdir = new LocalApplicationDirectory(new RegistryConfiguration(new DPCrypt())).ApplicationDirectory;
+                    if (!string.IsNullOrEmpty(installdir))
                     {
-                        var di = new DirectoryInfo(logDir);
-                        if (Directory.Exists(logDir))
+                        var di = new DirectoryInfo(installdir);
+                        if (Directory.Exists(installdir))
                         {
                             foreach (var file in di.GetFiles("*.log"))
                             {

@@ -47,9 +47,6 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 		public List<FolderMapping> Folders { get; private set; }
 		public List<FolderMapping> ActiveFolders { get; private set; }
 		/// <summary>
-		/// The main folder mapping (root folder) of each profile.
-		/// </summary>
-		/// <summary>
 		/// The main folder of each profile: the accounts, which hold the main folder path.
 		/// </summary>
 		public List<Account> MainFolders => Accounts;

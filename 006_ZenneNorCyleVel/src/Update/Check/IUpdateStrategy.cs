@@ -1,3 +1,6 @@
+/*
+ * Decides from the root folder mapping whether an update should happen.
+ */
 using ZenneNor.CyleVel.Core.FileSystem;
 
 namespace ZenneNor.CyleVel.Update.Check
