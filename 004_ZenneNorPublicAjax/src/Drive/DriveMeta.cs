@@ -1,10 +1,8 @@
 /*
  * The metadata of one Drive folder: its id and names, who created and changed it and when, its
  * share state, the permissions on it, its links and, in a folder's .drive-meta file, the metadata
- * of its files. Dates arrive as epoch numbers (JsonCreated, JsonModified) and are read as DateTime
- * through Created and Modified.
+ * of its files. What it shares with FileMeta stands in DriveItemMeta.
  */
-using System;
 using System.ComponentModel;
 using JsonFx.Json;
 using ZenneNor.Public.Ajax.Folders;
@@ -14,13 +12,10 @@ namespace ZenneNor.Public.Ajax.Drive
 	/// <summary>
 	/// Metadata of a synchronised folder.
 	/// </summary>
-	public class DriveMeta
+	public class DriveMeta : DriveItemMeta
 	{
 		[JsonName("id")]
 		public string Id { get; set; }
-
-		[JsonName("name")]
-		public string Name { get; set; }
 
 		/// <summary>
 		/// The name to show in the user's language, null when it is <see cref="Name"/>.
@@ -47,13 +42,6 @@ namespace ZenneNor.Public.Ajax.Drive
 		[DefaultValue(null)]
 		public bool? DefaultFolder { get; set; }
 
-		/// <summary>
-		/// True when the folder is shared with others.
-		/// </summary>
-		[JsonName("shared")]
-		[DefaultValue(null)]
-		public bool? Shared { get; set; }
-
 		[JsonName("created_by")]
 		[DefaultValue(null)]
 		public int? CreatedBy { get; set; }
@@ -62,26 +50,6 @@ namespace ZenneNor.Public.Ajax.Drive
 		[DefaultValue(null)]
 		public int? ModifiedBy { get; set; }
 
-		[JsonName("created")]
-		[DefaultValue(null)]
-		public double? JsonCreated { get; set; }
-
-		[JsonIgnore]
-		public DateTime? Created
-		{
-			get { return JsonCreated == null ? (DateTime?)null : Tools.JsonDateToDateTime(JsonCreated.Value); }
-		}
-
-		[JsonName("modified")]
-		[DefaultValue(null)]
-		public double? JsonModified { get; set; }
-
-		[JsonIgnore]
-		public DateTime? Modified
-		{
-			get { return JsonModified == null ? (DateTime?)null : Tools.JsonDateToDateTime(JsonModified.Value); }
-		}
-
 		[JsonName("permissions")]
 		[DefaultValue(null)]
 		public Permission[] Permissions { get; set; }
@@ -89,20 +57,6 @@ namespace ZenneNor.Public.Ajax.Drive
 		[JsonName("extended_permissions")]
 		[DefaultValue(null)]
 		public ExtendedPermission[] ExtendedPermissions { get; set; }
-
-		/// <summary>
-		/// The URL fragments that open the folder in the web interface.
-		/// </summary>
-		[JsonName("directLinkFragments")]
-		[DefaultValue(null)]
-		public string DirectLinkFragments { get; set; }
-
-		/// <summary>
-		/// The names of the web interface actions the folder can be opened with.
-		/// </summary>
-		[JsonName("jump")]
-		[DefaultValue(null)]
-		public string[] Jump { get; set; }
 
 		/// <summary>
 		/// The metadata of the folder's files.

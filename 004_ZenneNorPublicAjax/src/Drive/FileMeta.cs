@@ -1,9 +1,8 @@
 /*
  * The metadata of one file in a Drive folder: who created and changed it and when, its version,
- * lock and share state, its links and the permissions set on it. Dates arrive as epoch numbers
- * (JsonCreated, JsonModified) and are read as DateTime through Created and Modified.
+ * lock and share state, its links and the permissions set on it. What it shares with DriveMeta
+ * stands in DriveItemMeta.
  */
-using System;
 using System.ComponentModel;
 using JsonFx.Json;
 using ZenneNor.Public.Ajax.InfoStore;
@@ -13,11 +12,8 @@ namespace ZenneNor.Public.Ajax.Drive
 	/// <summary>
 	/// Metadata of a file in a synchronised folder.
 	/// </summary>
-	public class FileMeta
+	public class FileMeta : DriveItemMeta
 	{
-		[JsonName("name")]
-		public string Name { get; set; }
-
 		/// <summary>
 		/// The document's version.
 		/// </summary>
@@ -37,39 +33,12 @@ namespace ZenneNor.Public.Ajax.Drive
 		[JsonName("modified_by")]
 		public int ModifiedBy { get; set; }
 
-		[JsonName("created")]
-		[DefaultValue(null)]
-		public double? JsonCreated { get; set; }
-
-		[JsonIgnore]
-		public DateTime? Created
-		{
-			get { return JsonCreated == null ? (DateTime?)null : Tools.JsonDateToDateTime(JsonCreated.Value); }
-		}
-
-		[JsonName("modified")]
-		[DefaultValue(null)]
-		public double? JsonModified { get; set; }
-
-		[JsonIgnore]
-		public DateTime? Modified
-		{
-			get { return JsonModified == null ? (DateTime?)null : Tools.JsonDateToDateTime(JsonModified.Value); }
-		}
-
 		/// <summary>
 		/// True when the file is locked.
 		/// </summary>
 		[JsonName("locked")]
 		[DefaultValue(null)]
 		public bool? Locked { get; set; }
-
-		/// <summary>
-		/// True when the file is shared with others.
-		/// </summary>
-		[JsonName("shared")]
-		[DefaultValue(null)]
-		public bool? Shared { get; set; }
 
 		/// <summary>
 		/// The link to a preview of the file.
@@ -84,20 +53,6 @@ namespace ZenneNor.Public.Ajax.Drive
 		[JsonName("thumbnailLink")]
 		[DefaultValue(null)]
 		public string Thumbnail { get; set; }
-
-		/// <summary>
-		/// The URL fragments that open the file in the web interface.
-		/// </summary>
-		[JsonName("directLinkFragments")]
-		[DefaultValue(null)]
-		public string DirectLinkFragments { get; set; }
-
-		/// <summary>
-		/// The names of the web interface actions the file can be opened with.
-		/// </summary>
-		[JsonName("jump")]
-		[DefaultValue(null)]
-		public string[] Jump { get; set; }
 
 		[JsonName("object_permissions")]
 		[DefaultValue(null)]
