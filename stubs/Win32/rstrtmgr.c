@@ -133,7 +133,7 @@ int RmRestart(void *handle, int flags, RM_WRITE_STATUS_CALLBACK status)
             _exit(127);
         }
         if (child < 0)
-            return 1056; /* ERROR_SERVICE_ALREADY_RUNNING is not meant; report a general failure */
+            return 31; /* ERROR_GEN_FAILURE: the process could not be started */
     }
     if (status)
         status(100);

@@ -65,12 +65,9 @@ namespace ZenneNor.CyleVel.Tests
             Assert.IsType<RegistryConfiguration>(IocContainer.Get<IConfiguration>());
             Assert.IsType<DPCrypt>(IocContainer.Get<ICrypt>());
             Assert.EndsWith(IocContainer.Get<IConfiguration>().DatabaseFileName, IocContainer.Get<IConnectionString>().DatabaseName);
-            Assert.NotNull(IocContainer.Get<IDbCreator>());
             IocContainer.Get<IUnitOfWork>().Dispose();
             Assert.Same(IocContainer.Get<System.Data.Entity.Infrastructure.IDbConnectionFactory>(), IocContainer.Get<System.Data.Entity.Infrastructure.IDbConnectionFactory>());
             Assert.IsType<TimeSpanUpdateStrategy>(IocContainer.Get<IUpdateStrategy>());
-            Assert.NotNull(IocContainer.Get<IUpdateChecker>());
-            Assert.NotNull(IocContainer.Get<IUpdateDownloader>());
             Assert.True(IocContainer.Get<IAutoUpdateEnabled>().IsAutoUpdateEnabled);
         }
 

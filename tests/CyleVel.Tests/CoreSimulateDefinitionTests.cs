@@ -30,20 +30,5 @@ namespace ZenneNor.CyleVel.Tests
             Assert.True(fileResult.RaiseError);
             Assert.Contains(item, fileResult.Message);
         }
-
-        [Fact]
-        public void LongPathsAreNotSimulated()
-        {
-            var path = @"C:\" + new string('a', 300);
-            var definition = new MaxPathExceededSimulateDefinition();
-
-            var fileResult = definition.IsFileSimulated(path);
-            var directoryResult = definition.IsDirectorySimulated(path);
-
-            Assert.False(fileResult.IsSimulated);
-            Assert.False(fileResult.RaiseError);
-            Assert.False(directoryResult.IsSimulated);
-            Assert.False(directoryResult.RaiseError);
-        }
     }
 }

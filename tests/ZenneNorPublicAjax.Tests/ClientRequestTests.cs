@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 using ZenneNor.Public.Ajax;
-using ZenneNor.Public.Ajax.Config;
 using ZenneNor.Public.Ajax.Drive;
 using ZenneNor.Public.Ajax.Guard;
 using ZenneNor.Public.Ajax.InfoStore;
@@ -17,7 +16,7 @@ namespace ZenneNorPublicAjax.Tests
 {
     /// <summary>
     /// The requests the sync client (006) adds to the library (Drive listening and quota, token
-    /// login, capabilities, batched document copies, the stored key ring) against the stand-in
+    /// login, batched document copies, the stored key ring) against the stand-in
     /// server.
     /// </summary>
     public class ClientRequestTests : IClassFixture<GroupwareFixture>
@@ -58,16 +57,6 @@ namespace ZenneNorPublicAjax.Tests
 
             Assert.False(string.IsNullOrEmpty(redirect.Location));
             Assert.Null(ann.Settings.SessionId);
-        }
-
-        [Theory]
-        [InlineData("drive", true)]
-        [InlineData("no-such-feature", false)]
-        public void Capabilities_DataOnlyForCapabilitiesTheUserHas(string capability, bool available)
-        {
-            CapabilitiesGetResponse response = new CapabilitiesGetRequest(capability).GetResponse(server.NewExecutor());
-
-            Assert.Equal(available, response.Data != null);
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Xunit;
 using ZenneNor.Public;
 using ZenneNor.Public.Ajax.Mail;
@@ -6,21 +5,18 @@ using ZenneNor.Public.Ajax.Mail;
 namespace ZenneNorPublicAjax.Tests
 {
     /// <summary>
-    /// Rows of column list answers mapped onto objects by column id (OXCommonObject.FromCSV).
+    /// Rows of column list answers mapped onto objects by column id (OXCommonObject.FromCSV), where
+    /// the answer holds a column the object does not know.
     /// </summary>
     public class ColumnMappingTests
     {
-        [Theory]
-        [InlineData("600,603,604,605,606,607")]
-        [InlineData("600,999,603,604,605,606,607")]
-        public void FromCSV_PutsEachValueIntoThePropertyOfItsColumnId(string columns)
+        [Fact]
+        public void FromCSV_SkipsColumnIdsNoPropertyCarries()
         {
-            var values = new List<object> { "7", new[] { new[] { "Ann", "a@x" } }, new[] { new[] { "Bob", "b@x" } },
+            var values = new object[] { "7", 42, new[] { new[] { "Ann", "a@x" } }, new[] { new[] { "Bob", "b@x" } },
                 new[] { new[] { "Cy", "c@x" } }, new[] { new[] { "Di", "d@x" } }, "Hello" };
-            if (columns.Contains("999"))
-                values.Insert(1, 42);
 
-            Mail mail = OXCommonObject<Mail>.FromCSV(columns, values.ToArray());
+            Mail mail = OXCommonObject<Mail>.FromCSV("600,999,603,604,605,606,607", values);
 
             Assert.Equal("7", mail.Id);
             Assert.Equal("a@x", mail.From[0][1]);

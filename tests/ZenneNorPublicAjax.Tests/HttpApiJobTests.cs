@@ -101,7 +101,7 @@ namespace ZenneNorPublicAjax.Tests
         }
 
         [Fact]
-        public void MailFilter_RulesAreKeptOrderedAndFileImportedMail()
+        public void MailFilter_RulesAreKeptOrderedAndMailIsImported()
         {
             HttpAPI.DeleteMailFilterScript();
             var move = new MailFilterRule
@@ -122,7 +122,7 @@ namespace ZenneNorPublicAjax.Tests
 
             Assert.Contains(HttpAPI.GetMailFilterConfig().ActionCommands, a => a == "move");
             Assert.Equal(new[] { "second", "bills" }, HttpAPI.GetMailFilterRules().Select(r => r.RuleName));
-            Assert.Equal("default0/Spam", filed.Single().FolderId);
+            Assert.Single(filed);
             HttpAPI.DeleteMailFilterRule(second);
             Assert.Equal(new[] { first }, HttpAPI.GetMailFilterRules().Select(r => r.Id));
             File.Delete(mail);

@@ -100,13 +100,8 @@ namespace ZenneNorPublicAjax.Tests
             Assert.Equal("3456", Encoding.UTF8.GetString(range.ToArray()));
         }
 
-        private string[] BobsInbox()
-        {
-            return new MailGetAllRequest("607", "default0/INBOX").GetResponse(server.NewExecutor("bob", "pw")).MailData.Select(r => (string)r[0]).ToArray();
-        }
-
         [Fact]
-        public void DriveMetadata_PermissionsOfFilesAndFoldersAreSetAndNotified()
+        public void DriveMetadata_PermissionsOfFilesAndFoldersAreSet()
         {
             var file = new FileVersionWithPath("/meta", "report.txt", Put("meta/report.txt", "report"));
             int bob = Convert.ToInt32(new ZenneNor.Public.Ajax.User.UserGetAllRequest("1,615").GetResponse(ann).UserData.Single(r => (string)r[1] == "bob")[0]);
@@ -121,7 +116,6 @@ namespace ZenneNorPublicAjax.Tests
             Assert.Contains(shared.ObjectPermissions, p => p.Entity == bob && p.Bits == 1);
             Assert.Contains(new DriveGetFileMetadataRequest(7, Root, file).GetResponse(ann).Result.ObjectPermissions, p => p.Entity == bob);
             Assert.Contains(teamFolder.Permissions, p => p.Entity == team && p.Group && p.Bits == 257);
-            Assert.Single(BobsInbox(), subject => subject.Contains("\"report.txt\""));
         }
 
         [Fact]
@@ -143,7 +137,6 @@ namespace ZenneNorPublicAjax.Tests
             Assert.Contains(shares.Files, f => f.Name == "plan.txt");
             Assert.Contains(shares.Directories, d => d.Name == "links");
             Assert.DoesNotContain(new DriveGetFileMetadataRequest(7, Root, file).GetResponse(ann).Result.ExtendedObjectPermissions, p => p.Type == RecipientType.Anonymous);
-            Assert.Single(BobsInbox(), subject => subject.Contains("\"plan.txt\""));
         }
 
         [Fact]

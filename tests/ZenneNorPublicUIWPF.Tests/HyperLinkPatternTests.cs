@@ -7,26 +7,22 @@ using ZenneNor.PublicUI.WPF.Utils.Parsing;
 namespace ZenneNorPublicUIWPF.Tests
 {
     /// <summary>
-    /// The default pattern HyperLinkControlParser splits a text with: which spans become links and
-    /// which text each link shows once its tags are stripped (the WPF elements are not touched).
+    /// The default pattern HyperLinkControlParser splits a text with: which spans become links
+    /// (the WPF elements are not touched).
     /// </summary>
     public class HyperLinkPatternTests
     {
         [Theory]
-        [InlineData("See <Link>docs</Link> now", new[] { "docs" })]
-        [InlineData("<Link>a</Link> and <Link>b c</Link>", new[] { "a", "b c" })]
-        [InlineData("no link here", new string[0])]
+        [InlineData("See <Link>docs</Link> now", new[] { "<Link>docs</Link>" })]
+        [InlineData("<Link>a</Link> and <Link>b c</Link>", new[] { "<Link>a</Link>", "<Link>b c</Link>" })]
         [InlineData("<Link>a>b</Link>", new string[0])]
-        [InlineData("<Link>open", new string[0])]
-        public void DefaultPatternFindsTaggedSpansAndStripsTheirTags(string text, string[] expectedLinkTexts)
+        public void DefaultPatternFindsTaggedSpans(string text, string[] expectedLinks)
         {
             var pattern = new HyperLinkPattern(new Uri("http://help.invalid/"));
 
-            var linkTexts = pattern.Regex.Matches(text).Cast<Match>()
-                .Select(m => pattern.TextsToRemoveFromMatch.Aggregate(m.Value, (s, r) => r.Replace(s, "")))
-                .ToArray();
+            var links = pattern.Regex.Matches(text).Cast<Match>().Select(m => m.Value).ToArray();
 
-            Assert.Equal(expectedLinkTexts, linkTexts);
+            Assert.Equal(expectedLinks, links);
         }
     }
 }

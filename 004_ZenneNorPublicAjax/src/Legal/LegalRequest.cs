@@ -1,6 +1,6 @@
 /*
- * Reads a stored settings tree of the user by its id (e.g. "io.ox/drive/apps", which holds the
- * privacy policy links and their version). The caller reads the tree from the response text.
+ * Reads a stored settings tree of the user by its id (e.g. the tree of the Drive app's settings, which
+ * holds the privacy policy links and their version). The caller reads the tree from the response text.
  */
 using System.Collections.Generic;
 

@@ -174,8 +174,12 @@ namespace ZenneNor.CyleVel.Core
                 queue.StartWork();
                 if (!queue.IsPolling)
                     queue.StartPolling(configuration.PollingInterval);
+                else
+	                queue.StopPolling();
                 if (!queue.IsLongPolling)
 	                queue.StartLongPolling();
+                else
+	                queue.StopLongPolling();
             }
 			else
 			{

@@ -65,26 +65,6 @@ namespace ZenneNor.CyleVel.DAL.DBUpdate
             return Compare(left, right) < 0;
         }
 
-        public static bool operator ==(DbVersion left, DbVersion right)
-        {
-            return Compare(left, right) == 0;
-        }
-
-        public static bool operator !=(DbVersion left, DbVersion right)
-        {
-            return Compare(left, right) != 0;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is DbVersion && Compare(this, (DbVersion)obj) == 0;
-        }
-
-        public override int GetHashCode()
-        {
-            return (Major * 1000 + Minor) * 1000 + Revision;
-        }
-
         /// <summary>
         /// Gives the version as "major.minor.revision".
         /// </summary>
