@@ -49,7 +49,7 @@ namespace ZenneNor.GroupwareServer
             {
                 ["identifier"] = userId,
                 ["serverVersion"] = server.Options.ServerVersion,
-                ["availableModules"] = new JArray("mail", "contacts", "calendar", "tasks", "infostore", "drive"),
+                ["availableModules"] = new JArray("mail", "contacts", "calendar", "tasks", "infostore", "drive", "oxguard"),
                 ["folder"] = new JObject { ["tasks"] = 31, ["calendar"] = 32, ["contacts"] = 30, ["infostore"] = int.Parse(DriveRootId) },
                 ["modules"] = new JObject
                 {

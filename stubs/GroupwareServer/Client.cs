@@ -36,7 +36,7 @@ namespace ZenneNor.GroupwareServer
             Route("/ajax/infostore", "delete", DeleteDocuments);
             Route("/ajax/guard", "upload", UploadKeyRing);
             Route("/ajax/guard", "getkeys", GetKeyRing);
-            Route("/ajax/guard", "login", c => new JObject { ["auth"] = c.Account.KeyRing != null && c.Form["password"] == c.Account.KeyRingPassword ? Guid.NewGuid().ToString("N") : "Bad Password" });
+            Route("/ajax/guard", "login", GuardLogin);
             Route("/ajax/drive", "settings", DriveSettings);
             Route("/ajax/drive", "autocomplete", Autocomplete);
             Route("/ajax/drive", "notify", DriveNotify);
@@ -168,18 +168,21 @@ namespace ZenneNor.GroupwareServer
 
         private object CopyDocument(Call c)
         {
-            if (c["cryptoAction"] != null)
-                throw new ServerError("GRD-0010", "Encrypting or decrypting copies is not supported by this server.");
             string source = DocumentFile(c.Account, c.Need("id"));
             var body = (JObject)c.Json;
             string targetDir = c.Account.DrivePathOf((string)body["folder_id"] ?? c["folder"]);
             if (targetDir == null)
                 throw new ServerError("FLD-0008", "Folder %s does not exist.", (string)body["folder_id"] ?? c["folder"] ?? "");
             string name = (string)body["filename"] ?? Path.GetFileName(source);
+            Tuple<string, byte[]> crypted = c["cryptoAction"] == null ? null : Crypt(c, name, File.ReadAllBytes(source));
+            name = crypted?.Item1 ?? name;
             string target = Path.Combine(c.Account.DiskPath(targetDir), name);
             if (File.Exists(target))
                 throw new ServerError("IFO-0100", "A document named %s already exists.", name);
-            File.Copy(source, target);
+            if (crypted != null)
+                File.WriteAllBytes(target, crypted.Item2);
+            else
+                File.Copy(source, target);
             return Data(c.Account.DriveFolderId(Account.Child(targetDir, name)));
         }
 
@@ -228,8 +231,7 @@ namespace ZenneNor.GroupwareServer
         private object GetKeyRing(Call c)
         {
             string password = c.Form["password"];
-            if (c.Account.KeyRing == null)
-                return Data(null);
+            KeyRingOf(c.Account);
             if (password == null)
                 return Data(new JObject { ["privateRing"] = new JObject() });
             if (password != c.Account.KeyRingPassword)

@@ -96,11 +96,8 @@ namespace ZenneNorPublicAjax.Tests
             Executor ann = server.NewExecutor();
             const string ring = "-----BEGIN PGP PRIVATE KEY BLOCK-----\n\nAAAA\n-----END PGP PRIVATE KEY BLOCK-----\n";
 
-            bool before = GuardAccess.HasKeyRing(ann);
             new GuardUploadRequest(ring, "keypw", "keypw").GetResponse(ann);
 
-            Assert.False(before);
-            Assert.True(GuardAccess.HasKeyRing(ann));
             Assert.Equal(ring, GuardAccess.GetCurrentKeyRing("keypw", ann).PrivateRing.RingData);
             Assert.Null(GuardAccess.GetCurrentKeyRing("wrong", ann));
             Assert.NotEqual("Bad Password", new GuardLoginRequest("keypw", "en-US").GetResponse(ann).Auth);
