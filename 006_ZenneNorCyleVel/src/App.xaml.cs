@@ -74,6 +74,16 @@ namespace ZenneNor.CyleVel
             TrayIconService.TaskbarIcon = trayWindow.TaskbarIcon;
             IocContainer.Get<IDirectoryLocalizer>();
             new NamedPipeServer().Start();
+            if (configuration.WhatsNew)
+            {
+                // the flag asks for the what's-new page once; without a page none is shown
+                configuration.WhatsNew = false;
+                var whatsNewFile = WhatsNew.WhatsNewHelper.GetWhatsNewFile();
+                if (whatsNewFile.Length > 0)
+                {
+                    new WhatsNewWindow(whatsNewFile).Show();
+                }
+            }
 
             if (!new WizardLoader(IocContainer.Get<IWizardLoaderStrategy>()).ShowWizardIfNecessary())
             {

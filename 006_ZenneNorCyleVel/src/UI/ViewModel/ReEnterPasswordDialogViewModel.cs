@@ -17,7 +17,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         private readonly CredentialLoginTester credentialLoginTester = new CredentialLoginTester();
         private readonly ITranslationManager translationManager;
         private CredentialAuthenticationHandler credentialAuthenticationHandler;
-        private bool isEnabled;
+        private bool isEnabled = true;
         private string loginMessage;
         private SolidColorBrush loginMessageColor;
         private Visibility loginMessageVisibility;

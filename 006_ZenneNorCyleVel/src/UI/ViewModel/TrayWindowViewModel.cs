@@ -98,6 +98,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
           synchronizationManager.Stopped += requestQueue_Stopped;
           synchronizationManager.FinishedCycle += FinishedCycle;
           synchronizationManager.SessionExpired += SessionExpired;
+          synchronizationManager.WrongCredentials += WrongCredentials;
 
           var errMgr = IocContainer.Get<IErrorManager>();
           errMgr.NewError += ErrorManagerNewError;
@@ -460,6 +461,23 @@ namespace ZenneNor.CyleVel.UI.ViewModel
     private void SessionExpired(object sender, SessionExpiredEventArgs e)
     {
       this.HandleSessionExpired(e.RootFolderMapping);      
+    }
+
+    /// <summary>
+    /// Asks for the password again after the server refused it; the error rule's retries log in with the one saved here.
+    /// </summary>
+    private void WrongCredentials(object sender, WrongCredentialsEventArgs e)
+    {
+      // queued, so the error manager that signals it does not wait for the dialog
+      Dispatcher.BeginInvoke(new Action(() =>
+      {
+        if (!IsWindowOpen<ReEnterPasswordDialogWindow>())
+        {
+          var window = new ReEnterPasswordDialogWindow();
+          ((ReEnterPasswordDialogViewModel)window.DataContext).Account = e.Account;
+          window.ShowDialog();
+        }
+      }));
     }
 
     private void HandleSessionExpired(FolderMapping rootFolderMapping)
