@@ -279,6 +279,23 @@ namespace ZenneNor.CyleVel.Tests
             Assert.Equal(expected, text.ToString());
             Assert.Equal(expectedSuccess, success);
         }
+
+        [Fact]
+        public void StartLanguageIsInTheLanguageList()
+        {
+            var uiCulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+            System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-DE");
+            try
+            {
+                // the preferences look the current language up in this list by its culture name
+                var translationManager = IocContainer.Get<ITranslationManager>();
+                Assert.Contains(translationManager.TranslationProvider.Languages, l => l.TextInfo.CultureName == translationManager.CurrentLanguage.TextInfo.CultureName);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentUICulture = uiCulture;
+            }
+        }
     }
 
     /// <summary>

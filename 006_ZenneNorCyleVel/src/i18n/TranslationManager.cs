@@ -11,7 +11,9 @@ namespace ZenneNor.CyleVel.i18n
         public TranslationManager(ITranslationProvider translationProvider)
         {
             TranslationProvider = translationProvider;
-            currentCultureInfo = Thread.CurrentThread.CurrentUICulture;
+            // the offered languages are neutral cultures (de), Windows starts with a specific one (de-DE)
+            var uiCulture = Thread.CurrentThread.CurrentUICulture;
+            currentCultureInfo = uiCulture.IsNeutralCulture ? uiCulture : uiCulture.Parent;
         }
 
         protected virtual void OnCurrentLanguageChanged()
