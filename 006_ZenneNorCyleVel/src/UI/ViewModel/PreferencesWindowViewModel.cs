@@ -2267,6 +2267,10 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                         this.comboBoxExplorerIntegrationChecked = false;
                     }
 
+                    // the status tells whether it is installed, the button what pressing it switches to
+                    this.ShellExtensionStatusText = this.translationManager.Translate(this.comboBoxExplorerIntegrationChecked ? "ToggleSwitch_On" : "ToggleSwitch_Off").ToString();
+                    this.ShellExtensionInstallCommandText = this.translationManager.Translate(this.comboBoxExplorerIntegrationChecked ? "ToggleSwitch_Off" : "ToggleSwitch_On").ToString();
+                    this.ShellExtensionStatusBrush = (Brush)Application.Current.FindResource(this.comboBoxExplorerIntegrationChecked ? "AlternateMainColorBrush" : "Warning");
                     break;
             }
         }
