@@ -2,11 +2,13 @@
  * The client's start: parses the command line, keeps a second copy from running, sets up logging,
  * the IoC container, proxy, language and database, runs the update tasks of earlier versions,
  * loads the hidden tray window, starts the shell-extension pipe server, then shows the setup
- * wizard when the client is not configured yet, else starts synchronizing and checks for updates.
+ * wizard when the client is not configured yet, else starts synchronizing and then checks the
+ * legal notice and for updates.
  */
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Core;
@@ -15,6 +17,7 @@ using ZenneNor.CyleVel.Core.IPC;
 using ZenneNor.CyleVel.DAL;
 using ZenneNor.CyleVel.i18n;
 using ZenneNor.CyleVel.IoC;
+using ZenneNor.CyleVel.Legal;
 using ZenneNor.CyleVel.Logging;
 using ZenneNor.CyleVel.UI;
 using ZenneNor.CyleVel.UI.View;
@@ -77,12 +80,23 @@ namespace ZenneNor.CyleVel
 
             if (!new WizardLoader(IocContainer.Get<IWizardLoaderStrategy>()).ShowWizardIfNecessary())
             {
-                _ = StartStopFacade.StartAsync();
+                _ = StartAndCheckAsync();
                 UpdateAccess.CleanupTemporaryDownloads();
-                foreach (var account in DirectoryManager.Instance.Accounts.Where(a => a.StandardAccount))
-                {
-                    _ = UpdateAccess.UpdateAsync(IocContainer.Get<IUpdateStrategy>(), account.FolderMappings.FirstOrDefault(), account);
-                }
+            }
+        }
+
+        /// <summary>
+        /// Starts synchronizing and, once the start has finished (the update check answers "no
+        /// update" while synchronization is not running), checks the legal notice and, per standard
+        /// account, for an update.
+        /// </summary>
+        private static async Task StartAndCheckAsync()
+        {
+            await StartStopFacade.StartAsync();
+            LegalPageAccess.CheckLegalPage();
+            foreach (var account in DirectoryManager.Instance.Accounts.Where(a => a.StandardAccount))
+            {
+                await UpdateAccess.UpdateAsync(IocContainer.Get<IUpdateStrategy>(), account.FolderMappings.FirstOrDefault(), account);
             }
         }
 

@@ -22,9 +22,11 @@ namespace ZenneNor.CyleVel
     public static class Globals
     {
         /// <summary>
-        /// Starts as null, as do FileFilters and IgnoreSyncFiles, until other code assigns them.
+        /// The remote settings of each account, by account Id; the start fills them once it has
+        /// logged in, the setup wizard when it finishes. FileFilters and IgnoreSyncFiles start as
+        /// null until the start assigns them.
         /// </summary>
-        public static Dictionary<string, IRemoteSettings> RemoteCapabilities;
+        public static Dictionary<string, IRemoteSettings> RemoteCapabilities = new Dictionary<string, IRemoteSettings>();
 
         /// <summary>
         /// Gets or sets the file filters.

@@ -7,6 +7,7 @@ using System.Reflection;
 using Microsoft.Win32;
 using Xunit;
 using ZenneNor.CyleVel.Configuration;
+using ZenneNor.CyleVel.Core;
 using ZenneNor.CyleVel.Core.Authentication;
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.DAL;
@@ -15,6 +16,7 @@ using ZenneNor.CyleVel.IoC;
 using ZenneNor.CyleVel.Update;
 using ZenneNor.CyleVel.Update.Check;
 using ZenneNor.CyleVel.Update.Download;
+using ZenneNorPublicAjax.Tests;
 
 namespace ZenneNor.CyleVel.Tests
 {
@@ -306,6 +308,52 @@ namespace ZenneNor.CyleVel.Tests
             Assert.Equal(expected, strategy.ShouldUpdate(null));
             // A check just made (or not yet due) is not repeated.
             Assert.False(strategy.ShouldUpdate(null));
+        }
+    }
+
+    /// <summary>
+    /// The start against the stand-in server: it logs the configured account in and keeps the
+    /// account's remote settings (help link, sharing capabilities) for the tray menu and sharing.
+    /// </summary>
+    [Collection(ConfigurationCollection.Name)]
+    public class StartTests : IClassFixture<GroupwareFixture>, IDisposable
+    {
+        private readonly GroupwareFixture server;
+
+        private readonly string databaseName;
+
+        public StartTests(GroupwareFixture server)
+        {
+            this.server = server;
+            ConfigurationCollection.StartClean();
+            // the login clears the account's login errors in the database
+            MonoDefinedTypes.MakeEager();
+            databaseName = IocContainer.Get<IConnectionString>().DatabaseName;
+            Directory.CreateDirectory(Path.GetDirectoryName(databaseName));
+            IocContainer.Get<IDbCreator>().CreateDatabaseIfNotExists();
+        }
+
+        public void Dispose()
+        {
+            IocContainer.Clear();
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            File.Delete(databaseName);
+        }
+
+        [Fact]
+        public void StartKeepsTheRemoteSettingsOfTheLoggedInAccounts()
+        {
+            var account = new Account("account-start", null, "nav-start", int.MinValue, true,
+                new CredentialAuthenticationHandler(server.Url, "ann", "secret"), @"C:\CyleVel\", false, server.Url, null, false);
+            IocContainer.Get<IConfiguration>().AddAccounts(account);
+            CoreErrorHandlingTests.SeededDirectoryManager().ConsolidateFolders();
+
+            Assert.True(StartStopFacade.StartAsync().Wait(TimeSpan.FromSeconds(30)), "no start in time");
+
+            var settings = Globals.RemoteCapabilities["account-start"];
+            Assert.Equal("2.3.4", settings.ServerVersion);
+            Assert.StartsWith(server.Url + "help/", settings.HelpLink);
+            Assert.True(settings.CanShareLinks);
         }
     }
 }

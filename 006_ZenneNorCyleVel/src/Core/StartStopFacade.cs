@@ -3,6 +3,7 @@ using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.Requests;
 using ZenneNor.CyleVel.IoC;
 using System;
+using System.Linq;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 
@@ -128,6 +129,13 @@ namespace ZenneNor.CyleVel.Core
                         startResult.LongPollingStarted = true;
                     }
                 }
+            }
+
+            // The remote settings (help link, sharing capabilities) of the accounts now logged in.
+            var loginManager = IocContainer.Get<Authentication.ILoginManager>();
+            foreach (var account in configuration.GetAllAccounts(true).Where(loginManager.IsLoggedIn))
+            {
+                Globals.RemoteCapabilities[account.Id] = await RemoteSettings.RemoteSettingsCache.GetSettingsAsync(account);
             }
 
             return startResult;
