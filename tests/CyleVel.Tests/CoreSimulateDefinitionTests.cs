@@ -11,8 +11,8 @@ namespace ZenneNor.CyleVel.Tests
     {
         public CoreSimulateDefinitionTests()
         {
-            // The definitions translate their message through the IoC container's ITranslationManager.
-            CoreRestIocCollection.RegisterTranslation();
+            // The definitions translate their message through the IoC container's ITranslationManager (the client's texts).
+            ConfigurationCollection.StartClean();
         }
 
         [Theory]
@@ -28,7 +28,7 @@ namespace ZenneNor.CyleVel.Tests
             Assert.Equal(expectedSimulated, fileResult.IsSimulated);
             Assert.Equal(expectedSimulated, directoryResult.IsSimulated);
             Assert.True(fileResult.RaiseError);
-            Assert.Contains(item, fileResult.Message);
+            Assert.Equal(item + @" matches the pattern \.tmp$ and is not synchronized.", fileResult.Message);
         }
 
         [Fact]

@@ -26,6 +26,12 @@ namespace ZenneNor.CyleVel.UI.View
         /// <param name="tabItemName">The tab's name, e.g. "TabItemMessages".</param>
         public void FocusMessageTabByName(string tabItemName)
         {
+            // Callers on the pipe thread are handed to the window's own thread.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(() => FocusMessageTabByName(tabItemName));
+                return;
+            }
             if (FindName(tabItemName) is TabItem tabItem)
             {
                 tabItem.IsSelected = true;

@@ -28,17 +28,15 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         public QuotaExceededViewModel(Account account)
         {
             this.account = account;
-            var translationManager = IocContainer.Get<ITranslationManager>();
-            Title = translationManager.Translate("Quota_Warning_Title").ToString();
-            Text = string.Format("{0}: {1}", account?.RemoteServer,
-                translationManager.Translate("Quota_Warning_Text", IocContainer.Get<IConfiguration>().ApplicationName, 100));
+            Title = IocContainer.Get<ITranslationManager>().Translate("Quota_Warning_Title").ToString();
             LoadQuota();
         }
 
         /// <summary>
-        /// The notice shown to the user.
+        /// The notice shown to the user, with the used share of the account's quota (100% until the server has answered).
         /// </summary>
-        public string Text { get; private set; }
+        public string Text => string.Format("{0}: {1}", account?.RemoteServer, IocContainer.Get<ITranslationManager>().Translate("Quota_Warning_Text",
+            IocContainer.Get<IConfiguration>().ApplicationName, QuotaPrettyPrinter?.Quota.UsedPercent ?? 100));
 
         public ImageSource IconLogo => IocContainer.Get<IIconTheme>().CyleVelLogo;
 
@@ -52,6 +50,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             {
                 quotaPrettyPrinter = value;
                 OnPropertyChanged(nameof(QuotaPrettyPrinter));
+                OnPropertyChanged(nameof(Text));
             }
         }
 

@@ -1499,7 +1499,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 }
 
                 // Create and send request to the metadata and wait for response
-                DriveUpdateDirectoryMetadataRequest request = new DriveUpdateDirectoryMetadataRequest(rootFolderID, directoryToShare, 5, updatePermissions, Message, SendNotificationChecked);
+                DriveUpdateDirectoryMetadataRequest request = new DriveUpdateDirectoryMetadataRequest(rootFolderID, directoryToShare, 5, updatePermissions, Message, SendNotificationChecked, IncludeSubfoldersChecked);
                 DriveUpdateDirectoryMetadataResponse response = await Task.Run(() => request.GetResponse(executor));
                 Logger.Verbose("Response of request: {0}", response.ResponseString);
 

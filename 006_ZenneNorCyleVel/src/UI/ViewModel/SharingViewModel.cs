@@ -20,7 +20,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
             var isDirectory = Alphaleonis.Win32.Filesystem.File.GetAttributes(itemToShare).HasFlag(FileAttributes.Directory);
             Invite = isDirectory
-                ? (ZenneNor.PublicUI.WPF.MVVM.ViewModel)new SharingInviteDirectoryWindowViewModel(itemToShare)
+                ? (ZenneNor.PublicUI.WPF.MVVM.ViewModel)new SharingInviteDirectoryWindowViewModel(itemToShare.EndsWith(@"\") ? itemToShare : itemToShare + @"\")
                 : new SharingInviteFileWindowViewModel(itemToShare);
             IsDirectory = isDirectory;
             Title = Invite.Title;
