@@ -39,7 +39,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                 Logger.Verbose("Old rootFolder path is: " + oldRootPath);
                 Logger.Verbose("New rootFolder path is: " + newRootFolderPath);
 
-                var watcher = IocContainer.Get<IoFileSystemWatcher>();
+                var watcher = IocContainer.Get<IFileSystemWatcher>();
 
                 if (newRootFolderPath != null)
                 {
