@@ -109,6 +109,27 @@ namespace ZenneNor.CyleVel.Tests
             Assert.False(string.IsNullOrEmpty(encrypted));
             Assert.NotEqual("secret", encrypted);
         }
+
+        [Fact]
+        public void PausedAccountLeavesItsFoldersOutOfTheActiveFolders()
+        {
+            var configuration = IocContainer.Get<IConfiguration>();
+            foreach (var id in new[] { "account-1", "account-2" })
+            {
+                var account = new Account(id, null, "nav", 1, false, null, @"C:\" + id + @"\", false, "https://server.example", "remote-0", false);
+                account.AddFolderMappings(new FolderMapping("mapping-" + id, account, null, "remote-" + id, "My files", "My files", @"C:\" + id + @"\My files"));
+                configuration.AddAccounts(account);
+            }
+
+            // As the preferences pause a profile.
+            var paused = configuration.GetAccount("account-1");
+            paused.IsPaused = !paused.IsPaused;
+            configuration.UpdateAccounts(paused);
+            DirectoryManager.Instance.ConsolidateFolders();
+
+            Assert.Equal(2, DirectoryManager.Instance.Folders.Count);
+            Assert.Equal("mapping-account-2", Assert.Single(DirectoryManager.Instance.ActiveFolders).Id);
+        }
     }
 
     /// <summary>

@@ -2816,15 +2816,11 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 throw new ArgumentException("commandParamerter is not an instance of FolderMapping", "commandParamerter");
             }
 
-            List<FolderMapping> folderMappings = IocContainer.Get<IConfiguration>().GetAllFolderMappingsWithID(profileItem.FolderMapping.LinkID, false);
+            var account = IocContainer.Get<IConfiguration>().GetAccount(profileItem.FolderMapping.LinkID);
+            account.IsPaused = !account.IsPaused;
+            IocContainer.Get<IConfiguration>().UpdateAccounts(account);
 
-            foreach (var folderMapping in folderMappings)
-            {
-                folderMapping.IsPaused = !profileItem.FolderMapping.IsPaused;
-                IocContainer.Get<IConfiguration>().UpdateFolderMappings(folderMapping);
-            }
-
-            profileItem.FolderMapping.IsPaused = !profileItem.FolderMapping.IsPaused;
+            profileItem.FolderMapping.IsPaused = account.IsPaused;
 
             // Pausing or resuming the root folder require some extra precautions to sync.
             var synchManager = IocContainer.Get<ISynchronizationManager>();
