@@ -1,14 +1,34 @@
 using Xunit;
+using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.FileTransfer;
 using ZenneNor.CyleVel.Core.FileTransfer.MimeType;
+using ZenneNor.CyleVel.Core.Requests;
+using ZenneNor.CyleVel.IoC;
 
 namespace ZenneNor.CyleVel.Tests
 {
     /// <summary>
-    /// The transfer strategies (smallest remaining transfer first) and the MIME type of an upload.
+    /// The transfer strategies (smallest remaining transfer first), the managers' order and the MIME
+    /// type of an upload.
     /// </summary>
+    [Collection(ConfigurationCollection.Name)]
     public class FileTransferTests
     {
+        [Fact]
+        public void TransferManagersHandOutTheSmallerTransferFirst()
+        {
+            ConfigurationCollection.StartClean();
+            var root = new FolderMapping("root-1", "remote-1", "Drive", "C:\\Sync", null);
+            var bigDownload = new DownloadFileRequest(root, "/", "big", "c1", 100, 0, null, null);
+            var smallDownload = new DownloadFileRequest(root, "/", "small", "c2", 100, 90, null, null);
+            var bigUpload = new UploadFileRequest(root, "/", "big", "c1", 0, 100, null, false);
+            var smallUpload = new UploadFileRequest(root, "/", "small", "c2", 0, 10, null, false);
+
+            Assert.Equal(new[] { smallDownload, bigDownload }, IocContainer.Get<IDownloadManager>().OrderDownloads(new[] { bigDownload, smallDownload }));
+            Assert.Equal(new[] { smallUpload, bigUpload }, IocContainer.Get<IUploadManager>().OrderUploads(new[] { bigUpload, smallUpload }));
+            IocContainer.Clear();
+        }
+
         [Theory]
         [InlineData(new long[] { 100, 0, 50, 0, 80, 75 }, 2)]
         [InlineData(new long[0], -1)]

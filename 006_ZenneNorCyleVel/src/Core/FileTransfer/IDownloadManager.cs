@@ -40,5 +40,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer
         bool TransferData(CyleVelDownloadItem download);
 
         IRequest[] DownloadFile(CyleVelDownloadItem download);
+
+        IList<DownloadFileRequest> OrderDownloads(IEnumerable<DownloadFileRequest> downloads);
     }
 }

@@ -31,5 +31,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer
         event UploadManagerEventHandler UploadResumed;
 
         IList<IRequest> Upload(CyleVelUploadItem upload);
+
+        IList<UploadFileRequest> OrderUploads(IEnumerable<UploadFileRequest> uploads);
     }
 }

@@ -509,6 +509,23 @@ namespace ZenneNor.CyleVel.Core.FileTransfer
                 };
             return null;
         }
+
+        /// <summary>
+        /// Puts the downloads in the order the registered download strategy hands them out.
+        /// </summary>
+        public IList<DownloadFileRequest> OrderDownloads(IEnumerable<DownloadFileRequest> downloads)
+        {
+            var strategy = IocContainer.Get<IDownloadStrategy>();
+            var pending = downloads.ToDictionary(d => new CyleVelDownloadItem { Length = d.Length, Offset = d.Offset });
+            var ordered = new List<DownloadFileRequest>();
+            while (pending.Count > 0)
+            {
+                var next = strategy.GetNextDownload(pending.Keys.ToArray());
+                ordered.Add(pending[next]);
+                pending.Remove(next);
+            }
+            return ordered;
+        }
         #endregion
 
         #region Properties

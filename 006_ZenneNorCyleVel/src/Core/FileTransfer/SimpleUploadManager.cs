@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Core.Authentication;
 using ZenneNor.CyleVel.Core.Error;
@@ -196,6 +197,23 @@ namespace ZenneNor.CyleVel.Core.FileTransfer
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Puts the uploads in the order the registered upload strategy hands them out.
+        /// </summary>
+        public IList<UploadFileRequest> OrderUploads(IEnumerable<UploadFileRequest> uploads)
+        {
+            var strategy = IocContainer.Get<IUploadStrategy>();
+            var pending = uploads.ToDictionary(u => new CyleVelUploadItem { Length = u.Length, Offset = u.Offset });
+            var ordered = new List<UploadFileRequest>();
+            while (pending.Count > 0)
+            {
+                var next = strategy.GetNextUpload(pending.Keys.ToArray());
+                ordered.Add(pending[next]);
+                pending.Remove(next);
+            }
+            return ordered;
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ZenneNor.CyleVel.Core.FileSystem;
+using ZenneNor.CyleVel.Core.FileTransfer;
 using System.Linq;
 using ZenneNor.CyleVel.Core.Util.DateTime;
 using ZenneNor.CyleVel.IoC;
@@ -25,7 +26,7 @@ namespace ZenneNor.CyleVel.Core.Requests
             var stopWatch = StopWatch.StartNew();
 
             var executor = IocContainer.Get<ISynchronizationManager>().RequestExecutorContainer.GetExecutor<AccumulatedRequestExecutor>();
-            var request = downloadRequests.ToArray();
+            var request = IocContainer.Get<IDownloadManager>().OrderDownloads(downloadRequests).ToArray();
             executor.Execute(request);
 
             stopWatch.Stop();

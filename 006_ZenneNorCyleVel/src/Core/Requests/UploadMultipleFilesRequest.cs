@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZenneNor.CyleVel.Core.FileSystem;
+using ZenneNor.CyleVel.Core.FileTransfer;
 using ZenneNor.CyleVel.Core.Util.DateTime;
 using ZenneNor.CyleVel.IoC;
 
@@ -30,7 +31,7 @@ namespace ZenneNor.CyleVel.Core.Requests
 
             var movementManager = IocContainer.Get<ISynchronizationManager>();
             var accumulatedExecutor =movementManager.RequestExecutorContainer.GetExecutor<AccumulatedRequestExecutor>();
-            var executors = this.uploadRequests.ToArray();
+            var executors = IocContainer.Get<IUploadManager>().OrderUploads(this.uploadRequests).ToArray();
             accumulatedExecutor.Execute(executors);
 
             sw.Stop();
