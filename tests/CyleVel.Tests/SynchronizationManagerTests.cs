@@ -6,11 +6,13 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
+using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Core.Error;
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.FileSystem.Watching;
 using ZenneNor.CyleVel.Core.IgnoreDefinitions;
 using ZenneNor.CyleVel.Core.Requests;
+using ZenneNor.CyleVel.IoC;
 using ZenneNor.Public.Ajax.Drive;
 
 namespace ZenneNor.CyleVel.Tests
@@ -155,6 +157,28 @@ namespace ZenneNor.CyleVel.Tests
                 manager.StopWork();
                 manager.WaitForStop();
             }
+        }
+
+        [Fact]
+        public void RootFolderMovedOnTheServerMovesItsMappingAndTheWatchedPath()
+        {
+            ConfigurationCollection.StartClean();
+            IocContainer.Clear();
+            IocContainer.Register(new CyleVelDefaultIoCContracts().Contracts.Select(c => c.Contract == typeof(IFileSystemWatcher)
+                ? IoCContract.Create<IFileSystemWatcher, FakeWatcher>(true) : c).ToList());
+            var account = new Account("account-1", null, "nav-1", 1, true, null, @"C:\CyleVel\", false, "https://server.example", "remote-0", false);
+            account.AddFolderMappings(new FolderMapping("mapping-1", account, null, "remote-7", "/Old", "Old", @"C:\CyleVel\Old"));
+            IocContainer.Get<IConfiguration>().AddAccounts(account);
+            DirectoryManager.Instance.ConsolidateFolders();
+            var registeredWatcher = (FakeWatcher)IocContainer.Get<IFileSystemWatcher>();
+            registeredWatcher.AddWatchPaths(true, @"C:\CyleVel\Old\");
+
+            var moved = RootFolderPathHandling.HandleChangedRootFolderPath(DirectoryManager.Instance.Folders.Single(), "/New");
+
+            Assert.Equal(@"C:\CyleVel\New\", moved.LocalFolderPath);
+            Assert.Equal(new[] { @"C:\CyleVel\New\" }, registeredWatcher.WatchedPaths);
+            Assert.Equal(@"C:\CyleVel\New\", IocContainer.Get<IConfiguration>().GetAccount("account-1").FolderMappings.Single().LocalFolderPath);
+            IocContainer.Clear();
         }
 
         private class TestSynchronizationManager : SynchronizationManager

@@ -51,7 +51,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                         {
                             string messageBase = IocContainer.Get<ITranslationManager>().Translate("Error_Rootfolder_Path_Handling_Directory_Exist").ToString();
                             string message = string.Format(messageBase, newLocalDirectoryName);
-                            Application.Current.Dispatcher.Invoke(() => MessageBox.Show(message, IocContainer.Get<IConfiguration>().ApplicationNameInApp, MessageBoxButton.OK, MessageBoxImage.Asterisk));
+                            ShowMessage(message);
 
                             // wait until all other tasks has finished
                             IocContainer.Get<ISynchronizationManager>().StopWork();
@@ -199,7 +199,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                         // consolidate desktop.ini files
                         DirectoryManager.Instance.ConsolidateFolders();
                         // Reset watcher
-                        watcher.RemoveWatchPaths(originalFolderMapping.LocalFolderPath);
+                        watcher.RemoveWatchPaths(oldFullLocalPath);
                         watcher.AddWatchPaths(true, newLocalDirectoryName);
                         // Update Long Polling
                         IocContainer.Get<ISynchronizationManager>().UpdateLongPolling(result);
@@ -285,6 +285,15 @@ namespace ZenneNor.CyleVel.Core.Requests
             }
         }
         
+        /// <summary>
+        /// Shows the message in a box on the UI thread (kept out of the handling, so it runs where WPF is missing)
+        /// </summary>
+        /// <param name="message"></param>
+        private static void ShowMessage(string message)
+        {
+            Application.Current.Dispatcher.Invoke(() => MessageBox.Show(message, IocContainer.Get<IConfiguration>().ApplicationNameInApp, MessageBoxButton.OK, MessageBoxImage.Asterisk));
+        }
+
         /// <summary>
         /// Helper method to move folder
         /// </summary>
