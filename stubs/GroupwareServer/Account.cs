@@ -95,7 +95,6 @@ namespace ZenneNor.GroupwareServer
         public string KeyRingPassword { get; set; }
         public string TotpSecret { get; set; }
         public List<string> Capabilities { get; } = new List<string> { "drive", "infostore", "contacts", "tasks", "calendar", "webmail", "guard", "share_links", "invite_guests" };
-        public Dictionary<string, JObject> Jslob { get; } = new Dictionary<string, JObject>();
 
         public string NewId()
         {

@@ -1,6 +1,7 @@
 /*
  * Stand-in for the groupware server: what the sync client needs beyond the library's first
- * requests. Capabilities and manifests, stored settings trees (jslob), token login (answered with
+ * requests. Capabilities and manifests, stored settings trees (jslob, read from files), the update
+ * files (update.xml and packages, no session needed), token login (answered with
  * a redirect to the web interface), multi-factor login (TOTP codes), batched requests (multiple),
  * the document module over the Drive folder (all, copy, delete), the key ring store of the
  * encryption service, and Drive settings, autocomplete, notify, jump and single-folder sync.
@@ -25,8 +26,9 @@ namespace ZenneNor.GroupwareServer
             Route("/ajax/capabilities", "get", c => Data(c.Account.Capabilities.Contains(c.Need("id")) ? new JObject { ["id"] = c["id"], ["attributes"] = new JObject() } : null));
             // asked before the login too (by the client's setup wizard): without a user, no capabilities
             Route("/ajax/apps/manifests", "config", c => Data(new JObject { ["capabilities"] = new JArray((c.Account?.Capabilities ?? new List<string>()).Select(id => new JObject { ["id"] = id })) }), sessionFree: true);
-            Route("/ajax/jslob", "get", c => Data(new JObject { ["id"] = c.Need("id"), ["tree"] = c.Account.Jslob.ContainsKey(c["id"]) ? c.Account.Jslob[c["id"]] : new JObject(), ["meta"] = new JObject() }));
-            Route("/ajax/jslob", "set", c => { c.Account.Jslob[c.Need("id")] = (JObject)c.Json; return Data(null); });
+            Route("/ajax/jslob", "get", c => Data(new JObject { ["id"] = c.Need("id"), ["tree"] = StoredTree(c["id"]), ["meta"] = new JObject() }));
+            Route("/ajax/updater", "", UpdaterFile, sessionFree: true);
+            Route("/ajax/drive/client/windows/v1", "", UpdaterFile, sessionFree: true);
             Route("/ajax/login", "tokenLogin", TokenLogin, sessionFree: true);
             Route("/ajax/multifactor/devices", "", c => Data(c.Account.TotpSecret == null ? new JArray() : new JArray(new JObject { ["id"] = "1", ["providerName"] = "TOTP", ["name"] = "Authenticator app" })));
             Route("/ajax/multifactor/device", "finishAuthentication", FinishMultifactor);
@@ -96,6 +98,26 @@ namespace ZenneNor.GroupwareServer
         {
             lock (pendingMultifactor)
                 pendingMultifactor.Add(session);
+        }
+
+        // ---- stored settings trees, update files ----
+
+        /// <summary>The stored settings tree of an id: the JSON file DATA/jslob/ID.json (an id such as io.ox/drive/apps names subfolders), else an empty tree.</summary>
+        private JObject StoredTree(string id)
+        {
+            string root = Path.Combine(Path.GetFullPath(options.DataFolder), "jslob");
+            string file = Path.GetFullPath(Path.Combine(root, id.Replace('/', Path.DirectorySeparatorChar) + ".json"));
+            return file.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal) && File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
+        }
+
+        /// <summary>A file of the update folder DATA/updates (update.xml and the packages it names), 404 when absent.</summary>
+        private object UpdaterFile(Call c)
+        {
+            string name = Path.GetFileName(c.SubPath);
+            string file = Path.Combine(Path.GetFullPath(options.DataFolder), "updates", name);
+            if (name != c.SubPath || !File.Exists(file))
+                return new HttpAnswer { Status = 404, Body = new byte[0] };
+            return new HttpAnswer { Body = File.ReadAllBytes(file), ContentType = System.Web.MimeMapping.GetMimeMapping(name) };
         }
 
         // ---- batched requests ----

@@ -1,8 +1,11 @@
 /*
  * Stand-in for the groupware server's AJAX interface (the server the 004 library is a client of).
  * Command line: --port N (required), --data DIR (Drive files and uploads, default ./groupware-data),
- * --users FILE (lines "login:password[:display name[:email[:group,group[:TOTP secret]]]]"), --user login:password
+ * --users FILE (lines "login:password[:display name[:email[:group,group[:TOTP secret[:capability,capability]]]]]",
+ * the capabilities added to the defaults, e.g. invite_users_and_groups), --user login:password
  * (repeatable), --quota BYTES (Drive storage limit), --server-version V (reported as serverVersion). Listens on 127.0.0.1 only, until Ctrl+C.
+ * Files read from DIR: updates/ (update.xml and the packages it names, served at /ajax/updater/ and
+ * /ajax/drive/client/windows/v1/) and jslob/ID.json (the stored settings tree of ID, e.g. jslob/io.ox/drive/apps.json).
  */
 using System;
 using System.Collections.Generic;

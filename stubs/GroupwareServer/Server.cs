@@ -173,7 +173,7 @@ namespace ZenneNor.GroupwareServer
             {
                 string[] fields = line.Split(':');
                 if (fields.Length < 2)
-                    throw new ArgumentException("A user is given as login:password[:display name[:email[:groups[:TOTP secret]]]]: " + line);
+                    throw new ArgumentException("A user is given as login:password[:display name[:email[:groups[:TOTP secret[:capabilities]]]]]: " + line);
                 var account = new Account(this, nextUserId++, fields[0], fields[1],
                     fields.Length > 2 ? fields[2] : fields[0], fields.Length > 3 ? fields[3] : fields[0] + "@localhost",
                     Path.Combine(options.DataFolder, "drive", fields[0]));
@@ -182,6 +182,8 @@ namespace ZenneNor.GroupwareServer
                     account.TotpSecret = fields[5];
                 foreach (string group in (fields.Length > 4 ? fields[4] : "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                     JoinGroup(group.Trim(), account.UserId);
+                foreach (string capability in (fields.Length > 6 ? fields[6] : "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    account.Capabilities.Add(capability.Trim());
             }
             JoinGroup("All users", 0);
             groups.Last()["id"] = "0";
@@ -301,7 +303,7 @@ namespace ZenneNor.GroupwareServer
             string action = request.QueryString["action"] ?? "";
             var call = new Call { Request = request, Query = request.QueryString, Body = ReadBody(request) };
             string key = path + "?" + action;
-            foreach (string prefix in new[] { "/ajax/config", "/ajax/image" })
+            foreach (string prefix in new[] { "/ajax/config", "/ajax/image", "/ajax/updater", "/ajax/drive/client/windows/v1" })
             {
                 if (path.StartsWith(prefix + "/", StringComparison.Ordinal))
                 {

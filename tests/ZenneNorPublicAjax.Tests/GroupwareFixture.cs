@@ -9,7 +9,7 @@ namespace ZenneNorPublicAjax.Tests
 {
     /// <summary>
     /// The stand-in groupware server, started in-process on a free 127.0.0.1 port with a fresh data
-    /// folder and three users: ann, bob (both in group "Team") and carl.
+    /// folder and three users: ann, bob (both in group "Team") and carl; ann may invite users and groups.
     /// </summary>
     public sealed class GroupwareFixture : IDisposable
     {
@@ -21,7 +21,7 @@ namespace ZenneNorPublicAjax.Tests
             probe.Stop();
             DataFolder = Path.Combine(Path.GetTempPath(), "groupware-tests-" + Guid.NewGuid().ToString("N"));
             var options = new ServerOptions { Port = port, DataFolder = DataFolder, ServerVersion = "2.3.4", ListenTimeoutMs = 5000 };
-            options.Users.Add("ann:secret:Ann Lee:ann@example.org:Team");
+            options.Users.Add("ann:secret:Ann Lee:ann@example.org:Team::invite_users_and_groups");
             options.Users.Add("bob:pw:Bob Ray:bob@example.org:Team");
             options.Users.Add("carl:old:Carl Orr:carl@example.org");
             Server = new Server(options);

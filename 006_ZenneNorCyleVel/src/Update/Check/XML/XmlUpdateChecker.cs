@@ -65,8 +65,10 @@ namespace ZenneNor.CyleVel.Update.Check.XML
                                         new NetworkCredential(userName, password)
                                 };
 
-            Stream updateXml = await webclient.OpenReadTaskAsync(updateUri);
-            return await CheckForUpdateAsync(updateXml, productName, upgradeCode, currentVersion);
+            using (Stream updateXml = await webclient.OpenReadTaskAsync(updateUri))
+            {
+                return await CheckForUpdateAsync(updateXml, productName, upgradeCode, currentVersion);
+            }
         }
     }
 }
