@@ -102,7 +102,7 @@ namespace ZenneNor.GroupwareServer
 
         // ---- stored settings trees, update files ----
 
-        /// <summary>The stored settings tree of an id: the JSON file DATA/jslob/ID.json (an id such as io.ox/drive/apps names subfolders), else an empty tree.</summary>
+        /// <summary>The stored settings tree of an id: the JSON file DATA/jslob/ID.json (slashes in the id name subfolders), else an empty tree.</summary>
         private JObject StoredTree(string id)
         {
             string root = Path.Combine(Path.GetFullPath(options.DataFolder), "jslob");

@@ -5,7 +5,7 @@
  * the capabilities added to the defaults, e.g. invite_users_and_groups), --user login:password
  * (repeatable), --quota BYTES (Drive storage limit), --server-version V (reported as serverVersion). Listens on 127.0.0.1 only, until Ctrl+C.
  * Files read from DIR: updates/ (update.xml and the packages it names, served at /ajax/updater/ and
- * /ajax/drive/client/windows/v1/) and jslob/ID.json (the stored settings tree of ID, e.g. jslob/io.ox/drive/apps.json).
+ * /ajax/drive/client/windows/v1/) and jslob/ID.json (the stored settings tree of ID; slashes in ID are folders).
  */
 using System;
 using System.Collections.Generic;
