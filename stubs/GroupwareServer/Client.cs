@@ -293,7 +293,7 @@ namespace ZenneNor.GroupwareServer
             var inner = new Call { Request = c.Request, Query = c.Query, Account = c.Account, Session = c.Session, Body = Encoding.UTF8.GetBytes(all.ToString()) };
             var answer = (JObject)SyncFolders(inner);
             var actions = new JArray(answer["data"]["actions"].Where(a => (string)(a["version"] ?? a["newVersion"])["path"] == path));
-            return Data(new JObject { ["actions"] = actions, ["pathToRoot"] = "/" });
+            return Data(new JObject { ["actions"] = actions, ["pathToRoot"] = answer["data"]["pathToRoot"] });
         }
     }
 }

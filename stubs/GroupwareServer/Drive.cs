@@ -1,10 +1,11 @@
 /*
  * Stand-in for the groupware server: the Drive module over a real directory. Checksums are the
- * MD5 of the files (a directory's: the MD5 of its files' names and checksums); syncfolders and
- * syncfiles compare the client's and the original versions with the folder and answer with
- * sync/download/upload/edit/remove/acknowledge actions; download serves byte ranges; upload
- * writes (in chunks) and checks the checksum. Metadata, permissions, links and invitations are
- * kept per path in the account.
+ * MD5 of the files (a directory's: the MD5 of its files' names and checksums, summed as the client
+ * sums them); syncfolders and syncfiles compare the client's and the original versions with the
+ * folder and answer with sync/download/upload/edit/remove/acknowledge actions (an upload with the
+ * offset of the part the server holds) and the root's path below the folder that holds "My files";
+ * download serves byte ranges; upload writes (in chunks) and checks the checksum. Metadata,
+ * permissions, links and invitations are kept per path in the account.
  */
 using System;
 using System.Collections.Generic;
@@ -64,6 +65,13 @@ namespace ZenneNor.GroupwareServer
             return rootPath;
         }
 
+        /// <summary>The path of the request's root as the client builds it below its main folder: from the folder that holds "My files".</summary>
+        private static string PathToRoot(Call c)
+        {
+            string rootPath = RootPath(c);
+            return "/" + c.Account.Folders[Account.DriveRootId]["title"] + (rootPath == "/" ? "" : rootPath);
+        }
+
         /// <summary>A Drive path as the client sees it, relative to the request's root.</summary>
         private static string ClientPath(Call c, string path)
         {
@@ -112,12 +120,18 @@ namespace ZenneNor.GroupwareServer
             return result;
         }
 
+        /// <summary>
+        /// As the client sums a directory: the MD5 of each file's name (NFC, UTF-8) followed by its
+        /// checksum, the files in the byte order of their UTF-8 names (Latin-1 keeps that order in strings).
+        /// </summary>
         private static string DirectoryChecksum(Account account, string path, JToken fileExclusions)
         {
             var files = Files(account, path, fileExclusions);
             if (files.Count == 0)
                 return EmptyChecksum;
-            return Md5(Encoding.UTF8.GetBytes(string.Concat(files.Select(f => f.Key + "\0" + f.Value + "\n"))));
+            Encoding latin1 = Encoding.GetEncoding(28591);
+            var names = files.Select(f => Tuple.Create(latin1.GetString(Encoding.UTF8.GetBytes(f.Key.Normalize())), f.Value));
+            return Md5(latin1.GetBytes(string.Concat(names.OrderBy(n => n.Item1, StringComparer.Ordinal).Select(n => n.Item1 + n.Item2))));
         }
 
         /// <summary>Every directory below (and with) a path, less the excluded ones.</summary>
@@ -229,7 +243,7 @@ namespace ZenneNor.GroupwareServer
                     actions.Add(Action("sync", Version("path", path, s), null));
                 }
             }
-            return Data(new JObject { ["actions"] = actions, ["pathToRoot"] = "/" });
+            return Data(new JObject { ["actions"] = actions, ["pathToRoot"] = PathToRoot(c) });
         }
 
         private object SyncFiles(Call c)
@@ -290,7 +304,19 @@ namespace ZenneNor.GroupwareServer
                     actions.Add(DownloadAction(c.Account, dir, clientDir, name, s, null));
                 }
             }
-            return Data(new JObject { ["actions"] = actions, ["pathToRoot"] = "/" });
+            foreach (JObject upload in actions.Where(a => (string)a["action"] == "upload"))
+            {
+                string part = UploadPart(c, dir, (string)upload["newVersion"]["name"], (string)upload["newVersion"]["checksum"]);
+                if (File.Exists(part))
+                    upload["offset"] = new FileInfo(part).Length;
+            }
+            return Data(new JObject { ["actions"] = actions, ["pathToRoot"] = PathToRoot(c) });
+        }
+
+        /// <summary>The file that holds what the server has received so far of an upload.</summary>
+        private string UploadPart(Call c, string dir, string name, string checksum)
+        {
+            return Path.Combine(Path.GetFullPath(options.DataFolder), "uploads", c.Account.Login, Md5(Encoding.UTF8.GetBytes(dir + "/" + name + "/" + checksum)));
         }
 
         private static JObject DownloadAction(Account account, string dir, string clientDir, string name, string checksum, string clientChecksum)
@@ -324,9 +350,8 @@ namespace ZenneNor.GroupwareServer
             string newChecksum = c.Need("newChecksum");
             long offset = long.Parse(c["offset"] ?? "0");
             long total = long.Parse(c["totalLength"] ?? c.Body.Length.ToString());
-            string uploads = Path.Combine(Path.GetFullPath(options.DataFolder), "uploads", c.Account.Login);
-            Directory.CreateDirectory(uploads);
-            string part = Path.Combine(uploads, Md5(Encoding.UTF8.GetBytes(dir + "/" + newName + "/" + newChecksum)));
+            string part = UploadPart(c, dir, newName, newChecksum);
+            Directory.CreateDirectory(Path.GetDirectoryName(part));
             long have = File.Exists(part) ? new FileInfo(part).Length : 0;
             if (offset != 0 && offset != have)
                 throw new ServerError("DRV-0012", "The upload offset %s does not match the %s bytes received so far.", offset, have);
