@@ -506,7 +506,7 @@ namespace ZenneNor.GroupwareServer
             var body = (JObject)c.Json;
             var sent = (JArray)body["folder"]["permissions"];
             SetPermissions(c, dir, dir == "/" ? "My files" : Path.GetFileName(dir), sent, body["notification"]);
-            if (c["cascadePermissions"] == "true")
+            if (string.Equals(c["cascadePermissions"], "true", StringComparison.OrdinalIgnoreCase))
             {
                 foreach (string sub in Directories(c.Account, dir, null).Skip(1))
                     c.Account.DrivePermissions[sub] = (JArray)c.Account.DrivePermissions[dir].DeepClone();
