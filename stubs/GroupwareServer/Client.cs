@@ -113,7 +113,7 @@ namespace ZenneNor.GroupwareServer
         /// <summary>A file of the update folder DATA/updates (update.xml and the packages it names), 404 when absent.</summary>
         private object UpdaterFile(Call c)
         {
-            string name = Path.GetFileName(c.SubPath);
+            string name = Path.GetFileName(c.SubPath ?? "");
             string file = Path.Combine(Path.GetFullPath(options.DataFolder), "updates", name);
             if (name != c.SubPath || !File.Exists(file))
                 return new HttpAnswer { Status = 404, Body = new byte[0] };

@@ -381,6 +381,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             var mainfoldermappings = IocContainer.Get<IConfiguration>().GetMainFolderMappings();
             foreach (var mappedFolder in mainfoldermappings)
             {
+                // the profile shows its account's pause
+                mappedFolder.IsPaused = IocContainer.Get<IConfiguration>().GetAccount(mappedFolder.LinkID)?.IsPaused == true;
                 var profile = new ProfileItem
                 {
                     FolderMapping = mappedFolder,
