@@ -102,11 +102,18 @@ namespace ZenneNor.CyleVel
         /// </summary>
         private static async Task StartAndCheckAsync()
         {
-            await StartStopFacade.StartAsync();
-            LegalPageAccess.CheckLegalPage();
-            foreach (var account in DirectoryManager.Instance.Accounts.Where(a => a.StandardAccount))
+            try
             {
-                await UpdateAccess.UpdateAsync(IocContainer.Get<IUpdateStrategy>(), account.FolderMappings.FirstOrDefault(), account);
+                await StartStopFacade.StartAsync();
+                LegalPageAccess.CheckLegalPage();
+                foreach (var account in DirectoryManager.Instance.Accounts.Where(a => a.StandardAccount))
+                {
+                    await UpdateAccess.UpdateAsync(IocContainer.Get<IUpdateStrategy>(), account.FolderMappings.FirstOrDefault(), account);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Starting synchronization failed: {0}", ex.Message);
             }
         }
 

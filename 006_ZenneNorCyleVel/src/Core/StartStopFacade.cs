@@ -82,6 +82,7 @@ namespace ZenneNor.CyleVel.Core
                 }
 			}
 
+            KeepRemoteSettings();
             return startResult;
         }
 
@@ -131,14 +132,21 @@ namespace ZenneNor.CyleVel.Core
                 }
             }
 
-            // The remote settings (help link, sharing capabilities) of the accounts now logged in.
-            var loginManager = IocContainer.Get<Authentication.ILoginManager>();
-            foreach (var account in configuration.GetAllAccounts(true).Where(loginManager.IsLoggedIn))
-            {
-                Globals.RemoteCapabilities[account.Id] = await RemoteSettings.RemoteSettingsCache.GetSettingsAsync(account);
-            }
-
+            await Task.Run(() => KeepRemoteSettings());
             return startResult;
+        }
+
+        /// <summary>
+        /// Keeps the remote settings (help link, sharing capabilities) of the accounts logged in, as the
+        /// setup wizard does when it finishes.
+        /// </summary>
+        private static void KeepRemoteSettings()
+        {
+            var loginManager = IocContainer.Get<Authentication.ILoginManager>();
+            foreach (var account in IocContainer.Get<IConfiguration>().GetAllAccounts(true).Where(loginManager.IsLoggedIn))
+            {
+                Globals.RemoteCapabilities[account.Id] = RemoteSettings.RemoteSettingsCache.GetSettings(account);
+            }
         }
 
         public static void Stop()
