@@ -222,7 +222,9 @@ namespace ZenneNor.GroupwareServer
                 }
                 else if (s != null && cv == null && o != null && o == s && path != "/")
                 {
-                    Directory.Delete(disk, true);
+                    // a subdirectory went with its deleted parent
+                    if (Directory.Exists(disk))
+                        Directory.Delete(disk, true);
                     actions.Add(Action("acknowledge", Version("path", path, o), null));
                 }
                 else if (s == null && cv != null && o != null && o == cv)

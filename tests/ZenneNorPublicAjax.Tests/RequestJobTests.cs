@@ -86,6 +86,19 @@ namespace ZenneNorPublicAjax.Tests
         }
 
         [Fact]
+        public void DriveSync_DeletedFolderGoesWithItsSubfolderAtOnce()
+        {
+            Put("nest/sub/deep.txt", "deep");
+            var synced = new DriveSyncFoldersRequest(Root, new List<DirectoryVersion>(), new List<DirectoryVersion>(), 7).GetResponse(ann).Result.Actions.Select(a => a.Version).ToList();
+
+            // the client deleted /nest, and /nest/sub with it
+            var actions = new DriveSyncFoldersRequest(Root, synced, synced.Where(v => !v.Path.StartsWith("/nest")).ToList(), 7).GetResponse(ann).Result.Actions;
+
+            Assert.Equal(new[] { "/nest", "/nest/sub" }, actions.Where(a => a.Action == Action.Acknowledge && a.NewVersion == null).Select(a => a.Version.Path));
+            Assert.False(Directory.Exists(Path.Combine(server.Drive("ann"), "nest")));
+        }
+
+        [Fact]
         public void DriveTransfer_ChunkedUploadAndRangeDownload()
         {
             byte[] content = Encoding.UTF8.GetBytes("0123456789");
