@@ -440,21 +440,26 @@ namespace ZenneNor.GroupwareServer
             return meta;
         }
 
-        /// <summary>Replaces the permissions of a file or directory by the sent ones and notifies the new entities.</summary>
+        /// <summary>
+        /// Replaces the permissions of a file or directory by the sent ones and notifies the new entities.
+        /// An entity already there keeps its entry (a link stays a link), with the sent rights.
+        /// </summary>
         private void SetPermissions(Call c, string key, string title, JArray sent, JToken notification)
         {
+            JArray before = Permissions(c.Account, key);
             var permissions = new JArray();
             foreach (JObject p in sent.Children<JObject>())
             {
                 string type = (string)p["type"] ?? ((bool?)p["group"] == true ? "group" : "user");
                 int entity = (int?)p["entity"] ?? GuestId(c.Account, (string)p["email_address"]);
                 JObject group = groups.FirstOrDefault(g => (string)g["id"] == entity.ToString());
-                var entry = new JObject
+                var entry = (JObject)before.FirstOrDefault(b => (int)b["entity"] == entity)?.DeepClone() ?? new JObject
                 {
-                    ["entity"] = entity, ["bits"] = (long?)p["bits"] ?? 0, ["group"] = type == "group", ["type"] = type,
+                    ["entity"] = entity, ["group"] = type == "group", ["type"] = type,
                     ["display_name"] = type == "group" && group != null ? group["display_name"] : (string)p["display_name"] ?? (string)(Contact(entity) ?? new JObject())["display_name"] ?? (string)p["email_address"],
                     ["contact"] = Contact(entity) ?? new JObject { ["email1"] = p["email_address"] }
                 };
+                entry["bits"] = (long?)p["bits"] ?? 0;
                 if (p["password"] != null)
                     entry["password"] = p["password"];
                 if (p["expiry_date"] != null)
@@ -462,8 +467,7 @@ namespace ZenneNor.GroupwareServer
                 permissions.Add(entry);
             }
             if (!permissions.Any(p => (int)p["entity"] == c.Account.UserId))
-                permissions.Insert(0, Permissions(c.Account, key).First);
-            JArray before = Permissions(c.Account, key);
+                permissions.Insert(0, before.First);
             c.Account.DrivePermissions[key] = permissions;
             var added = permissions.Select(p => (int)p["entity"]).Except(before.Select(p => (int)p["entity"]));
             if (notification is JObject)
@@ -556,7 +560,7 @@ namespace ZenneNor.GroupwareServer
                 int entity = Interlocked.Increment(ref nextGuestId);
                 link = new JObject { ["url"] = BaseUrl + "/share/" + Guid.NewGuid().ToString("N"), ["entity"] = entity, ["is_new"] = true, ["includeSubfolders"] = false };
                 c.Account.DriveLinks[key] = link;
-                Permissions(c.Account, key).Add(new JObject { ["entity"] = entity, ["bits"] = 1, ["group"] = false, ["type"] = "anonymous", ["display_name"] = "Public link", ["share_url"] = link["url"] });
+                Permissions(c.Account, key).Add(new JObject { ["entity"] = entity, ["bits"] = 1, ["group"] = false, ["type"] = "anonymous", ["display_name"] = "Public link", ["contact"] = new JObject(), ["share_url"] = link["url"] });
             }
             link["checksum"] = checksum;
             return link;

@@ -153,6 +153,23 @@ namespace ZenneNorPublicAjax.Tests
         }
 
         [Fact]
+        public void DriveSharing_LinkRowReadsAsTheInviteWindowReadsItAndStaysALink()
+        {
+            Put("linked/memo.txt", "memo");
+            var folder = new DirectoryVersion("/linked", null);
+            ShareLink link = new DriveGetLinkRequest(7, Root, folder).GetResponse(ann).Result;
+            ExtendedPermission[] rows = new DriveGetDirectoryMetadataRequest(7, Root, folder).GetResponse(ann).Result.ExtendedPermissions;
+
+            // as the invite window lists the rows (it reads each one's contact), then sends them back on Share
+            Assert.All(rows, p => Assert.NotNull(p.Contact));
+            var sentBack = rows.Select(p => new UpdatePermission { entity = p.Entity, bits = p.Bits, group = p.Type == RecipientType.Group }).ToList();
+            ExtendedPermission[] after = new DriveUpdateDirectoryMetadataRequest(Root, folder, 7, sentBack, null).GetResponse(ann).Data.ExtendedPermissions;
+
+            Assert.Equal(new[] { RecipientType.User, RecipientType.Anonymous }, after.Select(p => p.Type).ToArray());
+            Assert.Equal(link.Url, after[1].ShareURL);
+        }
+
+        [Fact]
         public void Usm_ResolvesObjectUuidsOfAFolder()
         {
             string card = Path.GetTempFileName();
