@@ -5,7 +5,8 @@
  * folder and answer with sync/download/upload/edit/remove/acknowledge actions (an upload with the
  * offset of the part the server holds) and the root's path below the folder that holds "My files";
  * download serves byte ranges; upload writes (in chunks) and checks the checksum. Metadata,
- * permissions, links and invitations are kept per path in the account.
+ * permissions, links and invitations are kept per path in the account; each synchronised folder
+ * lists a virtual .drive-meta file holding its metadata (getFolder's answer with its files).
  */
 using System;
 using System.Collections.Generic;
@@ -22,6 +23,7 @@ namespace ZenneNor.GroupwareServer
     public partial class Server
     {
         private const string EmptyChecksum = "d41d8cd98f00b204e9800998ecf8427e";
+        private const string MetaName = ".drive-meta";
         private static readonly Dictionary<string, Tuple<long, DateTime, string>> checksums = new Dictionary<string, Tuple<long, DateTime, string>>();
         private int nextGuestId = 10000;
 
@@ -103,8 +105,8 @@ namespace ZenneNor.GroupwareServer
             }
         }
 
-        /// <summary>The files of a directory (name -> checksum), less the excluded ones.</summary>
-        private static SortedDictionary<string, string> Files(Account account, string path, JToken exclusions)
+        /// <summary>The files of a directory (name -> checksum), less the excluded ones; with its .drive-meta file when synchronised.</summary>
+        private SortedDictionary<string, string> Files(Account account, string path, JToken exclusions, bool synchronised = false)
         {
             var result = new SortedDictionary<string, string>(StringComparer.Ordinal);
             string disk = account.DiskPath(path);
@@ -116,17 +118,25 @@ namespace ZenneNor.GroupwareServer
                     if (!Excluded(exclusions, path, name))
                         result[name] = FileChecksum(file);
                 }
+                if (synchronised && !Excluded(exclusions, path, MetaName))
+                    result[MetaName] = Md5(MetaFile(account, path));
             }
             return result;
+        }
+
+        /// <summary>The content of a directory's .drive-meta file: its metadata with its files', less the checksum that sums this file.</summary>
+        private byte[] MetaFile(Account account, string path)
+        {
+            return Encoding.UTF8.GetBytes(DirectoryMeta(account, path, true, false).ToString(Newtonsoft.Json.Formatting.None));
         }
 
         /// <summary>
         /// As the client sums a directory: the MD5 of each file's name (NFC, UTF-8) followed by its
         /// checksum, the files in the byte order of their UTF-8 names (Latin-1 keeps that order in strings).
         /// </summary>
-        private static string DirectoryChecksum(Account account, string path, JToken fileExclusions)
+        private string DirectoryChecksum(Account account, string path, JToken fileExclusions)
         {
-            var files = Files(account, path, fileExclusions);
+            var files = Files(account, path, fileExclusions, true);
             if (files.Count == 0)
                 return EmptyChecksum;
             Encoding latin1 = Encoding.GetEncoding(28591);
@@ -254,7 +264,7 @@ namespace ZenneNor.GroupwareServer
             string dir = DrivePath(c);
             string clientDir = ClientPath(c, dir);
             Directory.CreateDirectory(c.Account.DiskPath(dir));
-            var server = Files(c.Account, dir, body["fileExclusions"]);
+            var server = Files(c.Account, dir, body["fileExclusions"], true);
             var client = Versions(body["clientVersions"], "name");
             var original = Versions(body["originalVersions"], "name");
             var actions = new JArray();
@@ -321,11 +331,12 @@ namespace ZenneNor.GroupwareServer
             return Path.Combine(Path.GetFullPath(options.DataFolder), "uploads", c.Account.Login, Md5(Encoding.UTF8.GetBytes(dir + "/" + name + "/" + checksum)));
         }
 
-        private static JObject DownloadAction(Account account, string dir, string clientDir, string name, string checksum, string clientChecksum)
+        private JObject DownloadAction(Account account, string dir, string clientDir, string name, string checksum, string clientChecksum)
         {
-            var info = new FileInfo(Path.Combine(account.DiskPath(dir), name));
+            // the .drive-meta file has its directory's dates
+            FileSystemInfo info = name == MetaName ? (FileSystemInfo)new DirectoryInfo(account.DiskPath(dir)) : new FileInfo(Path.Combine(account.DiskPath(dir), name));
             JObject action = Action("download", Version("name", name, clientChecksum), Version("name", name, checksum), clientDir);
-            action["totalLength"] = info.Length;
+            action["totalLength"] = name == MetaName ? MetaFile(account, dir).Length : ((FileInfo)info).Length;
             action["contentType"] = System.Web.MimeMapping.GetMimeMapping(name);
             action["created"] = Account.Ms(info.CreationTimeUtc);
             action["modified"] = Account.Ms(info.LastWriteTimeUtc);
@@ -335,9 +346,9 @@ namespace ZenneNor.GroupwareServer
         private object Download(Call c)
         {
             string file = Path.Combine(c.Account.DiskPath(DrivePath(c)), c.Need("name"));
-            if (!File.Exists(file) || FileChecksum(file) != c["checksum"])
+            byte[] content = c["name"] == MetaName ? MetaFile(c.Account, DrivePath(c)) : File.Exists(file) ? File.ReadAllBytes(file) : null;
+            if (content == null || Md5(content) != c["checksum"])
                 return new HttpAnswer { Status = 404, Body = Encoding.UTF8.GetBytes(Error("DRV-0005", "The file %s in version %s was not found.", c["name"], c["checksum"] ?? "").ToString()) };
-            byte[] content = File.ReadAllBytes(file);
             long offset = Math.Min(content.Length, Math.Max(0, long.Parse(c["offset"] ?? "0")));
             long length = long.Parse(c["length"] ?? "-1");
             if (length < 0 || offset + length > content.Length)
@@ -419,7 +430,7 @@ namespace ZenneNor.GroupwareServer
             };
         }
 
-        private JObject DirectoryMeta(Account account, string path, bool withFiles)
+        private JObject DirectoryMeta(Account account, string path, bool withFiles, bool withChecksum = true)
         {
             var info = new DirectoryInfo(account.DiskPath(path));
             if (!info.Exists)
@@ -428,13 +439,15 @@ namespace ZenneNor.GroupwareServer
             var meta = new JObject
             {
                 ["id"] = account.DriveFolderId(path), ["name"] = path == "/" ? "My files" : info.Name, ["localized_name"] = path == "/" ? "My files" : info.Name,
-                ["checksum"] = DirectoryChecksum(account, path, null), ["path"] = path,
+                ["path"] = path,
                 ["has_subfolders"] = account.DriveSubdirectories(path).Any(), ["default_folder"] = path == "/", ["shared"] = permissions.Count > 1,
                 ["created_by"] = account.UserId, ["modified_by"] = account.UserId, ["created"] = Account.Ms(info.CreationTimeUtc), ["modified"] = Account.Ms(info.LastWriteTimeUtc),
                 ["permissions"] = new JArray(permissions.Select(p => new JObject { ["entity"] = p["entity"], ["bits"] = p["bits"], ["group"] = p["group"] ?? false })),
                 ["extended_permissions"] = permissions.DeepClone(), ["jump"] = new JArray("permissions"),
                 ["directLinkFragments"] = "m=infostore&f=" + account.DriveFolderId(path)
             };
+            if (withChecksum)
+                meta["checksum"] = DirectoryChecksum(account, path, null);
             if (withFiles)
                 meta["files"] = new JArray(Files(account, path, null).Keys.Select(n => FileMeta(account, path, n)));
             return meta;
@@ -523,7 +536,7 @@ namespace ZenneNor.GroupwareServer
         // ---- links and invitations ----
 
         /// <summary>The key (Drive path, with the file name for files) of the item a link request names.</summary>
-        private static string LinkKey(Call c, JObject body, out string checksum)
+        private string LinkKey(Call c, JObject body, out string checksum)
         {
             string rootPath = RootPath(c);
             string dir = rootPath == "/" ? "/" + ((string)body["path"] ?? "/").Trim('/') : rootPath + "/" + ((string)body["path"] ?? "").Trim('/');

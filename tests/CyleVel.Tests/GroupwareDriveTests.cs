@@ -17,6 +17,7 @@ using ZenneNor.Public.Ajax;
 using ZenneNor.Public.Ajax.Drive;
 using ZenneNor.Public.Ajax.Folders;
 using ZenneNorPublicAjax.Tests;
+using Action = ZenneNor.Public.Ajax.Drive.Action;
 using AlphaFs = Alphaleonis.Win32.Filesystem;
 
 namespace ZenneNor.CyleVel.Tests
@@ -62,8 +63,11 @@ namespace ZenneNor.CyleVel.Tests
             foreach (string name in new[] { "b.txt", "e\u0301.txt", "\uFF21.txt", "\U0001F600.txt" })
                 File.WriteAllText(Path.Combine(folder, name), name);
             var md5 = new Md5Checksum();
-            // the files as the client's database knows them (virtual files with their checksums)
+            // the files as the client's database knows them (virtual files with their checksums): the folder's
+            // own and the virtual .drive-meta the server lists in it
             var files = Directory.GetFiles(folder).Select(f => new FileDescription { Name = Path.GetFileName(f), FullName = @"C:\Sync\My files\sums\" + Path.GetFileName(f), Checksum = md5.ChecksumFromFile(f) }).ToList();
+            FileVersion meta = new DriveSyncFilesRequest(MyFilesId, "/sums", new List<FileVersion>(), new List<FileVersion>(), null, null, 7).GetResponse(ann).Result.Actions.Single(a => a.NewVersion.Name == ".drive-meta").NewVersion;
+            files.Add(new FileDescription { Name = meta.Name, FullName = @"C:\Sync\My files\sums\" + meta.Name, Checksum = meta.Checksum });
 
             string client = md5.ChecksumFromDirectory(null, @"C:\Sync\My files\sums", files, null, null);
 
@@ -111,7 +115,7 @@ namespace ZenneNor.CyleVel.Tests
             var version = new FileVersion("digits.txt", new Md5Checksum().ChecksumFromBytes(content));
             // an upload that stopped after its first 4 bytes
             new DriveUploadRequest(new MemoryStream(content, 0, 4), MyFilesId, "/", null, version, 0, content.Length).GetResponse(ann);
-            var action = new DriveSyncFilesRequest(MyFilesId, "/", new List<FileVersion>(), new List<FileVersion> { version }, null, null, 7).GetResponse(ann).Result.Actions.Single();
+            var action = new DriveSyncFilesRequest(MyFilesId, "/", new List<FileVersion>(), new List<FileVersion> { version }, null, null, 7).GetResponse(ann).Result.Actions.Single(a => a.Action == Action.Upload);
 
             var upload = (UploadFileRequest)IocContainer.Get<IRequestFactory>().CreateRequests(root, action, "").Single();
             var next = upload.Execute();

@@ -80,7 +80,7 @@ namespace ZenneNorPublicAjax.Tests
             var files = new DriveSyncFilesRequest(Root, "/sync", new List<FileVersion>(), new List<FileVersion> { new FileVersion("b.txt", clientOnly) }, null, null, 7).GetResponse(ann).Result;
 
             Assert.Contains(folders.Actions, a => a.Action == Action.Sync && a.Version.Path == "/sync");
-            DriveAction<FileVersion> download = files.Actions.Single(a => a.Action == Action.Download);
+            DriveAction<FileVersion> download = files.Actions.Single(a => a.Action == Action.Download && a.NewVersion.Name == "a.txt");
             Assert.Equal(new object[] { "a.txt", checksum, 5L, "/sync" }, new object[] { download.NewVersion.Name, download.NewVersion.Checksum, download.TotalLength, download.Path });
             Assert.Equal("b.txt", files.Actions.Single(a => a.Action == Action.Upload).NewVersion.Name);
         }
