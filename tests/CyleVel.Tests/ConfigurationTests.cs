@@ -210,6 +210,39 @@ namespace ZenneNor.CyleVel.Tests
                 Assert.Equal("Backup files", filter.Description);
             }
         }
+
+        [Fact]
+        public void ErrorEntriesOfTheExplorerMenuShowForAFolderHoldingAStoredError()
+        {
+            MonoDefinedTypes.MakeEager();
+            string folder = Path.Combine(Path.GetDirectoryName(databaseName), "folder-with-error") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
+            {
+                unitOfWork.CyleVelSynchronizationErrorRepository.Create(new Core.Error.CyleVelSynchronizationErrorData { Directory = folder, FileName = "a.txt", Message = "refused", CreatedBy = "test" });
+                unitOfWork.SaveChanges();
+            }
+
+            var alphaFs = new HarmonyLib.Harmony("CyleVel.Tests.ErrorEntries");
+            alphaFs.Patch(typeof(Alphaleonis.Win32.Filesystem.Directory).GetMethod("Exists", new[] { typeof(string) }), prefix: new HarmonyLib.HarmonyMethod(typeof(DatabaseTests), nameof(DirectoryExists)));
+            try
+            {
+                // GetMenuCommandsCommand hands a folder on with its trailing separator.
+                Assert.True(new Core.IPC.Commands.ShowErrorContextMenuCommand().IsVisible(new[] { folder }));
+                Assert.True(new Core.IPC.Commands.ResolveErrorContextMenuCommand().IsVisible(new[] { folder }));
+            }
+            finally
+            {
+                alphaFs.UnpatchAll(alphaFs.Id);
+            }
+        }
+
+        // AlphaFS's Win32 calls do not run under Mono: its Directory.Exists asks System.IO instead.
+        private static bool DirectoryExists(string path, ref bool __result)
+        {
+            __result = Directory.Exists(path);
+            return false;
+        }
     }
 
     /// <summary>

@@ -1567,6 +1567,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                         item.BarsContextMenuSeparatorVisibility = Visibility.Collapsed;
                         item.DetailsContextMenuEnabled = true;
                         item.DetailsContextMenuVisibility = Visibility.Visible;
+                        item.DetailedPermissionFolderCreateAllIsChecked = true;
                         item.DetailedPermissionReadAllObjectsIsChecked = true;
                         item.DetailedPermissionWriteAllObjectsIsChecked = true;
                         item.DetailedPermissionDeleteAllObjectsIsChecked = true;
