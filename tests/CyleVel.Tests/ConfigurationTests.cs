@@ -110,6 +110,24 @@ namespace ZenneNor.CyleVel.Tests
         }
 
         [Fact]
+        public void TrayListsTheAccountMappingAfterTheFlatListMovedIntoTheAccount()
+        {
+            var configuration = IocContainer.Get<IConfiguration>();
+            // a mapping of the flat list, as versions before accounts wrote it
+            configuration.UpdateFolderMappings(new FolderMapping("mapping-1", "https://server.example", "remote-7", "My files", @"C:\CyleVel\My files",
+                new CredentialAuthenticationHandler("https://server.example/ajax", "anna", "secret"), false, 42, null, "nav-1", @"C:\CyleVel\"));
+            Assert.True(new RegistryUpdate260().UpdateConfiguration(configuration, "2.6.0"));
+
+            // the tray's pause writes back the mappings it has read
+            configuration.UpdateFolderMappings(configuration.GetFolderMappings(false).ToArray());
+
+            var mapping = Assert.Single(configuration.GetFolderMappings(false));
+            Assert.Equal(Assert.Single(Assert.Single(configuration.GetAllAccounts()).FolderMappings).Id, mapping.Id);
+            Assert.Equal(new[] { "https://server.example", @"C:\CyleVel\", "anna" },
+                new[] { mapping.RemoteServer, mapping.MainFolderPath, ((CredentialAuthenticationHandler)mapping.AuthenticationHandler).Username });
+        }
+
+        [Fact]
         public void PausedAccountLeavesItsFoldersOutOfTheActiveFolders()
         {
             var configuration = IocContainer.Get<IConfiguration>();

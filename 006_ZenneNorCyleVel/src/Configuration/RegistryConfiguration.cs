@@ -633,7 +633,7 @@ namespace ZenneNor.CyleVel.Configuration
         #region Folder Mapping Management
 
         /// <summary>
-        /// Folder mappings of the flat list (before accounts existed)
+        /// Folder mappings of the flat list (before accounts existed) and of the accounts, the latter with their account's settings
         /// </summary>
         public List<FolderMapping> GetFolderMappings(bool onlyActiveProfiles)
         {
@@ -660,11 +660,17 @@ namespace ZenneNor.CyleVel.Configuration
                     }
                 }
             }
+            foreach (var account in GetAllAccounts().Where(a => !onlyActiveProfiles || !a.IsPaused))
+            {
+                mappings.AddRange(account.FolderMappings.Select(m => new FolderMapping(m.Id, account.RemoteServer, m.RemoteFolderId, m.RemoteFolderName,
+                    m.LocalFolderPath, account.AuthenticationHandler, account.IsPaused, account.UserId, account.Id, account.NavPaneGuid, account.MainFolderPath)
+                    { LocalName = m.LocalName }));
+            }
             return mappings;
         }
 
         /// <summary>
-        /// Folder mappings of the flat list that are linked to the given id
+        /// Folder mappings of the flat list and of the accounts that are linked to the given id
         /// </summary>
         public List<FolderMapping> GetAllFolderMappingsWithID(string id, bool onlyActiveProfiles)
         {
@@ -683,12 +689,17 @@ namespace ZenneNor.CyleVel.Configuration
         }
 
         /// <summary>
-        /// Writes folder mappings of the flat list
+        /// Writes folder mappings to the account their LinkID names (to the flat list if there is no such account)
         /// </summary>
         public void UpdateFolderMappings(params FolderMapping[] mappings)
         {
             foreach (var mapping in mappings)
             {
+                if (!string.IsNullOrEmpty(mapping.LinkID) && KeyExists(AccountPath(mapping.LinkID)))
+                {
+                    WriteAccountFolderMapping(mapping.LinkID, mapping);
+                    continue;
+                }
                 var path = FolderMappingsKey + @"\" + mapping.Id;
                 using (var key = OpenKey(path))
                 {
@@ -719,17 +730,7 @@ namespace ZenneNor.CyleVel.Configuration
         /// </summary>
         public void AddFolderMappings(params FolderMapping[] mappings)
         {
-            foreach (var mapping in mappings)
-            {
-                if (!string.IsNullOrEmpty(mapping.LinkID) && KeyExists(AccountPath(mapping.LinkID)))
-                {
-                    WriteAccountFolderMapping(mapping.LinkID, mapping);
-                }
-                else
-                {
-                    UpdateFolderMappings(mapping);
-                }
-            }
+            UpdateFolderMappings(mappings);
         }
 
         /// <summary>

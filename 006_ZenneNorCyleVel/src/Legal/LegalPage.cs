@@ -34,6 +34,7 @@ namespace ZenneNor.CyleVel.Legal
                         {
                             var configuration = IocContainer.Get<IConfiguration>();
                             var legalDir = Path.Combine(configuration.InstallDir, "Policies");
+                            System.IO.Directory.CreateDirectory(legalDir);
                             var filename = GetFileNameFromUrl(updateAvailability.UpdateUrl);
 
                             if (!string.IsNullOrEmpty(filename))

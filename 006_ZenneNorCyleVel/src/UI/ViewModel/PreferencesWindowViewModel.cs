@@ -1873,7 +1873,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         {
             try
             {
-                await UpdateAccess.UpdateAsync(this.folderMappingUpdate, null, false, true);
+                await UpdateAccess.UpdateAsync(this.folderMappingUpdate, this.folderMappingUpdate.FolderMappings.FirstOrDefault(), false, true);
             }
             catch (Exception exc)
             {
