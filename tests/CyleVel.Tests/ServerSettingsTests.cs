@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
+using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Core.Authentication;
 using ZenneNor.CyleVel.Core.Error;
 using ZenneNor.CyleVel.Core.FileSystem;
@@ -57,17 +58,30 @@ namespace ZenneNor.CyleVel.Tests
         }
 
         [Fact]
-        public async Task LegalCheckReadsThePrivacyPolicyFromTheStoredTree()
+        public async Task LegalCheckStoresThePrivacyPolicyOfTheStoredTree()
         {
             var folder = Directory.CreateDirectory(Path.Combine(server.DataFolder, "jslob", "io.ox", "drive")).FullName;
-            File.WriteAllText(Path.Combine(folder, "apps.json"), "{\"privacypolicy\": {\"url\": {\"en_US\": \"" + server.Url + "policy-3.html\"},"
+            File.WriteAllText(Path.Combine(folder, "apps.json"), "{\"privacypolicy\": {\"url\": {\"en_US\": \"" + server.Url + "ajax/updater/policy-3.html\"},"
                 + " \"url-version\": 3, \"update-texts\": {\"en_US\": \"New policy\"}, \"fallback-lang\": \"en_US\"}}");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(server.DataFolder, "updates")).FullName, "policy-3.html"), "<p>policy</p>");
             var account = LoggedIn("ann", "secret");
+            var configuration = IocContainer.Get<IConfiguration>();
+            configuration.AddAccounts(account);
+            DirectoryManager.Instance.ConsolidateFolders();
+            if (Directory.Exists(Path.Combine(configuration.InstallDir, "Policies")))
+            {
+                Directory.Delete(Path.Combine(configuration.InstallDir, "Policies"), true);
+            }
 
-            var result = await LegalPageAccess.IsUpdateAvailable(account);
+            LegalPageAccess.CheckLegalPage();
+            for (int i = 0; i < 100 && configuration.GetLegalData(account).LegalUrlVersion == 0; i++)
+            {
+                await Task.Delay(100);
+            }
 
-            Assert.Equal(new object[] { true, server.Url + "policy-3.html", "New policy", 3 },
-                new object[] { result.UpdateAvailable, result.UpdateUrl, result.UpdateText, result.UrlVersion });
+            var stored = configuration.GetLegalData(account);
+            Assert.Equal(3, stored.LegalUrlVersion);
+            Assert.Equal("<p>policy</p>", File.ReadAllText(stored.LegalFile));
         }
 
         private Account LoggedIn(string login, string password)

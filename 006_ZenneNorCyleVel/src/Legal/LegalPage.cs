@@ -65,11 +65,7 @@ namespace ZenneNor.CyleVel.Legal
 
                                 if (!legalRegistryData.DoNotShow)
                                 {
-                                    var mw = new LegalNoticeWindow(account, updateAvailability.UpdateText);
-                                    Application.Current.Dispatcher.Invoke(() =>
-                                    {
-                                        mw.ShowDialog();
-                                    });
+                                    ShowLegalNotice(account, updateAvailability.UpdateText);
                                 }
                             }
                             return;
@@ -82,6 +78,15 @@ namespace ZenneNor.CyleVel.Legal
                 Logger.Error("Error checking for updates at startup for legal page: " + e.Message);
                 Logger.Verbose(e.StackTrace);
             }
+        }
+
+        private static void ShowLegalNotice(Account account, string updateText)
+        {
+            var mw = new LegalNoticeWindow(account, updateText);
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                mw.ShowDialog();
+            });
         }
 
         private static string GetFileNameFromUrl(string url)
