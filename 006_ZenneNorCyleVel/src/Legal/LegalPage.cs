@@ -34,6 +34,7 @@ namespace ZenneNor.CyleVel.Legal
                         {
                             var configuration = IocContainer.Get<IConfiguration>();
                             var legalDir = Path.Combine(configuration.InstallDir, "Policies");
+                            System.IO.Directory.CreateDirectory(legalDir);
                             var filename = GetFileNameFromUrl(updateAvailability.UpdateUrl);
 
                             if (!string.IsNullOrEmpty(filename))
@@ -64,11 +65,7 @@ namespace ZenneNor.CyleVel.Legal
 
                                 if (!legalRegistryData.DoNotShow)
                                 {
-                                    var mw = new LegalNoticeWindow(account, updateAvailability.UpdateText);
-                                    Application.Current.Dispatcher.Invoke(() =>
-                                    {
-                                        mw.ShowDialog();
-                                    });
+                                    ShowLegalNotice(account, updateAvailability.UpdateText);
                                 }
                             }
                             return;
@@ -81,6 +78,15 @@ namespace ZenneNor.CyleVel.Legal
                 Logger.Error("Error checking for updates at startup for legal page: " + e.Message);
                 Logger.Verbose(e.StackTrace);
             }
+        }
+
+        private static void ShowLegalNotice(Account account, string updateText)
+        {
+            var mw = new LegalNoticeWindow(account, updateText);
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                mw.ShowDialog();
+            });
         }
 
         private static string GetFileNameFromUrl(string url)
