@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -151,6 +152,29 @@ namespace ZenneNor.CyleVel.Tests
                 watcher.Change(changedPath);
 
                 Assert.Equal(expectedCycle, cycles.Wait(expectedCycle ? Timeout : TimeSpan.FromSeconds(1)));
+            }
+            finally
+            {
+                manager.StopWork();
+                manager.WaitForStop();
+            }
+        }
+
+        [Fact]
+        public void PushForAPausedMappingRunsNoCycle()
+        {
+            var manager = CreateManager(new FakeRequest("r1"));
+            // the account of the mapping is paused: none of its mappings is active
+            manager.ActiveFolders.Clear();
+            // the handler the long polling raises a push on
+            var push = typeof(SynchronizationManager).GetMethod("LongPollingPushNotification", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            try
+            {
+                manager.StartWork();
+                push.Invoke(manager, new object[] { null, new LongPollingEventArgs(rootFolder) { Actions = new DriveAction<DirectoryVersion>[0] } });
+
+                Assert.Empty(log);
             }
             finally
             {

@@ -635,11 +635,13 @@ namespace ZenneNor.CyleVel.Core.Requests
         }
 
         /// <summary>
-        /// Runs the changes the server pushed for a mapping as a cycle of their own.
+        /// Runs the changes the server pushed for an active mapping as a cycle of their own; a
+        /// paused one syncs nothing until it is resumed.
         /// </summary>
         private void LongPollingPushNotification(LongPolling sender, LongPollingEventArgs args)
         {
-            if (!isRunning || isStopping || args.RootFolder == null || args.Actions == null)
+            if (!isRunning || isStopping || args.RootFolder == null || args.Actions == null ||
+                !GetActiveFolders(false).Any(f => f.Id == args.RootFolder.Id))
             {
                 return;
             }
