@@ -133,7 +133,7 @@ namespace ZenneNor.CyleVel.Tests
         }
 
         // Harmony prefixes: returning false skips the AlphaFS member, whose result is then __result.
-        private static bool Skip() => false;
+        internal static bool Skip() => false;
 
         private static bool Missing(ref bool __result)
         {
@@ -141,7 +141,7 @@ namespace ZenneNor.CyleVel.Tests
             return false;
         }
 
-        private static bool FullPath(string path, ref string __result)
+        internal static bool FullPath(string path, ref string __result)
         {
             __result = Path.GetFullPath(path);
             return false;

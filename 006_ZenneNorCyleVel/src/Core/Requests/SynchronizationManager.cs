@@ -416,13 +416,15 @@ namespace ZenneNor.CyleVel.Core.Requests
 
         /// <summary>
         /// The active mappings of all accounts; with consolidate the configuration is read again
-        /// first.
+        /// first and the root folders are checked and locked, a missing one re-created, before
+        /// they are watched.
         /// </summary>
         protected virtual IList<FolderMapping> GetActiveFolders(bool consolidate)
         {
             if (consolidate)
             {
                 DirectoryManager.Instance.ConsolidateFolders();
+                DirectoryManager.Instance.LockAll();
             }
 
             return DirectoryManager.Instance.ActiveFolders.ToList();
