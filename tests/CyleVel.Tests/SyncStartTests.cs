@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Threading;
 using HarmonyLib;
 using Xunit;
 using ZenneNor.CyleVel.Configuration;
@@ -90,6 +91,27 @@ namespace ZenneNor.CyleVel.Tests
             Assert.True(start.Result.SynchronizationStarted);
             Assert.True(Directory.Exists(root));
             Assert.True(IocContainer.Get<IFileSystemWatcher>().IsPathWatched(root));
+        }
+
+        [Fact]
+        public void PasswordSavedAfterTheFailedRetryResumesTheAccountAndItsSync()
+        {
+            var configuration = IocContainer.Get<IConfiguration>();
+            // the refused password paused the account and stopped the sync; the error rule's one retry
+            // logged in with it again and failed
+            AddAccount("wrong", true);
+            Assert.False(IocContainer.Get<ILoginManager>().Login(configuration.GetAccount("account-sync")));
+            // the password dialog, answered after that retry, saves its copy of the account, paused, with the new password
+            var account = configuration.GetAccount("account-sync");
+            account.AuthenticationHandler = new CredentialAuthenticationHandler(server.Url, "ann", "secret");
+            configuration.UpdateAccounts(account);
+            var cycle = new ManualResetEventSlim();
+            IocContainer.Get<ISynchronizationManager>().FinishedCycle += (s, e) => cycle.Set();
+
+            StartStopFacade.Resume(account);
+
+            Assert.False(configuration.GetAccount("account-sync").IsPaused);
+            Assert.True(cycle.Wait(TimeSpan.FromSeconds(30)), "no cycle after the resume");
         }
 
         /// <returns>The local folder path of the account's mapping, as the client keeps it.</returns>

@@ -149,6 +149,21 @@ namespace ZenneNor.CyleVel.Core
             }
         }
 
+        /// <summary>
+        /// Resumes an account saved paused with its password entered again: unpaused and saved, logged
+        /// in with the new password, and its mappings synchronized, as the error rule's retry does.
+        /// </summary>
+        public static void Resume(Account account)
+        {
+            account.IsPaused = false;
+            IocContainer.Get<IConfiguration>().UpdateAccounts(account);
+
+            if (IocContainer.Get<Authentication.ILoginManager>().Login(account) && !Continue())
+            {
+                Start();
+            }
+        }
+
         public static void Stop()
 		{
 			var queue = IocContainer.Get<ISynchronizationManager>();

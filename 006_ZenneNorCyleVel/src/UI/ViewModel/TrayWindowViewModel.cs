@@ -464,7 +464,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
     }
 
     /// <summary>
-    /// Asks for the password again after the server refused it; the error rule's retries log in with the one saved here.
+    /// Asks for the password again after the server refused it; once the dialog has saved the new one, the account is resumed
+    /// (the dialog saves it paused, and an error rule's retry run before the answer logged in with the old password and scheduled no other).
     /// </summary>
     private void WrongCredentials(object sender, WrongCredentialsEventArgs e)
     {
@@ -475,7 +476,10 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         {
           var window = new ReEnterPasswordDialogWindow();
           ((ReEnterPasswordDialogViewModel)window.DataContext).Account = e.Account;
-          window.ShowDialog();
+          if (window.ShowDialog() == true)
+          {
+            StartStopFacade.Resume(e.Account);
+          }
         }
       }));
     }
