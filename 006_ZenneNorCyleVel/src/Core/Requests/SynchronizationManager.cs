@@ -416,13 +416,15 @@ namespace ZenneNor.CyleVel.Core.Requests
 
         /// <summary>
         /// The active mappings of all accounts; with consolidate the configuration is read again
-        /// first.
+        /// first and the root folders are checked and locked, a missing one re-created, before
+        /// they are watched.
         /// </summary>
         protected virtual IList<FolderMapping> GetActiveFolders(bool consolidate)
         {
             if (consolidate)
             {
                 DirectoryManager.Instance.ConsolidateFolders();
+                DirectoryManager.Instance.LockAll();
             }
 
             return DirectoryManager.Instance.ActiveFolders.ToList();
@@ -635,11 +637,13 @@ namespace ZenneNor.CyleVel.Core.Requests
         }
 
         /// <summary>
-        /// Runs the changes the server pushed for a mapping as a cycle of their own.
+        /// Runs the changes the server pushed for an active mapping as a cycle of their own; a
+        /// paused one syncs nothing until it is resumed.
         /// </summary>
         private void LongPollingPushNotification(LongPolling sender, LongPollingEventArgs args)
         {
-            if (!isRunning || isStopping || args.RootFolder == null || args.Actions == null)
+            if (!isRunning || isStopping || args.RootFolder == null || args.Actions == null ||
+                !GetActiveFolders(false).Any(f => f.Id == args.RootFolder.Id))
             {
                 return;
             }
