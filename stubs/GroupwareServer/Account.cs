@@ -156,7 +156,7 @@ namespace ZenneNor.GroupwareServer
             string relative = (drivePath ?? "/").Trim('/');
             string full = Path.GetFullPath(Path.Combine(DriveRoot, relative.Replace('/', Path.DirectorySeparatorChar)));
             if (full != DriveRoot && !full.StartsWith(DriveRoot + Path.DirectorySeparatorChar, StringComparison.Ordinal))
-                throw new ServerError("DRV-0016", "The path %s is not valid.", drivePath);
+                throw new ServerError("DRV-0007", "The path %s is not valid.", drivePath);
             return full;
         }
 

@@ -355,8 +355,8 @@ namespace ZenneNor.GroupwareServer
             long have = File.Exists(part) ? new FileInfo(part).Length : 0;
             if (offset != 0 && offset != have)
                 throw new ServerError("DRV-0012", "The upload offset %s does not match the %s bytes received so far.", offset, have);
-            if (Quota(c.Account)["quota"][0]["use"].Value<long>() + c.Body.Length > options.QuotaLimit)
-                throw new ServerError("DRV-0017", "The quota of %s bytes is exceeded.", options.QuotaLimit);
+            if (Quota(c.Account)["quota"][0]["use"].Value<long>() + total > options.QuotaLimit)
+                throw new ServerError("DRV-0016", "The quota of %s bytes is exceeded.", options.QuotaLimit);
             using (var stream = new FileStream(part, offset == 0 ? FileMode.Create : FileMode.Append))
                 stream.Write(c.Body, 0, c.Body.Length);
             if (offset + c.Body.Length < total)

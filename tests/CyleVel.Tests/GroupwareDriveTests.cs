@@ -6,12 +6,15 @@ using System.Text;
 using Xunit;
 using ZenneNor.CyleVel.Configuration;
 using ZenneNor.CyleVel.Core.Authentication;
+using ZenneNor.CyleVel.Core.Error;
+using ZenneNor.CyleVel.Core.Error.ErrorHandling;
 using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.FileSystem.Checksum;
 using ZenneNor.CyleVel.Core.FileTransfer;
 using ZenneNor.CyleVel.Core.FileTransfer.MimeType;
 using ZenneNor.CyleVel.Core.Requests;
 using ZenneNor.CyleVel.Core.Util.Folders;
+using ZenneNor.CyleVel.DAL;
 using ZenneNor.CyleVel.IoC;
 using ZenneNor.Public.Ajax;
 using ZenneNor.Public.Ajax.Drive;
@@ -22,9 +25,10 @@ using AlphaFs = Alphaleonis.Win32.Filesystem;
 namespace ZenneNor.CyleVel.Tests
 {
     /// <summary>
-    /// The client's Drive jobs against the stand-in server: a folder's checksum, the root's path and
-    /// the resume of an upload. The Win32 file API (AlphaFS) does not run under Mono: while a test
-    /// runs, it finds no local directories or files, and full paths and opened files come from System.IO.
+    /// The client's Drive jobs against the stand-in server: a folder's checksum, the root's path, the
+    /// resume of an upload and an upload refused for the quota. The Win32 file API (AlphaFS) does not
+    /// run under Mono: while a test runs, it finds no local directories or files, and full paths and
+    /// opened files come from System.IO.
     /// </summary>
     [Collection(CoreRestIocCollection.Name)]
     public class GroupwareDriveTests : IClassFixture<GroupwareFixture>, System.IDisposable
@@ -120,6 +124,48 @@ namespace ZenneNor.CyleVel.Tests
             Assert.Equal(6, IocContainer.Get<IUploadManager>().LastUploadLength);
             Assert.IsType<AcknowledgeFileCreatedRequest>(next.Single());
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(server.Drive("ann"), "digits.txt")));
+        }
+
+        [Fact]
+        public void UploadOverTheQuotaReachesTheQuotaRule()
+        {
+            ConfigurationCollection.StartClean();
+            MonoDefinedTypes.MakeEager();
+            // the client's contracts, signed in to the server, with an error manager that needs no WPF
+            var contracts = new CyleVelDefaultIoCContracts().Contracts.Where(c => c.Contract != typeof(IConnectionManager) && c.Contract != typeof(IErrorManager)).ToList();
+            contracts.Add(IoCContract.Create<IConnectionManager, Connection>(true, ann));
+            contracts.Add(IoCContract.Create<IErrorManager, RecordingErrorManager>(true));
+            IocContainer.Clear();
+            IocContainer.Register(contracts);
+            Directory.CreateDirectory(Path.GetDirectoryName(IocContainer.Get<IConnectionString>().DatabaseName));
+            IocContainer.Get<IDbCreator>().CreateDatabaseIfNotExists();
+            var account = new Account { Id = "quota-tests" };
+            CoreErrorHandlingTests.SeededDirectoryManager().Accounts.Add(account);
+            var root = new FolderMapping("quota", MyFilesId, "My files", Path.Combine(server.DataFolder, "client"), account.Id);
+            // 1 MB left on the server, a file of 1.2 MB whose chunks each fit
+            var quota = new DriveQuotaRequest(MyFilesId, 7).GetResponse(ann).Result.Restrictions.Single();
+            string filler = Path.Combine(server.Drive("ann"), "filler.bin");
+            using (var stream = File.Create(filler))
+                stream.SetLength(quota.Limit - quota.Use - 1000000);
+            byte[] content = new byte[1200000];
+            string local = CoreErrorHandlingTests.SeededDirectoryManager().RemotePathToLocalPath(root, "/") + "big.bin";
+            Directory.CreateDirectory(Path.GetDirectoryName(local));
+            File.WriteAllBytes(local, content);
+            var version = new FileVersion("big.bin", new Md5Checksum().ChecksumFromBytes(content));
+            try
+            {
+                var action = new DriveSyncFilesRequest(MyFilesId, "/", new List<FileVersion>(), new List<FileVersion> { version }, null, null, 7).GetResponse(ann).Result.Actions.Single(a => a.Action == Action.Upload);
+                Assert.Empty(IocContainer.Get<IRequestFactory>().CreateRequests(root, action, "").Single().Execute());
+            }
+            finally
+            {
+                File.Delete(filler);
+            }
+
+            var errors = ((RecordingErrorManager)IocContainer.Get<IErrorManager>()).Errors;
+            errors.ToList().ForEach(e => System.GC.SuppressFinalize(e.ErrorData));
+            var error = Assert.IsType<RemoteSynchronizationError>(errors.Single());
+            Assert.Equal("DRV-0016", IocContainer.Get<IErrorHandlingRuleDefinitionSet>().FindMatchingRule(error).MatchValue);
         }
 
         private string PathToRoot(FolderMapping root)

@@ -184,8 +184,11 @@ namespace ZenneNor.CyleVel.Core.FileTransfer
                         }
                     }
 
+                    var serverError = (ex as Public.OXException)?.Response;
                     IocContainer.Get<IErrorManager>().AddError(
-                        new LocalExceptionSynchronizationError(rootFolder, ex, directoryPath, upload.RemoteFileName, "client"),
+                        string.IsNullOrEmpty(serverError?.Code)
+                            ? new LocalExceptionSynchronizationError(rootFolder, ex, directoryPath, upload.RemoteFileName, "client")
+                            : (AbstractSynchronizationError)new RemoteSynchronizationError(rootFolder, serverError, directoryPath, upload.RemoteFileName, "backend"),
                         true,
                         false);
                 }
