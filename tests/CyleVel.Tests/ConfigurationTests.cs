@@ -110,6 +110,24 @@ namespace ZenneNor.CyleVel.Tests
         }
 
         [Fact]
+        public void TrayListsTheAccountMappingAfterTheFlatListMovedIntoTheAccount()
+        {
+            var configuration = IocContainer.Get<IConfiguration>();
+            // a mapping of the flat list, as versions before accounts wrote it
+            configuration.UpdateFolderMappings(new FolderMapping("mapping-1", "https://server.example", "remote-7", "My files", @"C:\CyleVel\My files",
+                new CredentialAuthenticationHandler("https://server.example/ajax", "anna", "secret"), false, 42, null, "nav-1", @"C:\CyleVel\"));
+            Assert.True(new RegistryUpdate260().UpdateConfiguration(configuration, "2.6.0"));
+
+            // the tray's pause writes back the mappings it has read
+            configuration.UpdateFolderMappings(configuration.GetFolderMappings(false).ToArray());
+
+            var mapping = Assert.Single(configuration.GetFolderMappings(false));
+            Assert.Equal(Assert.Single(Assert.Single(configuration.GetAllAccounts()).FolderMappings).Id, mapping.Id);
+            Assert.Equal(new[] { "https://server.example", @"C:\CyleVel\", "anna" },
+                new[] { mapping.RemoteServer, mapping.MainFolderPath, ((CredentialAuthenticationHandler)mapping.AuthenticationHandler).Username });
+        }
+
+        [Fact]
         public void PausedAccountLeavesItsFoldersOutOfTheActiveFolders()
         {
             var configuration = IocContainer.Get<IConfiguration>();
@@ -209,6 +227,39 @@ namespace ZenneNor.CyleVel.Tests
                 Assert.Equal("*.bak", filter.GlobPattern);
                 Assert.Equal("Backup files", filter.Description);
             }
+        }
+
+        [Fact]
+        public void ErrorEntriesOfTheExplorerMenuShowForAFolderHoldingAStoredError()
+        {
+            MonoDefinedTypes.MakeEager();
+            string folder = Path.Combine(Path.GetDirectoryName(databaseName), "folder-with-error") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
+            {
+                unitOfWork.CyleVelSynchronizationErrorRepository.Create(new Core.Error.CyleVelSynchronizationErrorData { Directory = folder, FileName = "a.txt", Message = "refused", CreatedBy = "test" });
+                unitOfWork.SaveChanges();
+            }
+
+            var alphaFs = new HarmonyLib.Harmony("CyleVel.Tests.ErrorEntries");
+            alphaFs.Patch(typeof(Alphaleonis.Win32.Filesystem.Directory).GetMethod("Exists", new[] { typeof(string) }), prefix: new HarmonyLib.HarmonyMethod(typeof(DatabaseTests), nameof(DirectoryExists)));
+            try
+            {
+                // GetMenuCommandsCommand hands a folder on with its trailing separator.
+                Assert.True(new Core.IPC.Commands.ShowErrorContextMenuCommand().IsVisible(new[] { folder }));
+                Assert.True(new Core.IPC.Commands.ResolveErrorContextMenuCommand().IsVisible(new[] { folder }));
+            }
+            finally
+            {
+                alphaFs.UnpatchAll(alphaFs.Id);
+            }
+        }
+
+        // AlphaFS's Win32 calls do not run under Mono: its Directory.Exists asks System.IO instead.
+        private static bool DirectoryExists(string path, ref bool __result)
+        {
+            __result = Directory.Exists(path);
+            return false;
         }
     }
 
