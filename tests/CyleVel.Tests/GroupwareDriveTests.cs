@@ -46,11 +46,20 @@ namespace ZenneNor.CyleVel.Tests
         {
             this.server = server;
             ann = server.NewExecutor();
-            Patch(typeof(AlphaFs.DirectoryInfo).GetConstructor(new[] { typeof(string) }), nameof(Skip));
-            Patch(typeof(AlphaFs.DirectoryInfo).GetProperty("Exists").GetGetMethod(), nameof(Missing));
-            Patch(typeof(AlphaFs.File).GetMethod("Exists", new[] { typeof(string) }), nameof(Missing));
-            Patch(typeof(AlphaFs.Path).GetMethod("GetFullPath", new[] { typeof(string) }), nameof(FullPath));
-            Patch(typeof(AlphaFs.File).GetMethod("Open", new[] { typeof(string), typeof(FileMode), typeof(FileAccess), typeof(FileShare) }), nameof(Open));
+            WithoutWin32Files(alphaFs);
+        }
+
+        /// <summary>
+        /// Patches AlphaFS so that it finds no local directories or files and takes full paths and opened
+        /// files from System.IO.
+        /// </summary>
+        internal static void WithoutWin32Files(HarmonyLib.Harmony harmony)
+        {
+            Patch(harmony, typeof(AlphaFs.DirectoryInfo).GetConstructor(new[] { typeof(string) }), nameof(Skip));
+            Patch(harmony, typeof(AlphaFs.DirectoryInfo).GetProperty("Exists").GetGetMethod(), nameof(Missing));
+            Patch(harmony, typeof(AlphaFs.File).GetMethod("Exists", new[] { typeof(string) }), nameof(Missing));
+            Patch(harmony, typeof(AlphaFs.Path).GetMethod("GetFullPath", new[] { typeof(string) }), nameof(FullPath));
+            Patch(harmony, typeof(AlphaFs.File).GetMethod("Open", new[] { typeof(string), typeof(FileMode), typeof(FileAccess), typeof(FileShare) }), nameof(Open));
         }
 
         public void Dispose()
@@ -177,9 +186,9 @@ namespace ZenneNor.CyleVel.Tests
             return new DriveSyncFoldersRequest(root.RemoteFolderId, new List<DirectoryVersion>(), new List<DirectoryVersion>(), 7).GetResponse(ann).Result.PathToRoot;
         }
 
-        private void Patch(MethodBase original, string replacement)
+        private static void Patch(HarmonyLib.Harmony harmony, MethodBase original, string replacement)
         {
-            alphaFs.Patch(original, prefix: new HarmonyLib.HarmonyMethod(typeof(GroupwareDriveTests), replacement));
+            harmony.Patch(original, prefix: new HarmonyLib.HarmonyMethod(typeof(GroupwareDriveTests), replacement));
         }
 
         // Harmony prefixes: returning false skips the AlphaFS member, whose result is then __result.

@@ -135,7 +135,7 @@ namespace ZenneNor.CyleVel.Tests
             instructions.Select(i => i.Calls(typeof(DirectoryManager).GetMethod("CheckRootFolder")) ? new CodeInstruction(OpCodes.Pop) : i);
 
         // Harmony prefixes: returning false skips the AlphaFS member, whose result is then __result.
-        private static bool Exists(string __0, ref bool __result)
+        internal static bool Exists(string __0, ref bool __result)
         {
             __result = Directory.Exists(__0);
             return false;

@@ -511,14 +511,22 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
                 db.SaveChanges("ProcessMetaData");
 
 
-                Application.Current.Dispatcher.Invoke(() =>
+                if (permissionsChanged)
                 {
-                    if (permissionsChanged && Application.Current.Windows.OfType<SharingWindow>().Any())
-                    {
-                        CommunicationAggregator.BroadCast("UpdateSharingInviteList");
-                    }
-                });
+                    BroadCastToOpenSharingWindows();
+                }
             }
+        }
+
+        private static void BroadCastToOpenSharingWindows()
+        {
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                if (Application.Current.Windows.OfType<SharingWindow>().Any())
+                {
+                    CommunicationAggregator.BroadCast("UpdateSharingInviteList");
+                }
+            });
         }
     }
 }
