@@ -178,6 +178,8 @@ namespace ZenneNor.CyleVel.DAL.EF
         {
             try
             {
+                // stored with one trailing separator; a folder path that ends with one already gets no second
+                directory = directory.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
                 var errors = _context.SynchronizationErrors.Where(e =>
                                                 e.Directory == directory).ToList();
                 return errors;

@@ -37,7 +37,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
             {
                 if (!string.IsNullOrEmpty(selectedItem))
                 {
-                    List<CyleVelSynchronizationErrorData> data = IocContainer.Get<DAL.ICyleVelSynchronizationErrorRepository>().FindByDirectory($"{selectedItem.TrimEnd(System.IO.Path.DirectorySeparatorChar)}{System.IO.Path.DirectorySeparatorChar}").ToList();
+                    List<CyleVelSynchronizationErrorData> data = IocContainer.Get<DAL.ICyleVelSynchronizationErrorRepository>().FindByDirectory($"{selectedItem}{System.IO.Path.DirectorySeparatorChar}").ToList();
                     if (!data.Any())
                     {
                         var fileData = IocContainer.Get<DAL.ICyleVelSynchronizationErrorRepository>().FindByFullName(selectedItem);
@@ -79,7 +79,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
                 {
                     if (Alphaleonis.Win32.Filesystem.File.Exists(parameter) && context.CyleVelSynchronizationErrorRepository.FindByFullName(parameter) != null)
                         return true;
-                    if (Alphaleonis.Win32.Filesystem.Directory.Exists(parameter) && context.CyleVelSynchronizationErrorRepository.FindByDirectory($"{parameter.TrimEnd(System.IO.Path.DirectorySeparatorChar)}{System.IO.Path.DirectorySeparatorChar}").Any())
+                    if (Alphaleonis.Win32.Filesystem.Directory.Exists(parameter) && context.CyleVelSynchronizationErrorRepository.FindByDirectory($"{parameter}{System.IO.Path.DirectorySeparatorChar}").Any())
                         return true;
                 }
                 return false;

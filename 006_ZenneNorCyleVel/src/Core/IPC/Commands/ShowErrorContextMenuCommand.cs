@@ -42,7 +42,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
                 {
                     if (Alphaleonis.Win32.Filesystem.File.Exists(parameter) && context.CyleVelSynchronizationErrorRepository.FindByFullName(parameter) != null)
                         return true;
-                    if (Alphaleonis.Win32.Filesystem.Directory.Exists(parameter) && context.CyleVelSynchronizationErrorRepository.FindByDirectory($"{parameter.TrimEnd(System.IO.Path.DirectorySeparatorChar)}{System.IO.Path.DirectorySeparatorChar}").Any())
+                    if (Alphaleonis.Win32.Filesystem.Directory.Exists(parameter) && context.CyleVelSynchronizationErrorRepository.FindByDirectory($"{parameter}{System.IO.Path.DirectorySeparatorChar}").Any())
                         return true;
                 }
                 return false;
