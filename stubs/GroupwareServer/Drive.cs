@@ -264,9 +264,12 @@ namespace ZenneNor.GroupwareServer
             string dir = DrivePath(c);
             string clientDir = ClientPath(c, dir);
             Directory.CreateDirectory(c.Account.DiskPath(dir));
-            var server = Files(c.Account, dir, body["fileExclusions"], true);
             var client = Versions(body["clientVersions"], "name");
             var original = Versions(body["originalVersions"], "name");
+            // the files the client deleted go first, so that the .drive-meta listed describes the folder without them
+            foreach (var file in Files(c.Account, dir, body["fileExclusions"]).Where(f => !client.ContainsKey(f.Key) && original.ContainsKey(f.Key) && original[f.Key] == f.Value))
+                File.Delete(Path.Combine(c.Account.DiskPath(dir), file.Key));
+            var server = Files(c.Account, dir, body["fileExclusions"], true);
             var actions = new JArray();
             foreach (string name in server.Keys.Union(client.Keys).Union(original.Keys).OrderBy(n => n, StringComparer.Ordinal))
             {

@@ -255,6 +255,86 @@ namespace ZenneNor.CyleVel.Tests
             }
         }
 
+        [Fact]
+        public void SyncStateOfASyncedFileAndFolderComesThroughThePipe()
+        {
+            MonoDefinedTypes.MakeEager();
+            // a mapping's root as the client keeps it (with "\"), a folder in it and the folder's file; under Mono
+            // the separator of AlphaFS, and so of the command, is "/", the database's "\" is a character of a name
+            string root = Path.Combine(Path.GetDirectoryName(databaseName), "synced-" + Guid.NewGuid().ToString("N")) + @"\";
+            string folder = Directory.CreateDirectory(root + "docs").FullName;
+            string file = Path.Combine(folder, "readme.txt");
+            File.WriteAllText(file, "hello");
+            Globals.IgnoreSyncFiles = new List<string>();
+            using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
+            {
+                Globals.FileFilters = unitOfWork.CyleVelFileFilterRepository.GetAll().ToList();
+                // the folder as the command asks for it, and as the file repository names a file's folder
+                unitOfWork.CyleVelDirectoryRepository.Create(new CyleVelDirectory { DirectoryName = folder + "/", RemoteDirectoryName = "/docs/" });
+                var directory = new CyleVelDirectory { DirectoryName = folder + @"\", RemoteDirectoryName = "/docs/" };
+                unitOfWork.CyleVelDirectoryRepository.Create(directory);
+                unitOfWork.CyleVelFileRepository.Create(new CyleVelFile { FileName = "readme.txt", DirectoryName = directory.DirectoryName, Directory = directory, Checksum = "c1" });
+                unitOfWork.SaveChanges();
+            }
+            var folders = CoreErrorHandlingTests.SeededDirectoryManager().Folders;
+            var mapping = new FolderMapping("synced", "40", "My files", root, null);
+            var alphaFs = new HarmonyLib.Harmony("CyleVel.Tests.SyncState");
+            foreach (Type info in new[] { typeof(Alphaleonis.Win32.Filesystem.FileInfo), typeof(Alphaleonis.Win32.Filesystem.DirectoryInfo) })
+                alphaFs.Patch(info.GetConstructor(new[] { typeof(string) }), prefix: new HarmonyLib.HarmonyMethod(typeof(GuardTests), nameof(GuardTests.KeepPath)));
+            Patch(alphaFs, typeof(Alphaleonis.Win32.Filesystem.Directory).GetMethod("Exists", new[] { typeof(string) }), nameof(DirectoryExists));
+            Patch(alphaFs, typeof(Alphaleonis.Win32.Filesystem.File).GetMethod("Exists", new[] { typeof(string) }), nameof(FileExists));
+            Patch(alphaFs, typeof(Alphaleonis.Win32.Filesystem.DirectoryInfo).GetMethod("GetFiles", Type.EmptyTypes), nameof(GetFiles));
+            Patch(alphaFs, typeof(Alphaleonis.Win32.Filesystem.DirectoryInfo).GetMethod("GetDirectories", Type.EmptyTypes), nameof(GetDirectories));
+            Patch(alphaFs, typeof(Core.Requests.NetworkInformationConnectionCheck).GetMethod("IsConnectedToInternet"), nameof(Connected));
+            try
+            {
+                lock (folders)
+                    folders.Add(mapping);
+                // the command the pipe server makes from the name the shell extension sends
+                var command = (Core.IPC.Commands.AbstractIPCCommand)typeof(Core.IPC.NamedPipeServer).GetMethod("CreateCommand", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(new Core.IPC.NamedPipeServer(), new object[] { "GetSyncStateCommand", null });
+
+                Assert.Equal(file + ":NOT_SYNCHRONIZING", command.Execute(new[] { file }));
+                Assert.Equal(folder + ":NOT_SYNCHRONIZING", command.Execute(new[] { folder }));
+            }
+            finally
+            {
+                lock (folders)
+                    folders.Remove(mapping);
+                alphaFs.UnpatchAll(alphaFs.Id);
+            }
+        }
+
+        private static void Patch(HarmonyLib.Harmony harmony, MethodBase original, string prefix)
+        {
+            harmony.Patch(original, prefix: new HarmonyLib.HarmonyMethod(typeof(DatabaseTests), prefix));
+        }
+
+        private static bool GetFiles(Alphaleonis.Win32.Filesystem.DirectoryInfo __instance, ref Alphaleonis.Win32.Filesystem.FileInfo[] __result)
+        {
+            __result = Directory.GetFiles(__instance.FullName).Select(f => new Alphaleonis.Win32.Filesystem.FileInfo(f)).ToArray();
+            return false;
+        }
+
+        private static bool GetDirectories(Alphaleonis.Win32.Filesystem.DirectoryInfo __instance, ref Alphaleonis.Win32.Filesystem.DirectoryInfo[] __result)
+        {
+            __result = Directory.GetDirectories(__instance.FullName).Select(d => new Alphaleonis.Win32.Filesystem.DirectoryInfo(d)).ToArray();
+            return false;
+        }
+
+        private static bool FileExists(string path, ref bool __result)
+        {
+            __result = File.Exists(path);
+            return false;
+        }
+
+        // wininet.dll is Windows': the connection check finds the network up.
+        private static bool Connected(ref bool __result)
+        {
+            __result = true;
+            return false;
+        }
+
         // AlphaFS's Win32 calls do not run under Mono: its Directory.Exists asks System.IO instead.
         private static bool DirectoryExists(string path, ref bool __result)
         {
@@ -264,11 +344,10 @@ namespace ZenneNor.CyleVel.Tests
     }
 
     /// <summary>
-    /// Entity Framework builds its model from all types of the CyleVel assembly (Assembly.DefinedTypes) and,
-    /// when some do not load, goes on with those that do (ReflectionTypeLoadException.Types). Under Mono the
-    /// WPF types do not load (there is no PresentationFramework), and Mono's DefinedTypes is lazy: the
-    /// exception comes while Entity Framework enumerates, outside its catch. This makes DefinedTypes eager
-    /// as on the .NET Framework, leaving out the types Mono cannot lay out (fields of WPF types).
+    /// Entity Framework builds its model from all types of the CyleVel assembly (Assembly.DefinedTypes), and
+    /// the pipe server finds its commands among them (Assembly.GetTypes). On the .NET Framework they all load;
+    /// under Mono the WPF types do not (there is no PresentationFramework) and GetTypes throws. This makes
+    /// GetTypes answer with the types that load, leaving out those Mono cannot lay out (fields of WPF types).
     /// </summary>
     internal static class MonoDefinedTypes
     {
@@ -285,23 +364,20 @@ namespace ZenneNor.CyleVel.Tests
                     return;
                 }
                 new HarmonyLib.Harmony("CyleVel.Tests.MonoDefinedTypes").Patch(
-                    typeof(Assembly).GetProperty(nameof(Assembly.DefinedTypes)).GetGetMethod(),
-                    prefix: new HarmonyLib.HarmonyMethod(typeof(MonoDefinedTypes), nameof(DefinedTypes)));
+                    typeof(Assembly).GetMethod(nameof(Assembly.GetTypes), Type.EmptyTypes),
+                    finalizer: new HarmonyLib.HarmonyMethod(typeof(MonoDefinedTypes), nameof(LoadedTypes)));
                 patched = true;
             }
         }
 
-        private static bool DefinedTypes(Assembly __instance, ref IEnumerable<TypeInfo> __result)
+        private static Exception LoadedTypes(Exception __exception, ref Type[] __result)
         {
-            try
+            if (__exception is ReflectionTypeLoadException e)
             {
-                __result = __instance.GetTypes().Select(t => t.GetTypeInfo()).ToArray();
+                __result = e.Types.Where(t => t != null && LaysOut(t)).ToArray();
+                return null;
             }
-            catch (ReflectionTypeLoadException e)
-            {
-                throw new ReflectionTypeLoadException(e.Types.Where(t => t != null && LaysOut(t)).ToArray(), e.LoaderExceptions);
-            }
-            return false;
+            return __exception;
         }
 
         private static bool LaysOut(Type type)

@@ -75,36 +75,9 @@ namespace ZenneNor.CyleVel.Tests
             Executor bob = server.NewExecutor("bob", "pw");
             new DriveGetLinkRequest(7, Root, new DirectoryVersion("/", null)).GetResponse(bob);
             var alphaFs = new Harmony("CyleVel.Tests.GuardTests");
-            GroupwareDriveTests.WithoutWin32Files(alphaFs);
-            alphaFs.Patch(typeof(AlphaFs.Directory).GetMethod("Exists", new[] { typeof(string) }), prefix: new HarmonyMethod(typeof(SyncStartTests), nameof(SyncStartTests.Exists)));
-            Patch(alphaFs, typeof(AlphaFs.FileInfo).GetConstructor(new[] { typeof(string) }), prefix: nameof(KeepPath));
-            Patch(alphaFs, typeof(AlphaFs.DirectoryInfo).GetConstructor(new[] { typeof(string) }), prefix: nameof(KeepPath));
-            Patch(alphaFs, typeof(AlphaFs.FileInfo).GetProperty("Length").GetGetMethod(), transpiler: nameof(SystemLength));
-            Patch(alphaFs, typeof(MetaDataFileHandler).GetMethod("FileTransferCompleted"), transpiler: nameof(SystemFile));
             try
             {
-                // the client's contracts, signed in as bob, with an error manager that needs no WPF
-                ConfigurationCollection.StartClean();
-                MonoDefinedTypes.MakeEager();
-                var contracts = new CyleVelDefaultIoCContracts().Contracts.Where(c => c.Contract != typeof(IConnectionManager) && c.Contract != typeof(IErrorManager)).ToList();
-                contracts.Add(IoCContract.Create<IConnectionManager, GroupwareDriveTests.Connection>(true, bob));
-                contracts.Add(IoCContract.Create<IErrorManager, RecordingErrorManager>(true));
-                IocContainer.Clear();
-                IocContainer.Register(contracts);
-                Directory.CreateDirectory(Path.GetDirectoryName(IocContainer.Get<IConnectionString>().DatabaseName));
-                IocContainer.Get<IDbCreator>().CreateDatabaseIfNotExists();
-                // as App.OnStartup sets them
-                Globals.IgnoreSyncFiles = new List<string>();
-                using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
-                    Globals.FileFilters = unitOfWork.CyleVelFileFilterRepository.GetAll().ToList();
-                string main = Path.Combine(server.DataFolder, "guard-client");
-                Directory.CreateDirectory(Path.Combine(main, ".driveDownloads"));
-                var account = new Account { Id = "guard-tests", MainFolderPath = main };
-                CoreErrorHandlingTests.SeededDirectoryManager().Accounts.Add(account);
-                // the mapping's folder in the main folder, joined as the client joins them (the ignore list of
-                // RequestFactory takes a folder's parent at its last "\")
-                var root = new FolderMapping("guard", Root, "My files", main + @"\My files", account.Id);
-                DirectoryManager.Instance.Folders.Add(root);
+                FolderMapping root = StartClient(alphaFs, bob);
 
                 // the sync round of the mapping's root folder: the server's action, the client's request for it,
                 // its download and the request that records the downloaded file
@@ -149,10 +122,80 @@ namespace ZenneNor.CyleVel.Tests
             }
             finally
             {
-                DirectoryManager.Instance.Folders.RemoveAll(f => f.Id == "guard");
-                alphaFs.UnpatchAll(alphaFs.Id);
-                IocContainer.Clear();
+                StopClient(alphaFs);
             }
+        }
+
+        [Fact]
+        public void FileDeletedOnTheClientGetsItsFolderAFreshMetadataFile()
+        {
+            Executor carl = server.NewExecutor("carl", "old");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(server.Drive("carl")).FullName, "old.txt"), "old");
+            var alphaFs = new Harmony("CyleVel.Tests.GuardTests");
+            try
+            {
+                FolderMapping root = StartClient(alphaFs, carl);
+                // the versions of the client's first round, and of its next after old.txt was deleted on the client
+                var first = new DriveSyncFilesRequest(Root, "/", new List<FileVersion>(), new List<FileVersion>(), null, null, 7).GetResponse(carl).Result.Actions.Select(a => a.NewVersion).ToList();
+                FileVersion meta = first.Single(v => v.Name == ".drive-meta");
+
+                var actions = new DriveSyncFilesRequest(Root, "/", first, new List<FileVersion> { meta }, null, null, 7).GetResponse(carl).Result.Actions;
+                var metaAction = actions.Single(a => a.NewVersion?.Name == ".drive-meta");
+                var download = Assert.IsType<DownloadFileRequest>(IocContainer.Get<IRequestFactory>().CreateRequests(root, metaAction, "").Single());
+                download.Execute().Single().Execute();
+
+                Assert.Empty(((RecordingErrorManager)IocContainer.Get<IErrorManager>()).Errors.Select(e => e.ErrorData.Message));
+                Assert.False(File.Exists(Path.Combine(server.Drive("carl"), "old.txt")));
+                using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
+                    Assert.Equal(metaAction.NewVersion.Checksum, unitOfWork.CyleVelFileRepository.FindVirtual(DirectoryManager.Instance.RemotePathToLocalPath(root, "/")).Single().Checksum);
+            }
+            finally
+            {
+                StopClient(alphaFs);
+            }
+        }
+
+        /// <summary>
+        /// The client's contracts, signed in with the executor, with an error manager that needs no WPF, and a
+        /// mapping of the user's root.
+        /// </summary>
+        private FolderMapping StartClient(Harmony alphaFs, Executor executor)
+        {
+            GroupwareDriveTests.WithoutWin32Files(alphaFs);
+            alphaFs.Patch(typeof(AlphaFs.Directory).GetMethod("Exists", new[] { typeof(string) }), prefix: new HarmonyMethod(typeof(SyncStartTests), nameof(SyncStartTests.Exists)));
+            Patch(alphaFs, typeof(AlphaFs.FileInfo).GetConstructor(new[] { typeof(string) }), prefix: nameof(KeepPath));
+            Patch(alphaFs, typeof(AlphaFs.DirectoryInfo).GetConstructor(new[] { typeof(string) }), prefix: nameof(KeepPath));
+            Patch(alphaFs, typeof(AlphaFs.FileInfo).GetProperty("Length").GetGetMethod(), transpiler: nameof(SystemLength));
+            Patch(alphaFs, typeof(MetaDataFileHandler).GetMethod("FileTransferCompleted"), transpiler: nameof(SystemFile));
+            ConfigurationCollection.StartClean();
+            MonoDefinedTypes.MakeEager();
+            var contracts = new CyleVelDefaultIoCContracts().Contracts.Where(c => c.Contract != typeof(IConnectionManager) && c.Contract != typeof(IErrorManager)).ToList();
+            contracts.Add(IoCContract.Create<IConnectionManager, GroupwareDriveTests.Connection>(true, executor));
+            contracts.Add(IoCContract.Create<IErrorManager, RecordingErrorManager>(true));
+            IocContainer.Clear();
+            IocContainer.Register(contracts);
+            Directory.CreateDirectory(Path.GetDirectoryName(IocContainer.Get<IConnectionString>().DatabaseName));
+            IocContainer.Get<IDbCreator>().CreateDatabaseIfNotExists();
+            // as App.OnStartup sets them
+            Globals.IgnoreSyncFiles = new List<string>();
+            using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
+                Globals.FileFilters = unitOfWork.CyleVelFileFilterRepository.GetAll().ToList();
+            string main = Path.Combine(server.DataFolder, "client-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(main, ".driveDownloads"));
+            var account = new Account { Id = "guard-tests", MainFolderPath = main };
+            CoreErrorHandlingTests.SeededDirectoryManager().Accounts.Add(account);
+            // the mapping's folder in the main folder, joined as the client joins them (the ignore list of
+            // RequestFactory takes a folder's parent at its last "\")
+            var root = new FolderMapping("guard", Root, "My files", main + @"\My files", account.Id);
+            DirectoryManager.Instance.Folders.Add(root);
+            return root;
+        }
+
+        private static void StopClient(Harmony alphaFs)
+        {
+            DirectoryManager.Instance.Folders.RemoveAll(f => f.Id == "guard");
+            alphaFs.UnpatchAll(alphaFs.Id);
+            IocContainer.Clear();
         }
 
         private static void Patch(Harmony harmony, MethodBase original, string prefix = null, string transpiler = null)
@@ -164,7 +207,7 @@ namespace ZenneNor.CyleVel.Tests
         // compiles a member that reads them). A FileInfo keeps its path, its Length body asks System.IO, and the
         // handler's calls of AlphaFS's File go to System.IO's.
         [HarmonyPriority(Priority.First)]
-        private static bool KeepPath(AlphaFs.FileSystemInfo __instance, string __0)
+        internal static bool KeepPath(AlphaFs.FileSystemInfo __instance, string __0)
         {
             Traverse.Create(__instance).Field("FullPath").SetValue(__0);
             return false;

@@ -94,6 +94,27 @@ namespace ZenneNor.CyleVel.Tests
         }
 
         [Fact]
+        public void StartPausesAnAccountOnAMissingDriveAndSyncsTheOthers()
+        {
+            string root = AddAccount("secret", false);
+            var lost = new Account("account-lost", null, "nav-lost", int.MinValue, false,
+                new CredentialAuthenticationHandler(server.Url, "ann", "secret"), @"Q:\Sync", false, server.Url, null, false);
+            lost.AddFolderMappings(new FolderMapping("mapping-lost", lost, null, "40", "/", "My files", @"Q:\Sync\My files"));
+            IocContainer.Get<IConfiguration>().AddAccounts(lost);
+            var cycle = new ManualResetEventSlim();
+            IocContainer.Get<ISynchronizationManager>().FinishedCycle += (s, e) => cycle.Set();
+
+            var start = StartStopFacade.StartAsync();
+
+            Assert.True(start.Wait(TimeSpan.FromSeconds(30)), "no start in time");
+            Assert.True(start.Result.SynchronizationStarted);
+            Assert.True(IocContainer.Get<IConfiguration>().GetAccount("account-lost").IsPaused);
+            Assert.False(IocContainer.Get<IFileSystemWatcher>().IsPathWatched(DirectoryManager.Instance.Folders.Single(f => f.Id == "mapping-lost").LocalFolderPath));
+            Assert.True(IocContainer.Get<IFileSystemWatcher>().IsPathWatched(root));
+            Assert.True(cycle.Wait(TimeSpan.FromSeconds(30)), "no cycle of the other account");
+        }
+
+        [Fact]
         public void PasswordSavedAfterTheFailedRetryResumesTheAccountAndItsSync()
         {
             var configuration = IocContainer.Get<IConfiguration>();
@@ -122,7 +143,7 @@ namespace ZenneNor.CyleVel.Tests
             account.AddFolderMappings(new FolderMapping("mapping-sync", account, null, "40", "/", "My files", Path.Combine(main, "My files")));
             IocContainer.Get<IConfiguration>().AddAccounts(account);
             DirectoryManager.Instance.ConsolidateFolders();
-            return DirectoryManager.Instance.Folders.Single().LocalFolderPath;
+            return DirectoryManager.Instance.Folders.Single(f => f.Id == "mapping-sync").LocalFolderPath;
         }
 
         private void Patch(MethodBase original, string prefix, Type owner = null)

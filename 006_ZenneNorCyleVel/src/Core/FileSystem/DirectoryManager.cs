@@ -139,6 +139,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 								{
 									//pause this account
 									folderMapping.Account.IsPaused = true;
+									IocContainer.Get<IConfiguration>().UpdateAccounts(folderMapping.Account);
 									Instance.ConsolidateFolders();
 
 									var appName = IocContainer.Get<IConfiguration>().ApplicationNameInApp;

@@ -82,7 +82,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
                     }
 
                     // Is file or directory in quarantine list
-                    if (new ZlpFileOrDirectoryInfo(fileName).File.Attributes.HasFlag(FileAttributes.Directory))
+                    if (new ZlpFileOrDirectoryInfo(fileName).File.Attributes.HasFlag(ZetaLongPaths.Native.FileAttributes.Directory))
                     {
                         if (context.CyleVelQuarantineItemRepository.FindByFullName($"{fileName}{Path.DirectorySeparatorChar}") != null)
                         {
