@@ -276,7 +276,6 @@ namespace ZenneNor.GroupwareServer
                 string s = server.ContainsKey(name) ? server[name] : null;
                 string cv = client.ContainsKey(name) ? client[name] : null;
                 string o = original.ContainsKey(name) ? original[name] : null;
-                string disk = Path.Combine(c.Account.DiskPath(dir), name);
                 if (s != null && s == cv)
                 {
                     if (o != s)
@@ -286,7 +285,6 @@ namespace ZenneNor.GroupwareServer
                 {
                     if (o == s)
                     {
-                        File.Delete(disk);
                         actions.Add(Action("acknowledge", Version("name", name, o), null, clientDir));
                     }
                     else

@@ -242,7 +242,7 @@ namespace ZenneNor.CyleVel.Tests
             }
 
             var alphaFs = new HarmonyLib.Harmony("CyleVel.Tests.ErrorEntries");
-            alphaFs.Patch(typeof(Alphaleonis.Win32.Filesystem.Directory).GetMethod("Exists", new[] { typeof(string) }), prefix: new HarmonyLib.HarmonyMethod(typeof(DatabaseTests), nameof(DirectoryExists)));
+            Patch(alphaFs, typeof(Alphaleonis.Win32.Filesystem.Directory).GetMethod("Exists", new[] { typeof(string) }), nameof(SyncStartTests.Exists), typeof(SyncStartTests));
             try
             {
                 // GetMenuCommandsCommand hands a folder on with its trailing separator.
@@ -280,8 +280,8 @@ namespace ZenneNor.CyleVel.Tests
             var mapping = new FolderMapping("synced", "40", "My files", root, null);
             var alphaFs = new HarmonyLib.Harmony("CyleVel.Tests.SyncState");
             foreach (Type info in new[] { typeof(Alphaleonis.Win32.Filesystem.FileInfo), typeof(Alphaleonis.Win32.Filesystem.DirectoryInfo) })
-                alphaFs.Patch(info.GetConstructor(new[] { typeof(string) }), prefix: new HarmonyLib.HarmonyMethod(typeof(GuardTests), nameof(GuardTests.KeepPath)));
-            Patch(alphaFs, typeof(Alphaleonis.Win32.Filesystem.Directory).GetMethod("Exists", new[] { typeof(string) }), nameof(DirectoryExists));
+                Patch(alphaFs, info.GetConstructor(new[] { typeof(string) }), nameof(GuardTests.KeepPath), typeof(GuardTests));
+            Patch(alphaFs, typeof(Alphaleonis.Win32.Filesystem.Directory).GetMethod("Exists", new[] { typeof(string) }), nameof(SyncStartTests.Exists), typeof(SyncStartTests));
             Patch(alphaFs, typeof(Alphaleonis.Win32.Filesystem.File).GetMethod("Exists", new[] { typeof(string) }), nameof(FileExists));
             Patch(alphaFs, typeof(Alphaleonis.Win32.Filesystem.DirectoryInfo).GetMethod("GetFiles", Type.EmptyTypes), nameof(GetFiles));
             Patch(alphaFs, typeof(Alphaleonis.Win32.Filesystem.DirectoryInfo).GetMethod("GetDirectories", Type.EmptyTypes), nameof(GetDirectories));
@@ -305,9 +305,10 @@ namespace ZenneNor.CyleVel.Tests
             }
         }
 
-        private static void Patch(HarmonyLib.Harmony harmony, MethodBase original, string prefix)
+        // AlphaFS's Win32 calls and wininet do not run under Mono: Harmony prefixes answer in their place.
+        private static void Patch(HarmonyLib.Harmony harmony, MethodBase original, string prefix, Type owner = null)
         {
-            harmony.Patch(original, prefix: new HarmonyLib.HarmonyMethod(typeof(DatabaseTests), prefix));
+            harmony.Patch(original, prefix: new HarmonyLib.HarmonyMethod(owner ?? typeof(DatabaseTests), prefix));
         }
 
         private static bool GetFiles(Alphaleonis.Win32.Filesystem.DirectoryInfo __instance, ref Alphaleonis.Win32.Filesystem.FileInfo[] __result)
@@ -332,13 +333,6 @@ namespace ZenneNor.CyleVel.Tests
         private static bool Connected(ref bool __result)
         {
             __result = true;
-            return false;
-        }
-
-        // AlphaFS's Win32 calls do not run under Mono: its Directory.Exists asks System.IO instead.
-        private static bool DirectoryExists(string path, ref bool __result)
-        {
-            __result = Directory.Exists(path);
             return false;
         }
     }
