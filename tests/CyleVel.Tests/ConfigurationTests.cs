@@ -265,6 +265,8 @@ namespace ZenneNor.CyleVel.Tests
             string folder = Directory.CreateDirectory(root + "docs").FullName;
             string file = Path.Combine(folder, "readme.txt");
             File.WriteAllText(file, "hello");
+            string noExtension = Path.Combine(folder, "LIESMICH");
+            File.WriteAllText(noExtension, "hallo");
             Globals.IgnoreSyncFiles = new List<string>();
             using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
             {
@@ -274,6 +276,7 @@ namespace ZenneNor.CyleVel.Tests
                 var directory = new CyleVelDirectory { DirectoryName = folder + @"\", RemoteDirectoryName = "/docs/" };
                 unitOfWork.CyleVelDirectoryRepository.Create(directory);
                 unitOfWork.CyleVelFileRepository.Create(new CyleVelFile { FileName = "readme.txt", DirectoryName = directory.DirectoryName, Directory = directory, Checksum = "c1" });
+                unitOfWork.CyleVelFileRepository.Create(new CyleVelFile { FileName = "LIESMICH", DirectoryName = directory.DirectoryName, Directory = directory, Checksum = "c2" });
                 unitOfWork.SaveChanges();
             }
             var folders = CoreErrorHandlingTests.SeededDirectoryManager().Folders;
@@ -296,6 +299,8 @@ namespace ZenneNor.CyleVel.Tests
 
                 Assert.Equal(file + ":NOT_SYNCHRONIZING", command.Execute(new[] { file }));
                 Assert.Equal(folder + ":NOT_SYNCHRONIZING", command.Execute(new[] { folder }));
+                // a file without an extension is no folder: the partial-sync check lists folders only
+                Assert.Equal(noExtension + ":NOT_SYNCHRONIZING", command.Execute(new[] { noExtension }));
             }
             finally
             {

@@ -47,7 +47,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
                     var fileError = context.CyleVelSynchronizationErrorRepository.FindByFullName(fileName);
 
                     //Partially synchronized
-                    if (!Path.HasExtension(fileName) && directoryManager.CheckForPartiallySync(fileName))
+                    if (isDirectory && directoryManager.CheckForPartiallySync(fileName))
                     {
                         return $"{fileName}:PARTIALLY";
                     }
