@@ -77,19 +77,21 @@ namespace RegOxShellEx
             // Starting the tool through the shell and then waiting for it to exit makes this call
             // block until registration finishes, so the exit code read below is final.
             startInfo.UseShellExecute = true;
-            Process p = Process.Start(startInfo);
-            p.WaitForExit();
-
-            // Any nonzero code counts as failure and is copied into RegSvrErrorId, which the
-            // caller returns as its own exit code.
-            if (p.ExitCode != 0)
+            using (Process p = Process.Start(startInfo))
             {
-                string description = register ? "register" : "deregister";
-                string message = string.Format("Failed to {0} DLL {1}. Regsvr32 error code: {2}", description, fullName, p.ExitCode);
-                throw new Regsvr32Exception(message)
+                p.WaitForExit();
+
+                // Any nonzero code counts as failure and is copied into RegSvrErrorId, which the
+                // caller returns as its own exit code.
+                if (p.ExitCode != 0)
                 {
-                    RegSvrErrorId = p.ExitCode
-                };
+                    string description = register ? "register" : "deregister";
+                    string message = string.Format("Failed to {0} DLL {1}. Regsvr32 error code: {2}", description, fullName, p.ExitCode);
+                    throw new Regsvr32Exception(message)
+                    {
+                        RegSvrErrorId = p.ExitCode
+                    };
+                }
             }
         }
 
