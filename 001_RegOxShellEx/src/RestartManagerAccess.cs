@@ -1,7 +1,7 @@
 /*
  * Restarts a named running program through the Windows Restart Manager. It collects the matching
- * processes with their start times, opens a session, registers a process, forces it to close, asks
- * Restart Manager to start it again and ends the session. The native calls must run in that order
+ * processes with their start times, opens a session, registers the processes, forces them to close,
+ * asks Restart Manager to start them again and ends the session. The native calls must run in that order
  * on one session handle. RestartProcess is the only public entry, and the private struct and enum
  * mirror the native layouts the DLL expects.
  */
@@ -60,9 +60,9 @@ namespace RegOxShellEx
                 // restart.
                 if (res == 0)
                 {
-                    // Registers no files and no services and passes an application count of one,
-                    // so only the first process in the array is part of the session.
-                    res = RmRegisterResources(handle, 0, null, 1, processes, 0, null);
+                    // Registers no files and no services and passes the length of the array as the
+                    // application count, so every matching process is part of the session.
+                    res = RmRegisterResources(handle, 0, null, (uint)processes.Length, processes, 0, null);
                     RmShutdown(handle, RmShutdownType.RmForceShutdown, (pn) => { });
                     RmRestart(handle, 0, (pn) => { });
                     RmEndSession(handle);
@@ -74,6 +74,7 @@ namespace RegOxShellEx
             }
             else
             {
+                if (res == 0) RmEndSession(handle);
                 throw new FileNotFoundException(string.Format("Process {0} not found", processName));
             }
         }

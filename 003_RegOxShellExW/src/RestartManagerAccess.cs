@@ -2,10 +2,10 @@
  * Restarts a process by name, used here for the Explorer shell, through the Windows Restart
  * Manager API. RestartProcess first has GetProcesses turn each running instance into an
  * RmUniqueProcess, which holds the process ID and creation time. It then opens a session under a
- * new GUID key, registers those instances, kills every instance with that name, calls RmRestart,
- * ends the session and sleeps for the given time. When no instance is found, it logs the full
- * process list, falls back to RestartExplorer and copies the log files with SaveLogs. Failures are
- * logged rather than rethrown to the caller.
+ * new GUID key, registers those instances, shuts them down through RmShutdown, kills any instance
+ * left with that name, calls RmRestart, ends the session and sleeps for the given time. When no
+ * instance is found, it logs the full process list, falls back to RestartExplorer and copies the
+ * log files with SaveLogs. Failures are logged rather than rethrown to the caller.
  */
 using System;
 using System.Collections.Generic;

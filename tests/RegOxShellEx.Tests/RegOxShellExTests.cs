@@ -115,17 +115,17 @@ namespace RegOxShellEx.Tests
         }
 
         [Fact]
-        public void RestartExplorerReplacesTheRunningExplorer()
+        public void RestartExplorerReplacesTheRunningExplorers()
         {
             var dll = WriteFile("ext.dll", "MZ");
-            var explorer = Process.Start(new ProcessStartInfo(Path.Combine(BinDir, "explorer")) { UseShellExecute = false });
+            var explorers = new[] { 0, 1 }.Select(i => Process.Start(new ProcessStartInfo(Path.Combine(BinDir, "explorer")) { UseShellExecute = false })).ToArray();
 
             Assert.Equal(0, Run(out _, "--mode", "register", "--path", dll, "--restartExplorer"));
 
-            Assert.True(explorer.WaitForExit(5000));
+            Assert.All(explorers, explorer => Assert.True(explorer.WaitForExit(5000)));
             var restarted = Process.GetProcessesByName("explorer");
-            Assert.Single(restarted);
-            Assert.NotEqual(explorer.Id, restarted[0].Id);
+            Assert.Equal(2, restarted.Length);
+            Assert.DoesNotContain(restarted, p => explorers.Any(explorer => explorer.Id == p.Id));
         }
 
         [Fact]
