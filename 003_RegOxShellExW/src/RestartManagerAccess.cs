@@ -163,20 +163,27 @@ namespace RegOxShellExW
                     if (RmStartSession(out IntPtr pSessionHandle, 0, key) == 0)
                     {
                         // We've found our process, so register it as a resource
-                        RmRegisterResources(pSessionHandle, 0, null, 1, processInfo, 0, null);
+                        RmRegisterResources(pSessionHandle, 0, null, (uint)processInfo.Length, processInfo, 0, null);
 
-                        // The process list is fetched again here, so every instance with the name
-                        // is killed, including any started after GetProcesses ran.
-                        foreach (Process proc in Process.GetProcessesByName(processName))
+                        try
                         {
-                            proc.Kill();
+                            RmShutdown(pSessionHandle, RmShutdownType.RmForceShutdown, null);
+
+                            // The process list is fetched again here, so every instance with the name
+                            // is killed, including any started after GetProcesses ran.
+                            foreach (Process proc in Process.GetProcessesByName(processName))
+                            {
+                                proc.Kill();
+                            }
+
+                            // Restart the resource we've found and registered, which should be our process.
+                            RmRestart(pSessionHandle, 0, (_) => { });
                         }
-
-                        // Restart the resource we've found and registered, which should be our process.
-                        RmRestart(pSessionHandle, 0, (_) => { });
-
-                        // Dispose of our instance of the resource manager.
-                        RmEndSession(pSessionHandle);
+                        finally
+                        {
+                            // Dispose of our instance of the resource manager.
+                            RmEndSession(pSessionHandle);
+                        }
 
                         // Give a little time for it to finish restarting, then return.
                         Thread.Sleep(timeToWaitAfterRestart);
@@ -319,7 +326,7 @@ namespace RegOxShellExW
                     // A file is skipped only when its name has both "(" and ")", which keeps
                     // earlier copies such as "RegOxShellExW (yyyyMMddTHHmmss).log" from being
                     // copied again.
-                    if (!logFileName.Contains("(") || !logFileName.Contains(")"))
+                    if (!Path.GetFileName(logFileName).Contains("(") || !Path.GetFileName(logFileName).Contains(")"))
                     {
                         string dir = Path.GetDirectoryName(logFileName);
                         string fileNameOnly = Path.GetFileNameWithoutExtension(logFileName);
