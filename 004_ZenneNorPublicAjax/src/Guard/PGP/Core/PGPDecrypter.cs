@@ -65,7 +65,7 @@ public class PGPDecrypter {
 		StringBuilder sb = new StringBuilder();
 		sb.Append("(");
 		foreach(PgpPublicKeyEncryptedData encData in encryptedDataList.GetEncryptedDataObjects()) {
-			string keyid = encData.KeyId.ToString("X").Substring(8).ToUpper();
+			string keyid = encData.KeyId.ToString("X16").Substring(8).ToUpper();
 			if(!keyIds.Contains(keyid)) {
 				if(keyIds.Count > 0)
 					sb.Append(", ");
@@ -145,7 +145,12 @@ public class PGPDecrypter {
 					}
 					message = pgpFactory.NextPgpObject();
 				}
+				else {
+					message = pgpFactory.NextPgpObject();
+				}
 			}
+			if(pgpPublicKeyEncryptedData.Data.IsIntegrityProtected() && !pgpPublicKeyEncryptedData.Data.Verify())
+				throw new PGPCoreException("Message integrity check failed");
 		}
 
 		output.Flush();
