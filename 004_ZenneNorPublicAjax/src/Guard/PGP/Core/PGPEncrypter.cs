@@ -30,7 +30,7 @@ public class PGPEncrypter {
 			}
 		}
 
-		PgpEncryptedDataGenerator encGen = new PgpEncryptedDataGenerator(SymmetricKeyAlgorithmTag.Aes256);
+		PgpEncryptedDataGenerator encGen = new PgpEncryptedDataGenerator(SymmetricKeyAlgorithmTag.Aes256, true);
 		foreach(PgpPublicKey recKey in recipientKeys) {
 			encGen.AddMethod(recKey);
 		}
