@@ -197,7 +197,14 @@ namespace ZenneNor.Public.Ajax.MailFilter
                 case KEEP:
                 case DISCARD:
                 case STOP:
+                case ADDFLAGS:
+                    return true;
                 case REJECT:
+                    if (string.IsNullOrEmpty(Text))
+                    {
+                        errorMessage = "The action must contain the text of the rejection.";
+                        return false;
+                    }
                     return true;
                 case REDIRECT:
                     if (string.IsNullOrEmpty(To))
@@ -217,6 +224,11 @@ namespace ZenneNor.Public.Ajax.MailFilter
                     if (1 > Days)
                     {
                         errorMessage = "The number of days must be greater than 0.";
+                        return false;
+                    }
+                    if (string.IsNullOrEmpty(Text))
+                    {
+                        errorMessage = "The action must contain the text of the vacation message.";
                         return false;
                     }
                     return true;
