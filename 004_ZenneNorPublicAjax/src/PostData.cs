@@ -34,7 +34,7 @@ namespace ZenneNor.Public.Ajax
 
         public void AddFile(string fileName, string contentDispositionName)
         {
-            String _encodedFilename = HttpUtility.UrlEncode(Path.GetFullPath(fileName), Encoding.UTF8);
+            String _encodedFilename = HttpUtility.UrlEncode(Path.GetFileName(fileName), Encoding.UTF8);
 
             StringBuilder _boundary = new StringBuilder();
             _boundary.AppendLineCRLF(string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"", contentDispositionName, _encodedFilename));
