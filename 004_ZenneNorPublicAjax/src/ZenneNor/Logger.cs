@@ -51,7 +51,10 @@ namespace ZenneNor
 			get
 			{
 				// Maps the stored log4net threshold back to a TraceLevel. Init only ever stores
-				// Info, Warn, Error or Verbose.
+				// Off, Info, Warn, Error or Verbose.
+				if (traceLevel == Level.Off)
+					return TraceLevel.Off;
+
 				if (traceLevel == Level.Info)
 					return TraceLevel.Info;
 
@@ -154,10 +157,13 @@ namespace ZenneNor
 				hierarchy.Root.AddAppender(traceAppender);
 			}
 
-			// TraceLevel.Off and any other unlisted value fall to the default branch and get the
-			// Verbose threshold, so everything is logged.
+			// TraceLevel.Off gets the Off threshold, so nothing is logged. Any other unlisted value
+			// falls to the default branch and gets the Verbose threshold, so everything is logged.
 			switch (logLevel)
 			{
+				case TraceLevel.Off:
+					hierarchy.Root.Level = traceLevel = Level.Off;
+					break;
 				case TraceLevel.Info:
 					hierarchy.Root.Level = traceLevel = Level.Info;
 					break;
