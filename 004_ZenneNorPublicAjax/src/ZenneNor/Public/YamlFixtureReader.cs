@@ -22,6 +22,10 @@ namespace ZenneNor.Public
                 Logger.Warning(msg);
                 throw new FileNotFoundException(msg, exception);
             }
+            finally
+            {
+                input?.Dispose();
+            }
         }
 
         public static Dictionary<string, string> GetProps(TextReader input, string keyName)
