@@ -106,7 +106,7 @@ namespace ZenneNor.PublicUI.WPF.MVVM
             if (shownWindows.Contains(sendingDialog))
             {
                 shownWindows.Remove(sendingDialog);
-                sendingDialog.Loaded -= DialogClosed;
+                sendingDialog.Closed -= DialogClosed;
             }
         }
 
