@@ -9,15 +9,16 @@ namespace ZenneNor.CyleVel.Configuration.Remote
 
         public static IAsyncResult BeginIsCyleVelAvailable(this ICyleVelAvailability availability, AsyncCallback callback, Account account)
         {
-            asyncFunc = IsCyleVelAvailable;
-            return asyncFunc.BeginInvoke(availability, account, callback, null);
+            Func<ICyleVelAvailability, Account, bool> func = IsCyleVelAvailable;
+            asyncFunc = func;
+            return func.BeginInvoke(availability, account, callback, func);
         }
 
         public static bool EndIsCyleVelAvailable(this ICyleVelAvailability availability, IAsyncResult asyncResult)
         {
             try
             {
-                return asyncFunc.EndInvoke(asyncResult);
+                return ((Func<ICyleVelAvailability, Account, bool>)asyncResult.AsyncState).EndInvoke(asyncResult);
             }
             catch (Exception ex)
             {
