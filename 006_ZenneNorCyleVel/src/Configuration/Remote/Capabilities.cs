@@ -39,13 +39,17 @@ namespace ZenneNor.CyleVel.Configuration.Remote
 			}
 			catch (Public.OXException ex)
 			{
-				var error = new LongPollingErrorSynchronizationError(account.FolderMappings[0], ex, "\\", string.Empty, "client");
-				IocContainer.Get<IErrorManager>().AddError(error, false, true);
+				var rootFolder = account.FolderMappings?.FirstOrDefault();
+				if (rootFolder != null)
+				{
+					var error = new LongPollingErrorSynchronizationError(rootFolder, ex, "\\", string.Empty, "client");
+					IocContainer.Get<IErrorManager>().AddError(error, false, true);
+				}
 				return false;
 			}
 			catch (WebException ex)
 			{
-				if (ex.Response is HttpWebResponse)
+				if (ex.Response is HttpWebResponse && account.FolderMappings?.FirstOrDefault() != null)
 				{
 					var directoryError = new HttpProtocolSynchronizationError(account.FolderMappings?.FirstOrDefault(), ex, "\\", string.Empty, "client");
 					IocContainer.Get<IErrorManager>().AddError(directoryError, true, true);
@@ -83,7 +87,7 @@ namespace ZenneNor.CyleVel.Configuration.Remote
 			}
 			catch (WebException ex)
 			{
-				if (ex.Response is HttpWebResponse)
+				if (ex.Response is HttpWebResponse && account.FolderMappings?.FirstOrDefault() != null)
 				{
 					var directoryError = new HttpProtocolSynchronizationError(account.FolderMappings?.FirstOrDefault(), ex, "\\", string.Empty, "client");
 					IocContainer.Get<IErrorManager>().AddError(directoryError, true, true);
