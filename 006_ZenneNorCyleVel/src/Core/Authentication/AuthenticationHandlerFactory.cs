@@ -44,6 +44,7 @@ namespace ZenneNor.CyleVel.Core.Authentication
             {
                 if (constructorInfo.GetParameters().Count() != parameters.Count())
                     continue;
+                argumentList = new List<object>();
                 foreach (var parameter in constructorInfo.GetParameters())
                 {
                     var parameterValue = parameterList.Find(p =>
