@@ -142,6 +142,9 @@ namespace ZenneNor.CyleVel.Core.Authentication
 
             if (loginResponse != null && !loginResponse.HasErrors)
             {
+                // Set session id
+                executor.Settings.SessionId = loginResponse.Session;
+
                 // Try to get user id of the profile owner.
                 if (account.UserId == int.MinValue ||
                     String.IsNullOrEmpty(account.DisplayName) ||
