@@ -128,7 +128,7 @@ namespace ZenneNor.CyleVel.Core.Authentication
             AbstractSynchronizationError synchronizationError = null;
             if (e is WebException webException)
             {
-                if (webException.Response is HttpWebResponse)
+                if (webException.Response is HttpWebResponse && account.FolderMappings?.FirstOrDefault() != null)
                 {
                     synchronizationError =
                         new HttpProtocolSynchronizationError(account.FolderMappings?.FirstOrDefault(), webException, @"\", string.Empty,
@@ -141,11 +141,13 @@ namespace ZenneNor.CyleVel.Core.Authentication
                     return;
                 }
             }
+
+            CreateLoginError(e, account);
         }
 
         public bool Login(Account[] accounts)
         {
-            return accounts.Length != 0 && accounts.All(s => Login(s, null));
+            return accounts.Length != 0 && accounts.Select(s => Login(s, null)).ToList().All(r => r);
         }
 
         public bool LoginAll()
