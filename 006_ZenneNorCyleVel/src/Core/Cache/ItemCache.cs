@@ -50,6 +50,10 @@ namespace ZenneNor.CyleVel.Core.Cache
 
         private readonly ISynchronizationManager synchronizationManager;
 
+        private readonly IUploadManager uploadManager;
+
+        private readonly IDownloadManager downloadManager;
+
         /// <summary>
         /// Reset to zero each time a folder's file totals are captured in OnRequestExecuted.
         /// </summary>
@@ -99,6 +103,8 @@ namespace ZenneNor.CyleVel.Core.Cache
             {
                 this.dm = DirectoryManager.Instance;
                 this.synchronizationManager = synchronizationManager;
+                this.uploadManager = uploadManager;
+                this.downloadManager = downloadManager;
                 this.cache = new List<CacheItem>();
                 this.shellNotifier = new ShellNotification();
 
@@ -298,7 +304,10 @@ namespace ZenneNor.CyleVel.Core.Cache
             if (!string.IsNullOrEmpty(path) && !string.IsNullOrEmpty(fileName))
             {
                 this.currentItem = this.cache.Find(x => x.FileName == fileName && x.Path == path);
-                this.currentItem.Progress = progress;
+                if (this.currentItem != null)
+                {
+                    this.currentItem.Progress = progress;
+                }
                 this.OnCacheChaged(null, null); 
             }
 
@@ -686,12 +695,13 @@ namespace ZenneNor.CyleVel.Core.Cache
                // merge.
                try
                {
+                  List<CyleVelActivityLogData> activitiesToStore = Globals.CollectedActivities.ToList();
                   using (IUnitOfWork unitOfWork = IocContainer.Get<IUnitOfWork>())
                   {
                      Public.Ajax.Executor executor =
                         IocContainer.Get<IConnectionManager>().GetExecutor(DirectoryManager.Instance.StandardAccount, true);
 
-                     foreach (CyleVelActivityLogData cyleVelActivityLogData in Globals.CollectedActivities)
+                     foreach (CyleVelActivityLogData cyleVelActivityLogData in activitiesToStore)
                      {
                         // Folder records resolve the user through the folder's ModifiedBy. File
                         // records use their own ModifiedBy. A failed lookup leaves DisplayName
@@ -734,9 +744,9 @@ namespace ZenneNor.CyleVel.Core.Cache
 
                      unitOfWork.SaveChanges("MergeActivities");
                   }
-                  // Cleared only after a successful save, then a broadcast tells other parts of
-                  // the app that stored activities changed.
-                  Globals.CollectedActivities.Clear();
+                  // Stored records are removed only after a successful save, then a broadcast tells
+                  // other parts of the app that stored activities changed.
+                  Globals.CollectedActivities.RemoveAll(x => activitiesToStore.Contains(x));
                   CommunicationAggregator.BroadCast("UpdatedActivities");
                }
                catch (Exception exception)
@@ -972,7 +982,7 @@ namespace ZenneNor.CyleVel.Core.Cache
 
         /// <summary>
         /// Runs its body only once. When disposing, it detaches the handlers from the
-        /// synchronization manager.
+        /// synchronization, upload and download managers.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -984,6 +994,9 @@ namespace ZenneNor.CyleVel.Core.Cache
                     this.synchronizationManager.RequestExecuted -= this.OnRequestExecuted;
                     this.synchronizationManager.RequestExecutedAll -= this.RequestExecutedAll;
                     this.synchronizationManager.FinishedCycle -= this.FinishedCycle;
+                    this.synchronizationManager.BeginCycle -= this.BeginCycle;
+                    this.downloadManager.DownloadCompleted -= this.downloadManager_DownloadCompleted;
+                    this.uploadManager.UploadCompleted -= this.uploadManager_UploadCompleted;
                 }
 
                 this.disposed = true;
