@@ -83,7 +83,7 @@ namespace ZenneNor.CyleVel.Core.Error
 		{
 			get
 			{
-				string folderPath = Directory;
+				string folderPath = Directory ?? string.Empty;
 				// A separator is added only when one is missing, so "C:\docs" with "a.txt" gives
 				// "C:\docs\a.txt", and "C:\docs\" gives the same result.
 				if (!folderPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
@@ -104,7 +104,7 @@ namespace ZenneNor.CyleVel.Core.Error
 				    string.IsNullOrEmpty(FileName))
 					return CreatedOn.ToLocalTime().ToLongTimeString();
 
-				var folderPath = Directory;
+				var folderPath = Directory ?? string.Empty;
 				if (!folderPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
 				{
 					folderPath += Path.DirectorySeparatorChar;
