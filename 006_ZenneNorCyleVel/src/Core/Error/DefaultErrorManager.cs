@@ -114,7 +114,10 @@ namespace ZenneNor.CyleVel.Core.Error
             if (e.Synchronized)
             {
                 // cycle was successful, we can forget any retrys for that account
-                retryCounters.RemoveAll(rc => rc.Account.Id == e.Account.Id);
+                lock (this.locker)
+                {
+                    retryCounters.RemoveAll(rc => rc.Account != null && rc.Account.Id == e.Account.Id);
+                }
 
                 using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
                 {
@@ -164,7 +167,7 @@ namespace ZenneNor.CyleVel.Core.Error
                     break;
                 case "DRV-0015":
                     bodyText = string.Format(_translationManager.Translate("Error_DRV_0015_Notification").ToString(),
-                        Directory.GetParent(error.ErrorData.Directory)?.FullName, error.ErrorData.Directory);
+                        Directory.GetParent(error.ErrorData.Directory.EndsWith("\\") ? error.ErrorData.Directory.TrimEnd('\\') : error.ErrorData.Directory)?.FullName, error.ErrorData.Directory);
                     break;
             }
 
@@ -177,7 +180,7 @@ namespace ZenneNor.CyleVel.Core.Error
             {
                 // strip file name of machine name and increment
                 var machineNamePos = fileName.IndexOf(Environment.MachineName) - 2;
-                var incrementStartPos = fileName.LastIndexOf(").") + 1;
+                var incrementStartPos = (fileName.LastIndexOf(").") >= 0 ? fileName.LastIndexOf(").") : fileName.LastIndexOf(')')) + 1;
                 return fileName.Remove(machineNamePos, (incrementStartPos - machineNamePos));
             }
             else
@@ -553,7 +556,7 @@ namespace ZenneNor.CyleVel.Core.Error
                                         Retry retry1 = null;
                                         if (error.RootFolder != null)
                                         {
-                                            retry1 = this.retryCounters.Find(c => c.RootFolder.Id == error.RootFolder.Id && c.ErrorHandlingRule == errorHandlingRule);
+                                            retry1 = this.retryCounters.Find(c => c.RootFolder != null && c.RootFolder.Id == error.RootFolder.Id && c.ErrorHandlingRule == errorHandlingRule);
                                         }
                                         else
                                         {
@@ -1238,6 +1241,13 @@ namespace ZenneNor.CyleVel.Core.Error
                 }
             }
 
+            if (Application.Current != null && Application.Current.Dispatcher.CheckAccess())
+            {
+                _errorQueue.Enqueue(new ErrorQueueItem(error, savePersistent, stopSynchronization));
+                Task.Run(() => HandleQueue());
+                return;
+            }
+
             lock (locker)
             {
                 Logger.Verbose("ErrorManager - AddError - Add error to queue: " + error.ErrorData.Message);
@@ -1289,7 +1299,7 @@ namespace ZenneNor.CyleVel.Core.Error
 
                 foreach (FolderMapping folderMapping in folderMappings)
                 {
-                    var items = errors.FindAll(e => e.FullPath.StartsWith(folderMapping.LocalFolderPath));
+                    var items = errors.FindAll(e => e.FullPath == folderMapping.LocalFolderPath || e.FullPath.StartsWith(folderMapping.LocalFolderPath.TrimEnd('\\') + "\\"));
 
                     var quarantineEntries = new System.Collections.Generic.List<CyleVelSynchronizationErrorData>();
                     foreach (var item in items)
@@ -1363,7 +1373,7 @@ namespace ZenneNor.CyleVel.Core.Error
                 {
                     foreach (FolderMapping folderMapping in account.FolderMappings)
                     {
-                        var items = errors.FindAll(e => e.FullPath.StartsWith(folderMapping.LocalFolderPath));
+                        var items = errors.FindAll(e => e.FullPath == folderMapping.LocalFolderPath || e.FullPath.StartsWith(folderMapping.LocalFolderPath.TrimEnd('\\') + "\\"));
 
                         var quarantineEntries = new System.Collections.Generic.List<CyleVelSynchronizationErrorData>();
                         foreach (var item in items)
