@@ -31,7 +31,7 @@ namespace ZenneNor.CyleVel.Core.Error.ErrorHandling
 
         protected bool MatchAny()
         {
-            return MatchValue.ToString() == "*";
+            return MatchValue?.ToString() == "*";
         }
 
         public bool MatchForError(AbstractSynchronizationError error)
@@ -42,7 +42,7 @@ namespace ZenneNor.CyleVel.Core.Error.ErrorHandling
             {
                 if (MatchAny())
                     return true;
-                return error.MatchValue(MatchValue);
+                return MatchValue != null && error.MatchValue(MatchValue);
             }
 
             return false;
