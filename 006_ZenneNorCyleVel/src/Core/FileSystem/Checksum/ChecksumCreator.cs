@@ -246,7 +246,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 							break;
 						}
 
-						if ((itemInAccess | fileIgnored | fileInTemporaryFileList) && (null == ignoredFilesOut.Find(p => (p.Name == isFileIgnoredPattern.Name) && (p.Path == isFileIgnoredPattern.Path))))
+						if ((itemInAccess | fileIgnored | fileInTemporaryFileList) && (null != isFileIgnoredPattern) && (null == ignoredFilesOut.Find(p => (p.Name == isFileIgnoredPattern.Name) && (p.Path == isFileIgnoredPattern.Path))))
 						{
 							ignoredFilesOut.Add(isFileIgnoredPattern);
 						}
@@ -278,7 +278,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 
 			IList<FileDescription> notAccessible = new List<FileDescription>();
 
-			ignoredFiles = new List<FilePattern>();
+			internalUnitOfWork = unitOfWork;
 			directory.Checksum = CreateForDirectory(rootFolderMapping, directory.DirectoryName, GetAdditionalFiles(directory, unitOfWork), notAccessible, ignoredFiles);
 			if (notAccessible != null && (notAccessible.Count > 0))
 			{
