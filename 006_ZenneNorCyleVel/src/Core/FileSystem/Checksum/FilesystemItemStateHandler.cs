@@ -17,12 +17,12 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 
 		public bool HasFileStateChanged(string fullFileName)
 		{
-			if (fileStates.Contains(fullFileName))
+			if (ContainsLocked(fileStates, fullFileName))
 			{
 				var file = IocContainer.Get<DAL.ICyleVelFileRepository>().FindByFullName(fullFileName);
 				if (file != null && IocContainer.Get<IChecksumCreator>().IsUpdateNecessary(file))
 				{
-					fileStates.Remove(fullFileName);
+					RemoveLocked(fileStates, fullFileName);
 					return true;
 				}
 			}
@@ -31,7 +31,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 
 		public bool HasDirectoryStateChanged(string fullPath)
 		{
-			if (directoryStates.Contains(fullPath))
+			if (ContainsLocked(directoryStates, fullPath))
 			{
 				var file = IocContainer.Get<DAL.ICyleVelDirectoryRepository>().FindByName(fullPath);
 				if (file != null)
@@ -41,7 +41,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 					{
 						if (IocContainer.Get<IChecksumCreator>().IsUpdateNecessary(dir, file, new List<Public.Ajax.Drive.FilePattern>(), out Public.Ajax.Drive.DirectoryPattern _ , unitOfWork))
 						{
-							directoryStates.Remove(fullPath);
+							RemoveLocked(directoryStates, fullPath);
 							return true;
 						}
 					}
@@ -76,7 +76,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 		{
 			lock (locker)
 			{
-				return fileStates;
+				return new List<string>(fileStates);
 			}
 		}
 
@@ -84,10 +84,30 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 		{
 			lock (locker)
 			{
-				return directoryStates;
+				return new List<string>(directoryStates);
 			}
 		}
 
 		#endregion Public Methods
+
+		#region Private Methods
+
+		private bool ContainsLocked(List<string> states, string item)
+		{
+			lock (locker)
+			{
+				return states.Contains(item);
+			}
+		}
+
+		private void RemoveLocked(List<string> states, string item)
+		{
+			lock (locker)
+			{
+				states.Remove(item);
+			}
+		}
+
+		#endregion Private Methods
 	}
 }
