@@ -26,14 +26,18 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 
 		private byte[] CreateChecksum(byte[] bytes)
 		{
-			var md5 = new MD5CryptoServiceProvider();
-			return md5.ComputeHash(bytes);
+			using (var md5 = new MD5CryptoServiceProvider())
+			{
+				return md5.ComputeHash(bytes);
+			}
 		}
 
 		private byte[] CreateChecksum(Stream stream)
 		{
-			var md5 = new MD5CryptoServiceProvider();
-			return md5.ComputeHash(stream);
+			using (var md5 = new MD5CryptoServiceProvider())
+			{
+				return md5.ComputeHash(stream);
+			}
 		}
 
 		private byte[] CreateChecksumFromFileOrCached(string file, Func<string, string> getCachedChecksum, FileAccess access = FileAccess.Read)
@@ -162,7 +166,8 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 
 			if (orderedFiles.Length > 0)
 			{
-				MD5 sum = new MD5Cng();
+				using (MD5 sum = new MD5Cng())
+				{
 				sum.Initialize();
 				for (var i = 0; i < orderedFiles.Length - 1; i++)
 				{
@@ -285,6 +290,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 					}
 				}
 				return Convert(sum.Hash);
+				}
 			}
 			else
 			{
