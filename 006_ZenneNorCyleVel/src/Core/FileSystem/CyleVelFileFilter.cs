@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Globalization;
 
 namespace ZenneNor.CyleVel.Core.FileSystem
 {
@@ -25,7 +26,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
             get
             {
                 DateTime dt;
-                if(DateTime.TryParse(CreatedOnStringInternal,out dt)==true)
+                if(DateTime.TryParse(CreatedOnStringInternal,CultureInfo.CurrentCulture,DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal,out dt)==true)
                 {
                     return dt.ToUniversalTime();
                 }
