@@ -147,6 +147,25 @@ namespace ZenneNor.CyleVel.Tests
             Assert.Equal(2, DirectoryManager.Instance.Folders.Count);
             Assert.Equal("mapping-account-2", Assert.Single(DirectoryManager.Instance.ActiveFolders).Id);
         }
+
+        [Fact]
+        public void ItemBelongsToTheAccountWhoseFolderHoldsIt()
+        {
+            var configuration = IocContainer.Get<IConfiguration>();
+            foreach (var id in new[] { "account-1", "account-2" })
+            {
+                var account = new Account(id, null, "nav", 1, false, null, @"C:\Drive\", false, "https://server.example", "remote-0", false);
+                account.AddFolderMappings(new FolderMapping("mapping-" + id, account, null, "remote-" + id, "My files", "My files", @"C:\Drive\My files"));
+                configuration.AddAccounts(account);
+            }
+            DirectoryManager.Instance.ConsolidateFolders();
+            // The account read first gets the folder whose name starts the other's.
+            var folders = DirectoryManager.Instance.Folders;
+            folders[1].LocalFolderPath = @"C:\Drive\My files 2";
+
+            Assert.Equal(folders[0].Account.Id, DirectoryManager.Instance.GetAccountForItem(@"C:\Drive\My files\report.txt").Id);
+            Assert.Equal(folders[1].Account.Id, DirectoryManager.Instance.GetAccountForItem(@"C:\Drive\My files 2\report.txt").Id);
+        }
     }
 
     /// <summary>

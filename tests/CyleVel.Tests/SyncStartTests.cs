@@ -25,8 +25,9 @@ namespace ZenneNor.CyleVel.Tests
     /// The start of the synchronization against the stand-in server, for an account set up as the wizard's
     /// finish does. The Win32 file API (AlphaFS) does not run under Mono, so its members used here work on
     /// System.IO; DirectoryManager.CheckRootFolder, a WPF message box over the re-creation LockAll does
-    /// as well, is left out. Long polling (held requests that outlive a test) is not started, and errors
-    /// are only recorded, so no error rule stops or retries the sync after a test.
+    /// as well, and the message box telling that an account was paused are left out. Long polling (held
+    /// requests that outlive a test) is not started, and errors are only recorded, so no error rule stops or
+    /// retries the sync after a test.
     /// </summary>
     [Collection(ConfigurationCollection.Name)]
     public class SyncStartTests : IClassFixture<GroupwareFixture>, IDisposable
@@ -151,9 +152,12 @@ namespace ZenneNor.CyleVel.Tests
             harmony.Patch(original, prefix: new HarmonyMethod(owner ?? typeof(SyncStartTests), prefix));
         }
 
-        // LockAll's call of CheckRootFolder (Mono cannot compile it) takes the instance off the stack instead.
+        // LockAll's calls of CheckRootFolder and ShowAccountPausedMessage (message boxes Mono cannot compile) take
+        // the instance or the two arguments off the stack instead.
         private static IEnumerable<CodeInstruction> WithoutCheckRootFolder(IEnumerable<CodeInstruction> instructions) =>
-            instructions.Select(i => i.Calls(typeof(DirectoryManager).GetMethod("CheckRootFolder")) ? new CodeInstruction(OpCodes.Pop) : i);
+            instructions.SelectMany(i => i.Calls(typeof(DirectoryManager).GetMethod("CheckRootFolder")) ? new[] { new CodeInstruction(OpCodes.Pop) }
+                : i.Calls(AccessTools.Method(typeof(DirectoryManager), "ShowAccountPausedMessage")) ? new[] { new CodeInstruction(OpCodes.Pop), new CodeInstruction(OpCodes.Pop) }
+                : new[] { i });
 
         // Harmony prefixes: returning false skips the AlphaFS member, whose result is then __result.
         internal static bool Exists(string __0, ref bool __result)

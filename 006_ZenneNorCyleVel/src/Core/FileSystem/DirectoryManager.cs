@@ -149,6 +149,8 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 											.Translate("Error_Account_Path_Single")
 											.ToString(), appName, folderMapping.Account.DisplayName, Environment.NewLine,
 										folderMapping.Account.MainFolderPath));
+									Logger.Error(msg.ToString());
+									ShowAccountPausedMessage(msg.ToString(), appName);
 								}
 							}
 
@@ -641,8 +643,13 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 
 					if (ignorePattern == null)
 						guiResult.Add(virtualFile);
-					else if (ignoredFiles != null)
+					else
+					{
+						if (ignoredFiles == null)
+							ignoredFiles = new List<FilePattern>();
+
 						ignoredFiles.Add(ignorePattern);
+					}
 				}
 			}
 
@@ -802,7 +809,8 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 					if(!isError)
 						isError = unitOfWork.CyleVelFileRepository.FindVirtual(file.DirectoryName).ToList().Count > 0;
 
-					return isError;
+					if (isError)
+						return true;
 				}
 
 				foreach (var d in dirs)
@@ -857,7 +865,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 		{
 			foreach (var mapping in Folders)
 			{
-				if (filesystemItem.ToUpper().StartsWith(mapping.LocalFolderPath.TrimEnd('\\').ToUpper()))
+				if ((filesystemItem.TrimEnd('\\') + "\\").ToUpper().StartsWith(mapping.LocalFolderPath.TrimEnd('\\').ToUpper() + "\\"))
 					return mapping.Account;
 			}
 
@@ -925,9 +933,9 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 
 		public void ClearTemporaryDownloadFolder(params Account[] accounts)
 		{
-			try
+			foreach (var account in accounts)
 			{
-				foreach (var account in accounts)
+				try
 				{
 					Logger.Verbose("Trying to delete all files in temporary download folder (" + account.ShortDescription + ")...");
 					var path = Path.Combine(account.MainFolderPath, ".driveDownloads");
@@ -954,12 +962,18 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 					else
 						Logger.Verbose("No files found...");
 				}
+				catch (Exception e)
+				{
+					Logger.Error("Error deleting all files in temporary download folder: " + e.Message);
+					Logger.Verbose(e.StackTrace);
+				}
 			}
-			catch (Exception e)
-			{
-				Logger.Error("Error deleting all files in temporary download folder: " + e.Message);
-				Logger.Verbose(e.StackTrace);
-			}
+		}
+
+		private static void ShowAccountPausedMessage(string message, string caption)
+		{
+			Application.Current.Dispatcher.BeginInvoke(
+				new System.Action(() => MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Asterisk)));
 		}
 
 		public void CheckRootFolder()
