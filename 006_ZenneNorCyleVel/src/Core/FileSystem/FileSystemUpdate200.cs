@@ -99,7 +99,12 @@ namespace ZenneNor.CyleVel.Core.FileSystem
                                 {
                                     Logger.Verbose($"Trying to move structure from \"{sourceDirectory}\" to \"{directoyPath}\"");
 
-                                    MoveDirectory(sourceDirectory, directoyPath);
+                                    if (!MoveDirectory(sourceDirectory, directoyPath))
+                                    {
+                                        Logger.Verbose("Cancelling update to retry next start.");
+                                        Globals.RunUpdate200 = false;
+                                        return false;
+                                    }
                                 }
                                 else
                                 {
@@ -111,7 +116,12 @@ namespace ZenneNor.CyleVel.Core.FileSystem
                                     var targetDirectory = Path.Combine(directoyPath, remoteFolder);
                                     Logger.Verbose($"Trying to move structure from \"{sourceDirectory}\" to \"{targetDirectory}\"");
 
-                                    MoveDirectory(sourceDirectory, targetDirectory);
+                                    if (!MoveDirectory(sourceDirectory, targetDirectory))
+                                    {
+                                        Logger.Verbose("Cancelling update to retry next start.");
+                                        Globals.RunUpdate200 = false;
+                                        return false;
+                                    }
 
                                     mapping.RemoteFolderId = remoteFolderId;
                                     mapping.RemoteFolderName = remoteFolderName;
@@ -194,6 +204,9 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 
                 foreach (var dir in Directory.EnumerateDirectories(sourcePath, "*", System.IO.SearchOption.AllDirectories))
                 {
+                    if (IsInside(dir, targetPath) || IsInside(targetPath, dir))
+                        continue;
+
                     string newDirPath = dir.Replace(sourcePath, targetPath);
 
                     Directory.CreateDirectory(newDirPath);
@@ -210,6 +223,9 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 
                 foreach (var directory in Directory.EnumerateFiles(sourcePath, "*", System.IO.SearchOption.AllDirectories).GroupBy(s => Path.GetDirectoryName(s)))
                 {
+                    if (IsInside(directory.Key, targetPath))
+                        continue;
+
                     string newPath = directory.Key.Replace(sourcePath, targetPath);
 
                     if (!Directory.Exists(newPath))
@@ -258,6 +274,13 @@ namespace ZenneNor.CyleVel.Core.FileSystem
                 Logger.Verbose(e.StackTrace);
                 return false;
             }
+        }
+
+        private bool IsInside(string path, string root)
+        {
+            var p = NormalizePath(path);
+            var r = NormalizePath(root);
+            return p == r || p.StartsWith(r + Path.DirectorySeparatorChar);
         }
 
         private string NormalizePath(string path)
