@@ -47,7 +47,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
                             // RENAMING FILE SYSTEM ON THE MAIN FOLDER PATH - "MAIN FOLDER NAME -> NEW MAIN FOLDER NAME"
                             var oldLocalMainFolderPath = account.MainFolderPath;
                             var newLocalMainFolderPath = account.MainFolderPath.Replace(oldAppName, newAppName);
-                            if (Directory.Exists(oldLocalMainFolderPath))
+                            if (Directory.Exists(oldLocalMainFolderPath) && oldLocalMainFolderPath != newLocalMainFolderPath)
                                 Directory.Move(oldLocalMainFolderPath, newLocalMainFolderPath);
 
                             // CHANGING ACCOUNT MAIN FOLDER PATH IN THE REGISTRY
@@ -63,7 +63,8 @@ namespace ZenneNor.CyleVel.Core.FileSystem
                             registryConfiguration.UpdateAccounts(account);
 
                             // CHANGE CYLEVEL FOLDERS - FILES PATH IN DATABASE
-                            ChangeDbEntries(oldLocalMainFolderPath, newLocalMainFolderPath, oldAppName, newAppName);
+                            if (oldLocalMainFolderPath != newLocalMainFolderPath)
+                                ChangeDbEntries(oldLocalMainFolderPath, newLocalMainFolderPath, oldAppName, newAppName);
 
                             // CHANGING NAV PANE ENTRIES
                             ChangeNavigationPaneEntry(account, registryConfiguration);
@@ -100,7 +101,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
                     {
                         var oldDirectoryName = component.DirectoryName;
                         var newBaseDirectory = newLocalFolder.TrimEnd('\\');
-                        var newDirectoryName = (component.DirectoryName).Replace(oldLocalFolder, newBaseDirectory);
+                        var newDirectoryName = (component.DirectoryName).Replace(oldLocalFolder.TrimEnd('\\'), newBaseDirectory);
 
                         // UPDATE DATABASE FOR DIRECTORY BASE ITEM
                         component.DirectoryName = newDirectoryName;
