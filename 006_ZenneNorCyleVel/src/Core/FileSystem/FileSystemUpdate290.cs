@@ -37,7 +37,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
                                 {
                                     // GRAB LOCAL FOLDER PATH FROM FOLDER MAPPING AND ALL SUBDIRECTORIES
                                     var localFolders = new List<string> { folderMapping.LocalFolderPath };
-                                    localFolders.AddRange(AlphaFS.Directory.GetDirectories(folderMapping.LocalFolderPath, "*.", System.IO.SearchOption.AllDirectories));
+                                    localFolders.AddRange(AlphaFS.Directory.GetDirectories(folderMapping.LocalFolderPath, "*", System.IO.SearchOption.AllDirectories));
 
                                     foreach (var localFolder in localFolders)
                                     {
