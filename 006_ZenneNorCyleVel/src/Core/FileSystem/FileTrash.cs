@@ -91,7 +91,8 @@ namespace ZenneNor.CyleVel.Core.FileSystem
                     if (!itemExists)
                     {
                         var dest = TrashDefaultPath + file.FileName;
-                        if (File.Exists(dest)) File.Delete(dest);
+                        for (var n = 1; File.Exists(dest); n++)
+                            dest = TrashDefaultPath + Path.GetFileNameWithoutExtension(file.FileName) + " (" + n + ")" + Path.GetExtension(file.FileName);
                         File.Move(file.FullName, dest);
 
                         var deletedItem = new CyleVelDeletedItem
