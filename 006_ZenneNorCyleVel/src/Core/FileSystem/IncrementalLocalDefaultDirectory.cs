@@ -43,7 +43,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
             }
             if(suggestionDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 suggestionDirectory = suggestionDirectory.Remove(suggestionDirectory.LastIndexOf(Path.DirectorySeparatorChar));
-            var rx = new Regex("\\([^\\d]*(\\d+)[^\\d]*\\)");
+            var rx = new Regex("\\([^\\d\\\\]*(\\d+)[^\\d\\\\]*\\)$");
             var match = rx.Match(suggestionDirectory);
             if(match.Success)
                 suggestionDirectory = suggestionDirectory.Substring(0,suggestionDirectory.LastIndexOf(match.Value, StringComparison.Ordinal) - 1);
