@@ -35,11 +35,12 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Security {
 
             // does also check for inherited membership
             DirectorySecurity aSec = directory.GetAccessControl();
-            IdentityReference aRef = GetCurrentIdReference();
-            var aCol = aSec.GetAccessRules(true, true, typeof(NTAccount));
+            WindowsIdentity identity = WindowsIdentity.GetCurrent();
+            IdentityReference aRef = identity.User;
+            var aCol = aSec.GetAccessRules(true, true, typeof(SecurityIdentifier));
 
             foreach (FileSystemAccessRule rule in aCol) {
-                if ((rule.IdentityReference == aRef) && (rule.AccessControlType == type)) {
+                if ((rule.IdentityReference == aRef || (identity.Groups != null && identity.Groups.Contains(rule.IdentityReference))) && (rule.AccessControlType == type)) {
                     if ((rights & rule.FileSystemRights) == rights)
                         return true;
 
