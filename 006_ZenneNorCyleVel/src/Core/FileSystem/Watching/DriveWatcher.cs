@@ -26,7 +26,9 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Watching {
             // pulse main thread
             lock (_statusLock) {
                 Monitor.Pulse(_statusLock);
-                _timer.Change(_interval, -1);
+                if (_run) {
+                    _timer.Change(_interval, -1);
+                }
             }
         }
 
@@ -40,6 +42,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Watching {
         public void StopWork() {
             lock (_statusLock) {
                 _run = false;
+                _timer.Dispose();
                 Monitor.Pulse(_statusLock);
             }
         }
