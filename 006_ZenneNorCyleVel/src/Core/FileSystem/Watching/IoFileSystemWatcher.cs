@@ -4,7 +4,7 @@
  * raw event passes the regex filters and the ignore list under a shared lock before it is
  * recorded, and every recorded event restarts a one-shot timer. When the timer fires, the batch
  * loses items with no standard account, items in internal folders and items covered by the ignore
- * list, is raised through FilesystemChanged and is then cleared.
+ * list, is copied and cleared, and the copy is raised through FilesystemChanged.
  */
 namespace ZenneNor.CyleVel.Core.FileSystem.Watching
 {
@@ -134,8 +134,8 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Watching
             var toRemove = new List<string>();
             lock (this._locker)
             {
-                // Refers to the same dictionary as _changedItems, not a copy, so the event
-                // receives the live batch.
+                // Refers to the same dictionary as _changedItems until the batch is copied
+                // below, before the event is raised.
                 changedItems = this._changedItems;
 
                 if (changedItems.Count > 0)
@@ -195,26 +195,31 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Watching
                         }
                     }
                 }
-            }
 
-            if (toRemove.Count > 0)
-            {
-                foreach (var ignoreChangedItem in toRemove)
+                if (toRemove.Count > 0)
                 {
-                    changedItems.Remove(ignoreChangedItem);
-                    _changedItems?.Remove(ignoreChangedItem);
+                    foreach (var ignoreChangedItem in toRemove)
+                    {
+                        changedItems.Remove(ignoreChangedItem);
+                        _changedItems?.Remove(ignoreChangedItem);
+                    }
                 }
-            }
 
-            // During initial sync, or right after a path was added to the ignore list, the list is
-            // kept for the next batch, and the flag is reset so it survives only once.
-            if (Globals.IsInitialSync || Globals.PathAddedToIgnore)
-            {
-                Globals.PathAddedToIgnore = false;
-            }
-            else
-            {
-                Globals.IgnoreSyncFiles.Clear();
+                // During initial sync, or right after a path was added to the ignore list, the list is
+                // kept for the next batch, and the flag is reset so it survives only once.
+                if (Globals.IsInitialSync || Globals.PathAddedToIgnore)
+                {
+                    Globals.PathAddedToIgnore = false;
+                }
+                else
+                {
+                    Globals.IgnoreSyncFiles.Clear();
+                }
+
+                // Handlers receive their own copy of the batch, and the pending dictionary is
+                // emptied here, so changes arriving while they run stay for the next batch.
+                changedItems = new Dictionary<string, WatcherChangeTypes>(this._changedItems);
+                this._changedItems?.Clear();
             }
 
             if (changedItems.Count > 0)
@@ -223,10 +228,6 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Watching
                 // every item.
                 this.OnFilesystemChanged(new FilesystemWatcherEventArgs() { ChangedItems = changedItems, Account = account});
             }
-
-            // Handlers run synchronously, so they must finish with ChangedItems before returning,
-            // because the same dictionary is emptied here.
-            this._changedItems?.Clear();
         }
 
         protected virtual void OnFilesystemChanged(FilesystemWatcherEventArgs args)
