@@ -130,7 +130,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer
                     {
                         if (maxDownloadPerRequest < DOWNLOAD_CHUNK_MAXSIZE)
                         {
-                            uint multi = (uint)(5 / duration.TotalSeconds);
+                            uint multi = (uint)Math.Min(5 / duration.TotalSeconds, DOWNLOAD_CHUNK_MAXSIZE);
                             maxDownloadPerRequest = (uint)Math.Min((ulong)maxDownloadPerRequest * multi, DOWNLOAD_CHUNK_MAXSIZE);
 
                             Logger.Info(string.Format("Set new download transfer size to: {0} kb", maxDownloadPerRequest / 1024));
@@ -244,7 +244,10 @@ namespace ZenneNor.CyleVel.Core.FileTransfer
                         bool downloadHandledResult = FileTransferCompletedHandlerSetExtension.HandleDownloadCompleted(IocContainer.Get<IFileTransferCompletedHandlerSet>(), download, fullDestination);
                         if (downloadHandledResult)
                         {
-                            return result = FinishDownload(download, fullDestination);
+                            result = FinishDownload(download, fullDestination);
+                            currentDownload = null;
+                            isWorking = false;
+                            return result;
                         }
                         throw new Exception(string.Format("Download {0} was not handled by any download handler", download.FullLocalDestination));
                     }
@@ -255,6 +258,9 @@ namespace ZenneNor.CyleVel.Core.FileTransfer
             }
             catch (Exception ex)
             {
+                currentDownload = null;
+                isWorking = false;
+
                 Logger.Error(ex.Message);
                 Logger.Verbose(ex.StackTrace);
 
