@@ -115,7 +115,7 @@ namespace ZenneNor.CyleVel.Core.IPC.Commands
                         }
                         else
                         {
-                            List<ExtendedPermission> extendedPermissions = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ExtendedPermission>>(fileMetadata.DirectoryMetaData.ExtendedPermissionJson);
+                            List<ExtendedPermission> extendedPermissions = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ExtendedPermission>>(fileMetadata.ExtendedObjectPermissionJson);
                             ExtendedPermission currentExtendedPermission = extendedPermissions?.FirstOrDefault(x => x.Entity == account.UserId);
                             if (currentExtendedPermission != null)
                             {
