@@ -15,7 +15,7 @@ namespace ZenneNor.CyleVel.Core.IPC
     {
       int overlayAmount = 0;
 #pragma warning disable CA1416 // Validate platform compatibility: 'Microsoft.Win32.RegistryKey.OpenSubKey(string, bool)' is unsupported on: 'macOS'
-      RegistryKey overlays = Registry.LocalMachine.OpenSubKey(IconOverlayCheck.OverlayPath);
+      using RegistryKey overlays = Registry.LocalMachine.OpenSubKey(IconOverlayCheck.OverlayPath);
 #pragma warning restore CA1416 // Validate platform compatibility
       if (overlays != null)
       {
@@ -42,7 +42,7 @@ namespace ZenneNor.CyleVel.Core.IPC
     public string[] GetOverlays()
     {
 #pragma warning disable CA1416 // Validate platform compatibility: 'Microsoft.Win32.RegistryKey.OpenSubKey(string, bool)' is unsupported on: 'macOS'
-      RegistryKey overlays = Registry.LocalMachine.OpenSubKey(IconOverlayCheck.OverlayPath);
+      using RegistryKey overlays = Registry.LocalMachine.OpenSubKey(IconOverlayCheck.OverlayPath);
       if (overlays != null)
       {
         return overlays.GetSubKeyNames();
