@@ -24,6 +24,10 @@ namespace ZenneNor.CyleVel.Core.IPC
         Logger.Error("Error creating pipe: " + ex.Message);
         Logger.Verbose(ex.StackTrace);
       }
+      finally
+      {
+        pipeClient.Dispose();
+      }
     }
   }
 }
