@@ -38,7 +38,9 @@ namespace ZenneNor.CyleVel.Core.IPC
 #pragma warning disable CA1416 // Validate platform compatibility: "System.IO.pipes.PipeAccessRule.PipeAccessRule(System.Security.Principal.IdentityReference identity, System.IO.Pipes.PipeAccessRights rights, System.Security.AccessControl.AccessControlType type)" is unsupported on: 'macOS'
       PipeSecurity pipeSecurity = new PipeSecurity();
       SecurityIdentifier identifier = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, (SecurityIdentifier) null);
-      pipeSecurity.AddAccessRule(new PipeAccessRule((IdentityReference) identifier, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+      pipeSecurity.AddAccessRule(new PipeAccessRule((IdentityReference) identifier, PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
+      using WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
+      pipeSecurity.AddAccessRule(new PipeAccessRule((IdentityReference) currentUser.User, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
 #pragma warning restore CA1416 // Validate platform compatibility
 #pragma warning disable CA1416
       return new NamedPipeServerStream("CyleVel", PipeDirection.InOut, -1, PipeTransmissionMode.Message, PipeOptions.WriteThrough | PipeOptions.Asynchronous, 350, 350, pipeSecurity);
