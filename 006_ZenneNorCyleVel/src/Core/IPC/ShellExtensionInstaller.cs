@@ -69,7 +69,7 @@ namespace ZenneNor.CyleVel.Core.IPC
       Logger.Info(fileName + " " + str3);
       ProcessStartInfo startInfo = new ProcessStartInfo(fileName, str3);
       startInfo.Verb = "runas";
-      Process process = Process.Start(startInfo);
+      using Process process = Process.Start(startInfo);
       process.WaitForExit();
       int exitCode = process.ExitCode;
       if (exitCode != 0)
