@@ -19,13 +19,33 @@ namespace ZenneNor.CyleVel.Core.IPC
     public void UpdateShellDirectories(params string[] paths)
     {
       foreach (string path in paths)
-        ShellNotification.SHChangeNotify(ShellNotification.HChangeNotifyEventID.SHCNE_UPDATEDIR, ShellNotification.HChangeNotifyFlags.SHCNF_PATHW | ShellNotification.HChangeNotifyFlags.SHCNF_FLUSHNOWAIT, Marshal.StringToCoTaskMemAuto(path), IntPtr.Zero);
+      {
+        IntPtr pathPtr = Marshal.StringToCoTaskMemAuto(path);
+        try
+        {
+          ShellNotification.SHChangeNotify(ShellNotification.HChangeNotifyEventID.SHCNE_UPDATEDIR, ShellNotification.HChangeNotifyFlags.SHCNF_PATHW | ShellNotification.HChangeNotifyFlags.SHCNF_FLUSHNOWAIT, pathPtr, IntPtr.Zero);
+        }
+        finally
+        {
+          Marshal.FreeCoTaskMem(pathPtr);
+        }
+      }
     }
 
     public void UpdateShellFiles(params string[] fullFileNames)
     {
       foreach (string fullFileName in fullFileNames)
-        ShellNotification.SHChangeNotify(ShellNotification.HChangeNotifyEventID.SHCNE_UPDATEITEM, ShellNotification.HChangeNotifyFlags.SHCNF_PATHW | ShellNotification.HChangeNotifyFlags.SHCNF_FLUSHNOWAIT, Marshal.StringToCoTaskMemAuto(fullFileName), IntPtr.Zero);
+      {
+        IntPtr fileNamePtr = Marshal.StringToCoTaskMemAuto(fullFileName);
+        try
+        {
+          ShellNotification.SHChangeNotify(ShellNotification.HChangeNotifyEventID.SHCNE_UPDATEITEM, ShellNotification.HChangeNotifyFlags.SHCNF_PATHW | ShellNotification.HChangeNotifyFlags.SHCNF_FLUSHNOWAIT, fileNamePtr, IntPtr.Zero);
+        }
+        finally
+        {
+          Marshal.FreeCoTaskMem(fileNamePtr);
+        }
+      }
     }
 
     [Flags]
