@@ -50,11 +50,25 @@ namespace ZenneNor.CyleVel.Core.IPC
         {
             // The first byte is the high half of the length. Bytes 0x01 and 0x02 give 256 + 2 =
             // 258.
-            int length = ioStream.ReadByte() * 256;
-            length += ioStream.ReadByte();
+            int high = ioStream.ReadByte();
+            int low = ioStream.ReadByte();
+            if (high < 0 || low < 0)
+            {
+                throw new EndOfStreamException();
+            }
+            int length = high * 256 + low;
 
             var inBuffer = new byte[length];
-            ioStream.Read(inBuffer, 0, length);
+            int offset = 0;
+            while (offset < length)
+            {
+                int read = ioStream.Read(inBuffer, offset, length - offset);
+                if (read == 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                offset += read;
+            }
 
             // With default settings, UnicodeEncoding decodes little-endian UTF-16, so each basic
             // character takes two bytes.
