@@ -60,7 +60,7 @@ namespace ZenneNor.CyleVel.Core.IgnoreDefinitions {
 
         public IEnumerable<DirectoryPattern> GetAllIKnownIgnoredDirectories(FolderMapping rootFolder) {
             List<DirectoryPattern> dirs = new List<DirectoryPattern>();
-            foreach (var dir in IocContainer.Get<IFilesystemItemStateHandler>().GetWatchedFiles()) {
+            foreach (var dir in IocContainer.Get<IFilesystemItemStateHandler>().GetWatchedDirectories()) {
                 var pattern = GetIgnoreDirectoryPattern(rootFolder, dir);
                 if (pattern != null) {
                     dirs.Add(pattern);
@@ -72,8 +72,8 @@ namespace ZenneNor.CyleVel.Core.IgnoreDefinitions {
 
         IEnumerable<FilePattern> IIgnoreDefinition.GetAllKnownIgnoredFiles(FolderMapping rootFolder) {
             List<FilePattern> files = new List<FilePattern>();
-            foreach (var dir in IocContainer.Get<IFilesystemItemStateHandler>().GetWatchedDirectories()) {
-                var pattern = GetIgnoreFilePattern(rootFolder, dir);
+            foreach (var file in IocContainer.Get<IFilesystemItemStateHandler>().GetWatchedFiles()) {
+                var pattern = GetIgnoreFilePattern(rootFolder, file);
                 if (pattern != null) {
                     files.Add(pattern);
                 }
