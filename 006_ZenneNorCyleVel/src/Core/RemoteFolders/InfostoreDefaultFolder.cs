@@ -68,14 +68,14 @@ namespace ZenneNor.CyleVel.Core.RemoteFolders
         [System.Obsolete]
         private static void GetRemotedata(FolderMapping folderMapping)
         {
-            if (!remoteDataStoreOld.ContainsKey(folderMapping))
-                remoteDataStoreOld.Add(folderMapping, ReadRemoteData(folderMapping));
+            if (!remoteDataStoreOld.ContainsKey(folderMapping) || remoteDataStoreOld[folderMapping] == null)
+                remoteDataStoreOld[folderMapping] = ReadRemoteData(folderMapping);
         }
 
         private static void GetRemotedata(Account account)
         {
-            if (!remoteDataStore.ContainsKey(account))
-                remoteDataStore.Add(account, ReadRemoteData(account));
+            if (!remoteDataStore.ContainsKey(account) || remoteDataStore[account] == null)
+                remoteDataStore[account] = ReadRemoteData(account);
         }
 
 
