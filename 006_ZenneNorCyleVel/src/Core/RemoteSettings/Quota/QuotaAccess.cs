@@ -33,6 +33,8 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
 
     private static int GetUsedQuotaInPercent(QuotaRestriction restriction)
     {
+      if (restriction.Limit == 0)
+        return 0;
       return (int) Math.Round((double) ((float) restriction.Use / (float) restriction.Limit * 100f), MidpointRounding.AwayFromZero);
     }
 
