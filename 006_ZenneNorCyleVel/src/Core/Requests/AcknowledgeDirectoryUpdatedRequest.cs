@@ -92,7 +92,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                 }
                 else
                 {
-                    throw new NullReferenceException("directory");
+                    return new List<IRequest>();
                 }
 
                 // Remove existing known old remote directory name in any way.
