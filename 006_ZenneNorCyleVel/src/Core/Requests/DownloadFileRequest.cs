@@ -42,8 +42,9 @@ namespace ZenneNor.CyleVel.Core.Requests
             this.rootFolder = rootFolder;
             this.DownloadData = downloadFileData;
 
-            this.Progress = Math.Round(downloadFileData.Offset / (float) downloadFileData.Length * 100,
-                                       MidpointRounding.AwayFromZero);
+            if (downloadFileData.Length != 0)
+                this.Progress = Math.Round(downloadFileData.Offset / (float) downloadFileData.Length * 100,
+                                           MidpointRounding.AwayFromZero);
         }
         #endregion
 
