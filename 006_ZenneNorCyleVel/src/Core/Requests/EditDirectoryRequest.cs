@@ -128,7 +128,7 @@ namespace ZenneNor.CyleVel.Core.Requests {
                                         CreatedOn = DateTime.Now,
                                         Directory = newFullLocalPath, // Use the new directory. Since it is always used as the new location.
                                         DirectoryId = metaData?.DirectoryId,
-                                        OriginDestination = currentPath,
+                                        OriginDestination = currentDirectory.DirectoryName,
                                         IsDirectory = true
                                     });
                                 } catch(Exception exception) {
@@ -152,9 +152,9 @@ namespace ZenneNor.CyleVel.Core.Requests {
                             }
                             else
                             {
+                                List<FileError> fileErrors = new List<FileError>();
                                 try
                                 {
-                                    List<FileError> fileErrors = new List<FileError>();
                                     new FileTrash(DirectoryManager.Instance.GetAccount(currentDirectory)).MoveFolderToTrash(currentDirectory.DirectoryName, fileErrors);
                                     Directory.Delete(currentDirectory.DirectoryName);
                                 }
@@ -162,8 +162,9 @@ namespace ZenneNor.CyleVel.Core.Requests {
                                 {
                                     Logger.Error(ex.Message);
                                     Logger.Verbose(ex.StackTrace);
+                                    if (fileErrors.Count > 0) return null;
                                 }
-                                unitOfWork.CyleVelFileRepository.Delete(unitOfWork.CyleVelFileRepository.GetAll(rootFolder.LocalFolderPath).ToArray());
+                                unitOfWork.CyleVelFileRepository.Delete(unitOfWork.CyleVelFileRepository.FindForDirectory(currentDirectory.DirectoryName, new string[] { }).ToArray());
                             }
                         }
 
