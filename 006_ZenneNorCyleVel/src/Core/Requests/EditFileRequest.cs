@@ -70,7 +70,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                 try {
                     currentFile = unitOfWork.CyleVelFileRepository.FindByFullName(fullLocalName);
                 } catch (OxPathTooLongException exception) {
-                    exception.RemoteDirectory = remotePath + newRemoteFile;
+                    exception.RemoteDirectory = remotePath + remoteFile;
                     throw;
                 }
 
@@ -180,7 +180,7 @@ namespace ZenneNor.CyleVel.Core.Requests
 
                     // Store in the repository
                     bool newFileAdded = false;
-                    if (remoteFile != newRemoteFile)
+                    if (edited && remoteFile != newRemoteFile)
                     {
                         unitOfWork.CyleVelFileRepository.Create(currentFile, "Execute");
                         newFileAdded = true;
