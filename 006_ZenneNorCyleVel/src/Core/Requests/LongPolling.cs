@@ -150,7 +150,7 @@ namespace ZenneNor.CyleVel.Core.Requests
         public void Stop()
         {
             this.isRunning = false;
-            this.cts.Cancel();
+            this.cts?.Cancel();
             this.pollingThread = null;
         }
 
@@ -172,12 +172,13 @@ namespace ZenneNor.CyleVel.Core.Requests
         {
             this.cts = new CancellationTokenSource();
             this.ct = this.cts.Token;
+            var accountFolder = this.rootFolder ?? this.rootFolders?.FirstOrDefault();
 
             this.isRunning = true;
             this.OnStarted(new LongPollingEventArgs(this.rootFolder));
             while (this.isRunning)
             {
-                if (this.rootFolder.Account != null)
+                if (accountFolder != null && accountFolder.Account != null)
                 {
                     this.IsPolling = true;
                     try
@@ -197,7 +198,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                         }
 
                         var connectionManager = IocContainer.Get<IConnectionManager>();
-                        var executor = connectionManager.GetExecutor(this.rootFolder.Account, true);
+                        var executor = connectionManager.GetExecutor(accountFolder.Account, true);
 
                         var clonedExecutor = new Executor(executor);
                         DriveListenResponse response;
@@ -276,7 +277,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                             var oxException = e as OXException;
                             if (oxException != null && oxException.Message.Contains("SES-0203"))
                             {
-                                var uknownSubCrptionError = new LocalExceptionSynchronizationError(this.rootFolder, e, this.rootFolder.RemoteFolderName, string.Empty, "client");
+                                var uknownSubCrptionError = new LocalExceptionSynchronizationError(this.rootFolder, e, accountFolder.RemoteFolderName, string.Empty, "client");
                                 IocContainer.Get<IErrorManager>().AddError(uknownSubCrptionError, true, true);
                             }
                             else
@@ -295,7 +296,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                                 }
                                 else
                                 {
-                                    retryTime = matchingRule.DelayTime * Math.Pow(matchingRule.DelayTimeIncreaseFactor, this.retryCounter - 1);
+                                    retryTime = matchingRule.DelayTime * Math.Pow(matchingRule.DelayTimeIncreaseFactor, matchingRule.InstantRetryOnFirstAttempt ? this.retryCounter - 1 : this.retryCounter);
                                 }
 
                                 this.retryTimer.Interval = retryTime == 0 ? 1 : retryTime;
@@ -324,7 +325,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                 }
                 else
                 {
-                    Logger.Verbose("Longpolling: Account is null (" + this.rootFolder.ShortDescription + ")");
+                    Logger.Verbose("Longpolling: Account is null (" + accountFolder?.ShortDescription + ")");
                     this.isRunning = false;
                     this.IsPolling = false;
                 }
