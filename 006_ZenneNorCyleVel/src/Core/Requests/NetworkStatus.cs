@@ -51,9 +51,10 @@ namespace ZenneNor.CyleVel.Core.Requests
         //base on http://stackoverflow.com/questions/3624875/is-network-available-property-misleading for correct network adapter detetction
         private static Boolean IsNetworkAvailable() 
         {
+            List<ManagementObject> physicalNetworkInterfaces = null;
             try 
             {
-                var physicalNetworkInterfaces = GetPhysicalNetworkInterfaces();
+                physicalNetworkInterfaces = GetPhysicalNetworkInterfaces();
                 if (NetworkInterface.GetIsNetworkAvailable()) 
                 {
                     var interfaces = NetworkInterface.GetAllNetworkInterfaces();
@@ -65,7 +66,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                             item.NetworkInterfaceType != NetworkInterfaceType.Tunnel &&
                             item.NetworkInterfaceType != NetworkInterfaceType.Loopback) 
                         {
-                            if (!Convert.ToBoolean(pni["NetEnabled"])) return false;
+                            if (!Convert.ToBoolean(pni["NetEnabled"])) continue;
                             var ipStatistics = item.GetIPv4Statistics();
                             if (ipStatistics.BytesReceived > 0 && ipStatistics.BytesSent > 0)
                                 return true;
@@ -80,6 +81,10 @@ namespace ZenneNor.CyleVel.Core.Requests
                 Logger.Verbose(ex.StackTrace);
                 return false;
             }
+            finally
+            {
+                if (physicalNetworkInterfaces != null) physicalNetworkInterfaces.ForEach(x => x.Dispose());
+            }
         }
 
         private static List<ManagementObject> GetPhysicalNetworkInterfaces() 
@@ -91,11 +96,12 @@ namespace ZenneNor.CyleVel.Core.Requests
                                      FROM   Win32_NetworkAdapter 
                                      WHERE  Manufacturer != 'Microsoft' 
                                             AND NOT PNPDeviceID LIKE 'ROOT\\%'");
-                return nicquery
-                    .Get()
-                    .Cast<ManagementObject>()
-                    .OrderBy(p => Convert.ToUInt32(p.Properties["Index"].Value))
-                    .ToList();
+                using (nicquery)
+                using (var results = nicquery.Get())
+                    return results
+                        .Cast<ManagementObject>()
+                        .OrderBy(p => Convert.ToUInt32(p.Properties["Index"].Value))
+                        .ToList();
             }
             catch (Exception ex) 
             {
@@ -121,7 +127,8 @@ namespace ZenneNor.CyleVel.Core.Requests
             if (isNetAvailable != isAvailable) 
             {
                 isAvailable = isNetAvailable;
-                if (handler != null) handler(sender, new NetworkStatusChangedArgs(isAvailable));
+                var currentHandler = handler;
+                if (currentHandler != null) currentHandler(sender, new NetworkStatusChangedArgs(isAvailable));
             }
         }
     }
