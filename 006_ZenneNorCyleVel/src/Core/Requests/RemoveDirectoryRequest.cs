@@ -79,6 +79,7 @@ namespace ZenneNor.CyleVel.Core.Requests
             {
                 Logger.Error("Error RemoveDirectoryRequest: " + e.Message);
                 Logger.Verbose(e.StackTrace);
+                throw;
             }
         }
 
@@ -106,6 +107,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                         else
                         {
                             var directoryMetaData = unitOfWork.CyleVelDirectoryMetadataRepository.FindByName(directory.DirectoryName);
+                            this.DeleteDirectoryInternal(directory);
                             Globals.CollectedActivities.Add(
                                 new CyleVelActivityLogData
                                 {
@@ -121,8 +123,6 @@ namespace ZenneNor.CyleVel.Core.Requests
                                     ModifiedBy = null,
                                     StackCount = 0
                                 });
-
-                            this.DeleteDirectoryInternal(directory);
                         }
                     }
                 }
