@@ -54,8 +54,11 @@ namespace ZenneNor.CyleVel.Core.Requests
                                 {
                                     Logger.Info("RemoveFileRequest: File has local changes but is not accessible for Checksum update.Ignoring file.");
                                     inAccessHandler.AddNotAccessibleFiles(new[] { file.FullName });
-                                    return null;
+                                    continue;
                                 }
+
+                                if (!(e is System.IO.FileNotFoundException))
+                                    continue;
                             }
                         }
 
@@ -106,21 +109,24 @@ namespace ZenneNor.CyleVel.Core.Requests
                             // trying to find metadata for logging deletion of file
                             var fileMetaData = unitOfWork.CyleVelFileMetadataRepository.FindByFullName(file.FullName);
 
-                            Globals.CollectedActivities.Add(
-                                new CyleVelActivityLogData
-                                {
-                                    ActivityType = ActivityType.Deleted,
-                                    CreatedBy = fileMetaData?.CreatedBy,
-                                    CreatedOn = DateTime.Now,
-                                    Directory = file.DirectoryName,
-                                    DirectoryId = fileMetaData?.DirectoryMetaData.DirectoryId,
-                                    FileName = file.FileName,
-                                    OriginDestination = null,
-                                    DisplayName = null,
-                                    IsDirectory = false,
-                                    ModifiedBy = fileMetaData?.ModifiedBy,
-                                    StackCount = 0
-                                });
+                            if (success)
+                            {
+                                Globals.CollectedActivities.Add(
+                                    new CyleVelActivityLogData
+                                    {
+                                        ActivityType = ActivityType.Deleted,
+                                        CreatedBy = fileMetaData?.CreatedBy,
+                                        CreatedOn = DateTime.Now,
+                                        Directory = file.DirectoryName,
+                                        DirectoryId = fileMetaData?.DirectoryMetaData.DirectoryId,
+                                        FileName = file.FileName,
+                                        OriginDestination = null,
+                                        DisplayName = null,
+                                        IsDirectory = false,
+                                        ModifiedBy = fileMetaData?.ModifiedBy,
+                                        StackCount = 0
+                                    });
+                            }
 
                             if (success)
                             {
