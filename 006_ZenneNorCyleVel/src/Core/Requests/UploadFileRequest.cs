@@ -53,7 +53,7 @@ namespace ZenneNor.CyleVel.Core.Requests {
             this.rootFolder = rootFolder;
             UploadData = uploadFileData;
 
-            this.progress = Math.Max(Math.Round((float)UploadData.Offset / (float)UploadData.Length * 100f, MidpointRounding.AwayFromZero), 0.01);
+            this.progress = UploadData.Length > 0 ? Math.Max(Math.Round((float)UploadData.Offset / (float)UploadData.Length * 100f, MidpointRounding.AwayFromZero), 0.01) : 0.01;
         }
 
         public UploadFileData UploadData { get; private set; }
