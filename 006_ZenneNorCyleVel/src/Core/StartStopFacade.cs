@@ -203,14 +203,10 @@ namespace ZenneNor.CyleVel.Core
 			if (LoginIfRequired())
 			{
                 queue.StartWork();
-                if (!queue.IsPolling)
+                if (!queue.IsPolling && configuration.PollingInterval > 0)
                     queue.StartPolling(configuration.PollingInterval);
-                else
-	                queue.StopPolling();
                 if (!queue.IsLongPolling)
 	                queue.StartLongPolling();
-                else
-	                queue.StopLongPolling();
             }
 			else
 			{
