@@ -64,6 +64,7 @@ namespace ZenneNor.CyleVel.Core.Util.DateTime
                 {
                     //Time to stop
                     t1 = System.DateTime.Now;
+                    isRunning = false;
                     return t1 - t0;
                 }
                 else
