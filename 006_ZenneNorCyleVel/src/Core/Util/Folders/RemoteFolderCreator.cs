@@ -12,7 +12,7 @@ namespace ZenneNor.CyleVel.Core.Util.Folders
         {
             var configuration = IocContainer.Get<IConfiguration>();
             var connectionManager = IocContainer.Get<IConnectionManager>();
-            string folderId = string.Empty;
+            string folderId = parendFolderId ?? string.Empty;
 
             var getFolderRequest = new FolderGetRequest(folderId, "0", Folder.AllColumnIDs);
             var executor = connectionManager.GetExecutor(folderMapping.Account, true);
