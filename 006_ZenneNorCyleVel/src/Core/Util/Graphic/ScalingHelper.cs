@@ -26,6 +26,7 @@ namespace ZenneNor.CyleVel.Core.Util.Graphic
             var scalingFactor = (float)screenA / (float)physicalScreenHeight;
             var screenDpiScalingFactor = (float)logicWidth / 96f;
             g.ReleaseHdc(desktop); //you must release the context after finish
+            g.Dispose();
 
             return scalingFactor > 1.5 || screenDpiScalingFactor > 1.5;
         }
