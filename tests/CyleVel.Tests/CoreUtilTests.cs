@@ -36,6 +36,8 @@ namespace ZenneNor.CyleVel.Tests
 
             Assert.False(list.Contains("old"));
             Assert.True(list.Contains("new"));
+            // The error manager checks messages it builds anew each time.
+            Assert.True(list.Contains(new string("new".ToCharArray())));
         }
 
         [Theory]

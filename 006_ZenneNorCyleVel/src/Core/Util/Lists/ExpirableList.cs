@@ -10,6 +10,8 @@ namespace ZenneNor.CyleVel.Core.Util.Lists
     {
         private readonly Timer _timer;
 
+        private readonly object _syncRoot = new object();
+
         private volatile List<Tuple<DateTime, T>> _collection = new List<Tuple<DateTime, T>>();
 
         public ExpirableList(int _interval, TimeSpan _expiration)
@@ -28,36 +30,54 @@ namespace ZenneNor.CyleVel.Core.Util.Lists
         {
             get
             {
-                return this._collection[index].Item2;
+                lock (this._syncRoot)
+                {
+                    return this._collection[index].Item2;
+                }
             }
 
             set
             {
-                this._collection[index] = new Tuple<DateTime, T>(DateTime.Now,
-                    value);
+                lock (this._syncRoot)
+                {
+                    this._collection[index] = new Tuple<DateTime, T>(DateTime.Now,
+                        value);
+                }
             }
         }
 
         public IEnumerator<T> GetEnumerator()
         {
-            return this._collection.Select(x => x.Item2).GetEnumerator();
+            lock (this._syncRoot)
+            {
+                return this._collection.Select(x => x.Item2).ToList().GetEnumerator();
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return this._collection.Select(x => x.Item2).GetEnumerator();
+            lock (this._syncRoot)
+            {
+                return this._collection.Select(x => x.Item2).ToList().GetEnumerator();
+            }
         }
 
         public void Add(T item)
         {
-            this._collection.Add(new Tuple<DateTime, T>(DateTime.Now, item));
+            lock (this._syncRoot)
+            {
+                this._collection.Add(new Tuple<DateTime, T>(DateTime.Now, item));
+            }
         }
 
         public int Count
         {
             get
             {
-                return this._collection.Count;
+                lock (this._syncRoot)
+                {
+                    return this._collection.Count;
+                }
             }
         }
 
@@ -71,74 +91,98 @@ namespace ZenneNor.CyleVel.Core.Util.Lists
 
         public void CopyTo(T[] array, int index)
         {
-            for (int i = 0; i < this._collection.Count; i++)
+            lock (this._syncRoot)
             {
-                array[i + index] = this._collection[i].Item2;
+                for (int i = 0; i < this._collection.Count; i++)
+                {
+                    array[i + index] = this._collection[i].Item2;
+                }
             }
         }
 
         public bool Remove(T item)
         {
-            var retVal = this.Contains(item);
-            for (int i = this._collection.Count - 1; i >= 0; i--)
+            lock (this._syncRoot)
             {
-                if ((object)this._collection[i].Item2 == (object)item)
+                var retVal = this.Contains(item);
+                for (int i = this._collection.Count - 1; i >= 0; i--)
                 {
-                    this._collection.RemoveAt(i);
+                    if (EqualityComparer<T>.Default.Equals(this._collection[i].Item2, item))
+                    {
+                        this._collection.RemoveAt(i);
+                    }
                 }
-            }
 
-            return retVal;
+                return retVal;
+            }
         }
 
         public void RemoveAt(int i)
         {
-            this._collection.RemoveAt(i);
+            lock (this._syncRoot)
+            {
+                this._collection.RemoveAt(i);
+            }
         }
 
         public bool Contains(T item)
         {
-            for (int i = 0; i < this._collection.Count; i++)
+            lock (this._syncRoot)
             {
-                if ((object)this._collection[i].Item2 == (object)item)
+                for (int i = 0; i < this._collection.Count; i++)
                 {
-                    return true;
+                    if (EqualityComparer<T>.Default.Equals(this._collection[i].Item2, item))
+                    {
+                        return true;
+                    }
                 }
-            }
 
-            return false;
+                return false;
+            }
         }
 
         public void Insert(int index, T item)
         {
-            this._collection.Insert(index, new Tuple<DateTime, T>(DateTime.Now, item));
+            lock (this._syncRoot)
+            {
+                this._collection.Insert(index, new Tuple<DateTime, T>(DateTime.Now, item));
+            }
         }
 
         public int IndexOf(T item)
         {
-            for (int i = 0; i < this._collection.Count; i++)
+            lock (this._syncRoot)
             {
-                if ((object)this._collection[i].Item2 == (object)item)
+                for (int i = 0; i < this._collection.Count; i++)
                 {
-                    return i;
+                    if (EqualityComparer<T>.Default.Equals(this._collection[i].Item2, item))
+                    {
+                        return i;
+                    }
                 }
-            }
 
-            return -1;
+                return -1;
+            }
         }
 
         public void Clear()
         {
-            this._collection.Clear();
+            lock (this._syncRoot)
+            {
+                this._collection.Clear();
+            }
         }
 
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            for (int i = this._collection.Count - 1; i >= 0; i--)
+            lock (this._syncRoot)
             {
-                if (DateTime.Now - this._collection[i].Item1 >= this.Expiration)
+                for (int i = this._collection.Count - 1; i >= 0; i--)
                 {
-                    this._collection.RemoveAt(i);
+                    if (DateTime.Now - this._collection[i].Item1 >= this.Expiration)
+                    {
+                        this._collection.RemoveAt(i);
+                    }
                 }
             }
         }
