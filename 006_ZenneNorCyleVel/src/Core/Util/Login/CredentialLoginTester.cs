@@ -109,7 +109,7 @@ namespace ZenneNor.CyleVel.Core.Util.Login
 
                         IEnumerable<Account> accounts = IocContainer.Get<IConfiguration>().GetAllAccounts(false);
 
-                        bool accountExist = accounts.Any(a => a.UserId == userId);
+                        bool accountExist = accounts.Any(a => a.UserId == userId && a.RemoteServer.TrimEnd('/') == serviceUrl.TrimEnd('/'));
 
 
                         return new LoginTestResult() { SessionId = response.Session, Success = true, ErrorMessage = null, AccountExist = accountExist, UserId = userId, DisplayName = displayName, FirstName = firstName, LastName = lastName, Email = email };
