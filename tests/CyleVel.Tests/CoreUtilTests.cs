@@ -42,7 +42,7 @@ namespace ZenneNor.CyleVel.Tests
 
         [Theory]
         [InlineData("short.txt", 30, 3, "short.txt")]
-        [InlineData("a-rather-long-file-name-for-the-tray.docx", 30, 3, "a-rather-long-file-name-for...ocx")]
+        [InlineData("a-rather-long-file-name-for-the-tray.docx", 30, 3, "a-rather-long-file-name-...ocx")]
         [InlineData("a-rather-long-file-name-for-the-tray.docx", 30, 0, "a-rather-long-file-name-for...")]
         [InlineData(null, 30, 3, null)]
         public void ShortenKeepsTheStartAndTheTail(string text, int maxLength, int tailLength, string expected)
