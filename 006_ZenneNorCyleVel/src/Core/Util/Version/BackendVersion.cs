@@ -8,6 +8,7 @@ namespace ZenneNor.CyleVel.Core.Util.Version
     {
         private void GetVersionInternal(object callback)
         {
+            bool callbackInvoked = false;
             try
             {
                 Action<string> action = callback as Action<string>;
@@ -17,12 +18,17 @@ namespace ZenneNor.CyleVel.Core.Util.Version
 
                     this.serverVersion = ZenneNor.Public.HttpAPI.GetServerVersion();
 
+                callbackInvoked = true;
                 action(this.serverVersion);
             }
             catch (System.Exception ex)
             {
                 Logger.Error(ex.Message);
                 Logger.Verbose(ex.StackTrace);
+
+                Action<string> failedAction = callback as Action<string>;
+                if (failedAction != null && !callbackInvoked)
+                    failedAction(null);
             }
         }
 
