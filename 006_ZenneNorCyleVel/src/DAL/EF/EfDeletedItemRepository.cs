@@ -139,7 +139,7 @@ namespace ZenneNor.CyleVel.DAL.EF
         {
             try
             {
-                return this.ctx.DeletedItems.Where(di => di.DeletedOn < t);
+                return this.ctx.DeletedItems.Where(di => di.DeletedOn < t).ToList();
             }
             catch (Exception e)
             {
