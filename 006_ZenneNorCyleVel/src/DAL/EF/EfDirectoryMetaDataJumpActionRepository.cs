@@ -38,7 +38,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (ex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                     }
                 }
@@ -72,7 +72,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (ex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                     }
                 }
@@ -101,7 +101,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (ex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                     }
                 }
