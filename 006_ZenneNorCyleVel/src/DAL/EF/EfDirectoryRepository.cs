@@ -167,7 +167,10 @@ namespace ZenneNor.CyleVel.DAL.EF
         {
             try
             {
-                return this.ctx.Directories.Where(x => x.DirectoryName.StartsWith(path)).ToList();
+                var trimmed = path.TrimEnd('\\', '/');
+                var prefix = trimmed + "\\";
+                var altPrefix = trimmed + "/";
+                return this.ctx.Directories.Where(x => x.DirectoryName == path || x.DirectoryName == trimmed || x.DirectoryName.StartsWith(prefix) || x.DirectoryName.StartsWith(altPrefix)).ToList();
             }
             catch (Exception e)
             {
@@ -362,7 +365,9 @@ namespace ZenneNor.CyleVel.DAL.EF
                 {
                     var childDir = new DirectoryInfo(dir.DirectoryName);
 
-                    if (childDir.FullName != inputDir.FullName && childDir.FullName.StartsWith(inputDir.FullName))
+                    if (childDir.FullName != inputDir.FullName
+                        && childDir.FullName.StartsWith(
+                            inputDir.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
                     {
                         result.Add(dir);
                     }
