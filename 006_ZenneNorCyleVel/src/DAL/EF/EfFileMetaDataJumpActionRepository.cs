@@ -28,7 +28,7 @@ namespace ZenneNor.CyleVel.DAL.EF
                     {
                         Alphaleonis.Win32.Filesystem.DirectoryInfo di = new Alphaleonis.Win32.Filesystem.DirectoryInfo(fullName);
                         name = di.Name;
-                        path = di.FullName.Substring(0, fullName.LastIndexOf(@"\") + 1);
+                        path = di.FullName.Substring(0, di.FullName.LastIndexOf(@"\", StringComparison.Ordinal) + 1);
                     }
                     catch (System.IO.PathTooLongException)
                     {
@@ -50,7 +50,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                         if (ex.InnerException.InnerException != null)
                         {
-                            Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                            Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                             Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                         }
                     }
