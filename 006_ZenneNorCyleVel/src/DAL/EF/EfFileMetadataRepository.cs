@@ -53,7 +53,7 @@ namespace ZenneNor.CyleVel.DAL.EF
                     {
                         var di = new Alphaleonis.Win32.Filesystem.DirectoryInfo( fullName );
                         name = di.Name;
-                        path = di.FullName.Substring( 0, fullName.LastIndexOf( "\\" ) + 1 );
+                        path = di.FullName.Substring( 0, di.FullName.LastIndexOf( "\\", StringComparison.Ordinal ) + 1 );
                     }
                     catch( System.IO.PathTooLongException )
                     {
