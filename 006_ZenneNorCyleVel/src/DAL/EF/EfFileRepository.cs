@@ -180,7 +180,12 @@ namespace ZenneNor.CyleVel.DAL.EF
         {
             try
             {
-                return context.Files.Where(x => x.DirectoryName == localPath).ToList();
+                var query = context.Files.Where(x => x.DirectoryName == localPath);
+                if (fileNames != null && fileNames.Length > 0)
+                {
+                    query = query.Where(x => fileNames.Contains(x.FileName));
+                }
+                return query.ToList();
             }
             catch (Exception ex)
             {
@@ -238,7 +243,7 @@ namespace ZenneNor.CyleVel.DAL.EF
         {
             try
             {
-                return context.Files.Where(x => x.FileName == name);
+                return context.Files.Where(x => x.FileName == name).ToList();
             }
             catch (Exception ex)
             {
@@ -265,7 +270,7 @@ namespace ZenneNor.CyleVel.DAL.EF
         {
             try
             {
-                return context.Files.Where(x => x.Checksum == checksum);
+                return context.Files.Where(x => x.Checksum == checksum).ToList();
             }
             catch (Exception ex)
             {
@@ -293,7 +298,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
             try
             {
-                return context.Files.Where(x => x.FileName != ".drive-meta").OrderByDescending(x => x.ChecksumCreatedOn).Take(maxFileCount);
+                return context.Files.Where(x => x.FileName != ".drive-meta").OrderByDescending(x => x.ChecksumCreatedOn).Take(maxFileCount).ToList();
             }
             catch (Exception ex)
             {
