@@ -128,7 +128,7 @@ namespace ZenneNor.CyleVel.DAL.EF
                 List<CyleVelQuarantineItem> notExistingItems = new List<CyleVelQuarantineItem>();
                 foreach (CyleVelQuarantineItem quarantineItem in GetAll())
                 {
-                    if (!File.Exists(quarantineItem.FullFileName) && !Directory.Exists(quarantineItem.Directory))
+                    if (!File.Exists(quarantineItem.FullFileName) && !Directory.Exists(quarantineItem.FullFileName))
                     {
                         notExistingItems.Add(quarantineItem);
                     }
