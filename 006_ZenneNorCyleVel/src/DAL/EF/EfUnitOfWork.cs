@@ -218,8 +218,8 @@ namespace ZenneNor.CyleVel.DAL.EF
 			}
             catch (DbUpdateException e)
 			{
-				// This block only logs; if every entry is described without error, control leaves
-				// the catch and the method returns normally to its caller.
+				// This block logs the failing entries, then throws so the caller learns that nothing
+				// was committed.
 				try
 				{
 					Logger.Error("Error updating database: {0}", e.Message);
@@ -302,6 +302,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 					// message; the original details exist only in the log.
 					throw new Exception("Database error (save changes)");
 				}
+				throw new Exception("Database error (save changes)");
 			}
 
 			catch (Exception e)
