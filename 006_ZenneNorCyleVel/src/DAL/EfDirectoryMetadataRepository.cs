@@ -55,7 +55,10 @@ namespace ZenneNor.CyleVel.DAL
 
         public IList<CyleVelDirectoryMetaData> FindForDirectory(string path)
         {
-            return context.DirectoryMetaData.Where(x => x.DirectoryName.StartsWith(path)).ToList();
+            var trimmed = path.TrimEnd('\\', '/');
+            var prefix = trimmed + "\\";
+            var altPrefix = trimmed + "/";
+            return context.DirectoryMetaData.Where(x => x.DirectoryName == path || x.DirectoryName == trimmed || x.DirectoryName.StartsWith(prefix) || x.DirectoryName.StartsWith(altPrefix)).ToList();
         }
 
         public IEnumerable<CyleVelDirectoryMetaData> FindDefault()
