@@ -570,7 +570,7 @@ namespace ZenneNor.CyleVel.DAL.SQLite
             using (var connection = (SQLiteConnection)connectionFactory.CreateConnection(string.Empty))
             {
                 connection.Open();
-                var command = new SQLiteCommand(connection) { CommandText = CHECK_IF_TABLEEXISTS };
+                using var command = new SQLiteCommand(connection) { CommandText = CHECK_IF_TABLEEXISTS };
                 command.Parameters.Add(new SQLiteParameter(System.Data.DbType.AnsiString, tableName.Length, "type") { Value = tableName, ParameterName = "@tableName" });
 
                 using (SQLiteDataReader reader = command.ExecuteReader())
@@ -593,7 +593,7 @@ namespace ZenneNor.CyleVel.DAL.SQLite
             using (var connection = (SQLiteConnection)connectionFactory.CreateConnection(string.Empty))
             {
                 connection.Open();
-                var command = new SQLiteCommand(connection);
+                using var command = new SQLiteCommand(connection);
                 command.CommandText = "SELECT * FROM TABLEVERSION";
 
                 using (var reader = command.ExecuteReader())
@@ -614,8 +614,8 @@ namespace ZenneNor.CyleVel.DAL.SQLite
         {
             foreach (var command in commands)
             {
-                var cmd = transaction != null ? new SQLiteCommand(command, connection, transaction) : new SQLiteCommand(command, connection);
-                cmd.ExecuteNonQuery();
+                using (var cmd = transaction != null ? new SQLiteCommand(command, connection, transaction) : new SQLiteCommand(command, connection))
+                    cmd.ExecuteNonQuery();
             }
         }
 
