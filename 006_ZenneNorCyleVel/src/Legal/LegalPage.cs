@@ -30,7 +30,7 @@ namespace ZenneNor.CyleVel.Legal
                 {
                     using (var client = new HttpClient())
                     {
-                        using (var s = client.GetStreamAsync(updateAvailability.UpdateUrl))
+                        using (var s = await client.GetStreamAsync(updateAvailability.UpdateUrl))
                         {
                             var configuration = IocContainer.Get<IConfiguration>();
                             var legalDir = Path.Combine(configuration.InstallDir, "Policies");
@@ -42,7 +42,7 @@ namespace ZenneNor.CyleVel.Legal
                                 var destination = Path.Combine(legalDir, filename);
                                 using (var fs = new FileStream(destination, FileMode.Create))
                                 {
-                                    await s.Result.CopyToAsync(fs);
+                                    await s.CopyToAsync(fs);
                                 }
 
                                 var legalRegistryData = configuration.GetLegalData(account);
