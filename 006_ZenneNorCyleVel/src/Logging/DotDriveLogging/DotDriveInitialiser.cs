@@ -17,11 +17,12 @@ namespace ZenneNor.CyleVel.Logging.DotDriveLogging
             DotDriveLogger.Init(System.Diagnostics.TraceLevel.Verbose);
 
             // disable logging on user request by checking corresponding registry key
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\ZenneNor\\CyleVel");
-
-            if (key != null && Convert.ToBoolean(key.GetValue("DisableLogging", false)))
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\ZenneNor\\CyleVel"))
             {
-                DotDriveLogger.DisableLogging = true;
+                if (key != null && Convert.ToBoolean(key.GetValue("DisableLogging", false)))
+                {
+                    DotDriveLogger.DisableLogging = true;
+                }
             }
 
             DotDriveLogger.Verbose("DotDriveLogger initialized");
