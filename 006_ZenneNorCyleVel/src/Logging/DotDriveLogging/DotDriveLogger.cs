@@ -87,6 +87,7 @@ namespace ZenneNor.CyleVel.Logging.DotDriveLogging
                     break;
             }
 
+            ((Logger)log.Logger).Level = traceLevel;
             hierarchy.Configured = true;
         }
 
