@@ -28,11 +28,12 @@ namespace ZenneNor.CyleVel.Logging
             Logger.Init(System.Diagnostics.TraceLevel.Verbose, true, fullPath, false, 50000000, 1, false, false);
 
             // disable logging on user request by checking corresponding registry key
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\ZenneNor\\CyleVel");
-
-            if (key != null && System.Convert.ToBoolean(key.GetValue("DisableLogging", false)))
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\ZenneNor\\CyleVel"))
             {
-                Logger.DisableLogging = true;
+                if (key != null && System.Convert.ToBoolean(key.GetValue("DisableLogging", false)))
+                {
+                    Logger.DisableLogging = true;
+                }
             }
 
             Logger.Verbose("Logger initialized");
