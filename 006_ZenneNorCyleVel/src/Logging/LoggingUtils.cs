@@ -68,16 +68,17 @@ namespace ZenneNor.CyleVel.Logging
 
                             zipStream.PutNextEntry(newEntry);
 
-                            fs = new System.IO.FileStream(filesToZip[i], System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-
-                            do
+                            using (fs = new System.IO.FileStream(filesToZip[i], System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
                             {
-                                size = fs.Read(buffer, 0, buffer.Length);
-                                zipStream.Write(buffer, 0, size);
-                            }
-                            while (size > 0);
+                                do
+                                {
+                                    size = fs.Read(buffer, 0, buffer.Length);
+                                    zipStream.Write(buffer, 0, size);
+                                }
+                                while (size > 0);
 
-                            fs.Close();
+                                fs.Close();
+                            }
                         }
 
                         zipStream.Finish();
@@ -103,7 +104,7 @@ namespace ZenneNor.CyleVel.Logging
         {
             try
             {
-                RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\ZenneNor\\CyleVel");
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\ZenneNor\\CyleVel"))
 
                 if (key != null)
                 {
@@ -120,7 +121,7 @@ namespace ZenneNor.CyleVel.Logging
 
                                 TimeSpan ts = DateTime.Now - lastwritetime;
 
-                                int e = Convert.ToInt32(ts.TotalDays);
+                                int e = Convert.ToInt32(Math.Floor(ts.TotalDays));
 
                                 try
                                 {
