@@ -133,13 +133,16 @@ namespace ZenneNor.CyleVel.Logging
 
                 RegistryKey subkey = Registry.LocalMachine.OpenSubKey(key);
 
-                if (subkey != null)
+                using (subkey)
                 {
-                    sb.AppendLine(string.Format("OS Name: {0}", subkey.GetValue("ProductName")));
-                }
-                else
-                {
-                    sb.AppendLine("OS Name: not available");
+                    if (subkey != null)
+                    {
+                        sb.AppendLine(string.Format("OS Name: {0}", subkey.GetValue("ProductName")));
+                    }
+                    else
+                    {
+                        sb.AppendLine("OS Name: not available");
+                    }
                 }
 
                 // Get some os infos
@@ -282,18 +285,21 @@ namespace ZenneNor.CyleVel.Logging
 
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(keyStr);
 
-                stringBuilder.AppendLine(key.ToString());
-
-                foreach (var keyName in key.GetValueNames())
+                using (key)
                 {
-                    stringBuilder.AppendLine(string.Format("\t{0} ({1}) = {2}", keyName, key.GetValueKind(keyName), key.GetValue(keyName)));
-                }
+                    stringBuilder.AppendLine(key.ToString());
 
-                stringBuilder.AppendLine();
+                    foreach (var keyName in key.GetValueNames())
+                    {
+                        stringBuilder.AppendLine(string.Format("\t{0} ({1}) = {2}", keyName, key.GetValueKind(keyName), key.GetValue(keyName)));
+                    }
 
-                foreach (var subKeyName in key.GetSubKeyNames())
-                {
-                    IterateRegistry(keyStr + string.Format("\\{0}", subKeyName), stringBuilder);
+                    stringBuilder.AppendLine();
+
+                    foreach (var subKeyName in key.GetSubKeyNames())
+                    {
+                        IterateRegistry(keyStr + string.Format("\\{0}", subKeyName), stringBuilder);
+                    }
                 }
             }
             catch (Exception e)
@@ -389,22 +395,27 @@ namespace ZenneNor.CyleVel.Logging
 
                 var fileDictionary = new Dictionary<DirectoryInfo, List<CyleVelFile>>();
 
-                foreach (Account a in _accounts)
-                {
-                    var oxFiles = unitofwork.CyleVelFileRepository.GetAll(a.MainFolderPath).ToList();
-
-                    fileDictionary.Add(new DirectoryInfo(a.MainFolderPath), oxFiles);
-                }
-
                 long totalSize = 0;
                 long totalFiles = 0;
                 long totalDirectories = 0;
 
-                foreach (var keyValuePair in fileDictionary)
+                // The file records load their directory lazily, so the unit of work stays open
+                // while the directories are iterated.
+                using (unitofwork)
                 {
-                    // append headers
-                    sb.AppendLine("--------------------------------------------------");
-                    this.IterateDirectories(keyValuePair.Key, sb, keyValuePair.Value, ref totalFiles, ref totalDirectories, ref totalSize);
+                    foreach (Account a in _accounts)
+                    {
+                        var oxFiles = unitofwork.CyleVelFileRepository.GetAll(a.MainFolderPath).ToList();
+
+                        fileDictionary.Add(new DirectoryInfo(a.MainFolderPath), oxFiles);
+                    }
+
+                    foreach (var keyValuePair in fileDictionary)
+                    {
+                        // append headers
+                        sb.AppendLine("--------------------------------------------------");
+                        this.IterateDirectories(keyValuePair.Key, sb, keyValuePair.Value, ref totalFiles, ref totalDirectories, ref totalSize);
+                    }
                 }
 
                 sb.AppendLine("--------------------------------------------------");
