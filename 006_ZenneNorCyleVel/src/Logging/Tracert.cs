@@ -52,7 +52,8 @@ namespace ZenneNor.CyleVel.Logging
                 throw new System.ArgumentException("Timeout value must be higher than 0.");
             }
 
-            var ping = new Ping();
+            using (var ping = new Ping())
+            {
 
             const int TTL = 1;
             const bool DoNotFragment = true;
@@ -96,6 +97,7 @@ namespace ZenneNor.CyleVel.Logging
                 pingReplyTime.Reset();
             }
             while (reply.Status != IPStatus.Success && pingOptions.Ttl <= maxHops);
+            }
         }
     }
 }
