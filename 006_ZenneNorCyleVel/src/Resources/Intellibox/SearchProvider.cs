@@ -109,6 +109,8 @@ namespace ZenneNor.CyleVel.Resources.Intellibox
                             {
                                 Logger.Error("Error while requests: {0}", ex.Message);
                                 Logger.Verbose(ex.StackTrace);
+                                recipients.Clear();
+                                recipientsLocal.Clear();
                             }
                         }
                         else
