@@ -9,7 +9,7 @@ namespace ZenneNor.CyleVel
 
     public static class SingletonProcess
     {
-        private static readonly Mutex mutex = new Mutex(true, @"{BC3EE0D8-4C26-451B-9E5A-9732E46093E4}");
+        private static readonly Mutex mutex = new Mutex(false, @"{BC3EE0D8-4C26-451B-9E5A-9732E46093E4}");
 
         private static readonly object locker = new object();
 
