@@ -157,7 +157,7 @@ namespace ZenneNor.CyleVel.UI.MVVM
             if (shownWindows.Contains(dialog))
             {
                 shownWindows.Remove(dialog);
-                dialog.Loaded -= DialogClosed;
+                dialog.Closed -= DialogClosed;
             }
         }
 
