@@ -54,18 +54,21 @@ namespace ZenneNor.CyleVel.UI
                 _consolidationTimer.AutoReset = false;
             }
 
-            // leave if this message should be suppressed
-            if (_lastMessage == message)
+            lock (_messageLock)
             {
-                // A repeat is dropped only once. For example, "A" is shown; "A" again within the
-                // second is suppressed and clears the memory; a third "A" is shown.
-                _lastMessage = "";
-                return;
-            }
+                // leave if this message should be suppressed
+                if (_lastMessage == message)
+                {
+                    // A repeat is dropped only once. For example, "A" is shown; "A" again within the
+                    // second is suppressed and clears the memory; a third "A" is shown.
+                    _lastMessage = "";
+                    return;
+                }
 
-            // restart the consolidation timer while someone asks to show a messae
-            _consolidationTimer.Start();
-            _lastMessage = message;
+                // restart the consolidation timer while someone asks to show a messae
+                _consolidationTimer.Start();
+                _lastMessage = message;
+            }
 
             // Replaced on every shown balloon, so passing a null callback also removes the
             // previous one. Suppressed repeats leave it unchanged.
@@ -78,7 +81,12 @@ namespace ZenneNor.CyleVel.UI
 
         private static void ConsolidationTimerElapsed(Object sender, ElapsedEventArgs e)
         {
-            _lastMessage = "";
+            lock (_messageLock)
+            {
+                // a restart while this elapse was pending keeps the newly stored message
+                if (!_consolidationTimer.Enabled)
+                    _lastMessage = "";
+            }
 
             // we will not restart the timer - the next message has to start them
         }
@@ -86,6 +94,7 @@ namespace ZenneNor.CyleVel.UI
         private static TaskbarIcon taskbarIcon;
         private static Action balloonClickedAction;
         private static string _lastMessage = "";
+        private static readonly object _messageLock = new object();
 
         public static void DisposetrayIcon()
         {
