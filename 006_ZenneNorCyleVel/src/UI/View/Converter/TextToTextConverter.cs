@@ -26,7 +26,7 @@ namespace ZenneNor.CyleVel.UI.View.Converter
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (TextMapping != null && TextMapping.ContainsKey((string)value))
+            if (TextMapping != null && value != null && TextMapping.ContainsKey((string)value))
             {
                 return TextMapping[(string)value];
             }
