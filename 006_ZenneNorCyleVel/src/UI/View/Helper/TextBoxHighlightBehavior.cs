@@ -246,7 +246,7 @@ namespace ZenneNor.CyleVel.UI.View.Helper
         /// </summary>
         private static bool TextIsNotContainingTermToBeHighlighted(string text, string termToBeHighlighted)
         {
-            return text?.ToLower().Contains(termToBeHighlighted.ToLower()) == false;
+            return text != null && (termToBeHighlighted == null || !text.ToLower().Contains(termToBeHighlighted.ToLower()));
         }
 
         private static void AddPartToTextBlockAndHighlightIfNecessary(
