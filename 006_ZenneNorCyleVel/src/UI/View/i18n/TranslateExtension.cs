@@ -57,7 +57,7 @@ namespace ZenneNor.CyleVel.UI.View.i18n
                     return $"!i18n!{Key}";
                 }
 
-                if (ArgsBinding != null)
+                if (ArgsBinding != null && extendedElement != null)
                 {
                     // The path is read only once, when the markup is applied, so later DataContext
                     // changes do not refresh the arguments; this cast requires the target to be a
