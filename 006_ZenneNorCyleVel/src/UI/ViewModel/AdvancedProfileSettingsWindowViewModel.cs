@@ -143,6 +143,10 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
         private void OkInternal(object obj)
         {
+            if (FolderMapping != null)
+            {
+                FolderMapping.MainFolderPathChanged -= FolderMapping_MainFolderPathChanged;
+            }
             OnRequestClosing(null);
         }
 
