@@ -244,6 +244,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 Dispatcher.BeginInvoke(new Action<IList<CheckBoxItem<CyleVelSynchronizationErrorData>>>(AddErrorsToList), errors);
                 return;
             }
+            errorList.Clear();
             foreach (var error in errors)
             {
                 errorList.Add(error);
