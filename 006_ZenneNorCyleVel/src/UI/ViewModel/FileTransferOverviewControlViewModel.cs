@@ -104,7 +104,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 this.DirectorySummaryText = "Completed";
                 this.DirectoryProgress = 100;
                 this.FileSummaryText = String.Empty;
-                this.DirectoryProgress = 0;
+                this.FileProgress = 0;
             }
 
             var fileCurrentCycleTransferred = this.cache.SynchronizingFiles.Count;
