@@ -73,7 +73,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         private void PrivacyPolicyCommandInternal()
         {
             var config = IocContainer.Get<IConfiguration>();
-            var legalData = config.GetLegalData(Core.FileSystem.DirectoryManager.Instance.StandardAccount);
+            var legalData = config.GetLegalData(_account);
             if (!string.IsNullOrEmpty(legalData.LegalFile))
             {
                 System.Diagnostics.Process.Start(legalData.LegalFile);
