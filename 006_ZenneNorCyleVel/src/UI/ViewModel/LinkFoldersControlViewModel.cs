@@ -90,9 +90,9 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
         private void LoadDefaultFolders(object callBack)
         {
+            Action callbackaction = null;
             try
             {
-                Action callbackaction = null;
                 lock (this.remoteFolderLoadingLock)
                 {
                     if (callBack != null)
@@ -130,12 +130,20 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 
                 if (callbackaction != null)
                 {
-                    callbackaction();
+                    var action = callbackaction;
+                    callbackaction = null;
+                    action();
                 }
             }
             catch (Exception e)
             {
+                this.LoadingAnimationVisibility = Visibility.Hidden;
+                this.LoadingFoldersInProgress = false;
                 this.ShowErrorMessageDispatched(e);
+                if (callbackaction != null)
+                {
+                    callbackaction();
+                }
             }
         }
 
