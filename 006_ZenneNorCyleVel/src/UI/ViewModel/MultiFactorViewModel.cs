@@ -135,7 +135,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             set
             {
                 _securityCode = value;
-                OnPropertyChanged("Password");
+                OnPropertyChanged("SecurityCode");
             }
         }
 
@@ -258,7 +258,17 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             await Task.Delay(TimeSpan.FromSeconds(1));
 
             var request = new MultiFactorDevicesRequest();
-            MultiFactorDevicesResponse response = request.GetResponse(_executor);
+            MultiFactorDevicesResponse response;
+            try
+            {
+                response = request.GetResponse(_executor);
+            }
+            catch (Exception e)
+            {
+                LoadingSpinnerIsVisible = false;
+                ErrorDialogMessage = e.Message;
+                return;
+            }
             LoadingSpinnerIsVisible = false;
             if (!response.HasErrors)
             {
