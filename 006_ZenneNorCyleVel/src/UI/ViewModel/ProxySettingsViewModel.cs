@@ -183,6 +183,20 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
         private async void OkButtonCommandInternal()
         {
+            var previousHost = _config.ProxyHost;
+            var previousPort = _config.ProxyPort;
+            var previousAuthentication = _config.ProxyAuthentication;
+            var previousUserName = _config.ProxyUserName;
+            var previousPassword = _config.ProxyPassword;
+            void RestoreConfig()
+            {
+                _config.ProxyHost = previousHost;
+                _config.ProxyPort = previousPort;
+                _config.ProxyAuthentication = previousAuthentication;
+                _config.ProxyUserName = previousUserName;
+                _config.ProxyPassword = previousPassword;
+            }
+
             _config.ProxyHost = Proxy;
             _config.ProxyPort = Convert.ToInt32(ProxyPort);
             _config.ProxyAuthentication = ProxyAuthentication;
@@ -197,6 +211,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 MessageBox.Show(_translationManager.Translate("Error_Proxy_InvalidUrl").ToString(),
                     IocContainer.Get<IConfiguration>().ApplicationNameInApp, MessageBoxButton.OK,
                     MessageBoxImage.Error);
+                RestoreConfig();
                 return;
             }
             
@@ -213,6 +228,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             }
             else
             {
+                RestoreConfig();
                 OverlayVisibility = Visibility.Collapsed;
             }
         }
@@ -227,7 +243,21 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 webRequest.Timeout = 3000;
                 webRequest.ReadWriteTimeout = 3000;
 
-                using (var webResponse = await webRequest.GetResponseAsync() as HttpWebResponse)
+                var responseTask = webRequest.GetResponseAsync();
+                if (await Task.WhenAny(responseTask, Task.Delay(webRequest.Timeout)) != responseTask)
+                {
+                    webRequest.Abort();
+                }
+                HttpWebResponse response;
+                try
+                {
+                    response = await responseTask as HttpWebResponse;
+                }
+                catch (WebException wex) when (wex.Response is HttpWebResponse)
+                {
+                    response = (HttpWebResponse)wex.Response;
+                }
+                using (var webResponse = response)
                 {
                     switch (webResponse.StatusCode)
                     {
