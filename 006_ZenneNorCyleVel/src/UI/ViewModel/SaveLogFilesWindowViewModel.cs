@@ -95,7 +95,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             {
                 // Write system information (e.g. OS version, disk space) into txt file
                 string tempFilePath = Path.Combine(Path.GetTempPath(), "SysInfo.txt");
-                File.WriteAllText(tempFilePath, e.Result.ToString());
+                File.WriteAllText(tempFilePath, Convert.ToString(e.Result));
 
                 // Find log files in application folder
                 var configuration = IocContainer.Get<IConfiguration>();
