@@ -63,9 +63,9 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 this.FolderMappings = new List<FolderMapping>(this._account.FolderMappings);
                 this.OkButtonEnabled = this.FolderMappings.Count > 0;
                 Logger.Verbose("Found overall {0} foldermappings: {1}", this.FolderMappings.Count.ToString(), string.Join(", ", this.FolderMappings.Select((x) => x.ShortDescription).ToArray()));
-                this._executor = IocContainer.Get<Core.Authentication.IConnectionManager>().GetExecutor(this._account, true);
                 this._translationManager = IocContainer.Get<ITranslationManager>();
                 this._configuration = IocContainer.Get<IConfiguration>();
+                this._executor = IocContainer.Get<Core.Authentication.IConnectionManager>().GetExecutor(this._account, true);
 
                 this.TreeViewElements = new ObservableCollection<FolderNodeData>();
 
@@ -235,6 +235,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             {
                 Logger.Error("Error constructor SelectFolderToSynchronize: {0}", e.Message);
                 Logger.Verbose(e.StackTrace);
+                MessageBox.Show(e.Message, IocContainer.Get<IConfiguration>().ApplicationName, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
 
