@@ -156,6 +156,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
         private void CreateNewFolderInternal()
         {
+            if (TreeElements.Count == 0) return;
             string parentId = selectedNode != null ? selectedNode.Folder.Id : TreeElements[0].Folder.Id;
 
             var translationManager = IocContainer.Get<ITranslationManager>();
@@ -228,9 +229,12 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 {
                     FolderNode node = rootNode.FindNodeById(folderIdToSelect);
                     selectedNode = node;
-                    selectedNode.ExpandParents();
-                    selectedNode.IsExpanded = true;
-                    selectedNode.IsSelected = true;
+                    if (node != null)
+                    {
+                        selectedNode.ExpandParents();
+                        selectedNode.IsExpanded = true;
+                        selectedNode.IsSelected = true;
+                    }
                 }
 
                 rootNode.IsExpanded = true;
