@@ -664,7 +664,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
                             dialogItem.Email = newExtendedObjectPermission.Contact.Email1;
                             break;
                         case RecipientType.User:
-                            dialogItem.Headline = string.Format("{0}, {1}", newExtendedObjectPermission.Contact.LastName, newExtendedObjectPermission.Contact.FirstName);
+                            dialogItem.Headline = newExtendedObjectPermission.Contact != null ? string.Format("{0}, {1}", newExtendedObjectPermission.Contact.LastName, newExtendedObjectPermission.Contact.FirstName) : newExtendedObjectPermission.DisplayName;
                             dialogItem.Subheader = this.translationManager.Translate("Permission_Internal_User").ToString();
                             if (newExtendedObjectPermission.Contact != null && newExtendedObjectPermission.Contact.Image1URL != null) {
                                 try {
@@ -685,7 +685,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
                             dialogItem.Entity = newExtendedObjectPermission.Entity;
                             dialogItem.Type = RecipientType.User;
                             dialogItem.Group = false;
-                            dialogItem.Email = newExtendedObjectPermission.Contact.Email1;
+                            if (newExtendedObjectPermission.Contact != null)
+                                dialogItem.Email = newExtendedObjectPermission.Contact.Email1;
                             break;
                         default:
                             break;
@@ -951,7 +952,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
                 Logger.Verbose("Trying to add user to permission list...");
                 Recipient recipient = selectedItem;
                 if (recipient != null || this.canInviteGuests) {
-                    PermissionDialogItem dialogItem = PermissionDialogItems.SingleOrDefault(x => (this.selectedItem != null && (x.Entity == recipient.UserID || x.Email == recipient.Email || ((x.Entity.ToString() == recipient.ID) && recipient.UserID == int.MinValue) || ((x.Entity == null) && ((x.Headline == string.Format("{0}, {1}", recipient.LastName, recipient.FirstName)) || (x.Headline == string.Format("{0}", recipient.DisplayName)))))) || (this.selectedItem == null && (x.Entity == null) && (x.Headline == string.Format("{0}", this.AutoCompleteContent))));
+                    PermissionDialogItem dialogItem = PermissionDialogItems.SingleOrDefault(x => (this.selectedItem != null && ((recipient.UserID != null && x.Entity == recipient.UserID) || x.Email == recipient.Email || ((x.Entity.ToString() == recipient.ID) && recipient.UserID == int.MinValue) || ((x.Entity == null) && ((x.Headline == string.Format("{0}, {1}", recipient.LastName, recipient.FirstName)) || (x.Headline == string.Format("{0}", recipient.DisplayName)))))) || (this.selectedItem == null && (x.Entity == null) && (x.Headline == string.Format("{0}", this.AutoCompleteContent))));
                     if (dialogItem == null) {
                         dialogItem = new PermissionDialogItem();
 
@@ -1005,6 +1006,9 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
                                 dialogItem.Group = true;
                             }
                         } else {
+                            if (recipient == null && string.IsNullOrEmpty(this.autoCompleteContent)) {
+                                return;
+                            }
                             Logger.Verbose("Checking if email already exists in case search provider has not finished...");
                             if (PermissionDialogItems.All(x => x.Email != this.autoCompleteContent)) {
                                 dialogItem.Headline = !string.IsNullOrEmpty(this.autoCompleteContent) ? this.autoCompleteContent : recipient.Email;
