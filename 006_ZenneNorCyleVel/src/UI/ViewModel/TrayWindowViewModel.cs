@@ -238,9 +238,18 @@ namespace ZenneNor.CyleVel.UI.ViewModel
       {
         synchronizationManager.Started -= requestQueue_Started;
         synchronizationManager.Stopped -= requestQueue_Stopped;
+        synchronizationManager.FinishedCycle -= FinishedCycle;
+        synchronizationManager.SessionExpired -= SessionExpired;
+        synchronizationManager.WrongCredentials -= WrongCredentials;
+
+        IocContainer.Get<IErrorManager>().NewError -= ErrorManagerNewError;
 
         var stateMonitor = IocContainer.Get<IStateMonitor>();
         stateMonitor.StateChanged -= StateChanged;
+
+        IocContainer.Get<IUnlinker>().MappingUnlinked -= MappingUnlinked;
+        QuotaAccess.QuotaWarning -= QuotaWarning;
+        Shutdown.ShutdownRequested -= HandleShutdownRequest;
       }
     }
 
