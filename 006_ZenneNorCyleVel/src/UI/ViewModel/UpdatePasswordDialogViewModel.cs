@@ -244,8 +244,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
             IsEnabled = true;
 
-            // Set only when a multi-factor prompt is not confirmed; it keeps the save-and-restart
-            // block at the end from running.
+            // Set when a multi-factor prompt is not confirmed or the login fails with another
+            // OXException; it keeps the save-and-restart block at the end from running.
             bool isErrorOccurred = false;
 
             // Assume login test was successful
@@ -272,6 +272,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             }
 
             // Try to login with new credentials...
+            var previousAuthenticationHandler = Account.AuthenticationHandler;
+            var previousRemoteServer = Account.RemoteServer;
             Account.AuthenticationHandler = credentialAuthenticationHandler;
             Account.RemoteServer = credentialAuthenticationHandler.AuthenticationServiceUrl;
             Logger.Verbose("Login with new credentials...");
@@ -316,6 +318,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                         // Logout credentials with different user id
                         loginManager.Logout(connectionManager.GetExecutor(Account, true));
+                        Account.AuthenticationHandler = previousAuthenticationHandler;
+                        Account.RemoteServer = previousRemoteServer;
 
                         // Start sync
                         Logger.Verbose("Start syncing...");
@@ -326,14 +330,15 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 }
                 else
                 {
-                    Logger.Error("Error occurs while performing me request: {0}", userMeResponse.Error);
+                    Logger.Error("Error occurs while performing me request: {0}", userMeResponse?.Error);
                     return;
                 }
             }
             catch (OXException saE)
             {
-                // Only MFA-0001 opens the multi-factor window. Any other OXException leaves
-                // isErrorOccurred false, so the account is saved and syncing restarted below.
+                // Only MFA-0001 opens the multi-factor window. Any other OXException shows its
+                // message in red, puts the previous handler and server back and restarts syncing;
+                // isErrorOccurred keeps the block below from running.
                 if (saE.Response.Code == "MFA-0001")
                 {
                     var mFAWindow = new MultiFactorWindow(credentialAuthenticationHandler.Username, credentialAuthenticationHandler.Password, credentialAuthenticationHandler.AuthenticationServiceUrl, Account);
@@ -346,6 +351,15 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                         LoginMessage = saE.Message;
                         isErrorOccurred = true;
                     }
+                }
+                else
+                {
+                    LoginMessageColor = new SolidColorBrush(Colors.Red);
+                    LoginMessage = saE.Message;
+                    isErrorOccurred = true;
+                    Account.AuthenticationHandler = previousAuthenticationHandler;
+                    Account.RemoteServer = previousRemoteServer;
+                    StartStopFacade.Start();
                 }
             }
             catch (Exception ex)
