@@ -41,9 +41,9 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
             // Each pass drops one character, alternating between the end of the first half and the
             // start of the second, then remeasures; input that already fits is returned unchanged.
-            while (MeasureString(output).Width > maxWidth)
+            while (MeasureString(output).Width > maxWidth && firstString.Length + secondString.Length > 0)
             {
-                if (appendToFirst)
+                if ((appendToFirst && firstString.Length > 0) || secondString.Length == 0)
                 {
                     appendToFirst = false;
                     firstString = firstString.Remove(firstString.Length - 1);
