@@ -328,6 +328,20 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
         {
             try
             {
+                if (!this._serverUrl.Contains("https://"))
+                {
+                    var secureResult = System.Windows.MessageBox.Show(
+                        string.Format(this._translationManager.Translate("Wizard_Secure_Check").ToString(), Environment.NewLine), 
+                        this.ApplicationName, 
+                        MessageBoxButton.YesNo, 
+                        MessageBoxImage.Warning, 
+                        MessageBoxResult.Yes);
+                    if (secureResult == MessageBoxResult.Yes)
+                    {
+                        this._serverUrl = this._serverUrl.Replace("http://", "https://");
+                    }
+                }
+
                 this._account = new Account(
                     Guid.NewGuid().ToString(), 
                     null, 
@@ -342,20 +356,6 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
                     false);
                 var mapping = new FolderMapping(Guid.NewGuid().ToString(), null, null, string.Empty, this._account.Id);
                 this._account.AddFolderMappings(mapping);
-
-                if (!this._serverUrl.Contains("https://"))
-                {
-                    var secureResult = System.Windows.MessageBox.Show(
-                        string.Format(this._translationManager.Translate("Wizard_Secure_Check").ToString(), Environment.NewLine), 
-                        this.ApplicationName, 
-                        MessageBoxButton.YesNo, 
-                        MessageBoxImage.Warning, 
-                        MessageBoxResult.Yes);
-                    if (secureResult == MessageBoxResult.Yes)
-                    {
-                        this._serverUrl = this._serverUrl.Replace("http://", "https://");
-                    }
-                }
 
                 var config = IocContainer.Get<IConfiguration>();
                 var exists =
@@ -409,6 +409,14 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
             {
                 Logger.Error("Error start checking server (autodiscovery):" + exception.Message);
                 Logger.Verbose(exception.StackTrace);
+                this.Dispatcher.Invoke(
+                    new Action(
+                        () =>
+                            {
+                                this.LoginMessageColor = (SolidColorBrush)System.Windows.Application.Current.FindResource("Warning");
+                                this.LoginMessage = exception.Message;
+                                this.BackButtonVisibility = Visibility.Visible;
+                            }));
             }
         }
         
