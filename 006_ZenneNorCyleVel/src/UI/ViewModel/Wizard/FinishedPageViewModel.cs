@@ -472,6 +472,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
 
         protected override void DeActivateInternal(Dictionary<string, NavigationParameter> navigationParameter)
         {
+            if (folderMapping != null)
+                folderMapping.MainFolderPathChanged -= folderMapping_MainFolderPathChanged;
         }
 
         private bool SetDefaultOptions()
