@@ -35,6 +35,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
 		
 		private List<FolderMapping> additionalFolderMappings;
 
+		private string appendedLocalFolderPath;
+
 		private ICommand nextCommand;
 
 		private ICommand previousCommand;
@@ -201,9 +203,13 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
 					this.configuration.RemoveFolderMappings(this.folderMapping);
 				}
 
-				this.folderMapping.LocalFolderPath += this.folderMapping.LocalFolderPath.EndsWith("\\")
-					                                     ? string.Format("{0}{1}", Globals.MyFilesString, "\\")
-					                                     : string.Format("{0}{1}{0}", @"\", Globals.MyFilesString);
+				if (this.folderMapping.LocalFolderPath != this.appendedLocalFolderPath)
+				{
+					this.folderMapping.LocalFolderPath += this.folderMapping.LocalFolderPath.EndsWith("\\")
+						                                     ? string.Format("{0}{1}", Globals.MyFilesString, "\\")
+						                                     : string.Format("{0}{1}{0}", @"\", Globals.MyFilesString);
+					this.appendedLocalFolderPath = this.folderMapping.LocalFolderPath;
+				}
 
 				// if localFolderPath doesn't exist, create it!
 				if (!Directory.Exists(this.folderMapping.LocalFolderPath))
