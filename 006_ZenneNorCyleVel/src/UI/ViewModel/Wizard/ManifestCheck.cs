@@ -20,7 +20,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
         {
             var manifestResponse = GetManifest(server);
 
-            if (manifestResponse == null)
+            if (manifestResponse == null || manifestResponse.Data == null)
                 return true;
 
             if (!manifestResponse.Data.ContainsKey("allowOnlyUsernameForLogin"))
