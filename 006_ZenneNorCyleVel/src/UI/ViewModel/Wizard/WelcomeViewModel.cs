@@ -175,7 +175,11 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
             if (Validator.EmailIsValid(this.UserNameOrEmail))
             {
                 // Ist es eine E-Mail Adresse, dann checken wie gewohnt auch E-Mail nehmen...
-                string autodiscoveryResult = AutoDiscovery.AutoDiscoveryCheck(this.UserNameOrEmail);
+                string userNameOrEmail = this.UserNameOrEmail;
+                string autodiscoveryResult = await System.Threading.Tasks.Task.Run(() =>
+                {
+                    return AutoDiscovery.AutoDiscoveryCheck(userNameOrEmail);
+                });
 
                 if (autodiscoveryResult == null)
                 {
