@@ -40,14 +40,6 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
         {
             try
             {
-                _account = new Account(Guid.NewGuid().ToString(), null, string.Empty, int.MinValue, false,
-                    new CredentialAuthenticationHandler(serverUrl, usernameOrEmail, password), string.Empty, false,
-                    serverUrl, string.Empty, false);
-
-                var mapping = new FolderMapping(Guid.NewGuid().ToString(), null, null, string.Empty, _account.Id);
-
-                _account.AddFolderMappings(mapping);
-
                 if (!serverUrl.Contains("https://"))
                 {
                     if (MessageBox.Show(string.Format(_translationManager.Translate("Wizard_Secure_Check").ToString(),
@@ -59,6 +51,14 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
                         CommunicationAggregator.BroadCast("changeHttp");
                     }
                 }
+
+                _account = new Account(Guid.NewGuid().ToString(), null, string.Empty, int.MinValue, false,
+                    new CredentialAuthenticationHandler(serverUrl, usernameOrEmail, password), string.Empty, false,
+                    serverUrl, string.Empty, false);
+
+                var mapping = new FolderMapping(Guid.NewGuid().ToString(), null, null, string.Empty, _account.Id);
+
+                _account.AddFolderMappings(mapping);
 
                 if (DirectoryManager.Instance.Folders.Any(x =>
                     {
@@ -156,14 +156,14 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
                 _executor = _connectionManager.GetExecutor(_account, true);
             }
 
-            return Task.Run(() =>
-                _credentialLoginTester.Test(serverURL, username, password, _executor)).Result;
+            return await Task.Run(() =>
+                _credentialLoginTester.Test(serverURL, username, password, _executor));
         }
 
         private async Task<bool> CheckDriveOnBackend(Account account)
         {
-            return Task.Run(() =>
-                IocContainer.Get<ICyleVelAvailability>().IsCyleVelAvailable(account)).Result;
+            return await Task.Run(() =>
+                IocContainer.Get<ICyleVelAvailability>().IsCyleVelAvailable(account));
         }
 
         private async Task<AppSuiteCheckResult> CheckAppsuite(Account account)
@@ -200,8 +200,14 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
                 request.Timeout = 20000; // ms
                 request.Proxy = null;
 
-                if (!String.IsNullOrEmpty(await Task<WebResponse>.Factory.FromAsync(request.BeginGetResponse,
-                    asyncResult => request.EndGetResponse(asyncResult), null).ContinueWith(t => ReadStreamFromResponse(t.Result))))
+                var responseTask = Task<WebResponse>.Factory.FromAsync(request.BeginGetResponse,
+                    asyncResult => request.EndGetResponse(asyncResult), null);
+                if (await Task.WhenAny(responseTask, Task.Delay(request.Timeout)) != responseTask)
+                {
+                    request.Abort();
+                }
+
+                if (!String.IsNullOrEmpty(await responseTask.ContinueWith(t => ReadStreamFromResponse(t.Result))))
                 {
                     return new AppSuiteCheckResult {Available = true, NoError = true, ErrorMessage = string.Empty};
                 }
