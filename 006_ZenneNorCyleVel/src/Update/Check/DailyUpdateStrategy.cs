@@ -11,7 +11,7 @@ namespace ZenneNor.CyleVel.Update.Check
         public bool ShouldUpdate(FolderMapping rootFolderMapping)
         {
             var lastCheck = lastChecks.ContainsKey(rootFolderMapping) ? lastChecks[rootFolderMapping] : DateTime.MinValue;
-            if(lastCheck == DateTime.MinValue || lastCheck.Day != DateTime.UtcNow.Day)
+            if(lastCheck == DateTime.MinValue || lastCheck.Date != DateTime.UtcNow.Date)
             {
                 lastChecks[rootFolderMapping] = DateTime.UtcNow;
                 return true;
