@@ -16,9 +16,11 @@ namespace ZenneNor.CyleVel.Update.Download.HTTP
         public async Task DownloadUpdateAsync(Uri downloadUri, string targetDestination, string userName,
             string password)
         {
-            var wc = new WebClient {Credentials = new NetworkCredential(userName, password)};
-            wc.DownloadProgressChanged += (o, args) => OnDownloadProgressChanged(args.ProgressPercentage);
-            await wc.DownloadFileTaskAsync(downloadUri, targetDestination);
+            using (var wc = new WebClient {Credentials = new NetworkCredential(userName, password)})
+            {
+                wc.DownloadProgressChanged += (o, args) => OnDownloadProgressChanged(args.ProgressPercentage);
+                await wc.DownloadFileTaskAsync(downloadUri, targetDestination);
+            }
         }
 
         public event UpdateDownloaderEventhandler DownloadProgressChanged;
