@@ -33,9 +33,11 @@ namespace ZenneNor.CyleVel.Update
             var arguments = String.Format("--timeToWait {0} --installer \"{1}\" --CyleVelExe \"{2}\" {3}",
                  new object[]{WaitingTime, path, cyleVelExePath, silentParameter});
             Logger.Info("Starting Updater for CyleVel: " + fullInstaller + " " + arguments);
-            var oxUpdater = System.Diagnostics.Process.Start(fullInstaller, arguments);
-            Logger.Info("Updater started.");
-            return oxUpdater.Id;
+            using (var oxUpdater = System.Diagnostics.Process.Start(fullInstaller, arguments))
+            {
+                Logger.Info("Updater started.");
+                return oxUpdater.Id;
+            }
         }
     }
 }
