@@ -21,6 +21,11 @@ namespace ZenneNor.CyleVel.Logging.DotDriveLogging
         {
             get
             {
+                if (traceLevel == Level.Off)
+                {
+                    return System.Diagnostics.TraceLevel.Off;
+                }
+
                 if (traceLevel == Level.Info)
                 {
                     return System.Diagnostics.TraceLevel.Info;
@@ -70,6 +75,9 @@ namespace ZenneNor.CyleVel.Logging.DotDriveLogging
 
             switch (logLevel)
             {
+                case TraceLevel.Off:
+                    hierarchy.Root.Level = traceLevel = log4net.Core.Level.Off;
+                    break;
                 case TraceLevel.Info:
                     hierarchy.Root.Level = traceLevel = log4net.Core.Level.Info;
                     break;
