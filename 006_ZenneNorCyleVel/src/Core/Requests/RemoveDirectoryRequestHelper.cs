@@ -283,6 +283,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                 {
                     Logger.Error("Error DeleteAccessRevokedDirectory: " + e.Message);
                     Logger.Verbose(e.StackTrace);
+                    throw;
                 }
             }
         }
