@@ -88,7 +88,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (ex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                     }
                 }
@@ -122,7 +122,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (ex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                     }
                 }
@@ -151,7 +151,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (ex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                     }
                 }

@@ -34,7 +34,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (ex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                     }
                 }
@@ -93,7 +93,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (pex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", pex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", pex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", pex.InnerException.InnerException.StackTrace);
                     }
                 }
@@ -112,7 +112,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (ex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                     }
                 }
@@ -147,7 +147,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (ex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                     }
                 }
@@ -179,7 +179,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (ex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                     }
                 }
@@ -215,7 +215,7 @@ namespace ZenneNor.CyleVel.DAL.EF
 
                     if (ex.InnerException.InnerException != null)
                     {
-                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.Message);
+                        Logger.Verbose("Inner exception of inner exception: {0}", ex.InnerException.InnerException.Message);
                         Logger.Verbose("Inner exception of inner exception statcktrace: {0}", ex.InnerException.InnerException.StackTrace);
                     }
                 }
