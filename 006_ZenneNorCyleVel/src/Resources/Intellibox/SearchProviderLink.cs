@@ -98,15 +98,16 @@ namespace ZenneNor.CyleVel.Resources.Intellibox
                                 }
                             }
 
-                            // Skipped when the request throws. The previous result list is then
-                            // returned unchanged, and it was already emptied if the term had one
-                            // character.
+                            // Skipped when the request throws; the catch then empties both lists so
+                            // the next search queries the server again.
                             recipientsLocal = recipients.ToList();
                         }
                         catch (Exception e)
                         {
                             Logger.Error("Error while request: {0}", e.Message);
                             Logger.Verbose(e.StackTrace);
+                            recipients.Clear();
+                            recipientsLocal.Clear();
                         }
                     }
                     else
