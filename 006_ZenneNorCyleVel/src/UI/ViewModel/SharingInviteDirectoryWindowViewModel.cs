@@ -792,7 +792,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                             break;
                         case RecipientType.User:
                             {
-                                item.Headline = string.Format("{0}, {1}", p.Contact.LastName, p.Contact.FirstName);
+                                item.Headline = p.Contact != null ? string.Format("{0}, {1}", p.Contact.LastName, p.Contact.FirstName) : p.DisplayName;
                                 item.Subheader = translationManager.Translate("Permission_Internal_User").ToString();
                                 if (p.Contact != null && p.Contact.Image1URL != null)
                                 {
@@ -831,7 +831,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                 item.Type = RecipientType.User;
                                 item.Group = false;
                                 item.Entity = p.Entity;
-                                item.Email = p.Contact.Email1;
+                                if (p.Contact != null)
+                                    item.Email = p.Contact.Email1;
                             }
                             break;
                     }
@@ -1546,7 +1547,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 if (recipient != null || (this.canInviteGuests && recipient == null))
                 {
                     // Check for duplicates, first get a value from the list, depending from eitehr guest or recipient
-                    PermissionDialogItem pi = PermissionDialogItems.SingleOrDefault(x => ((SelectedItem != null && x.Entity == recipient.UserID)
+                    PermissionDialogItem pi = PermissionDialogItems.SingleOrDefault(x => ((SelectedItem != null && recipient.UserID != null && x.Entity == recipient.UserID)
                         || (SelectedItem != null && x.Email == recipient.Email)
                         || (SelectedItem != null && x.Entity.ToString() == recipient.ID && recipient.UserID == int.MinValue)
                         || (SelectedItem != null && x.Entity == null && (x.Headline == string.Format("{0}, {1}", recipient.LastName, recipient.FirstName) || x.Headline == string.Format("{0}", recipient.DisplayName)))
@@ -1623,6 +1624,10 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                         }
                         else
                         {
+                            if (recipient == null && string.IsNullOrEmpty(autoCompleteContent))
+                            {
+                                return;
+                            }
                             // Check here for email, because searchprovider does not have updated the listview yet
                             Logger.Verbose("Checking if email already exists in case search provider has not finished...");
                             if (PermissionDialogItems.All(x => x.Email != autoCompleteContent))
