@@ -426,7 +426,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
             {
                 if (Uri.IsWellFormedUriString(ServerUrl, UriKind.Absolute))
                 {
-                    if(AutoDiscovery.AutoDiscoveryCheck(ServerUrl) != "BLACKLISTED")
+                    if(await Task.Run(() => AutoDiscovery.AutoDiscoveryCheck(ServerUrl)) != "BLACKLISTED")
                     { 
 
                         var checker = new WizardCredentialChecker(FlowDirection.WizardWindow.fdServerUrlPage);
