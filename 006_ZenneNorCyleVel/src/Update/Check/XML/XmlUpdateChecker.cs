@@ -59,12 +59,11 @@ namespace ZenneNor.CyleVel.Update.Check.XML
 
         public async Task<CheckUpdateResult> UpdateAvailableAsync(string userName, string password, string productName, string upgradeCode, Uri updateUri, Version currentVersion)
         {
-            var webclient = new WebClient
+            using (var webclient = new WebClient
                                 {
                                     Credentials =
                                         new NetworkCredential(userName, password)
-                                };
-
+                                })
             using (Stream updateXml = await webclient.OpenReadTaskAsync(updateUri))
             {
                 return await CheckForUpdateAsync(updateXml, productName, upgradeCode, currentVersion);
