@@ -17,7 +17,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
         public FolderMapping(string id, Account account, string linkID, string remoteFolderId, string remoteFolderName, string localName, string localFolderPath)
         {
             Id = id;
-            // Account is found through LinkID (FolderMapping.2.cs).
+            // Account is found through LinkID (FolderMapping.Pairing.cs).
             LinkID = linkID ?? account?.Id;
             RemoteFolderId = remoteFolderId;
             RemoteFolderName = remoteFolderName;
