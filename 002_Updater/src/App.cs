@@ -14,7 +14,7 @@ namespace Updater
             {
                 string[] args = Environment.GetCommandLineArgs();
 
-                int timeTowaitInSeconds = 0;
+                int timeToWaitInMilliseconds = 0;
                 string installer = string.Empty;
                 string installParams = string.Empty;
                 string cyleVelExecutable = string.Empty;
@@ -23,7 +23,7 @@ namespace Updater
                 {
                     if (args[i] == "--timeToWait" && args.Length > i + 1)
                     {
-                        timeTowaitInSeconds = int.Parse(args[i + 1]);
+                        timeToWaitInMilliseconds = int.Parse(args[i + 1]);
                     }
                     else if (args[i] == "--installer" && args.Length > i + 1)
                     {
@@ -39,7 +39,7 @@ namespace Updater
                     }
                 }
                 var updater = new MsiWindowsInstallerUpdater();
-                int exitCode = updater.Update(timeTowaitInSeconds, cyleVelExecutable, installer, installParams);
+                int exitCode = updater.Update(timeToWaitInMilliseconds, cyleVelExecutable, installer, installParams);
                 Current.Shutdown(exitCode);
             }
             catch (Exception exception)
