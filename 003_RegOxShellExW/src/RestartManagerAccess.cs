@@ -194,7 +194,7 @@ namespace RegOxShellExW
                     ZenneNor.Logger.Error("No explorer process(es) found.");
                     // Builds one line per running process in the form "name (id)", for example
                     // "svchost (812)", and logs it as a single block.
-                    StringBuilder strbProcesses = Process.GetProcesses().Select(x => x).Aggregate(new StringBuilder(), (current, next) => current.AppendLine(string.Format("{0} ({1})", next.ProcessName, next.Id)));
+                    StringBuilder strbProcesses = Process.GetProcesses().Aggregate(new StringBuilder(), (current, next) => current.AppendLine(string.Format("{0} ({1})", next.ProcessName, next.Id)));
                     ZenneNor.Logger.Verbose("All processes:");
                     ZenneNor.Logger.Verbose(strbProcesses.ToString());
                     ZenneNor.Logger.Verbose("Trying to find explorer process again...");
@@ -261,16 +261,16 @@ namespace RegOxShellExW
             try
             {
                 // Shell_TrayWnd is the window class of the taskbar that Explorer owns.
-                IntPtr rtn = FindWindow("Shell_TrayWnd", null);
-                if (rtn.ToInt32() != 0)
+                IntPtr trayWindow = FindWindow("Shell_TrayWnd", null);
+                if (trayWindow.ToInt32() != 0)
                 {
-                    ZenneNor.Logger.Verbose("Found explorer: {0}", rtn.ToInt32().ToString());
+                    ZenneNor.Logger.Verbose("Found explorer: {0}", trayWindow.ToInt32().ToString());
 
                     // The message number is 436 above WM_USER, which is 1460; PostMessage's return
                     // value is ignored.
                     uint restartMessage = WM_USER + 436;
 
-                    PostMessage(rtn, restartMessage, new IntPtr(0), new IntPtr(0));
+                    PostMessage(trayWindow, restartMessage, new IntPtr(0), new IntPtr(0));
                 }
                 else
                 {
