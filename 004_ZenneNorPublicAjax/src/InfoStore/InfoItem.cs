@@ -22,7 +22,7 @@ namespace ZenneNor.Public.Ajax.InfoStore
         private string title;
 
         [JsonIgnore]
-        private long fileSize = -9223372036854775808;
+        private long fileSize = long.MinValue;
 
         [JsonIgnore]
         private string filename;
@@ -52,19 +52,19 @@ namespace ZenneNor.Public.Ajax.InfoStore
         /// Uses int.MinValue, matching the DefaultValue on NumberOfVersions.
         /// </summary>
         [JsonIgnore]
-        private int numberOfVersions = -2147483648;
+        private int numberOfVersions = int.MinValue;
 
         /// <summary>
-        /// This literal is double.MinValue, the value LockedUntil treats as "no lock".
+        /// double.MinValue is the value LockedUntil treats as "no lock".
         /// </summary>
         [JsonIgnore]
-        private double jsonLockedUntil = -1.7976931348623157E+308;
+        private double jsonLockedUntil = double.MinValue;
 
         [JsonIgnore]
         private ObjectPermission[] objectPermissions;
 
         [JsonIgnore]
-        private long sequenceNumber = -9223372036854775808;
+        private long sequenceNumber = long.MinValue;
 
         /// <summary>
         /// The document's title.
@@ -84,7 +84,7 @@ namespace ZenneNor.Public.Ajax.InfoStore
         /// The document's file size in number of bytes.
         /// </summary>
         [JsonName("file_size")]
-        [DefaultValue(-9223372036854775808)]
+        [DefaultValue(long.MinValue)]
         [OXColumnID(704)]
         public long FileSize
         {
@@ -194,7 +194,7 @@ namespace ZenneNor.Public.Ajax.InfoStore
         /// The number of document versions an InfoItem has.
         /// </summary>
         [JsonName("number_of_versions")]
-        [DefaultValue(-2147483648)]
+        [DefaultValue(int.MinValue)]
         [OXColumnID(711)]
         public int NumberOfVersions
         {
@@ -206,7 +206,7 @@ namespace ZenneNor.Public.Ajax.InfoStore
         /// The date until which the InfoItem is locked, as JSON date value.
         /// </summary>
         [JsonName("locked_until")]
-        [DefaultValue(-1.7976931348623157E+308)]
+        [DefaultValue(double.MinValue)]
         [OXColumnID(707)]
         public double JsonLockedUntil
         {
@@ -246,7 +246,7 @@ namespace ZenneNor.Public.Ajax.InfoStore
         /// Sets or gets this object's sequence number.
         /// </summary>
         [JsonName("sequence_number")]
-        [DefaultValue(-9223372036854775808)]
+        [DefaultValue(long.MinValue)]
         [OXColumnID(751)]
         public long SequenceNumber
         {
