@@ -36,13 +36,13 @@ namespace ZenneNor.Public.Ajax
         {
             String _encodedFilename = HttpUtility.UrlEncode(Path.GetFileName(fileName), Encoding.UTF8);
 
-            StringBuilder _boundary = new StringBuilder();
-            _boundary.AppendLineCRLF(string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"", contentDispositionName, _encodedFilename));
-            _boundary.AppendLineCRLF(string.Format("Content-Type: {0}", Tools.GetMimeType(fileName)));
-            _boundary.AppendLineCRLF();
+            StringBuilder _partHeader = new StringBuilder();
+            _partHeader.AppendLineCRLF(string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"", contentDispositionName, _encodedFilename));
+            _partHeader.AppendLineCRLF(string.Format("Content-Type: {0}", Tools.GetMimeType(fileName)));
+            _partHeader.AppendLineCRLF();
 
             List<byte> _data = new List<byte>();
-            _data.AddRange(Encoding.ASCII.GetBytes(_boundary.ToString()));
+            _data.AddRange(Encoding.ASCII.GetBytes(_partHeader.ToString()));
             _data.AddRange(File.ReadAllBytes(fileName));
             _data.AddRange(Encoding.ASCII.GetBytes(MultiPartFormDataExtension.STR_CRLF));
 
@@ -51,13 +51,13 @@ namespace ZenneNor.Public.Ajax
 
         public void AddJSON(string json, string contentDispositionName)
         {
-            StringBuilder _boundary = new StringBuilder();
-            _boundary.AppendLineCRLF(string.Format("Content-Disposition: form-data; name=\"{0}\"", contentDispositionName));
-            _boundary.AppendLineCRLF();
-            _boundary.AppendLineCRLF(json);
-            _boundary.AppendLineCRLF();
+            StringBuilder _part = new StringBuilder();
+            _part.AppendLineCRLF(string.Format("Content-Disposition: form-data; name=\"{0}\"", contentDispositionName));
+            _part.AppendLineCRLF();
+            _part.AppendLineCRLF(json);
+            _part.AppendLineCRLF();
 
-            this.Add(Encoding.UTF8.GetBytes(_boundary.ToString()));
+            this.Add(Encoding.UTF8.GetBytes(_part.ToString()));
         }
 
         public void AddJSON(string json)
@@ -78,11 +78,11 @@ namespace ZenneNor.Public.Ajax
 
         public void AddString(string value, string contentDispositionName)
         {
-            StringBuilder _boundary = new StringBuilder();
-            _boundary.AppendLineCRLF(string.Format("Content-Disposition: form-data; name=\"{0}\"", contentDispositionName));
-            _boundary.AppendLineCRLF();
-            _boundary.AppendLineCRLF(value);
-            this.Add(Encoding.UTF8.GetBytes(_boundary.ToString()));
+            StringBuilder _part = new StringBuilder();
+            _part.AppendLineCRLF(string.Format("Content-Disposition: form-data; name=\"{0}\"", contentDispositionName));
+            _part.AppendLineCRLF();
+            _part.AppendLineCRLF(value);
+            this.Add(Encoding.UTF8.GetBytes(_part.ToString()));
         }
     }
 }
