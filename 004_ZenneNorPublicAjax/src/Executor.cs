@@ -129,8 +129,7 @@ namespace ZenneNor.Public.Ajax
                             response = this.CreateResponse<TResponse>(bytesWritten, httpClient.HttpStatus);
                             break;
                         case RequestMethod.PutStream:
-                            string putStreamData = request.PutData;
-                            long peBytesWritten = httpClient.PutStream(requestURI, urlParameters, putStreamData, request.OutputStream);
+                            long peBytesWritten = httpClient.PutStream(requestURI, urlParameters, request.PutData, request.OutputStream);
                             response = this.CreateResponse<TResponse>(peBytesWritten, httpClient.HttpStatus);
                             break;
                         default:
@@ -239,8 +238,7 @@ namespace ZenneNor.Public.Ajax
                             response = this.CreateResponse<TResponse>(bytesWritten, httpClient.HttpStatus);
                             break;
                         case RequestMethod.PutStream:
-                            string putStreamData = request.PutData;
-                            long peBytesWritten = await httpClient.PutStreamAsync(requestURI, urlParameters, putStreamData, request.OutputStream, ct);
+                            long peBytesWritten = await httpClient.PutStreamAsync(requestURI, urlParameters, request.PutData, request.OutputStream, ct);
 
                             response = this.CreateResponse<TResponse>(peBytesWritten, httpClient.HttpStatus);
                             break;
@@ -382,11 +380,11 @@ namespace ZenneNor.Public.Ajax
         {
             try
             {
-                int idx1 = responseString.IndexOf("({");
-                int idx2 = responseString.LastIndexOf("})");
-                if (0 <= idx1 && idx1 < idx2)
+                int jsonStart = responseString.IndexOf("({");
+                int jsonEnd = responseString.LastIndexOf("})");
+                if (0 <= jsonStart && jsonStart < jsonEnd)
                 {
-                    return responseString.Substring(idx1 + 1, idx2 - idx1);
+                    return responseString.Substring(jsonStart + 1, jsonEnd - jsonStart);
                 }
             }
             catch (Exception ex)
