@@ -80,7 +80,7 @@ namespace ZenneNor.Public
 
 			// The response is not inspected and nothing is returned, so the caller gets no result
 			// from the server.
-			var response = request.GetResponse();
+			request.GetResponse();
 		}
 
 		public static void UpdateContact(Contact contact)
@@ -143,7 +143,7 @@ namespace ZenneNor.Public
 		public static void Logout()
 		{
 			var request = new LogoutRequest();
-			var response = request.GetResponse();
+			request.GetResponse();
 
 			// SessionId is cleared whatever the logout response says, so afterwards the client
 			// always counts as signed out.
@@ -403,7 +403,7 @@ namespace ZenneNor.Public
 		public static void DeleteMailFilterRule(int id)
 		{
 			var request = new MailFilterDeleteRequest(id);
-			var response = request.GetResponse();
+			request.GetResponse();
 		}
 
 		/// <summary>
@@ -413,7 +413,7 @@ namespace ZenneNor.Public
 		public static void ReorderMailFilterRules(int[] ids)
 		{
 			var request = new MailFilterReorderRequest(ids);
-			var response = request.GetResponse();
+			request.GetResponse();
 		}
 
 		/// <summary>
@@ -423,7 +423,7 @@ namespace ZenneNor.Public
 		public static void UpdateMailFilterRule(MailFilterRule rule)
 		{
 			var request = new MailFilterUpdateRequest(rule);
-			var response = request.GetResponse();
+			request.GetResponse();
 		}
 
 		/// <summary>
@@ -432,7 +432,7 @@ namespace ZenneNor.Public
 		public static void DeleteMailFilterScript()
 		{
 			var request = new MailFilterScriptDeleteRequest();
-			var response = request.GetResponse();
+			request.GetResponse();
 		}
 		#endregion
 
@@ -463,7 +463,6 @@ namespace ZenneNor.Public
 		/// <returns>Returns folder path as string.</returns>
 		public static string GetFolderPath(string folderID)
 		{
-			var result = new List<Folder>();
 			// Only the title column is requested, so each row's first value is the folder title.
 			var columns = "300"; //Only column required is 300 (Title)
 			string path = string.Empty;
