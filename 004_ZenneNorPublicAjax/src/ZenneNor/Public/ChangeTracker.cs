@@ -114,14 +114,13 @@ namespace ZenneNor.Public
 		/// <param name="memberName">Name of the property.</param>
 		protected void Set<TProperty>(ref TProperty propertyHolder, TProperty value, [CallerMemberName]string memberName = "")
 		{
-			var name = memberName;
 			propertyHolder = value;
 			// Indexer assignment overwrites an earlier entry, so the record holds only the latest
 			// value for each property name.
-			PropertyChanges[name] = value;
+			PropertyChanges[memberName] = value;
 			if (null != PropertyChanged)
 			{
-				PropertyChanged(this, new PropertyChangedEventArgs(name));
+				PropertyChanged(this, new PropertyChangedEventArgs(memberName));
 			}
 		}
 		#endregion
