@@ -122,8 +122,8 @@ public class PGPDecrypter {
 					message = pgpFactory.NextPgpObject();
 				}
 				else if(message is PgpOnePassSignatureList) {
-					PgpOnePassSignatureList p1 = message as PgpOnePassSignatureList;
-					signature = p1[0];
+					PgpOnePassSignatureList onePassSignatures = message as PgpOnePassSignatureList;
+					signature = onePassSignatures[0];
 					PgpPublicKey key = this.GetPublicKey(signature);
 					if(key != null) {
 						signature.InitVerify(key);
@@ -133,8 +133,8 @@ public class PGPDecrypter {
 					message = pgpFactory.NextPgpObject();
 				}
 				else if(message is PgpSignatureList) {
-					PgpSignatureList p3 = message as PgpSignatureList;
-					PgpSignature firstSignature = p3.Count > 0 ? p3[0] : null;
+					PgpSignatureList signatures = message as PgpSignatureList;
+					PgpSignature firstSignature = signatures.Count > 0 ? signatures[0] : null;
 					if(firstSignature != null) {
 						if(shouldVerify)
 							resultList.Add(new PGPSignatureVerificationResult(firstSignature, signature.Verify(firstSignature))); //Verify full signature

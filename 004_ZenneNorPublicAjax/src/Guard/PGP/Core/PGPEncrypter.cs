@@ -25,7 +25,7 @@ public class PGPEncrypter {
 		    sGen.InitSign(PgpSignature.BinaryDocument, signingKey.ExtractPrivateKey(signingPassword));
 		    foreach(String id in signingKey.PublicKey.GetUserIds()) {
 				PgpSignatureSubpacketGenerator spGen = new PgpSignatureSubpacketGenerator();
-				spGen.SetSignerUserId(false, (string) id);
+				spGen.SetSignerUserId(false, id);
 				sGen.SetHashedSubpackets(spGen.Generate());
 			}
 		}
@@ -52,12 +52,12 @@ public class PGPEncrypter {
 
 		    lGen = new PgpLiteralDataGenerator();
 		    Stream lOut = lGen.Open(bOut, binaryFormat, dataName, DateTime.Now, new byte[bufferSize]);
-		    int ch = 0;
+		    int bytesRead = 0;
 		    byte[] buffer = new byte[bufferSize];
-		    while ((ch = input.Read(buffer, 0, bufferSize)) > 0) {
-		        lOut.Write(buffer, 0, ch);
+		    while ((bytesRead = input.Read(buffer, 0, bufferSize)) > 0) {
+		        lOut.Write(buffer, 0, bytesRead);
 		        if(sign) {
-		            sGen.Update(buffer, 0, ch);
+		            sGen.Update(buffer, 0, bytesRead);
 		        }
 		    }
 		}
