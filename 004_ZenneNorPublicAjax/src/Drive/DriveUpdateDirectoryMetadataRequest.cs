@@ -72,8 +72,7 @@ namespace ZenneNor.Public.Ajax.Drive
                 DriveUpdateDirectoryPutData data = new DriveUpdateDirectoryPutData();
                 data.folder = new Dictionary<string, UpdatePermission[]>();
 
-                UpdatePermission[] pArray = permissions.ToArray<UpdatePermission>();
-                data.folder.Add("permissions", pArray);
+                data.folder.Add("permissions", permissions.ToArray<UpdatePermission>());
                 
                 if ((!String.IsNullOrEmpty(message) && sendNotification == null) || sendNotification == true)
                 {

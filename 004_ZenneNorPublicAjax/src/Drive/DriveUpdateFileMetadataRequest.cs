@@ -70,8 +70,7 @@ namespace ZenneNor.Public.Ajax.Drive
                 DriveUpdateFilePutData data = new DriveUpdateFilePutData();
                 data.file = new Dictionary<string, UpdatePermission[]>();
 
-                UpdatePermission[] pArray = permissions.ToArray<UpdatePermission>();
-                data.file.Add("object_permissions", pArray);
+                data.file.Add("object_permissions", permissions.ToArray<UpdatePermission>());
 
                 if ((!String.IsNullOrEmpty(message) && sendNotification == null) || sendNotification == true)
                 {

@@ -37,8 +37,7 @@ namespace ZenneNor.Public.Ajax.Image
         {
             get
             {
-                List<Parameter> _ret = new List<Parameter>();
-                return _ret;
+                return new List<Parameter>();
             }
         }
     }

@@ -31,8 +31,7 @@ namespace ZenneNor.Public.Ajax.MailFilter
         {
             get
             {
-                List<Parameter> _ret = new List<Parameter>();
-                return _ret;
+                return new List<Parameter>();
             }
         }
 

@@ -32,8 +32,7 @@ namespace ZenneNor.Public.Ajax.USM
         {
             get
             {
-                List<Parameter> ret = new List<Parameter>();
-                return ret;
+                return new List<Parameter>();
             }
         }
 
