@@ -137,13 +137,12 @@ namespace ZenneNor.PublicUI.WPF.MVVM
         {
             if (frameworkElement != null)
             {
-                int nDepend = VisualTreeHelper.GetChildrenCount(frameworkElement);
+                int childCount = VisualTreeHelper.GetChildrenCount(frameworkElement);
 
-                for (int x = 0; x < nDepend; x++)
+                for (int i = 0; i < childCount; i++)
                 {
-                    System.Windows.DependencyObject ObjDepend = VisualTreeHelper.GetChild(frameworkElement, x);
-                    FrameworkElement FrmElement = ObjDepend as FrameworkElement;
-                    DisposeViewModel(FrmElement);
+                    System.Windows.DependencyObject child = VisualTreeHelper.GetChild(frameworkElement, i);
+                    DisposeViewModel(child as FrameworkElement);
                 }
                 if (frameworkElement.DataContext is IDisposable)
                     ((IDisposable)frameworkElement.DataContext).Dispose();
