@@ -21,7 +21,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 
 
         public Account()
-            : this(Guid.NewGuid().ToString(), (PgpSecretKeyRing) null, string.Empty, int.MinValue, false, (AbstractAuthenticationHandler) null, string.Empty, false, string.Empty, string.Empty, false)
+            : this(Guid.NewGuid().ToString(), null, string.Empty, int.MinValue, false, null, string.Empty, false, string.Empty, string.Empty, false)
         {
         }
 

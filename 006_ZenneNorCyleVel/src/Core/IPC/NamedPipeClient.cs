@@ -15,8 +15,8 @@ namespace ZenneNor.CyleVel.Core.IPC
       NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", NamedPipeClient.pipeName, PipeDirection.InOut, PipeOptions.None, TokenImpersonationLevel.Impersonation);
       try
       {
-        await Task.Run((Action) (() => pipeClient.Connect(5000)));
-        new StreamString((PipeStream) pipeClient).WriteString(command, pipeClient);
+        await Task.Run(() => pipeClient.Connect(5000));
+        new StreamString(pipeClient).WriteString(command, pipeClient);
         pipeClient.Close();
       }
       catch (Exception ex)

@@ -30,53 +30,53 @@ namespace ZenneNor.CyleVel.Core.IPC
     private void CreateConnection()
     {
       NamedPipeServerStream pipeStream = this.CreatePipeStream();
-      pipeStream.BeginWaitForConnection(new AsyncCallback(this.ProcessPipeStream), (object) pipeStream);
+      pipeStream.BeginWaitForConnection(new AsyncCallback(this.ProcessPipeStream), pipeStream);
     }
 
     private NamedPipeServerStream CreatePipeStream()
     {
 #pragma warning disable CA1416 // Validate platform compatibility: "System.IO.pipes.PipeAccessRule.PipeAccessRule(System.Security.Principal.IdentityReference identity, System.IO.Pipes.PipeAccessRights rights, System.Security.AccessControl.AccessControlType type)" is unsupported on: 'macOS'
       PipeSecurity pipeSecurity = new PipeSecurity();
-      SecurityIdentifier identifier = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, (SecurityIdentifier) null);
-      pipeSecurity.AddAccessRule(new PipeAccessRule((IdentityReference) identifier, PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
+      SecurityIdentifier identifier = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
+      pipeSecurity.AddAccessRule(new PipeAccessRule(identifier, PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
       using WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
-      pipeSecurity.AddAccessRule(new PipeAccessRule((IdentityReference) currentUser.User, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+      pipeSecurity.AddAccessRule(new PipeAccessRule(currentUser.User, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
 #pragma warning restore CA1416 // Validate platform compatibility
 #pragma warning disable CA1416
-      return new NamedPipeServerStream("CyleVel", PipeDirection.InOut, -1, PipeTransmissionMode.Message, PipeOptions.WriteThrough | PipeOptions.Asynchronous, 350, 350, pipeSecurity);
+      return new NamedPipeServerStream(NamedPipeServer.pipeName, PipeDirection.InOut, -1, PipeTransmissionMode.Message, PipeOptions.WriteThrough | PipeOptions.Asynchronous, NamedPipeServer.SendBufferSize, NamedPipeServer.SendBufferSize, pipeSecurity);
 #pragma warning restore CA1416
     }
 
     private AbstractIPCCommand CreateCommand(string name, object[] constructorArguments)
     {
-      Type type1 = Type.GetType("ZenneNor.CyleVel.Core.IPC.Commands.AbstractIPCCommand");
-      if ((object) type1 == null)
+      Type commandBaseType = Type.GetType("ZenneNor.CyleVel.Core.IPC.Commands.AbstractIPCCommand");
+      if (commandBaseType == null)
         throw new TypeAccessException("AbstractIPCCommand was not found in the executing assembly.");
       Assembly executingAssembly = Assembly.GetExecutingAssembly();
       try
       {
-        Type type2 = ((IEnumerable<Type>) executingAssembly.GetTypes()).Where<Type>((Func<Type, bool>) (type => type.IsSubclassOf(type1) && type.Name == name)).FirstOrDefault<Type>();
-        if ((object) type2 != (object) (Type) null)
-          return (AbstractIPCCommand) Activator.CreateInstance(type2, constructorArguments);
+        Type commandType = executingAssembly.GetTypes().Where(type => type.IsSubclassOf(commandBaseType) && type.Name == name).FirstOrDefault();
+        if (commandType != null)
+          return (AbstractIPCCommand) Activator.CreateInstance(commandType, constructorArguments);
       }
       catch (ReflectionTypeLoadException ex)
       {
         foreach (Exception loaderException in ex.LoaderExceptions)
         {
-          Logger.Error("LoadException: {0}", (object) loaderException.Message);
+          Logger.Error("LoadException: {0}", loaderException.Message);
           Logger.Verbose(loaderException.StackTrace);
         }
       }
       catch (Exception ex)
       {
-        Console.WriteLine((object) ex);
+        Console.WriteLine(ex);
       }
-      return (AbstractIPCCommand) null;
+      return null;
     }
 
     private void ProcessPipeStream(IAsyncResult iar)
     {
-      NamedPipeServerStream namedPipeServerStream = (NamedPipeServerStream) null;
+      NamedPipeServerStream namedPipeServerStream = null;
       try
       {
         lock (locker)
@@ -87,64 +87,64 @@ namespace ZenneNor.CyleVel.Core.IPC
           this.CreateConnection();
           byte[] buffer = new byte[8];
           namedPipeServerStream.Read(buffer, 0, 8);
-          int int32 = Convert.ToInt32(Encoding.Unicode.GetString(buffer));
-          byte[] numArray;
+          int messageLength = Convert.ToInt32(Encoding.Unicode.GetString(buffer));
+          byte[] messageBytes;
           using (MemoryStream received = new MemoryStream())
           {
             byte[] chunk = new byte[NamedPipeServer.SendBufferSize];
             int read;
             do
             {
-              read = namedPipeServerStream.Read(chunk, 0, Math.Min(chunk.Length, int32 - (int) received.Length));
+              read = namedPipeServerStream.Read(chunk, 0, Math.Min(chunk.Length, messageLength - (int) received.Length));
               received.Write(chunk, 0, read);
             }
-            while (read > 0 && received.Length < (long) int32 && !namedPipeServerStream.IsMessageComplete);
-            numArray = received.ToArray();
+            while (read > 0 && received.Length < messageLength && !namedPipeServerStream.IsMessageComplete);
+            messageBytes = received.ToArray();
           }
-          string str1 = Encoding.Unicode.GetString(numArray).TrimEnd(new char[1]).TrimEnd(new char[1]);
-          string name = (string) null;
-          string str2 = (string) null;
-          string str3 = (string) null;
-          if (str1.Contains<char>(NamedPipeServer.CommandPartSeparator))
+          string message = Encoding.Unicode.GetString(messageBytes).TrimEnd(new char[1]).TrimEnd(new char[1]);
+          string name = null;
+          string parameterText = null;
+          string constructorArgumentText = null;
+          if (message.Contains<char>(NamedPipeServer.CommandPartSeparator))
           {
-            string[] strArray = str1.Split(NamedPipeServer.CommandPartSeparator);
-            name = strArray[0];
-            str3 = strArray[1];
-            str2 = strArray[2];
+            string[] commandParts = message.Split(NamedPipeServer.CommandPartSeparator);
+            name = commandParts[0];
+            constructorArgumentText = commandParts[1];
+            parameterText = commandParts[2];
           }
-          object[] objArray = !string.IsNullOrEmpty(str3) ? str3.Split(NamedPipeServer.ParameterSeparator) : (object[]) null;
-          string[] strArray1 = !string.IsNullOrEmpty(str2) ? str2.Split(NamedPipeServer.ParameterSeparator) : (string[]) null;
-          string str4 = "Empty command string";
+          object[] constructorArguments = !string.IsNullOrEmpty(constructorArgumentText) ? constructorArgumentText.Split(NamedPipeServer.ParameterSeparator) : null;
+          string[] parameters = !string.IsNullOrEmpty(parameterText) ? parameterText.Split(NamedPipeServer.ParameterSeparator) : null;
+          string answer = "Empty command string";
           bool success = false;
           if (!string.IsNullOrEmpty(name))
           {
-            str4 = "Unknown command";
-            AbstractIPCCommand command = this.CreateCommand(name, objArray);
+            answer = "Unknown command";
+            AbstractIPCCommand command = this.CreateCommand(name, constructorArguments);
             if (command != null)
             {
               try
               {
-                str4 = command.Execute(strArray1);
+                answer = command.Execute(parameters);
               }
               catch (Exception ex)
               {
-                Logger.Error("Error executing IPC command {0}:", (object) command.GetType().FullName);
+                Logger.Error("Error executing IPC command {0}:", command.GetType().FullName);
                 Logger.Error(ex.Message);
                 Logger.Verbose(ex.StackTrace);
               }
               success = true;
             }
           }
-          string s = str4 + "\0";
+          string s = answer + "\0";
           byte[] bytes = Encoding.Unicode.GetBytes(s);
           namedPipeServerStream.Write(bytes, 0, bytes.Length);
           namedPipeServerStream.Flush();
           namedPipeServerStream.WaitForPipeDrain();
           namedPipeServerStream.Close();
-          namedPipeServerStream = (NamedPipeServerStream) null;
+          namedPipeServerStream = null;
           if (!success)
           {
-            Logger.Error(string.Format("Failed to execute IPC command \"{0}\" with parameter \"{1}\" resulting in answer \"{2}\"", (object) name, (object) str2, (object) s));
+            Logger.Error(string.Format("Failed to execute IPC command \"{0}\" with parameter \"{1}\" resulting in answer \"{2}\"", name, parameterText, s));
 #pragma warning restore CA1416 // Validate platform compatibility
           }
         }
@@ -153,7 +153,7 @@ namespace ZenneNor.CyleVel.Core.IPC
       {
         if (namedPipeServerStream != null)
           namedPipeServerStream.Close();
-        Logger.Error("Error ProcessPipeStream: {0}", (object) ex.Message);
+        Logger.Error("Error ProcessPipeStream: {0}", ex.Message);
         Logger.Verbose(ex.StackTrace);
       }
     }

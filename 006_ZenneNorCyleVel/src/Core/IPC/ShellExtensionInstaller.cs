@@ -27,13 +27,13 @@ namespace ZenneNor.CyleVel.Core.IPC
 
     public ShellExtensionInstaller()
     {
-      IConfiguration instance = IocContainer.Get<IConfiguration>();
-      this.dllName = string.Format("{0}ShellExtension_{1}.dll", (object) instance.ApplicationNameInternal, (object) Configuration.Architecture.Architecture.SystemArchitectureString);
-      string str = instance.InstallDir;
-      if (!string.IsNullOrEmpty(str) && !str.EndsWith(Alphaleonis.Win32.Filesystem.Path.DirectorySeparatorChar.ToString()))
-        str = str + Alphaleonis.Win32.Filesystem.Path.DirectorySeparatorChar.ToString();
-      this.fullName = str + this.dllName;
-      this.fullInstaller = str + "RegOxShellExW.exe";
+      IConfiguration configuration = IocContainer.Get<IConfiguration>();
+      this.dllName = string.Format("{0}ShellExtension_{1}.dll", configuration.ApplicationNameInternal, Configuration.Architecture.Architecture.SystemArchitectureString);
+      string installDir = configuration.InstallDir;
+      if (!string.IsNullOrEmpty(installDir) && !installDir.EndsWith(Alphaleonis.Win32.Filesystem.Path.DirectorySeparatorChar.ToString()))
+        installDir = installDir + Alphaleonis.Win32.Filesystem.Path.DirectorySeparatorChar.ToString();
+      this.fullName = installDir + this.dllName;
+      this.fullInstaller = installDir + ShellExtensionInstaller.InstallerName;
     }
 
     protected virtual void OnFinished(ShellExtensionEventArgs e)
@@ -48,52 +48,51 @@ namespace ZenneNor.CyleVel.Core.IPC
     {
       if (register)
       {
-        Logger.Info("Registering ShellExtension {0} using installer {1}", (object) this.fullName, (object) this.fullInstaller);
+        Logger.Info("Registering ShellExtension {0} using installer {1}", this.fullName, this.fullInstaller);
       }
       else
       {
-        Logger.Info("De-Registering ShellExtension {0} using installer {1}", (object) this.fullName, (object) this.fullInstaller);
+        Logger.Info("De-Registering ShellExtension {0} using installer {1}", this.fullName, this.fullInstaller);
       }
       if (!this.InstallerExists())
-        throw new FileNotFoundException(string.Format("Installer not found: {0}", (object) this.fullInstaller));
+        throw new FileNotFoundException(string.Format("Installer not found: {0}", this.fullInstaller));
 #pragma warning disable CA1416
       if (!Alphaleonis.Win32.Filesystem.File.Exists(this.fullName))
         throw new FileNotFoundException("File not found: " + this.fullName);
-      string str1 = "deregister";
+      string mode = "deregister";
       if (register)
-        str1 = "register";
+        mode = "register";
 #pragma warning restore CA1416
       string fileName = "\"" + this.fullInstaller + "\"";
-      string str2 = "\"" + this.fullName + "\"";
-      string str3 = string.Format("--mode {0} --verbose --restartExplorer --path {1}", (object) str1, (object) str2);
-      Logger.Info(fileName + " " + str3);
-      ProcessStartInfo startInfo = new ProcessStartInfo(fileName, str3);
+      string quotedDllPath = "\"" + this.fullName + "\"";
+      string arguments = string.Format("--mode {0} --verbose --restartExplorer --path {1}", mode, quotedDllPath);
+      Logger.Info(fileName + " " + arguments);
+      ProcessStartInfo startInfo = new ProcessStartInfo(fileName, arguments);
       startInfo.Verb = "runas";
       using Process process = Process.Start(startInfo);
       process.WaitForExit();
       int exitCode = process.ExitCode;
       if (exitCode != 0)
       {
-        string str4 = register ? "register" : "deregister";
-        throw new Exception(string.Format("Failed to {0} DLL {1}. RegOxShellEx error code: {2}. Command: {3}", (object) str4, (object) this.fullName, (object) exitCode, (object) (fileName + " " + str3)));
+        throw new Exception(string.Format("Failed to {0} DLL {1}. RegOxShellEx error code: {2}. Command: {3}", mode, this.fullName, exitCode, fileName + " " + arguments));
       }
       if (!register)
         return;
-      IconOverlayCheck instance = new IconOverlayCheck();
-      int iconOverlayAmount = instance.GetIconOverlayAmount();
+      IconOverlayCheck overlayCheck = new IconOverlayCheck();
+      int iconOverlayAmount = overlayCheck.GetIconOverlayAmount();
       if (iconOverlayAmount <= IconOverlayCheck.MaxOverlayAmount)
         return;
-      Logger.Warning("Warning after registering ShellExtension {0} using installer {1}:", (object) this.fullName, (object) this.fullInstaller);
+      Logger.Warning("Warning after registering ShellExtension {0} using installer {1}:", this.fullName, this.fullInstaller);
       Logger.Warning("The maximum amount of supported icon overlays exceeded.");
-      Logger.Warning(string.Format("Windows only supports {0} overlays but currently {1} are installed", (object) IconOverlayCheck.MaxOverlayAmount, (object) iconOverlayAmount));
-      Logger.Warning(string.Format("This means only the first {0} overlays are used by the shell", (object) IconOverlayCheck.MaxOverlayAmount));
-      string[] overlays = instance.GetOverlays();
+      Logger.Warning(string.Format("Windows only supports {0} overlays but currently {1} are installed", IconOverlayCheck.MaxOverlayAmount, iconOverlayAmount));
+      Logger.Warning(string.Format("This means only the first {0} overlays are used by the shell", IconOverlayCheck.MaxOverlayAmount));
+      string[] overlays = overlayCheck.GetOverlays();
 
       if (overlays != null)
       {
         Logger.Warning("Installed overlays:");
-        foreach (string str4 in overlays)
-          Logger.Warning(str4);
+        foreach (string overlay in overlays)
+          Logger.Warning(overlay);
       }
       else
       {
@@ -110,7 +109,7 @@ namespace ZenneNor.CyleVel.Core.IPC
         Logger.Info("done");
         this.OnFinished(new ShellExtensionEventArgs()
         {
-          Exception = (Exception) null,
+          Exception = null,
           Installed = true
         });
       }
@@ -162,7 +161,7 @@ namespace ZenneNor.CyleVel.Core.IPC
         Logger.Info("done");
         this.OnFinished(new ShellExtensionEventArgs()
         {
-          Exception = (Exception) null,
+          Exception = null,
           Installed = false
         });
       }

@@ -193,7 +193,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                         }
                         else
                         {
-                            request = new DriveListenRequest((string)null, (string)null, 7, "separate");
+                            request = new DriveListenRequest(null, null, 7, "separate");
                             request.RootFolderIDs = this.rootFolders.Select(x => x.RemoteFolderId).ToArray();
                         }
 

@@ -16,7 +16,7 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
     {
       get
       {
-        return this.Quota.Limit <= 0 ? "-" : (string) this.translationManager.Translate("Preferences_Quota_Files", (object) this.Quota.Limit.ToString());
+        return this.Quota.Limit <= 0 ? "-" : (string) this.translationManager.Translate("Preferences_Quota_Files", this.Quota.Limit.ToString());
       }
     }
 
@@ -24,7 +24,7 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
     {
       get
       {
-        return this.Quota.Used <= 0 ? "-" : (string) this.translationManager.Translate("Preferences_Quota_Files", (object) this.Quota.Used.ToString());
+        return this.Quota.Used <= 0 ? "-" : (string) this.translationManager.Translate("Preferences_Quota_Files", this.Quota.Used.ToString());
       }
     }
 
@@ -40,7 +40,7 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
     {
       get
       {
-        return this.Quota.Available <= 0 ? "-" : (string) this.translationManager.Translate("Preferences_Quota_Files", (object) this.Quota.Available.ToString());
+        return this.Quota.Available <= 0 ? "-" : (string) this.translationManager.Translate("Preferences_Quota_Files", this.Quota.Available.ToString());
       }
     }
 
@@ -56,7 +56,7 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
     {
       get
       {
-        return string.Format("{0} {1}", (object) IoC.IocContainer.Get<ITranslationManager>().Translate("Preferences_Quota_Available").ToString(), (object) this.LimitPretty);
+        return string.Format("{0} {1}", IoC.IocContainer.Get<ITranslationManager>().Translate("Preferences_Quota_Available").ToString(), this.LimitPretty);
       }
     }
 
@@ -64,7 +64,7 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
     {
       get
       {
-        return string.Format("{0} {1}", (object) IoC.IocContainer.Get<ITranslationManager>().Translate("Preferences_Quota_Free").ToString(), (object) this.AvailablePretty);
+        return string.Format("{0} {1}", IoC.IocContainer.Get<ITranslationManager>().Translate("Preferences_Quota_Free").ToString(), this.AvailablePretty);
       }
     }
   }

@@ -48,24 +48,24 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
       args.QuotaUrl = quotaUrl;
       args.Restriction = restriction;
       args.UsedInPercent = usedPercent;
-      quotaWarning((object) null, args);
+      quotaWarning(null, args);
     }
 
     private static void CheckQuota(FolderMapping rootFolder)
     {
-      QuotaRestriction quotaRestriction1 = (QuotaRestriction) null;
+      QuotaRestriction highestRestriction = null;
       Public.Ajax.Drive.Quota internalQuota = QuotaAccess.GetQuotaInternal(rootFolder);
       foreach (QuotaRestriction restriction in internalQuota.Restrictions)
       {
-        if (quotaRestriction1 == null || QuotaAccess.GetUsedQuotaInPercent(restriction) > QuotaAccess.GetUsedQuotaInPercent(quotaRestriction1))
-          quotaRestriction1 = restriction;
+        if (highestRestriction == null || QuotaAccess.GetUsedQuotaInPercent(restriction) > QuotaAccess.GetUsedQuotaInPercent(highestRestriction))
+          highestRestriction = restriction;
       }
-      if (quotaRestriction1 == null)
+      if (highestRestriction == null)
         return;
-      int usedQuotaInPercent = QuotaAccess.GetUsedQuotaInPercent(quotaRestriction1);
+      int usedQuotaInPercent = QuotaAccess.GetUsedQuotaInPercent(highestRestriction);
       if (usedQuotaInPercent <= QuotaAccess.WarningBoundPercent)
         return;
-      QuotaAccess.OnQuotaWarning(rootFolder, internalQuota.ManageLink, quotaRestriction1, usedQuotaInPercent);
+      QuotaAccess.OnQuotaWarning(rootFolder, internalQuota.ManageLink, highestRestriction, usedQuotaInPercent);
     }
 
     private static Public.Ajax.Drive.Quota GetQuotaInternal(FolderMapping rootFolder)
@@ -81,16 +81,16 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
         Public.Ajax.Drive.Quota quotaInternal = QuotaAccess.GetQuotaInternal(rootFolder);
         if (quotaInternal != null)
         {
-          ZenneNor.CyleVel.Core.RemoteSettings.Quota.Quota quota1 = new ZenneNor.CyleVel.Core.RemoteSettings.Quota.Quota(quotaInternal.Restrictions[0].Type)
+          ZenneNor.CyleVel.Core.RemoteSettings.Quota.Quota quota = new ZenneNor.CyleVel.Core.RemoteSettings.Quota.Quota(quotaInternal.Restrictions[0].Type)
           {
             Link = quotaInternal.ManageLink
           };
           if (quotaInternal.Restrictions.Length > 0)
           {
-            quota1.Limit = quotaInternal.Restrictions[0].Limit;
-            quota1.Used = quotaInternal.Restrictions[0].Use;
+            quota.Limit = quotaInternal.Restrictions[0].Limit;
+            quota.Used = quotaInternal.Restrictions[0].Use;
           }
-          return quota1;
+          return quota;
         }
       }
       catch (Exception ex)
@@ -98,24 +98,20 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
         Logger.Error(ex.Message);
         Logger.Verbose(ex.StackTrace);
       }
-      return (ZenneNor.CyleVel.Core.RemoteSettings.Quota.Quota) null;
+      return null;
     }
 
     private static void GetQuotaAsyncInternal(object param)
     {
-      object[] objArray = (object[]) param;
-      FolderMapping folderMapping = (FolderMapping) objArray[0];
-      Action<ZenneNor.CyleVel.Core.RemoteSettings.Quota.Quota> action = (Action<ZenneNor.CyleVel.Core.RemoteSettings.Quota.Quota>) objArray[1];
+      object[] arguments = (object[]) param;
+      FolderMapping folderMapping = (FolderMapping) arguments[0];
+      Action<ZenneNor.CyleVel.Core.RemoteSettings.Quota.Quota> action = (Action<ZenneNor.CyleVel.Core.RemoteSettings.Quota.Quota>) arguments[1];
       action(QuotaAccess.GetQuota(folderMapping));
     }
 
     public static void GetQuotaAsync(FolderMapping rootFolder, Action<ZenneNor.CyleVel.Core.RemoteSettings.Quota.Quota> callback)
     {
-      new Thread(new ParameterizedThreadStart(QuotaAccess.GetQuotaAsyncInternal)).Start((object) new object[2]
-      {
-        (object) rootFolder,
-        (object) callback
-      });
+      new Thread(new ParameterizedThreadStart(QuotaAccess.GetQuotaAsyncInternal)).Start(new object[] { rootFolder, callback });
     }
 
     public static void CheckQuotaForStrategy(FolderMapping rootFolder, ICheckQuotaStrategy checkQuotaStrategy)

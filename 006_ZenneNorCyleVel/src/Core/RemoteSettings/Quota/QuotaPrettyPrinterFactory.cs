@@ -10,10 +10,10 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
       if (quota == null)
         throw new ArgumentNullException("quota");
       if (quota.Type == QuotaType.File)
-        return (QuotaPrettyPrinter) new FilesQuotaPrettyPrinter(quota);
+        return new FilesQuotaPrettyPrinter(quota);
       if (quota.Type == QuotaType.Storage)
-        return (QuotaPrettyPrinter) new StorageQuotaPrettyPrinter(quota);
-      throw new ArgumentException(string.Format("Cannot create PrettyPrinter for unknown quota type {0}", (object) quota.Type), "quota");
+        return new StorageQuotaPrettyPrinter(quota);
+      throw new ArgumentException(string.Format("Cannot create PrettyPrinter for unknown quota type {0}", quota.Type), "quota");
     }
   }
 }

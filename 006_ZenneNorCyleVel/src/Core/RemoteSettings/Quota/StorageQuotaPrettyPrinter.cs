@@ -54,7 +54,7 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
     {
       get
       {
-        return string.Format("{0} {1}", (object) IoC.IocContainer.Get<ITranslationManager>().Translate("Preferences_Quota_Available").ToString(), (object) this.LimitPretty);
+        return string.Format("{0} {1}", IoC.IocContainer.Get<ITranslationManager>().Translate("Preferences_Quota_Available").ToString(), this.LimitPretty);
       }
     }
 
@@ -62,7 +62,7 @@ namespace ZenneNor.CyleVel.Core.RemoteSettings.Quota
     {
       get
       {
-        return string.Format("{0} {1}", (object) IoC.IocContainer.Get<ITranslationManager>().Translate("Preferences_Quota_Free").ToString(), (object) this.AvailablePretty);
+        return string.Format("{0} {1}", IoC.IocContainer.Get<ITranslationManager>().Translate("Preferences_Quota_Free").ToString(), this.AvailablePretty);
       }
     }
   }
