@@ -17,12 +17,12 @@ namespace ZenneNor.CyleVel.Core
 		{
 			LoginIfRequired();
 			DirectoryManager.Instance.ConsolidateFolders();
-			var queue = IocContainer.Get<ISynchronizationManager>();
+			var synchronizationManager = IocContainer.Get<ISynchronizationManager>();
 
 			// Resume sync and polling operations.
-			if (queue.IsRunning && !queue.IsStopping)
+			if (synchronizationManager.IsRunning && !synchronizationManager.IsStopping)
 			{
-				queue.ContinueWork();
+				synchronizationManager.ContinueWork();
 				return true;
 			}
 
@@ -39,7 +39,7 @@ namespace ZenneNor.CyleVel.Core
         public static StartResult Start()
 		{
 			var configuration = IocContainer.Get<IConfiguration>();
-			var queue = IocContainer.Get<ISynchronizationManager>();
+			var synchronizationManager = IocContainer.Get<ISynchronizationManager>();
             var startResult = new StartResult();
 
             if (!LoginIfRequired())
@@ -53,30 +53,30 @@ namespace ZenneNor.CyleVel.Core
 			{
 				if (DirectoryManager.Instance.ActiveFolders.Count > 0)
 				{
-                    queue.Lock();
+                    synchronizationManager.Lock();
 
                     // Start sync operation.
-                    if (!queue.IsRunning)
+                    if (!synchronizationManager.IsRunning)
 					{
-						queue.StartWork();
+						synchronizationManager.StartWork();
                         startResult.SynchronizationStarted = true;
                     }
 
                     // Start polling operation
-                    if (!queue.IsPolling)
+                    if (!synchronizationManager.IsPolling)
 					{
 						var pollingInterval = configuration.PollingInterval;
 						if (pollingInterval > 0)
 						{
-							queue.StartPolling(pollingInterval);
+							synchronizationManager.StartPolling(pollingInterval);
 							startResult.PollingStarted = true;
 						}
 					}
 
                     // Start long polling operation
-                    if (!queue.IsLongPolling)
+                    if (!synchronizationManager.IsLongPolling)
 					{
-						queue.StartLongPolling();
+						synchronizationManager.StartLongPolling();
                         startResult.LongPollingStarted = true;
                     }
                 }
@@ -166,12 +166,12 @@ namespace ZenneNor.CyleVel.Core
 
         public static void Stop()
 		{
-			var queue = IocContainer.Get<ISynchronizationManager>();
+			var synchronizationManager = IocContainer.Get<ISynchronizationManager>();
 
 			// Stop work, polling and long polling
-			queue.StopWork();
-			queue.StopPolling();
-			queue.StopLongPolling();
+			synchronizationManager.StopWork();
+			synchronizationManager.StopPolling();
+			synchronizationManager.StopLongPolling();
 		}
 
 		public static async Task StopAsync()
@@ -179,34 +179,34 @@ namespace ZenneNor.CyleVel.Core
 			await Task.Run(() =>
 			{
 				// Stop work, polling and long polling
-				var queue = IocContainer.Get<ISynchronizationManager>();
-				queue.StopWork();
-				queue.StopPolling();
-				queue.StopLongPolling();
+				var synchronizationManager = IocContainer.Get<ISynchronizationManager>();
+				synchronizationManager.StopWork();
+				synchronizationManager.StopPolling();
+				synchronizationManager.StopLongPolling();
 			});
 		}
 
 		public static void Toggle()
 		{
-			var queue = IocContainer.Get<ISynchronizationManager>();
+			var synchronizationManager = IocContainer.Get<ISynchronizationManager>();
 			var configuration = IocContainer.Get<IConfiguration>();
 
-			if (queue.IsRunning)
+			if (synchronizationManager.IsRunning)
 			{
 				// Stop work, polling and long polling
-				queue.StopWork();
-				queue.StopPolling();
-				queue.StopLongPolling();
+				synchronizationManager.StopWork();
+				synchronizationManager.StopPolling();
+				synchronizationManager.StopLongPolling();
 				return;
 			}
 
 			if (LoginIfRequired())
 			{
-                queue.StartWork();
-                if (!queue.IsPolling && configuration.PollingInterval > 0)
-                    queue.StartPolling(configuration.PollingInterval);
-                if (!queue.IsLongPolling)
-	                queue.StartLongPolling();
+                synchronizationManager.StartWork();
+                if (!synchronizationManager.IsPolling && configuration.PollingInterval > 0)
+                    synchronizationManager.StartPolling(configuration.PollingInterval);
+                if (!synchronizationManager.IsLongPolling)
+	                synchronizationManager.StartLongPolling();
             }
 			else
 			{

@@ -337,14 +337,14 @@ namespace ZenneNor.CyleVel.Core
 										remainingTimeText = remainingTime.AppropriatedString;
 
 									var s = (string)_translationManager.Translate("State_FileAmount", _stateCache.SynchronizingFiles.Count, remainingTimeText);
-                                    string remainingDown = _downloadManager.AverageBytesPerSecond > 0 ?
+                                    string downloadSpeedText = _downloadManager.AverageBytesPerSecond > 0 ?
 										BytePrettyPinter.ToAppropriated((long)_downloadManager.AverageBytesPerSecond) + "/s" : 
 										"-";
-                                    string remainingUp = _uploadManager.AverageBytesPerSecond > 0 ? 
+                                    string uploadSpeedText = _uploadManager.AverageBytesPerSecond > 0 ? 
 										BytePrettyPinter.ToAppropriated((long)_uploadManager.AverageBytesPerSecond) + "/s" : 
 										"-";
 
-                                    bytesPerSecondText = _downloadString + " " + remainingDown + " " + _uploadString + " " + remainingUp;
+                                    bytesPerSecondText = _downloadString + " " + downloadSpeedText + " " + _uploadString + " " + uploadSpeedText;
                                 }
 								newText = (string)_translationManager.Translate("State_Info") + " " +  (string)_translationManager.Translate("State_Synchronizing");
 								newText += Environment.NewLine;
@@ -432,16 +432,16 @@ namespace ZenneNor.CyleVel.Core
 
 		protected virtual void OnStateChanged(SyncState state)
 		{
-			var test = StateChanged;
-			if (test != null)
-				test(this, new StateManagerEventArgs { CurrentState = state });
+			var handler = StateChanged;
+			if (handler != null)
+				handler(this, new StateManagerEventArgs { CurrentState = state });
 		}
 
 		protected virtual void OnSyncError(SyncState state)
 		{
-			var test = SyncError;
-			if (test != null)
-				test(this, new StateManagerEventArgs { CurrentState = state });
+			var handler = SyncError;
+			if (handler != null)
+				handler(this, new StateManagerEventArgs { CurrentState = state });
 		}
 
         public bool ReceiveWeakEvent(Type managerType, object sender, EventArgs e) 

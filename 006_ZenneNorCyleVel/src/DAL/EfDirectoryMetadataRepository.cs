@@ -124,12 +124,12 @@ namespace ZenneNor.CyleVel.DAL
 
         public void DeleteForDirectory(CyleVelDirectory directory)
         {
-            var files = FindForDirectory(directory.DirectoryName);
+            var metaDataEntries = FindForDirectory(directory.DirectoryName);
 
-            foreach (var file in files)
+            foreach (var metaData in metaDataEntries)
             {
-                context.DirectoryMetaData.Attach(file);
-                context.DirectoryMetaData.Remove(file);
+                context.DirectoryMetaData.Attach(metaData);
+                context.DirectoryMetaData.Remove(metaData);
             }
         }
         #endregion

@@ -259,9 +259,9 @@ namespace ZenneNor.CyleVel.Core.Cache
         /// </summary>
         private void RequestExecuting(object sender, RequestEventArgs e)
         {
-            var val = !isSynchronizing;
+            var wasIdle = !isSynchronizing;
             isSynchronizing = true;
-            if (val)
+            if (wasIdle)
             {
                 this.OnCacheChaged(null, null);
             }
@@ -831,8 +831,8 @@ namespace ZenneNor.CyleVel.Core.Cache
 
                     var absoluteDbpathSplitted = this.dm.RemotePathToLocalPath(acknowledgeFileCreated.RootFolder, acknowledgeFileCreated.AcknowledgeData[0].RemoteDirectoryPath);
                     var dbNameSplitted = acknowledgeFileCreated.AcknowledgeData[0].RemoteFileName;
-                    var path1 = Path.Combine(absoluteDbpathSplitted, dbNameSplitted);
-                    notification.UpdateShellFiles(path1);
+                    var filePath = Path.Combine(absoluteDbpathSplitted, dbNameSplitted);
+                    notification.UpdateShellFiles(filePath);
                     notification.UpdateShellDirectories(absoluteDbpathSplitted);
                 }
                 catch (Exception exception)

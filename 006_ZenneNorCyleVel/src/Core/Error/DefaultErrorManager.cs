@@ -553,19 +553,19 @@ namespace ZenneNor.CyleVel.Core.Error
 
 
                                         // don't forget to take history data from already elapsed retries...
-                                        Retry retry1 = null;
+                                        Retry existingRetry = null;
                                         if (error.RootFolder != null)
                                         {
-                                            retry1 = this.retryCounters.Find(c => c.RootFolder != null && c.RootFolder.Id == error.RootFolder.Id && c.ErrorHandlingRule == errorHandlingRule);
+                                            existingRetry = this.retryCounters.Find(c => c.RootFolder != null && c.RootFolder.Id == error.RootFolder.Id && c.ErrorHandlingRule == errorHandlingRule);
                                         }
                                         else
                                         {
-                                            retry1 = this.retryCounters.Find(c => c.Account.Id == error.Account.Id && c.ErrorHandlingRule == errorHandlingRule);
+                                            existingRetry = this.retryCounters.Find(c => c.Account.Id == error.Account.Id && c.ErrorHandlingRule == errorHandlingRule);
                                         }
                                         this.currentRetryError = error;
 
-                                        if (retry1 != null)
-                                            currentRetry = retry1.RetryCounter;
+                                        if (existingRetry != null)
+                                            currentRetry = existingRetry.RetryCounter;
 
                                         Logger.Error(string.Format("Getting retry interval for error {1} for retry attempt {0}...", currentRetry, errorHandlingRule.SynchronizationErrorClassTypeName));
 
@@ -586,9 +586,9 @@ namespace ZenneNor.CyleVel.Core.Error
                                         }
 
                                         // remember our retry
-                                        if (retry1 != null)
+                                        if (existingRetry != null)
                                         {
-                                            retry1.RetryCounter++;
+                                            existingRetry.RetryCounter++;
                                         }
                                         else
                                         {
@@ -1076,19 +1076,19 @@ namespace ZenneNor.CyleVel.Core.Error
 
 
                                     // don't forget to take history data from already elapsed retries...
-                                    Retry retry1 = null;
+                                    Retry existingRetry = null;
                                     if (error.RootFolder != null)
                                     {
-                                        retry1 = this.retryCounters.Find(c => c.RootFolder.Id == error.RootFolder.Id && c.ErrorHandlingRule == errorHandlingRule);
+                                        existingRetry = this.retryCounters.Find(c => c.RootFolder.Id == error.RootFolder.Id && c.ErrorHandlingRule == errorHandlingRule);
                                     }
                                     else
                                     {
-                                        retry1 = this.retryCounters.Find(c => c.Account.Id == error.Account.Id && c.ErrorHandlingRule == errorHandlingRule);
+                                        existingRetry = this.retryCounters.Find(c => c.Account.Id == error.Account.Id && c.ErrorHandlingRule == errorHandlingRule);
                                     }
                                     this.currentRetryError = error;
 
-                                    if (retry1 != null)
-                                        currentRetry = retry1.RetryCounter;
+                                    if (existingRetry != null)
+                                        currentRetry = existingRetry.RetryCounter;
 
                                     Logger.Error(string.Format("Getting retry interval for error {1} for retry attempt {0}...", currentRetry, errorHandlingRule.SynchronizationErrorClassTypeName));
 
@@ -1109,9 +1109,9 @@ namespace ZenneNor.CyleVel.Core.Error
                                     }
 
                                     // remember our retry
-                                    if (retry1 != null)
+                                    if (existingRetry != null)
                                     {
-                                        retry1.RetryCounter++;
+                                        existingRetry.RetryCounter++;
                                     }
                                     else
                                     {

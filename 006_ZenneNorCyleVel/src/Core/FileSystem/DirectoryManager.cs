@@ -444,8 +444,8 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 					bool saveChanges = false;
 
 					// check virtual subdirectories
-					var virtualDirectories2 = unitOfWork.CyleVelDirectoryRepository.FindVirtual(rootFolder.LocalFolderPath);
-					dirsToSync.AddRange(virtualDirectories2);
+					var virtualSubdirectories = unitOfWork.CyleVelDirectoryRepository.FindVirtual(rootFolder.LocalFolderPath);
+					dirsToSync.AddRange(virtualSubdirectories);
 
 					//find virtual directories which are not sync
 					var virtualFiles = unitOfWork.CyleVelFileRepository.GetAllVirtuals(rootFolder.LocalFolderPath);
@@ -529,7 +529,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 		public IList<CyleVelDirectory> GetDirectoriesToSync(FolderMapping rootFolder,
 			IList<DirectoryPattern> ignoredDirectoriesOut, IList<FilePattern> ignoredFileOut, string path = null)
 		{
-			IList<CyleVelDirectory> guiResult;
+			IList<CyleVelDirectory> result;
 
 			// scan recursively from RootFolder for every directory, add missing directories to database
 			using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
@@ -538,18 +538,18 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 					ignoredDirectoriesOut, ignoredFileOut);
 
 				unitOfWork.SaveChanges("GetDirectoriesToSync");
-				guiResult = directories;
+				result = directories;
 			}
 
-			return guiResult;
+			return result;
 		}
 
 		public IList<CyleVelFile> GetFilesToSync(FolderMapping rootFolderMapping,
 			CyleVelDirectory directory,
 			out List<FilePattern> ignoredFiles)
 		{
-			var guiResult = new List<CyleVelFile>();
-			var ignoreFileSyc = IocContainer.Get<IIgnoreDefinitionSet>();
+			var result = new List<CyleVelFile>();
+			var ignoreDefinitionSet = IocContainer.Get<IIgnoreDefinitionSet>();
 
 			var dir = new DirectoryInfo(directory.DirectoryName);
 			ignoredFiles = null;
@@ -559,7 +559,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 				{
 					foreach (var file in dir.GetFiles("*", SearchOption.TopDirectoryOnly))
 					{
-						var ignorePattern = ignoreFileSyc.GetIgnoreFilePattern(rootFolderMapping, file.FullName);
+						var ignorePattern = ignoreDefinitionSet.GetIgnoreFilePattern(rootFolderMapping, file.FullName);
 
 						if (ignorePattern == null)
 						{
@@ -623,7 +623,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 							if (innerCachedFile == null && oxVirtualFile == null)
 								AddToTemporaryCache(newFile);
 
-							guiResult.Add(newFile);
+							result.Add(newFile);
 						}
 						else
 						{
@@ -639,10 +639,10 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 
 				foreach (var virtualFile in unitOfWork.CyleVelFileRepository.FindVirtual(directory.DirectoryName))
 				{
-					var ignorePattern = ignoreFileSyc.GetIgnoreFilePattern(rootFolderMapping, virtualFile.FullName);
+					var ignorePattern = ignoreDefinitionSet.GetIgnoreFilePattern(rootFolderMapping, virtualFile.FullName);
 
 					if (ignorePattern == null)
-						guiResult.Add(virtualFile);
+						result.Add(virtualFile);
 					else
 					{
 						if (ignoredFiles == null)
@@ -653,7 +653,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem
 				}
 			}
 
-			return guiResult;
+			return result;
 		}
 
 		private void AddToTemporaryCache(CyleVelFile cyleVelFile)

@@ -72,8 +72,8 @@ namespace ZenneNor.CyleVel.Core.IgnoreDefinitions {
 
         public IEnumerable<FilePattern> GetAllKnownIgnoredFiles(FolderMapping rootFolder) {
             List<FilePattern> files = new List<FilePattern>();
-            foreach (var dir in IocContainer.Get<ITemporaryFilesystemItemHandler>().GetAllFiles()) {
-                var pattern = GetIgnoreFilePattern(rootFolder, dir);
+            foreach (var file in IocContainer.Get<ITemporaryFilesystemItemHandler>().GetAllFiles()) {
+                var pattern = GetIgnoreFilePattern(rootFolder, file);
                 if (pattern != null) {
                     files.Add(pattern);
                 }

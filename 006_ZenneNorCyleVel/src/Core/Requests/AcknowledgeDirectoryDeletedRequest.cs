@@ -55,8 +55,8 @@ namespace ZenneNor.CyleVel.Core.Requests
 
                     if (directory.Files.Count > 0)
                     {
-                        var oxDirectoryList = new List<CyleVelFile>(directory.Files);
-                        foreach (var file in oxDirectoryList)
+                        var directoryFiles = new List<CyleVelFile>(directory.Files);
+                        foreach (var file in directoryFiles)
                         {
                             unitOfWork.CyleVelFileRepository.Delete(file);
                         }

@@ -50,9 +50,9 @@ namespace ZenneNor.CyleVel.Core.Requests
 
                     if (oxFile != null)
                     {
-                        var fileRepository = unitOfWork.CyleVelFileMetadataRepository;
+                        var fileMetadataRepository = unitOfWork.CyleVelFileMetadataRepository;
                         var jumpRepository = unitOfWork.CyleVelFileMetaDataJumpRepository;
-                        var metaData = fileRepository.FindByFullName(oxFile.FullName);
+                        var metaData = fileMetadataRepository.FindByFullName(oxFile.FullName);
 
                         if (metaData != null)
                         {
@@ -73,7 +73,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                             Globals.CollectedActivities.Add(activityLogData);
 
                             jumpRepository.Delete(metaData.JumpActions.ToArray());
-                            fileRepository.Delete(metaData);
+                            fileMetadataRepository.Delete(metaData);
                         }
 
                         unitOfWork.CyleVelFileRepository.Delete(oxFile);

@@ -26,8 +26,8 @@ namespace ZenneNor.CyleVel.Core.Requests
             var stopWatch = StopWatch.StartNew();
 
             var executor = IocContainer.Get<ISynchronizationManager>().RequestExecutorContainer.GetExecutor<AccumulatedRequestExecutor>();
-            var request = IocContainer.Get<IDownloadManager>().OrderDownloads(downloadRequests).ToArray();
-            executor.Execute(request);
+            var orderedRequests = IocContainer.Get<IDownloadManager>().OrderDownloads(downloadRequests).ToArray();
+            executor.Execute(orderedRequests);
 
             stopWatch.Stop();
 

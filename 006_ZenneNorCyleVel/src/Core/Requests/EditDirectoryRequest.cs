@@ -210,8 +210,8 @@ namespace ZenneNor.CyleVel.Core.Requests {
                             var oldFolderMetaDataJumpAction = unitOfWork.CyleVelDirectoryMetaDataJumpActionRepository.FindByName(oldDirectoryPath);
                             unitOfWork.CyleVelDirectoryMetaDataJumpActionRepository.Delete(oldFolderMetaDataJumpAction.ToArray());
                             // remove outsorted virtual files on virtual folder rename
-                            var trashedobjects = unitOfWork.CyleVelFileRepository.FindVirtual(oldDirectoryPath).ToList();
-                            unitOfWork.CyleVelFileRepository.Delete(trashedobjects.ToArray());
+                            var virtualFiles = unitOfWork.CyleVelFileRepository.FindVirtual(oldDirectoryPath).ToList();
+                            unitOfWork.CyleVelFileRepository.Delete(virtualFiles.ToArray());
                         }
                         else
                         {

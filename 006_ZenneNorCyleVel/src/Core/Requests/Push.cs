@@ -57,11 +57,11 @@ namespace ZenneNor.CyleVel.Core.Requests
                 return new IRequest[] { new SyncFolder(this.RootFolder, this.Actions) };
             }
 
-            var databasePaths = new List<Public.Ajax.Drive.DirectoryPattern>();
-            var databaseTransferredObjects = new List<Public.Ajax.Drive.FilePattern>();
+            var ignoredDirectories = new List<Public.Ajax.Drive.DirectoryPattern>();
+            var ignoredFiles = new List<Public.Ajax.Drive.FilePattern>();
 
-            var directoriesToSync = DirectoryManager.Instance.GetDirectoriesToSync(this.RootFolder, databasePaths, databaseTransferredObjects, null);
-            return new IRequest[] { new SyncFolders(this.RootFolder, "/", directoriesToSync, new List<CyleVelDirectory>(IocContainer.Get<ICyleVelDirectoryRepository>().FindAcknowledgedForRoot(this.RootFolder.LocalFolderPath)), databasePaths, databaseTransferredObjects) };
+            var directoriesToSync = DirectoryManager.Instance.GetDirectoriesToSync(this.RootFolder, ignoredDirectories, ignoredFiles, null);
+            return new IRequest[] { new SyncFolders(this.RootFolder, "/", directoriesToSync, new List<CyleVelDirectory>(IocContainer.Get<ICyleVelDirectoryRepository>().FindAcknowledgedForRoot(this.RootFolder.LocalFolderPath)), ignoredDirectories, ignoredFiles) };
         }
 
         public override bool IsVersionAvailable()

@@ -34,10 +34,10 @@ namespace ZenneNor.CyleVel.Core.Requests
                     List<string> filesForSaving = new List<string>();
                     List<string> faultFilesForSaving = new List<string>();
 
-                    var rootFolder = unitOfWork.CyleVelDirectoryMetadataRepository
+                    var directoryMetaData = unitOfWork.CyleVelDirectoryMetadataRepository
                         .FindByName(directory.DirectoryName);
 
-                    if (rootFolder != null && rootFolder.Shared)
+                    if (directoryMetaData != null && directoryMetaData.Shared)
                     {
                         // 1. Get all from the quarantine
                         unitOfWork.CyleVelQuarantineItemRepository
@@ -133,12 +133,12 @@ namespace ZenneNor.CyleVel.Core.Requests
                                     selectedPath = null;
                                     Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                                     {
-                                        System.Windows.Forms.FolderBrowserDialog gg = new System.Windows.Forms.FolderBrowserDialog();
-                                        gg.SelectedPath = directory.DirectoryName;
-                                        gg.Description = IocContainer.Get<ITranslationManager>()
+                                        System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
+                                        folderBrowserDialog.SelectedPath = directory.DirectoryName;
+                                        folderBrowserDialog.Description = IocContainer.Get<ITranslationManager>()
                                             .Translate("Sharing_Remove_Directory_Non_Root_Folder_Browser").ToString();
-                                        dialogResult = gg.ShowDialog(new System.Windows.Forms.Form { TopMost = true });
-                                        selectedPath = gg.SelectedPath;
+                                        dialogResult = folderBrowserDialog.ShowDialog(new System.Windows.Forms.Form { TopMost = true });
+                                        selectedPath = folderBrowserDialog.SelectedPath;
                                     })).Wait();
 
                                     if (dialogResult == System.Windows.Forms.DialogResult.OK)
@@ -224,10 +224,10 @@ namespace ZenneNor.CyleVel.Core.Requests
                     }
 
                     // 2. Delete from directories and files
-                    var refactoring = unitOfWork.CyleVelDirectoryRepository
+                    var directoriesToDelete = unitOfWork.CyleVelDirectoryRepository
                         .FindForDirectory(directory.DirectoryName);
 
-                    foreach (CyleVelDirectory dir in refactoring)
+                    foreach (CyleVelDirectory dir in directoriesToDelete)
                     {
                         unitOfWork.CyleVelFileRepository.Delete(dir.Files.ToArray());
                         unitOfWork.CyleVelDirectoryRepository.Delete(dir);

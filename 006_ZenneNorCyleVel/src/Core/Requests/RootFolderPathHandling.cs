@@ -91,11 +91,11 @@ namespace ZenneNor.CyleVel.Core.Requests
                         {
                             using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
                             {
-                                var folderMappingsToUpdateIds = new List<string>();
+                                var oldDirectoryNames = new List<string>();
                                 foreach (var folder in unitOfWork.CyleVelDirectoryRepository.FindForDirectory(oldFullLocalPath))
                                 {
                                     var oldDirectoryName = folder.DirectoryName;
-                                    folderMappingsToUpdateIds.Add(oldDirectoryName);
+                                    oldDirectoryNames.Add(oldDirectoryName);
                                     folder.DirectoryName = folder.DirectoryName.Replace(oldFullLocalPath, newLocalDirectoryName);
                                     unitOfWork.CyleVelDirectoryRepository.Create(folder, "HandleChangedRootFolderPath");
 
@@ -115,7 +115,7 @@ namespace ZenneNor.CyleVel.Core.Requests
                                 unitOfWork.SaveChanges("HandleChangedRootFolderPath");
 
                                 // Handle the old folders
-                                foreach (string folderName in folderMappingsToUpdateIds)
+                                foreach (string folderName in oldDirectoryNames)
                                 {
                                     // 1. Delete old Folders from directory table, file table                                                                        
                                     var oldFolder = unitOfWork.CyleVelDirectoryRepository.FindByName(folderName);
@@ -229,10 +229,10 @@ namespace ZenneNor.CyleVel.Core.Requests
                     {
                         using (ZenneNor.CyleVel.DAL.IUnitOfWork unitOfWork = ZenneNor.CyleVel.IoC.IocContainer.Get<ZenneNor.CyleVel.DAL.IUnitOfWork>())
                         {
-                            foreach (var refactoring in unitOfWork.CyleVelDirectoryRepository.FindForDirectory(originalFolderMapping.LocalFolderPath))
+                            foreach (var directory in unitOfWork.CyleVelDirectoryRepository.FindForDirectory(originalFolderMapping.LocalFolderPath))
                             {
-                                unitOfWork.CyleVelFileRepository.Delete(refactoring.Files.ToArray());
-                                unitOfWork.CyleVelDirectoryRepository.Delete(refactoring);
+                                unitOfWork.CyleVelFileRepository.Delete(directory.Files.ToArray());
+                                unitOfWork.CyleVelDirectoryRepository.Delete(directory);
                             }
 
                             unitOfWork.SaveChanges("HandleChangedRootFolderPath");

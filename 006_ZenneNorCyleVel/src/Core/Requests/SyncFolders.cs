@@ -97,10 +97,10 @@ namespace ZenneNor.CyleVel.Core.Requests
                 
             var requestFactory = IocContainer.Get<IRequestFactory>();
           
-            var recursiveRequestExecutor = new List<IRequest>();
+            var resultingRequests = new List<IRequest>();
             if (rootLocationMapping != null)
-                recursiveRequestExecutor.AddRange(requestFactory.CreateRequests(rootLocationMapping, actions));
-            return recursiveRequestExecutor;
+                resultingRequests.AddRange(requestFactory.CreateRequests(rootLocationMapping, actions));
+            return resultingRequests;
         }
 
         public override String ToString() 

@@ -29,10 +29,10 @@ namespace ZenneNor.CyleVel.Core.Requests
         {
             var sw = StopWatch.StartNew();
 
-            var movementManager = IocContainer.Get<ISynchronizationManager>();
-            var accumulatedExecutor =movementManager.RequestExecutorContainer.GetExecutor<AccumulatedRequestExecutor>();
-            var executors = IocContainer.Get<IUploadManager>().OrderUploads(this.uploadRequests).ToArray();
-            accumulatedExecutor.Execute(executors);
+            var synchronizationManager = IocContainer.Get<ISynchronizationManager>();
+            var accumulatedExecutor =synchronizationManager.RequestExecutorContainer.GetExecutor<AccumulatedRequestExecutor>();
+            var orderedRequests = IocContainer.Get<IUploadManager>().OrderUploads(this.uploadRequests).ToArray();
+            accumulatedExecutor.Execute(orderedRequests);
 
             sw.Stop();
 

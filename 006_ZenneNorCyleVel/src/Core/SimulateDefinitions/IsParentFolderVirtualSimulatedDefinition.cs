@@ -26,10 +26,10 @@ namespace ZenneNor.CyleVel.Core.SimulateDefinitions
         {
             if (!string.IsNullOrEmpty(directory))
             {
-                var fi = new DirectoryInfo(directory);
-                if (fi.Parent != null)
+                var directoryInfo = new DirectoryInfo(directory);
+                if (directoryInfo.Parent != null)
                 {
-                    var parentFolderPath = fi.Parent.FullName;
+                    var parentFolderPath = directoryInfo.Parent.FullName;
                     //Append endings, so it doesn't mark as virtual
                     if (!parentFolderPath.EndsWith(@"\"))
                     {

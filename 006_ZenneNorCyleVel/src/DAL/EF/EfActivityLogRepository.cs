@@ -45,8 +45,8 @@ namespace ZenneNor.CyleVel.DAL.EF
         {
             try
             {
-                DateTime estimationDate = DateTime.Now.Subtract( new TimeSpan( days, 0, 0, 0) );
-                return this.context.ActivityLog.Where(a => a.CreatedOn < estimationDate).ToList();
+                DateTime cutoffDate = DateTime.Now.Subtract( new TimeSpan( days, 0, 0, 0) );
+                return this.context.ActivityLog.Where(a => a.CreatedOn < cutoffDate).ToList();
             }
             catch( Exception ex )
             {

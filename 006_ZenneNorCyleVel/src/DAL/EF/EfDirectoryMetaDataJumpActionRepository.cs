@@ -117,10 +117,10 @@ namespace ZenneNor.CyleVel.DAL.EF
 
         public void DeleteForDirectory(CyleVelDirectory directory)
         {
-            foreach (var a in FindByName(directory.DirectoryName))
+            foreach (var jumpAction in FindByName(directory.DirectoryName))
             {
-                context.DirectoryMetaDataJumpActions.Attach(a);
-                context.DirectoryMetaDataJumpActions.Remove(a);
+                context.DirectoryMetaDataJumpActions.Attach(jumpAction);
+                context.DirectoryMetaDataJumpActions.Remove(jumpAction);
             }
         }
     }

@@ -162,10 +162,10 @@ namespace ZenneNor.CyleVel.DAL.EF
 
         public void DeleteForDirectory(CyleVelDirectory directory)
         {
-            foreach (var a in context.FileMetaDataJumpActions.Where(x => x.DirectoryName.StartsWith(directory.DirectoryName)).ToList())
+            foreach (var jumpAction in context.FileMetaDataJumpActions.Where(x => x.DirectoryName.StartsWith(directory.DirectoryName)).ToList())
             {
-                context.FileMetaDataJumpActions.Attach(a);
-                context.FileMetaDataJumpActions.Remove(a);
+                context.FileMetaDataJumpActions.Attach(jumpAction);
+                context.FileMetaDataJumpActions.Remove(jumpAction);
 
             }
         }

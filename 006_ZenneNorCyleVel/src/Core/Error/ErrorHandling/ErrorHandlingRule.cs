@@ -52,9 +52,9 @@ namespace ZenneNor.CyleVel.Core.Error.ErrorHandling
         {
             if (obj == null) return 1;
 
-            var otherTemperature = obj as ErrorHandlingRule;
-            if (otherTemperature != null)
-                return Priority.CompareTo(otherTemperature.Priority);
+            var otherRule = obj as ErrorHandlingRule;
+            if (otherRule != null)
+                return Priority.CompareTo(otherRule.Priority);
             throw new ArgumentException("Object is not of type ErrorHandlingRule");
         }
     }

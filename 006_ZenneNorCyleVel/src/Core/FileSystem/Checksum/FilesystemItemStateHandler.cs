@@ -33,13 +33,13 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Checksum
 		{
 			if (ContainsLocked(directoryStates, fullPath))
 			{
-				var file = IocContainer.Get<DAL.ICyleVelDirectoryRepository>().FindByName(fullPath);
-				if (file != null)
+				var directory = IocContainer.Get<DAL.ICyleVelDirectoryRepository>().FindByName(fullPath);
+				if (directory != null)
 				{
-					var dir = DirectoryManager.Instance.GetRootFolderForItem(fullPath);
+					var rootFolder = DirectoryManager.Instance.GetRootFolderForItem(fullPath);
 					using (var unitOfWork = IocContainer.Get<DAL.IUnitOfWork>())
 					{
-						if (IocContainer.Get<IChecksumCreator>().IsUpdateNecessary(dir, file, new List<Public.Ajax.Drive.FilePattern>(), out Public.Ajax.Drive.DirectoryPattern _ , unitOfWork))
+						if (IocContainer.Get<IChecksumCreator>().IsUpdateNecessary(rootFolder, directory, new List<Public.Ajax.Drive.FilePattern>(), out Public.Ajax.Drive.DirectoryPattern _ , unitOfWork))
 						{
 							RemoveLocked(directoryStates, fullPath);
 							return true;

@@ -434,7 +434,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
                             if (fmd.ExtendedObjectPermissions?.Where(x => x.Type != RecipientType.Anonymous).ToList() is var 
                                 shares && shares?.Count > 0)
                             {
-                                var dp = shares.Select(x => x.DisplayName).ToList();
+                                var displayNames = shares.Select(x => x.DisplayName).ToList();
                                 Globals.CollectedActivities.Add(new CyleVelActivityLogData
                                 {
                                     ActivityType = ActivityType.Shared,
@@ -448,7 +448,7 @@ namespace ZenneNor.CyleVel.Core.FileTransfer.Metadata
                                     IsDirectory = false,
                                     ModifiedBy = meta.ModifiedBy,
                                     StackCount = shares.Count == 1 ? 0 : shares.Count - 1,
-                                    AddedParticipantsJson = JsonConvert.SerializeObject(dp)
+                                    AddedParticipantsJson = JsonConvert.SerializeObject(displayNames)
                                 });
                             }
                         }

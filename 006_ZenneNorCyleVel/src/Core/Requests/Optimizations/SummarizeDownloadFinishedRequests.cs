@@ -19,17 +19,17 @@ namespace ZenneNor.CyleVel.Core.Requests.Optimizations
         {
             if (group.Count > 1 && group.First().GetType() == typeof(DownloadFinished))
             {
-                var downlogs = new List<FileTransfer.CyleVelDownloadItem>();
+                var downloads = new List<FileTransfer.CyleVelDownloadItem>();
                 foreach (var singleRequest in group)
                 {
                     foreach (var d in ((DownloadFinished)singleRequest).Downloads)
                     {
-                        downlogs.Add(d);
+                        downloads.Add(d);
                     }
                 }
 
                 optimized = true;
-                return new List<IRequest> { new DownloadFinished(downlogs.ToArray()) };
+                return new List<IRequest> { new DownloadFinished(downloads.ToArray()) };
             }
 
             optimized = false;

@@ -19,13 +19,13 @@ namespace ZenneNor.CyleVel.Core.Util.Folders
 
         public static string TransformRemoteToLocal(FolderMapping folderMapping, string remotePath)
         {
-            var cleanedRemotePath = folderMapping.Account.MainFolderPath;
+            var mainFolderPath = folderMapping.Account.MainFolderPath;
             var localPath = remotePath.Replace("/", "\\");
-            if(!cleanedRemotePath.EndsWith("\\"))
+            if(!mainFolderPath.EndsWith("\\"))
             {
-                return $"{cleanedRemotePath}{localPath}\\";
+                return $"{mainFolderPath}{localPath}\\";
             }
-            return $"{cleanedRemotePath.TrimEnd('\\')}{localPath}\\";
+            return $"{mainFolderPath.TrimEnd('\\')}{localPath}\\";
         }
 
         public static string TransformLocalFilePathToRemote(string filePath, FolderMapping rootFolder)

@@ -18,15 +18,15 @@ namespace ZenneNor.CyleVel.Core.Util.Graphic
 
         public static bool GetScalingFactor()
         {
-            var g = Drawing.Graphics.FromHwnd(IntPtr.Zero);
-            var desktop = g.GetHdc();
-            var physicalScreenHeight = GetDeviceCaps(desktop, (int)DeviceCap.VERTRES);
-            var screenA = GetDeviceCaps(desktop, (int)DeviceCap.DESKTOPVERTRES);
-            var logicWidth = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
-            var scalingFactor = (float)screenA / (float)physicalScreenHeight;
-            var screenDpiScalingFactor = (float)logicWidth / 96f;
-            g.ReleaseHdc(desktop); //you must release the context after finish
-            g.Dispose();
+            var graphics = Drawing.Graphics.FromHwnd(IntPtr.Zero);
+            var desktop = graphics.GetHdc();
+            var logicalScreenHeight = GetDeviceCaps(desktop, (int)DeviceCap.VERTRES);
+            var physicalScreenHeight = GetDeviceCaps(desktop, (int)DeviceCap.DESKTOPVERTRES);
+            var logicalDpiY = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
+            var scalingFactor = (float)physicalScreenHeight / (float)logicalScreenHeight;
+            var screenDpiScalingFactor = (float)logicalDpiY / 96f;
+            graphics.ReleaseHdc(desktop); //you must release the context after finish
+            graphics.Dispose();
 
             return scalingFactor > 1.5 || screenDpiScalingFactor > 1.5;
         }

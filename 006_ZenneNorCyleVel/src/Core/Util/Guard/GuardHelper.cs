@@ -59,11 +59,11 @@ namespace ZenneNor.CyleVel.Core.Util.Guard
             {
                 if (multipleResponse.ResponseData.Any(x => x.ContainsKey("error")))
                 {
-                    foreach (Dictionary<string, object> objectse in multipleResponse.ResponseData)
+                    foreach (Dictionary<string, object> responseEntry in multipleResponse.ResponseData)
                     {
-                        if (!objectse.ContainsKey("error")) continue;
+                        if (!responseEntry.ContainsKey("error")) continue;
 
-                        objectse.TryGetValue("error", out object result);
+                        responseEntry.TryGetValue("error", out object result);
                         throw new Exception(result?.ToString());
                     }
                 }
@@ -97,8 +97,8 @@ namespace ZenneNor.CyleVel.Core.Util.Guard
             var account = DirectoryManager.Instance.StandardAccount;
             var executor = IocContainer.Get<IConnectionManager>().GetExecutor(account, true);
             var localizationManager = IocContainer.Get<ITranslationManager>();
-            var response = new GuardLoginRequest(password, localizationManager.CurrentLanguage.TextInfo.CultureName);
-            return response.GetResponse(executor);
+            var request = new GuardLoginRequest(password, localizationManager.CurrentLanguage.TextInfo.CultureName);
+            return request.GetResponse(executor);
         }
     }
 }

@@ -10,10 +10,10 @@ namespace ZenneNor.CyleVel.Core.Util.String
             {
                 if (text.Length > maxLenght)
                 {
-                    bool netTail = tailLength > 0;
-                    var maxFilenameLenght = netTail ? maxLenght - tailLength - "...".Length : maxLenght - "...".Length;
+                    bool hasTail = tailLength > 0;
+                    var maxFilenameLenght = hasTail ? maxLenght - tailLength - "...".Length : maxLenght - "...".Length;
                     var frontName = text.Substring(0, maxFilenameLenght);
-                    var tailName = !netTail ? string.Empty : text.Substring(text.Length - tailLength);
+                    var tailName = !hasTail ? string.Empty : text.Substring(text.Length - tailLength);
                     text = frontName + "..." + tailName;
                 }
             }
