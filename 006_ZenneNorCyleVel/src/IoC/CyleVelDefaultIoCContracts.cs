@@ -55,7 +55,7 @@ namespace ZenneNor.CyleVel.IoC
         /// Holds the list the constructor built; being readonly, the reference cannot change once
         /// construction ends.
         /// </summary>
-        private readonly List<IoCContract> ret;
+        private readonly List<IoCContract> contractList;
 
         /// <summary>
         /// Besides the plain pairings, two entries attach fixed arguments. TimeSpanUpdateStrategy
@@ -192,7 +192,7 @@ namespace ZenneNor.CyleVel.IoC
             // The field is assigned only after the whole initializer has run, so an exception
             // while building any entry, including reading the command line, leaves no instance at
             // all.
-            ret = contracts;
+            contractList = contracts;
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace ZenneNor.CyleVel.IoC
         /// </summary>
         public List<IoCContract> Contracts
         {
-            get { return ret; }
+            get { return contractList; }
         }
     }
 }

@@ -121,11 +121,11 @@ namespace ZenneNor.CyleVel.Logging
 
                                 TimeSpan ts = DateTime.Now - lastwritetime;
 
-                                int e = Convert.ToInt32(Math.Floor(ts.TotalDays));
+                                int ageInDays = Convert.ToInt32(Math.Floor(ts.TotalDays));
 
                                 try
                                 {
-                                    if (e >= days)
+                                    if (ageInDays >= days)
                                     {
                                         file.Delete();
                                     }

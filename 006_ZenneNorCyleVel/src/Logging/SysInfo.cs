@@ -501,19 +501,17 @@ namespace ZenneNor.CyleVel.Logging
         /// <summary>
         /// Gets the sync state for a given object (file or directory).
         /// </summary>
-        /// <param name="Object">
+        /// <param name="fullName">
         /// File or directory
         /// </param>
         /// <returns>
         /// Sync state as string
         /// </returns>
         [Obsolete]
-        private string GetSyncStateForObject(string Object)
+        private string GetSyncStateForObject(string fullName)
         {
             try
             {
-                var fullName = Object;
-
                 if (!DirectoryManager.Instance.IsInSynchronizedFolder(fullName))
                 {
                     return "Unknown item";

@@ -163,7 +163,7 @@ namespace ZenneNor.CyleVel.Update
         public static async Task<Account> IsUpdatesAvailable()
         {
             List<Account> accounts = DirectoryManager.Instance.Accounts;
-            Account folder = null;
+            Account accountWithUpdate = null;
             CheckUpdateResult highestRemoteVersion = null;
             var serversChecked = new List<string>();
             foreach (Account account in accounts) 
@@ -180,14 +180,14 @@ namespace ZenneNor.CyleVel.Update
                             if(highestRemoteVersion == null || updateResult.RemoteVersion > highestRemoteVersion.RemoteVersion)
                             {
                                 highestRemoteVersion = updateResult;
-                                folder = account;
+                                accountWithUpdate = account;
                             }
                         }
                     }
                     serversChecked.Add(account.RemoteServer);
                 }
             }
-            return folder;
+            return accountWithUpdate;
         }
 
         public static async Task UpdateAsync(Account account, FolderMapping folderMapping, bool silent = true, bool throwException = false)

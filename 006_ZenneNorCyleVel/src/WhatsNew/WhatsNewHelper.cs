@@ -41,11 +41,9 @@ namespace ZenneNor.CyleVel.WhatsNew
 
         private static string GetWhatsNewDirectory()
         {
-            var installDirInRegistry = IocContainer.Get<IConfiguration>().InstallDir;
-            installDirInRegistry = Path.Combine(installDirInRegistry, "WhatsNew");
-            var fullInstaller = installDirInRegistry;
-            if (!fullInstaller.EndsWith(Path.DirectorySeparatorChar.ToString())) fullInstaller += Path.DirectorySeparatorChar;
-            return fullInstaller;
+            var whatsNewDirectory = Path.Combine(IocContainer.Get<IConfiguration>().InstallDir, "WhatsNew");
+            if (!whatsNewDirectory.EndsWith(Path.DirectorySeparatorChar.ToString())) whatsNewDirectory += Path.DirectorySeparatorChar;
+            return whatsNewDirectory;
         }
     }
 }

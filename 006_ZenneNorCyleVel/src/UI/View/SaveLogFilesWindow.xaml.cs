@@ -15,10 +15,10 @@ namespace ZenneNor.CyleVel.UI.View
         {
             InitializeComponent();
 
-            ((SaveLogFilesWindowViewModel)DataContext).RequestClosing += SharingInviteFileWindow_RequestClosing;
+            ((SaveLogFilesWindowViewModel)DataContext).RequestClosing += SaveLogFilesWindow_RequestClosing;
         }
 
-        private void SharingInviteFileWindow_RequestClosing(object sender, System.EventArgs e)
+        private void SaveLogFilesWindow_RequestClosing(object sender, System.EventArgs e)
         {
             // No DialogResult is set, so ShowDialog returns false here whatever happened.
             Close();

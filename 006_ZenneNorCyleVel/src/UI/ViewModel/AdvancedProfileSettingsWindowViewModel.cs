@@ -160,14 +160,14 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 {
                     Logger.Verbose("Current profile is {0}", FolderMapping.ShortDescription);
 
-                    Window diag = new SelectFolderToSynchronizeWindow(FolderMapping.Account);
-                    bool? b = diag.ShowDialog();
+                    var selectFolderWindow = new SelectFolderToSynchronizeWindow(FolderMapping.Account);
+                    bool? dialogResult = selectFolderWindow.ShowDialog();
 
-                    if (b.GetValueOrDefault() && b.HasValue)
+                    if (dialogResult.GetValueOrDefault() && dialogResult.HasValue)
                     {
                         try
                         {                            
-                            var newFolderMappings = ((SelectFolderToSynchronizeWindow)diag).FolderMappings;
+                            var newFolderMappings = selectFolderWindow.FolderMappings;
 
                             Logger.Verbose("About to save new chosen foldermappings...");
 
@@ -188,10 +188,10 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                 Logger.Verbose("New foldermappings are null...");
                             }
                         }
-                        catch (Exception diagex)
+                        catch (Exception ex)
                         {
-                            Logger.Error("Error select sync folder command internal: {0}", diagex.Message);
-                            Logger.Verbose(diagex.StackTrace);
+                            Logger.Error("Error select sync folder command internal: {0}", ex.Message);
+                            Logger.Verbose(ex.StackTrace);
                         }
                     }
                 }
@@ -209,7 +209,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
         private void ChangeLocalFolderCommandInternal(object obj)
         {
-            string newFolderMapping = null;
+            string newMainFolder = null;
             
             try
             {
@@ -224,10 +224,10 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                 if (dr == DialogResult.OK)
                 {
-                    newFolderMapping = string.Format("{0}\\", openDir.SelectedPath);
+                    newMainFolder = string.Format("{0}\\", openDir.SelectedPath);
 
-                    Logger.Verbose("New local folder should be: {0}", newFolderMapping);
-                    if (newFolderMapping != oldMainFolder)
+                    Logger.Verbose("New local folder should be: {0}", newMainFolder);
+                    if (newMainFolder != oldMainFolder)
                     {
                         Logger.Verbose("Unlocking mapping...");
 
@@ -235,8 +235,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                         var config = IocContainer.Get<IConfiguration>();
 
-                        FolderMapping.LocalFolderPath = FolderMapping.LocalFolderPath.Replace(oldMainFolder, newFolderMapping);
-                        FolderMapping.MainFolderPath = newFolderMapping;
+                        FolderMapping.LocalFolderPath = FolderMapping.LocalFolderPath.Replace(oldMainFolder, newMainFolder);
+                        FolderMapping.MainFolderPath = newMainFolder;
 
                         Logger.Verbose("Changing local folder for mapping {0} to {1}", FolderMapping.ShortDescription, FolderMapping.LocalFolderPath);
 

@@ -917,7 +917,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         /// <summary>
         /// Gets a value indicating if an update is available
         /// </summary>
-        public bool UpdateAvailable => !this.IsUpToDate && this.folderMappingUpdate != null;
+        public bool UpdateAvailable => !this.IsUpToDate && this.accountWithUpdate != null;
 
         private bool isUpToDate;
         /// <summary>
@@ -1008,7 +1008,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         /// </summary>
         public string UpdateLabel => string.Format(this.translationManager.Translate("Preferences_Update_Check", new object[0]).ToString(), ClientProductName);
 
-        private Account folderMappingUpdate;
+        private Account accountWithUpdate;
 
         private bool warnIfShellExtensionIsNotInstalled;
 
@@ -1666,22 +1666,22 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                     Logger.Verbose("64 bit OS");
                     view = Microsoft.Win32.RegistryView.Registry64;
                 }
-                var hklmbase = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, view);
-                var clsidKeyHKLM            = hklmbase.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Desktop\NameSpace", false);
-                if (clsidKeyHKLM != null)
+                var currentUserBase = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, view);
+                var nameSpaceKey            = currentUserBase.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Desktop\NameSpace", false);
+                if (nameSpaceKey != null)
                 {
-                    var names = clsidKeyHKLM.GetSubKeyNames().ToList();
+                    var names = nameSpaceKey.GetSubKeyNames().ToList();
 
                     if (names.Count > 0)
                     {
                         foreach (var name in names)
                         {
                             Logger.Verbose("Checking entry {0}", name);
-                            var subKey = clsidKeyHKLM.OpenSubKey(name, false);
+                            var subKey = nameSpaceKey.OpenSubKey(name, false);
                             if (subKey != null)
                             {
-                                var oXkey = Convert.ToInt32(subKey.GetValue("OX", 0));
-                                if (oXkey == 1909)
+                                var oxMarkerValue = Convert.ToInt32(subKey.GetValue("OX", 0));
+                                if (oxMarkerValue == 1909)
                                 {
                                     Logger.Verbose("Is OX entry, add toremove list...");
                                     toRemoveGuids.Add(name);
@@ -1793,8 +1793,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             try
             {
                 var configuration = IocContainer.Get<IConfiguration>();
-                var db = new LocalApplicationDirectory(configuration);
-                var path = db.ApplicationDirectory;
+                var applicationDirectory = new LocalApplicationDirectory(configuration);
+                var path = applicationDirectory.ApplicationDirectory;
                 var dir = new DirectoryInfo(path);
 
                 List<FileInfo> files = dir.GetFiles("*.log").OrderByDescending(o => o.LastWriteTimeUtc).ToList();
@@ -1873,7 +1873,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         {
             try
             {
-                await UpdateAccess.UpdateAsync(this.folderMappingUpdate, this.folderMappingUpdate.FolderMappings.FirstOrDefault(), false, true);
+                await UpdateAccess.UpdateAsync(this.accountWithUpdate, this.accountWithUpdate.FolderMappings.FirstOrDefault(), false, true);
             }
             catch (Exception exc)
             {
@@ -2316,7 +2316,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 MessageBoxImage.Question);
             if (dialogResult == MessageBoxResult.Yes)
             {
-                bool isNotLinked = true;
+                bool foldersPresent = true;
                 try
                 {
                     bool isRunning = IocContainer.Get<ISynchronizationManager>().IsRunning;
@@ -2361,7 +2361,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                         }
                     }
 
-                    isNotLinked = IocContainer.Get<IUnlinker>().Unlink(allConnectedMappings.ToArray());
+                    foldersPresent = IocContainer.Get<IUnlinker>().Unlink(allConnectedMappings.ToArray());
 
                     if (!this.config.AllowMultipleAccounts)
                     {
@@ -2385,7 +2385,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                         config.DeleteIdFromUpdates("2.2.0", folderMapping.Id);
                     }
 
-                    if (isNotLinked)
+                    if (foldersPresent)
                     {
                         // restart synchronization if it was running
                         if (isRunning)
@@ -2411,7 +2411,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                     MessageBox.Show(exc.Message, IocContainer.Get<IConfiguration>().ApplicationName, MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
 
-                if (!isNotLinked)
+                if (!foldersPresent)
                 {
                     RestartCyleVel();
                 }
@@ -2688,9 +2688,9 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             {
                 this.IsUpToDate = true;
                 this.UpdateStateMessage = (string)this.translationManager.Translate("Preferences_Update_StatusUpdating", new object[0]);
-                this.folderMappingUpdate = await UpdateAccess.IsUpdatesAvailable();
+                this.accountWithUpdate = await UpdateAccess.IsUpdatesAvailable();
 
-                if (this.folderMappingUpdate == null)
+                if (this.accountWithUpdate == null)
                 {
                     this.UpdateStateMessage = (string)this.translationManager.Translate("Preferences_Update_StatusUpToDate", new object[] { this.ClientProductName });
                     this.IsUpToDate = true;
@@ -2721,7 +2721,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
         private void RefreshUpdateMessages()
         {
-            if (this.folderMappingUpdate == null)
+            if (this.accountWithUpdate == null)
             {
                 // No updates are available
                 this.UpdateStateMessage = (string)this.translationManager.Translate("Preferences_Update_StatusUpToDate", new object[] { this.ClientProductName });
@@ -3115,13 +3115,13 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                 if (mapping != null)
                 {
                     Logger.Verbose("Current profile is {0}", mapping.ShortDescription);
-                    Window folderWindow = new SelectFolderToSynchronizeWindow(mapping.Account);
+                    var folderWindow = new SelectFolderToSynchronizeWindow(mapping.Account);
                     var result = folderWindow.ShowDialog();
                     if (result.GetValueOrDefault() && result.HasValue)
                     {
                         try
                         {
-                            var newMappings = ((SelectFolderToSynchronizeWindow)folderWindow).FolderMappings;
+                            var newMappings = folderWindow.FolderMappings;
 
                             Logger.Verbose("About to save new chosen foldermappings...");
                             if (newMappings != null)

@@ -151,13 +151,13 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                     IsProxyPortValid(ProxyPort);
         }
 
-        private bool IsProxyPortValid(string proxy)
+        private bool IsProxyPortValid(string port)
         {
-            if (!int.TryParse(proxy, out var toTest))
+            if (!int.TryParse(port, out var portNumber))
             {
                 return false;
             }
-            if (toTest >= 0 && toTest <= 65535)
+            if (portNumber >= 0 && portNumber <= 65535)
             {
                 return true;
             }

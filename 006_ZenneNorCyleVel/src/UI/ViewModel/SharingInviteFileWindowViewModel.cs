@@ -158,12 +158,12 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
         /// <summary>
         /// The black color
         /// </summary>
-        private readonly Brush BlackColor = (Brush)(new SolidColorBrush(Colors.Black));
+        private readonly Brush BlackColor = new SolidColorBrush(Colors.Black);
 
         /// <summary>
         /// The back ground color for the header
         /// </summary>
-        private readonly Brush OXColor = (Brush)(new SolidColorBrush(Color.FromArgb(255, 60, 115, 170)));
+        private readonly Brush OXColor = new SolidColorBrush(Color.FromArgb(255, 60, 115, 170));
 
         #endregion
 

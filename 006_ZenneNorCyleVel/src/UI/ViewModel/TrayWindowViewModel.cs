@@ -758,13 +758,12 @@ namespace ZenneNor.CyleVel.UI.ViewModel
           Icon = image,
           IsEnabled = File.Exists(changedFile.FullName)
         };
-        var file = changedFile;
 
-        newMenuItem.Click += (param0, args) =>
+        newMenuItem.Click += (sender, args) =>
         {
           try
           {
-            Process.Start(file.FullName);
+            Process.Start(changedFile.FullName);
           }
           catch (Exception ex)
           {
@@ -828,10 +827,9 @@ namespace ZenneNor.CyleVel.UI.ViewModel
           Header = rootFolder.MainFolderPath,
           Icon = image
         };
-        var folder = rootFolder;
-        newMenuItem.Click += (param0, args) =>
+        newMenuItem.Click += (sender, args) =>
         {
-          OpenRootFolderInExplorer(folder);
+          OpenRootFolderInExplorer(rootFolder);
         };
 
         list.Add(newMenuItem);

@@ -417,8 +417,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         {
             // Both casts throw unless the account's handler is a CredentialAuthenticationHandler.
             // The password is not copied, so the user must type it.
-            Server = ((CredentialAuthenticationHandler)(object)Account.AuthenticationHandler).AuthenticationServiceUrl;
-            UserName = ((CredentialAuthenticationHandler)(object)Account.AuthenticationHandler).Username;
+            Server = ((CredentialAuthenticationHandler)Account.AuthenticationHandler).AuthenticationServiceUrl;
+            UserName = ((CredentialAuthenticationHandler)Account.AuthenticationHandler).Username;
         }
 
         #endregion Methods

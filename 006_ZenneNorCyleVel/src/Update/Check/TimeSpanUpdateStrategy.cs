@@ -40,8 +40,8 @@ namespace ZenneNor.CyleVel.Update.Check
         public bool ShouldUpdate(FolderMapping rootFolderMapping)
         {
             var lastCheck = GetLastCheck();
-            var elapsedTime = lastCheck.Add(timeSpan);
-            if (elapsedTime < DateTime.Now)
+            var nextCheckDue = lastCheck.Add(timeSpan);
+            if (nextCheckDue < DateTime.Now)
             {
                 SetLastCheck(DateTime.Now);
                 return true;

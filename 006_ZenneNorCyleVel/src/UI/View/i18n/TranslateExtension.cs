@@ -60,9 +60,8 @@ namespace ZenneNor.CyleVel.UI.View.i18n
                 if (ArgsBinding != null && extendedElement != null)
                 {
                     // The path is read only once, when the markup is applied, so later DataContext
-                    // changes do not refresh the arguments; this cast requires the target to be a
-                    // FrameworkElement.
-                    var argsValue = PropertyPathHelper.GetValue(((FrameworkElement) target.TargetObject).DataContext,
+                    // changes do not refresh the arguments.
+                    var argsValue = PropertyPathHelper.GetValue(extendedElement.DataContext,
                         ArgsBinding.Path.Path);
 
                     args = argsValue as object[];

@@ -574,21 +574,21 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
                     var translationManager = IocContainer.Get<ITranslationManager>();
                     var configuration = IocContainer.Get<IConfiguration>();
                     
-                    var resourceIdentifierBalloonTitle = configuration.ApplicationName;
-                    var resourceIdentifierBalloonMessage =
+                    var balloonTitle = configuration.ApplicationName;
+                    var balloonMessage =
                         string.Format(translationManager.Translate("Preferences_Update_UpdateAvailable").ToString(),
                             configuration.ApplicationName);
-                    var resourceIdentifierBalloonAction = (Action) (() =>
+                    var balloonClickAction = (Action) (() =>
                     {
-                        var prefWindowVM = CreateViewService.ShowDialog<PreferencesWindowViewModel>(true, null);
+                        var preferencesWindow = CreateViewService.ShowDialog<PreferencesWindowViewModel>(true, null);
 
-                        ((PreferencesWindow)prefWindowVM).FocusMessageTabByName("TabItemAbout");
+                        ((PreferencesWindow)preferencesWindow).FocusMessageTabByName("TabItemAbout");
                     });
 
-                    TrayIconService.ShowSystemBalloon(resourceIdentifierBalloonTitle,
-                        resourceIdentifierBalloonMessage,
+                    TrayIconService.ShowSystemBalloon(balloonTitle,
+                        balloonMessage,
                         BalloonIcon.None,
-                        resourceIdentifierBalloonAction);
+                        balloonClickAction);
                 }
             }
             catch (Exception x)

@@ -225,7 +225,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
                     {
                         try
                         {
-                            var folderMappings = (view as SelectFolderToSynchronizeWindow)?.FolderMappings;
+                            var folderMappings = view.FolderMappings;
 
                             Logger.Verbose("About to save new chosen foldermappings...");
                             // The flag marks that the next sync follows a new folder selection; it

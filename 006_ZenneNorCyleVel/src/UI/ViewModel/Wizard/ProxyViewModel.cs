@@ -135,9 +135,9 @@ using System.Windows.Media;
 
         }
 
-        private Boolean IsProxyPortValid(string proxy) {
+        private Boolean IsProxyPortValid(string port) {
             int portNumber;
-            if (!int.TryParse(proxy, out portNumber))
+            if (!int.TryParse(port, out portNumber))
                 return false;
             if (portNumber < 0)
                 return false;
