@@ -37,8 +37,7 @@ namespace ZenneNor.CyleVel.DAL.EF
                     }
                    
                     
-                    var uploadActions = context.FileMetaDataJumpActions.Where(x => x.FileName == name && x.DirectoryName == path).ToList();
-                    return uploadActions;
+                    return context.FileMetaDataJumpActions.Where(x => x.FileName == name && x.DirectoryName == path).ToList();
                 }
                 catch (Exception ex)
                 {

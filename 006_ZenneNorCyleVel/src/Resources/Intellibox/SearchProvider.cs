@@ -34,7 +34,7 @@ namespace ZenneNor.CyleVel.Resources.Intellibox
             recipients =  new List<Recipient>();
             recipientsLocal = new List<Recipient>();
             translationManager = IocContainer.Get<ITranslationManager>();
-            groupString = translationManager.Translate("Permission_Group", new object[0]).ToString();
+            groupString = translationManager.Translate("Permission_Group").ToString();
             _canInviteUsersAndGroups = canInviteUsersAndGroups;
             _canInviteGuests = canInviteGuests;
         }

@@ -1006,7 +1006,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
         /// <summary>
         /// Gets the header for the update description
         /// </summary>
-        public string UpdateLabel => string.Format(this.translationManager.Translate("Preferences_Update_Check", new object[0]).ToString(), ClientProductName);
+        public string UpdateLabel => string.Format(this.translationManager.Translate("Preferences_Update_Check").ToString(), ClientProductName);
 
         private Account accountWithUpdate;
 
@@ -1700,10 +1700,10 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                     }
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Logger.Verbose("ERROR deleting navigation pane entry: {0}", e1.Message);
-                Logger.Verbose(e1.StackTrace);
+                Logger.Verbose("ERROR deleting navigation pane entry: {0}", ex.Message);
+                Logger.Verbose(ex.StackTrace);
             }
         }
 
@@ -2687,7 +2687,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             try
             {
                 this.IsUpToDate = true;
-                this.UpdateStateMessage = (string)this.translationManager.Translate("Preferences_Update_StatusUpdating", new object[0]);
+                this.UpdateStateMessage = (string)this.translationManager.Translate("Preferences_Update_StatusUpdating");
                 this.accountWithUpdate = await UpdateAccess.IsUpdatesAvailable();
 
                 if (this.accountWithUpdate == null)
@@ -2795,7 +2795,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                     MessageBox.Show(
                         string.Format(
                             "{0}",
-                            this.translationManager.Translate("Preferences_Proxy_Address_Missing", new object[0])),
+                            this.translationManager.Translate("Preferences_Proxy_Address_Missing")),
                         this.config.ApplicationName,
                         MessageBoxButton.OK,
                         MessageBoxImage.Hand);
@@ -2980,7 +2980,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                         }
                         else
                         {
-                            MessageBox.Show(string.Format(this.translationManager.Translate("Preferences_Folder_Used", new object[0]).ToString(), Environment.NewLine), config.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                            MessageBox.Show(string.Format(this.translationManager.Translate("Preferences_Folder_Used").ToString(), Environment.NewLine), config.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         }
                     }
                 }
@@ -3052,10 +3052,10 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                 Logger.Verbose("Deleting directory \"{0}\"", s);
                                 DeleteDirectory(s);
                             }
-                            catch (Exception e1)
+                            catch (Exception ex)
                             {
-                                Logger.Error("Error deleting directory: {0}", e1.Message);
-                                Logger.Verbose(e1.StackTrace);
+                                Logger.Error("Error deleting directory: {0}", ex.Message);
+                                Logger.Verbose(ex.StackTrace);
                             }
                         }
                     }

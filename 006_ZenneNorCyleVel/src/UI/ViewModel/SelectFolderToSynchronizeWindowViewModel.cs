@@ -295,15 +295,15 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
                     obj.Handled = true;
 
                     if (fnd.Parent != null) {
-                        var v = false;
-                        foreach (var t in fnd.Parent.Children) {
-                            if (t.CheckBoxIsChecked == true) {
-                                v = true;
+                        var anySiblingChecked = false;
+                        foreach (var sibling in fnd.Parent.Children) {
+                            if (sibling.CheckBoxIsChecked == true) {
+                                anySiblingChecked = true;
                                 break;
                             }
                         }
 
-                        if (!v) {
+                        if (!anySiblingChecked) {
                             _checkUncheckActivated = false;
                             UncheckParentNodes(fnd);
                             _checkUncheckActivated = true;

@@ -334,12 +334,12 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                     return;
                 }
             }
-            catch (OXException saE)
+            catch (OXException oxException)
             {
                 // Only MFA-0001 opens the multi-factor window. Any other OXException shows its
                 // message in red, puts the previous handler and server back and restarts syncing;
                 // isErrorOccurred keeps the block below from running.
-                if (saE.Response.Code == "MFA-0001")
+                if (oxException.Response.Code == "MFA-0001")
                 {
                     var mFAWindow = new MultiFactorWindow(credentialAuthenticationHandler.Username, credentialAuthenticationHandler.Password, credentialAuthenticationHandler.AuthenticationServiceUrl, Account);
                     // ShowDialog returns a nullable bool; false or null both count as failure and
@@ -348,14 +348,14 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                     if (result_mfa != true)
                     {
                         LoginMessageColor = new SolidColorBrush(Colors.Red);
-                        LoginMessage = saE.Message;
+                        LoginMessage = oxException.Message;
                         isErrorOccurred = true;
                     }
                 }
                 else
                 {
                     LoginMessageColor = new SolidColorBrush(Colors.Red);
-                    LoginMessage = saE.Message;
+                    LoginMessage = oxException.Message;
                     isErrorOccurred = true;
                     Account.AuthenticationHandler = previousAuthenticationHandler;
                     Account.RemoteServer = previousRemoteServer;

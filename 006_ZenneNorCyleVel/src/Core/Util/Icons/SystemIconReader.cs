@@ -66,7 +66,7 @@ namespace ZenneNor.CyleVel.Core.Util.Icons
             /// <summary>
             ///     File type
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Namesize)]
             public string szTypeName;
         }
 

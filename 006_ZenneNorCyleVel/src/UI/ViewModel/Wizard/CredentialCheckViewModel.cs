@@ -479,10 +479,10 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
                     this.LoginMessageColor = (SolidColorBrush)System.Windows.Application.Current.FindResource("Warning");
                     this.LoginMessage = (string)this._translationManager.Translate("State_CyleVelNoAvailableOnBackend", this.ApplicationName);
                 }
-                catch (Exception exceptionMessage)
+                catch (Exception ex)
                 {
                     this.LoginMessageColor = (SolidColorBrush)System.Windows.Application.Current.FindResource("Warning");
-                    this.LoginMessage = exceptionMessage.Message;
+                    this.LoginMessage = ex.Message;
                 }
             }
             else

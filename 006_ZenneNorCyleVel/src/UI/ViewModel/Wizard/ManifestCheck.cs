@@ -46,9 +46,9 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
                 request.ContentType = "text/xml";
 
                 string result = string.Empty;
-                using (var response1 = request.GetResponse() as HttpWebResponse)
+                using (var response = request.GetResponse() as HttpWebResponse)
                 {
-                    result = new StreamReader(response1.GetResponseStream()).ReadToEnd();
+                    result = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 }
 
                 return JsonReader.Deserialize<ManifestResponse>(result);

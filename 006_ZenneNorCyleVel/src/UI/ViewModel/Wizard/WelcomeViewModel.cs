@@ -622,13 +622,13 @@ namespace ZenneNor.CyleVel.UI.ViewModel.Wizard
         /// <returns>Gesamter Installationsoder bereinigt und um policy ergänzt mit Separator am Ende für Verzeichnis</returns>
         private string GetPolicyDirectory()
         {
-            var installDirDes = IocContainer.Get<IConfiguration>().InstallDir;
-            installDirDes = Path.Combine(installDirDes, "Policies");
-            if (!installDirDes.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            var policyDirectory = IocContainer.Get<IConfiguration>().InstallDir;
+            policyDirectory = Path.Combine(policyDirectory, "Policies");
+            if (!policyDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                installDirDes = installDirDes + Path.DirectorySeparatorChar;
+                policyDirectory = policyDirectory + Path.DirectorySeparatorChar;
             }
-            return installDirDes;
+            return policyDirectory;
         }
 
         #endregion
