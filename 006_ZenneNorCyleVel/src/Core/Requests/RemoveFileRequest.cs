@@ -106,11 +106,11 @@ namespace ZenneNor.CyleVel.Core.Requests
                                 success = true;
                             }
 
-                            // trying to find metadata for logging deletion of file
-                            var fileMetaData = unitOfWork.CyleVelFileMetadataRepository.FindByFullName(file.FullName);
-
                             if (success)
                             {
+                                // metadata for logging the deletion, deleted with the file below
+                                var fileMetaData = unitOfWork.CyleVelFileMetadataRepository.FindByFullName(file.FullName);
+
                                 Globals.CollectedActivities.Add(
                                     new CyleVelActivityLogData
                                     {
@@ -126,18 +126,14 @@ namespace ZenneNor.CyleVel.Core.Requests
                                         ModifiedBy = fileMetaData?.ModifiedBy,
                                         StackCount = 0
                                     });
-                            }
 
-                            if (success)
-                            {
                                 var fileMetaDataRepository = unitOfWork.CyleVelFileMetadataRepository;
                                 var fileMetaDataJumpActionRepository = unitOfWork.CyleVelFileMetaDataJumpRepository;
-                                var fileMetaDataForFile = fileMetaDataRepository.FindByFullName(file.FullName);
 
-                                if (fileMetaDataForFile != null)
+                                if (fileMetaData != null)
                                 {
-                                    fileMetaDataJumpActionRepository.Delete(fileMetaDataForFile.JumpActions.ToArray());
-                                    fileMetaDataRepository.Delete(fileMetaDataForFile);
+                                    fileMetaDataJumpActionRepository.Delete(fileMetaData.JumpActions.ToArray());
+                                    fileMetaDataRepository.Delete(fileMetaData);
                                 }
 
                                 unitOfWork.CyleVelFileRepository.Delete(file);
