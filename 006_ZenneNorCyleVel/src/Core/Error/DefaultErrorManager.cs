@@ -1365,39 +1365,7 @@ namespace ZenneNor.CyleVel.Core.Error
         /// <param name="accounts">The accounts.</param>
         public void ClearErrors(params Account[] accounts)
         {
-            using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
-            {
-                var errors = unitOfWork.CyleVelSynchronizationErrorRepository.GetAll().ToList();
-
-                foreach (Account account in accounts)
-                {
-                    foreach (FolderMapping folderMapping in account.FolderMappings)
-                    {
-                        var items = errors.FindAll(e => e.FullPath == folderMapping.LocalFolderPath || e.FullPath.StartsWith(folderMapping.LocalFolderPath.TrimEnd('\\') + "\\"));
-
-                        var quarantineEntries = new System.Collections.Generic.List<CyleVelSynchronizationErrorData>();
-                        foreach (var item in items)
-                        {
-                            if (unitOfWork.CyleVelQuarantineItemRepository.FindByFullName(item.FullPath) == null)
-                            {
-                                quarantineEntries.Add(item);
-                            }
-                        }
-
-                        foreach (var item in quarantineEntries)
-                        {
-                            unitOfWork.CyleVelSynchronizationErrorRepository.Delete(item);
-                            if (item != null && !string.IsNullOrEmpty(item.FullPath))
-                            {
-                                var shellNotification = new ShellNotification();
-                                shellNotification.UpdateShellFiles(item.FullPath);
-                            }
-                        }
-                        errorList.RemoveAll(e => Equals(e.RootFolder, folderMapping));
-                    }
-                }
-                unitOfWork.SaveChanges("ClearErrors");
-            }
+            ClearErrors(accounts.SelectMany(account => account.FolderMappings).ToArray());
         }
 
         public void RemoveErrorsOfLoginForAccount(Account account, Type errorType)
