@@ -13,6 +13,7 @@ using ZenneNor.CyleVel.Core.FileSystem;
 using ZenneNor.CyleVel.Core.FileSystem.Watching;
 using ZenneNor.CyleVel.Core.IgnoreDefinitions;
 using ZenneNor.CyleVel.Core.Requests;
+using ZenneNor.CyleVel.DAL;
 using ZenneNor.CyleVel.IoC;
 using ZenneNor.Public.Ajax.Drive;
 
@@ -196,12 +197,34 @@ namespace ZenneNor.CyleVel.Tests
             DirectoryManager.Instance.ConsolidateFolders();
             var registeredWatcher = (FakeWatcher)IocContainer.Get<IFileSystemWatcher>();
             registeredWatcher.AddWatchPaths(true, @"C:\CyleVel\Old\");
+            // the database knows a file in the root and one in a subfolder, and the subfolder's metadata
+            MonoDefinedTypes.MakeEager();
+            Directory.CreateDirectory(Path.GetDirectoryName(IocContainer.Get<IConnectionString>().DatabaseName));
+            IocContainer.Get<IDbCreator>().CreateDatabaseIfNotExists();
+            using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
+            {
+                unitOfWork.CyleVelDirectoryRepository.Create(new CyleVelDirectory { DirectoryName = @"C:\CyleVel\Old\" });
+                unitOfWork.CyleVelDirectoryRepository.Create(new CyleVelDirectory { DirectoryName = @"C:\CyleVel\Old\sub\" });
+                unitOfWork.CyleVelFileRepository.Create(new CyleVelFile { FileName = "a.txt", DirectoryName = @"C:\CyleVel\Old\", Checksum = "c1" });
+                unitOfWork.CyleVelFileRepository.Create(new CyleVelFile { FileName = "b.txt", DirectoryName = @"C:\CyleVel\Old\sub\", Checksum = "c2" });
+                unitOfWork.CyleVelDirectoryMetadataRepository.Create(new CyleVelDirectoryMetaData { DirectoryName = @"C:\CyleVel\Old\sub\" });
+                unitOfWork.SaveChanges();
+            }
+            // the metadata lookup of each old file builds an AlphaFS DirectoryInfo, whose Win32 calls Mono lacks
+            var alphaFs = new HarmonyLib.Harmony("CyleVel.Tests.RootFolderMoved");
+            alphaFs.Patch(typeof(Alphaleonis.Win32.Filesystem.DirectoryInfo).GetConstructor(new[] { typeof(string) }), new HarmonyLib.HarmonyMethod(typeof(GuardTests), nameof(GuardTests.KeepPath)));
 
             var moved = RootFolderPathHandling.HandleChangedRootFolderPath(DirectoryManager.Instance.Folders.Single(), "/New");
 
+            alphaFs.UnpatchAll(alphaFs.Id);
             Assert.Equal(@"C:\CyleVel\New\", moved.LocalFolderPath);
             Assert.Equal(new[] { @"C:\CyleVel\New\" }, registeredWatcher.WatchedPaths);
             Assert.Equal(@"C:\CyleVel\New\", IocContainer.Get<IConfiguration>().GetAccount("account-1").FolderMappings.Single().LocalFolderPath);
+            using (var unitOfWork = IocContainer.Get<IUnitOfWork>())
+            {
+                Assert.Equal(new[] { @"C:\CyleVel\New\a.txt", @"C:\CyleVel\New\sub\b.txt" }, unitOfWork.CyleVelFileRepository.GetAll().Select(f => f.DirectoryName + f.FileName).OrderBy(n => n));
+                Assert.Empty(unitOfWork.CyleVelDirectoryMetadataRepository.GetAll());
+            }
             IocContainer.Clear();
         }
 

@@ -100,12 +100,12 @@ namespace ZenneNor.CyleVel.Core.Requests
                                     unitOfWork.CyleVelDirectoryRepository.Create(folder, "HandleChangedRootFolderPath");
 
                                     var allFiles = unitOfWork.CyleVelFileRepository
-                                       .FindForDirectory(oldFullLocalPath).ToList();
+                                       .FindForDirectory(oldDirectoryName).ToList();
                                     allFiles.ForEach(x =>
                                     {
                                         if (x.FileName != ".drive-meta")
                                         {
-                                            x.DirectoryName = newLocalDirectoryName;
+                                            x.DirectoryName = folder.DirectoryName;
                                             unitOfWork.CyleVelFileRepository.Create(x, "HandleChangedRootFolderPath");
                                         }
                                     });
@@ -151,20 +151,20 @@ namespace ZenneNor.CyleVel.Core.Requests
 
                                     // 2. Delete directory from other tables like *Metadata etc.
                                     var folderMetadaa = unitOfWork.CyleVelDirectoryMetadataRepository
-                                                                .FindByName(oldFullLocalPath);
+                                                                .FindByName(folderName);
                                     if (folderMetadaa != null)
                                     {
                                         unitOfWork.CyleVelDirectoryMetadataRepository.Delete(folderMetadaa);
                                     }
 
                                     var folderMetadaaJump = unitOfWork.CyleVelDirectoryMetaDataJumpActionRepository
-                                                                .FindByName(oldFullLocalPath);
+                                                                .FindByName(folderName);
                                     unitOfWork.CyleVelDirectoryMetaDataJumpActionRepository
                                                 .Delete(folderMetadaaJump.ToArray());
 
                                     // 3. Delete all virtual files for this directory                                                                        
                                     var oldVirtualFiles = unitOfWork.CyleVelFileRepository
-                                                                .FindVirtual(oldFullLocalPath).ToList();
+                                                                .FindVirtual(folderName).ToList();
                                     unitOfWork.CyleVelFileRepository.Delete(oldVirtualFiles.ToArray());
 
                                 }
