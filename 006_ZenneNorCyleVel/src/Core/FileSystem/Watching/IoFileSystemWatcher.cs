@@ -144,14 +144,16 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Watching
                     {
                         // A trailing backslash is added so files and folders are looked up in the
                         // same backslash-terminated form.
-                        account = DirectoryManager.Instance.GetAccountForItem(
+                        var itemAccount = DirectoryManager.Instance.GetAccountForItem(
                             item.Key.EndsWith("\\") ? item.Key : item.Key + "\\");
 
-                        if (account == null || !account.StandardAccount)
+                        if (itemAccount == null || !itemAccount.StandardAccount)
                         {
                             toRemove.Add(item.Key);
                             continue;
                         }
+
+                        account = itemAccount;
 
                         if (Globals.IgnoreSyncFiles.Contains(item.Key) || item.Key.Contains(".driveDownloads") || item.Key.Contains(".driveTrash") || item.Key.Contains(".drive-meta"))
                         {
@@ -224,8 +226,7 @@ namespace ZenneNor.CyleVel.Core.FileSystem.Watching
 
             if (changedItems.Count > 0)
             {
-                // Account is whichever one the loop looked up last, because it is overwritten for
-                // every item.
+                // Account is the standard account of the items kept; items of other accounts are dropped above.
                 this.OnFilesystemChanged(new FilesystemWatcherEventArgs() { ChangedItems = changedItems, Account = account});
             }
         }
