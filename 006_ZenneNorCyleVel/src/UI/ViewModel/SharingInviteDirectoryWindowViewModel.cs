@@ -757,7 +757,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                 item.Type = RecipientType.Anonymous;
                                 item.Group = false;
                                 item.Entity = p.Entity;
-                                item.Email = p.Contact.Email1;
+                                item.Email = p.Contact?.Email1;
                             }
                             break;
                         case RecipientType.Group:
@@ -773,12 +773,12 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                 item.Type = RecipientType.Group;
                                 item.Group = true;
                                 item.Entity = p.Entity;
-                                item.Email = p.Contact.Email1;
+                                item.Email = p.Contact?.Email1;
                             }
                             break;
                         case RecipientType.Guest:
                             {
-                                item.Headline = p.Contact.Email1;
+                                item.Headline = p.Contact?.Email1;
                                 item.Subheader = translationManager.Translate("Permission_Guest").ToString();
                                 item.PermissionContactImage = ImageAwesome.CreateImageSource(FontAwesomeIcon.User, new SolidColorBrush(Colors.LightGray));
                                 item.BarsContextMenuEditVisibility = Visibility.Collapsed;
@@ -787,7 +787,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                 item.Type = RecipientType.Guest;
                                 item.Group = true;
                                 item.Entity = p.Entity;
-                                item.Email = p.Contact.Email1;
+                                item.Email = p.Contact?.Email1;
                             }
                             break;
                         case RecipientType.User:

@@ -638,7 +638,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
                             dialogItem.Type = RecipientType.Anonymous;
                             dialogItem.Group = false;
                             dialogItem.Entity = newExtendedObjectPermission.Entity;
-                            dialogItem.Email = newExtendedObjectPermission.Contact.Email1;
+                            dialogItem.Email = newExtendedObjectPermission.Contact?.Email1;
                             break;
                         case RecipientType.Group:
                             dialogItem.Headline = newExtendedObjectPermission.DisplayName;
@@ -654,14 +654,14 @@ namespace ZenneNor.CyleVel.UI.ViewModel {
                                 dialogItem.Email = newExtendedObjectPermission.Contact.Email1;
                             break;
                         case RecipientType.Guest:
-                            dialogItem.Headline = newExtendedObjectPermission.Contact.Email1;
+                            dialogItem.Headline = newExtendedObjectPermission.Contact?.Email1;
                             dialogItem.Subheader = this.translationManager.Translate("Permission_Guest").ToString();
                             dialogItem.PermissionContactImage = ImageAwesome.CreateImageSource(FontAwesomeIcon.User, new SolidColorBrush(Colors.LightGray));
                             dialogItem.BarsContextMenuEditVisibility = System.Windows.Visibility.Collapsed;
                             dialogItem.Type = RecipientType.Guest;
                             dialogItem.Group = false;
                             dialogItem.Entity = newExtendedObjectPermission.Entity;
-                            dialogItem.Email = newExtendedObjectPermission.Contact.Email1;
+                            dialogItem.Email = newExtendedObjectPermission.Contact?.Email1;
                             break;
                         case RecipientType.User:
                             dialogItem.Headline = newExtendedObjectPermission.Contact != null ? string.Format("{0}, {1}", newExtendedObjectPermission.Contact.LastName, newExtendedObjectPermission.Contact.FirstName) : newExtendedObjectPermission.DisplayName;

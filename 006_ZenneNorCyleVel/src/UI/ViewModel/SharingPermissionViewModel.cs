@@ -267,8 +267,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                     }
                                 }
                                 invitelist.Group = false;
-                                invitelist.Email = item.Contact.Email1;
-                                invitelist.DisplayName = item.Contact.Email1;
+                                invitelist.Email = item.Contact?.Email1;
+                                invitelist.DisplayName = item.Contact?.Email1;
                                 invitelist.TypeString = _translationManager.Translate("Permission_Guest").ToString();
                                 break;
                             case RecipientType.User:
@@ -289,7 +289,7 @@ namespace ZenneNor.CyleVel.UI.ViewModel
                                 }
 
                                 invitelist.Group = false;
-                                invitelist.DisplayName = string.IsNullOrEmpty(item.Contact.DisplayName) ? item.DisplayName : item.Contact.DisplayName;
+                                invitelist.DisplayName = string.IsNullOrEmpty(item.Contact?.DisplayName) ? item.DisplayName : item.Contact.DisplayName;
                                 if (string.IsNullOrEmpty(invitelist.DisplayName))
                                 {
                                     invitelist.DisplayName = invitelist.Email;
@@ -418,8 +418,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                                 item.Type = RecipientType.Guest;
                                 item.Group = false;
-                                item.Email = permission.Contact.Email1;
-                                item.DisplayName = permission.Contact.Email1;
+                                item.Email = permission.Contact?.Email1;
+                                item.DisplayName = permission.Contact?.Email1;
                                 item.TypeString = _translationManager.Translate("Permission_Guest").ToString();
                                 break;
                             case RecipientType.User:
@@ -441,8 +441,8 @@ namespace ZenneNor.CyleVel.UI.ViewModel
 
                                 item.Type = RecipientType.User;
                                 item.Group = false;
-                                item.Email = permission.Contact.Email1;
-                                item.DisplayName = string.IsNullOrEmpty(permission.Contact.DisplayName) ? permission.DisplayName : permission.Contact.DisplayName;
+                                item.Email = permission.Contact?.Email1;
+                                item.DisplayName = string.IsNullOrEmpty(permission.Contact?.DisplayName) ? permission.DisplayName : permission.Contact.DisplayName;
                                 if (string.IsNullOrEmpty(item.DisplayName))
                                 {
                                     item.DisplayName = item.Email;
