@@ -248,7 +248,16 @@ namespace ZenneNor.CyleVel.UI.ViewModel
             // OXException; it keeps the save-and-restart block at the end from running.
             bool isErrorOccurred = false;
 
-            // Assume login test was successful
+            // A failed test shows its message and changes nothing; a test stopped by the multi-factor
+            // prompt (MFA-0001) goes on to the login below, which opens the multi-factor window.
+            var loginResult = credentialLoginTester.EndTest(result);
+            if (!loginResult.Success && (loginResult.ErrorMessage == null || !loginResult.ErrorMessage.Contains("MFA-0001")))
+            {
+                LoginMessageColor = new SolidColorBrush(Colors.Red);
+                LoginMessage = loginResult.ErrorMessage;
+                return;
+            }
+
             Logger.Verbose("Login test was successful.");
             Logger.Verbose("trying to update username and/or password...");
 
