@@ -414,6 +414,27 @@ namespace ZenneNor.CyleVel.Tests
     }
 
     /// <summary>
+    /// Mono's WindowsBase leaves WeakEventManager unimplemented (it throws), so under Mono the client's
+    /// language listeners, added and removed through LanguageChangedEventManager, are left out.
+    /// </summary>
+    internal static class MonoWeakEvents
+    {
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void LeaveOut()
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                return;
+            }
+            var harmony = new HarmonyLib.Harmony("CyleVel.Tests.MonoWeakEvents");
+            foreach (string name in new[] { "AddListener", "RemoveListener" })
+                harmony.Patch(typeof(LanguageChangedEventManager).GetMethod(name), prefix: new HarmonyLib.HarmonyMethod(typeof(MonoWeakEvents), nameof(Skip)));
+        }
+
+        private static bool Skip() => false;
+    }
+
+    /// <summary>
     /// The English texts of the client.
     /// </summary>
     [Collection(ConfigurationCollection.Name)]
@@ -535,5 +556,16 @@ namespace ZenneNor.CyleVel.Tests
             Assert.StartsWith(server.Url + "help/", settings.HelpLink);
             Assert.True(settings.CanShareLinks);
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// Marks a method that runs when the module loads; .NET Framework 4.8 does not hold the attribute, the compiler needs only its name.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }

@@ -1,12 +1,14 @@
 /*
  * Stores one synchronization error as bindable properties and raises PropertyChanged when the
  * error is marked read, or when the translation manager reports a language change so that
- * CreatedOnString is read again. The constructor subscribes to that language event and the
- * finalizer unsubscribes. Times are kept in UTC.
+ * CreatedOnString is read again. The constructor listens to that language event through the weak
+ * LanguageChangedEventManager, so the manager does not keep the error alive, and the finalizer
+ * stops listening. Times are kept in UTC.
  */
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Windows;
 using Alphaleonis.Win32.Filesystem;
 using ZenneNor.CyleVel.Annotations;
 using ZenneNor.CyleVel.i18n;
@@ -14,7 +16,7 @@ using ZenneNor.CyleVel.IoC;
 
 namespace ZenneNor.CyleVel.Core.Error
 {
-	public class CyleVelSynchronizationErrorData : INotifyPropertyChanged
+	public class CyleVelSynchronizationErrorData : INotifyPropertyChanged, IWeakEventListener
 	{
 		public CyleVelSynchronizationErrorData()
 		{
@@ -22,7 +24,7 @@ namespace ZenneNor.CyleVel.Core.Error
 			IsRead = false;
 			AffectSyncState = true;
 
-			IocContainer.Get<ITranslationManager>().CurrentLanguageChanged += CurrentLanguageChanged;
+			LanguageChangedEventManager.AddListener(IocContainer.Get<ITranslationManager>(), this);
 		}
 
 		private void CurrentLanguageChanged(object sender, EventArgs e)
@@ -30,9 +32,19 @@ namespace ZenneNor.CyleVel.Core.Error
 			OnPropertyChanged("CreatedOnString");
 		}
 
+		public bool ReceiveWeakEvent(Type managerType, object sender, EventArgs e)
+		{
+			if (managerType == typeof(LanguageChangedEventManager))
+			{
+				CurrentLanguageChanged(sender, e);
+				return true;
+			}
+			return false;
+		}
+
 		~CyleVelSynchronizationErrorData()
 		{
-			IocContainer.Get<ITranslationManager>().CurrentLanguageChanged -= CurrentLanguageChanged;
+			LanguageChangedEventManager.RemoveListener(IocContainer.Get<ITranslationManager>(), this);
 		}
 
 		public string CreatedBy { get; set; }
